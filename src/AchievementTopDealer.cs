@@ -1,0 +1,31 @@
+using JALVIVIK;
+using JALVIVIK.Avatar;
+using JALVIVIK.Common;
+using UnityEngine;
+
+namespace JALVIVIK.DirtyRace
+{
+	public class AchievementTopDealer : AchievementBase
+	{
+		public override string id
+		{
+			get
+			{
+				return "top_dealer";
+			}
+		} // id
+
+		public override string platformId
+		{
+			get
+			{
+				return this.id;
+			}
+		} // platformId
+
+		public override bool IsCompleted()
+		{
+			return Profile.Instance.mostExpensiveCar >= 100000;
+		} // IsCompleted
+	}
+}

@@ -1,0 +1,88 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using JALVIVIK.UI;
+using JALVIVIK;
+using JALVIVIK.Common;
+
+public class ActivatePetrolCan : MonoBehaviour
+{
+	public string layerName = "Outline";
+	private int outlineLayer;
+	private int defaultLayer;
+
+	private bool talk;
+	private Vector2 clickPosition = Vector2.zero;
+
+	private void Awake()
+	{
+		defaultLayer = gameObject.layer;
+		outlineLayer = LayerMask.NameToLayer(layerName);
+	}
+
+
+	private void Start ()
+	{
+		talk = false;
+    }
+
+	private void SelectModel(bool isActive)
+	{
+		int layer = (isActive) ? outlineLayer : defaultLayer;
+		
+		gameObject.layer = layer;
+		
+		foreach (Transform childObject in transform)
+		{
+			childObject.gameObject.layer = layer;
+		}
+	}
+
+	private void OnMouseEnter()
+	{
+		if (!EventSystem.current.IsPointerOverGameObject())
+		{
+			SelectModel(true);
+		}
+	}
+
+	private void OnMouseExit()
+	{
+		talk = false;
+		SelectModel(false);
+	}
+
+	private void OnMouseDown()
+	{
+		if (!EventSystem.current.IsPointerOverGameObject())
+		{
+			talk = true;
+		}
+		clickPosition = Input.mousePosition;
+	}
+
+	private void OnMouseUp()
+	{
+		bool mouseMoved = Vector3.Distance(Input.mousePosition, clickPosition) >= 5;
+
+		if (talk && !mouseMoved)
+		{
+			SelectModel(false);
+			talk = false;
+
+			if (GM.Instance.Player.job != null)
+			{
+				GM.Instance.Dialog("Charlie", "charlie_concentrate_on_job");
+			}
+			else if (ParkingManager.Instance.GetFuel(ParkingManager.Instance.activeParkingHouse) < 1)
+			{
+				GM.Instance.Dialog("Charlie", "charlie_petrol_can_empty");
+			}
+			else
+			{
+				GM.Instance.MessageWithParam("message.no_fuel_needed", 
+					ParkingManager.Instance.GetFuelLimit(ParkingManager.Instance.activeParkingHouse));
+			}
+			AudioManager.Instance.PlaySound("sfx.ui.onClick");
+		}
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using UnityEngine;
+using JALVIVIK.Vehicle;
+using UnityEngine.UI;
+using DynamicSoundController;
+
+namespace JALVIVIK.DirtyRace
+{
+	public class PhotoMode : Game
+	{
+		#region ctor
+
+		public CameraRotate cameraRotate;
+
+		public List<Transform> positions = new List<Transform>();
+
+		#endregion
+	}
+}

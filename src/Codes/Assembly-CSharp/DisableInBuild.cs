@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DisableInBuild : MonoBehaviour
+{
+    private void OnEnable()
+    {
+        gameObject.SetActive(false);
+    }
+}

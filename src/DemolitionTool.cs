@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace JALVIVIK.Vehicle{
+	public class DemolitionTool : MonoBehaviour{
+
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using JALVIVIK.ExtensionMethods;
+
+[RequireComponent(typeof(MeshFilter))]
+public class FinalizeRoad : MonoBehaviour {
+}

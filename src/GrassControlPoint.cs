@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GrassControlPoint : MonoBehaviour
+{
+    public GrassGenerator parent;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using JALVIVIK.DirtyRace;
+
+[ExecuteInEditMode]
+[SelectionBase]
+public class GrassGenerator : MonoBehaviour {
+}

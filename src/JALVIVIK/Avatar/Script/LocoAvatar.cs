@@ -1,0 +1,207 @@
+using System;
+using JALVIVIK.Avatar.Animation;
+using UnityEngine;
+
+namespace JALVIVIK.Avatar
+{
+	public class LocoAvatar : CPAvatar
+	{
+		public const string moveAxis = "Vertical";
+
+		public const string turnAxis = "Horizontal";
+
+		public const string strafeAxis = "Strafe";
+
+		public const string runButton = "Fire1";
+
+		protected Transform collectionTransform;
+
+		private bool moveAxisAvailable;
+
+		private bool turnAxisAvailable;
+
+		private bool strafeAxisAvailable;
+
+		private bool runButtonAvailable;
+
+		public bool isProcessInput = true;
+
+		private float walkSpeedLimit = 0.2f;
+
+		public float SpeedFactor
+		{
+			get
+			{
+				if (currentAnimator != null)
+				{
+					return currentAnimator.SpeedFactor;
+				}
+				return 1f;
+			}
+			set
+			{
+				if (currentAnimator != null)
+				{
+					currentAnimator.SpeedFactor = value;
+				}
+			}
+		}
+
+		public bool Idle => ((LocoAnimator)currentAnimator).idle;
+
+		public float Speed
+		{
+			get
+			{
+				return ((LocoAnimator)currentAnimator).Speed;
+			}
+			set
+			{
+				LocoAnimator locoAnimator = (LocoAnimator)currentAnimator;
+				locoAnimator.Speed = value;
+				locoAnimator.Run = value > 1f;
+			}
+		}
+
+		public float Direction
+		{
+			get
+			{
+				return ((LocoAnimator)currentAnimator).Direction;
+			}
+			set
+			{
+				((LocoAnimator)currentAnimator).Direction = value;
+			}
+		}
+
+		public void Show()
+		{
+			collectionTransform.gameObject.SetActive(value: true);
+			foreach (Transform item in collectionTransform)
+			{
+				item.gameObject.SetActive(value: true);
+			}
+		}
+
+		public void Hide()
+		{
+			collectionTransform.gameObject.SetActive(value: false);
+		}
+
+		public void ChangeParent(Transform parent, Vector3 position, Quaternion rotation)
+		{
+			collectionTransform.parent = parent;
+			collectionTransform.localPosition = position;
+			collectionTransform.localRotation = rotation;
+			ResetChildPosition();
+		}
+
+		public void ResetChildPosition()
+		{
+			for (int i = 0; i < collectionTransform.childCount; i++)
+			{
+				collectionTransform.GetChild(i).localPosition = Vector3.zero;
+				collectionTransform.GetChild(i).localRotation = Quaternion.identity;
+			}
+			character.transform.localPosition = Vector3.zero;
+			character.transform.localRotation = Quaternion.identity;
+		}
+
+		protected override void OnEnable()
+		{
+			if (aiType == AIType.PLAYER)
+			{
+				if (moveAxis.Length == 0 || turnAxis.Length == 0 || strafeAxis.Length == 0)
+				{
+					throw new ArgumentNullException("Missing input axis! Please set up each axis!");
+				}
+				ValidateInput();
+			}
+			base.OnEnable();
+			SetCharacterPosition();
+			collectionTransform = base.transform.parent;
+		}
+
+		protected override void FixedUpdate()
+		{
+			if (aiType == AIType.PLAYER && isProcessInput)
+			{
+				ProcessInput();
+			}
+			SetCharacterPosition();
+		}
+
+		private void SetCharacterPosition()
+		{
+			if ((bool)character)
+			{
+				base.gameObject.transform.position = character.transform.position;
+				base.gameObject.transform.rotation = character.transform.rotation;
+				base.gameObject.transform.localScale = character.transform.localScale;
+			}
+		}
+
+		protected override bool AllAxisAvailable(string name)
+		{
+			return name switch
+			{
+				"Vertical" => moveAxisAvailable, 
+				"Horizontal" => turnAxisAvailable, 
+				"Strafe" => strafeAxisAvailable, 
+				"Fire1" => runButtonAvailable, 
+				_ => false, 
+			};
+		}
+
+		public virtual void ProcessInput()
+		{
+			if (currentAnimator != null)
+			{
+				float num = currentAnimator.GetFloat("Speed");
+				float num2 = GetAxis("Vertical");
+				if (GetAxis("Fire1") > 0f)
+				{
+					currentAnimator.SetBool("Run", value: true);
+					if (num2 > 0f)
+					{
+						num2 = currentAnimator.runSpeed;
+					}
+					if (num2 < 0f)
+					{
+						num2 = 0f - currentAnimator.runSpeed;
+					}
+				}
+				else if (num > currentAnimator.walkSpeed + walkSpeedLimit)
+				{
+					num2 = Mathf.Lerp(num, currentAnimator.walkSpeed, Time.deltaTime);
+					currentAnimator.SetBool("Run", value: false);
+				}
+				else
+				{
+					if (num2 > currentAnimator.walkSpeed)
+					{
+						num2 = currentAnimator.walkSpeed;
+					}
+					currentAnimator.SetBool("Run", value: false);
+				}
+				currentAnimator.SetFloat("Direction", GetAxis("Horizontal"));
+				currentAnimator.SetFloat("Speed", num2);
+				currentAnimator.SetFloat("Strafe", GetAxis("Strafe"));
+			}
+		}
+
+		public bool ValidateInput()
+		{
+			moveAxisAvailable = CheckAxis("Vertical");
+			turnAxisAvailable = CheckAxis("Horizontal");
+			strafeAxisAvailable = CheckAxis("Strafe");
+			runButtonAvailable = CheckAxis("Fire1");
+			if (moveAxisAvailable && turnAxisAvailable && strafeAxisAvailable)
+			{
+				return runButtonAvailable;
+			}
+			return false;
+		}
+	}
+}

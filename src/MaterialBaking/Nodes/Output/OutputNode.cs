@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace JALVIVIK.MaterialGraph
+{
+    public class OutputNode : Node
+    {
+        public string nodeName;
+    }
+}

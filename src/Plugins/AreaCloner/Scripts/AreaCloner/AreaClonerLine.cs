@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace JALVIVIK.AreaCloner
+{
+	[ExecuteInEditMode]
+	[SelectionBase]
+
+	public class AreaClonerLine : MonoBehaviour
+	{
+	}
+}

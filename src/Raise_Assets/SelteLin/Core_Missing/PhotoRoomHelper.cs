@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace JALVIVIK.DirtyRace
+{
+	public class PhotoRoomHelper:MonoBehaviour
+	{
+	}
+	
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace JALVIVIK.DirtyRace
+{
+	public class RevheadProfiler:MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using JALVIVIK.Vehicle;
+
+namespace JALVIVIK.DirtyRace
+{
+	public class WaypointRecorder : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace JALVIVIK.ProRoadObsolete
+{
+    [RequireComponent(typeof(MeshFilter))]
+    [RequireComponent(typeof(MeshRenderer))]
+    public class Decal: MonoBehaviour
+    {}
+}

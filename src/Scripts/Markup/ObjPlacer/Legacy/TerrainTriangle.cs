@@ -1,0 +1,6 @@
+namespace JALVIVIK.ProRoadObsolete
+{
+    public sealed class TerrainModifier
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace JALVIVIK.DirtyRace
+{
+    public class TopSpeedTest : Game
+    {
+    }
+}

@@ -1,0 +1,250 @@
+using UnityEngine;
+
+namespace JALVIVIK.Vehicle
+{
+	public class TailLight : VComp
+	{
+		public enum LightType
+		{
+			Normal,
+			Supplementary
+		}
+
+		public LightType lightType;
+
+		public MeshRenderer redGlass;
+
+		public Light lightsource;
+
+		private float tailLightAmper = 0.5f;
+
+		private float brakeLightAmper = 2f;
+
+		private float lightIntensity = 1f;
+
+		private bool isLeft;
+
+		private Generator generator;
+
+		private Fusebox fusebox;
+
+		private Battery battery;
+
+		private float brightness;
+
+		private float brakeBrightness;
+
+		private Color tailColor = new Color(0f, 0f, 0f, 0.5f);
+
+		private Color tailBrakeColor;
+
+		private float damageFlashing;
+
+		private float damageFlashFactor;
+
+		[SerializeField]
+		private float maxEmissionValue = 3f;
+
+		private float brightnessColor;
+
+		private float defRange;
+
+		private float currentEmission;
+
+		private float averagedModifier;
+
+		private bool isSet;
+
+		private TailLight rightTailLight;
+
+		private TailLight leftTailLight;
+
+		private float roundedEmission;
+
+		public override void Init()
+		{
+			base.Init();
+			isLeft = mountPoint.EndsWith("L");
+			isSet = false;
+			if (inited)
+			{
+				generator = (Generator)car.Get("Generator", "Root");
+				fusebox = (Fusebox)car.Get("Fusebox", "Root");
+				battery = (Battery)car.Get("Battery", "Root");
+				if (isLeft && (Object)(object)rightTailLight == (Object)null)
+				{
+					if (lightType == LightType.Normal)
+					{
+						if ((Object)(object)VFactory.FindChild(((Component)car).transform, "TailLightMountR") != (Object)null)
+						{
+							rightTailLight = (TailLight)car.Get("TailLight", "TailLightMountR");
+						}
+					}
+					else if ((Object)(object)VFactory.FindChild(((Component)car).transform, "SupplementaryTailLightMountR") != (Object)null)
+					{
+						rightTailLight = (TailLight)car.Get("TailLight", "SupplementaryTailLightMountR");
+					}
+				}
+				else if ((Object)(object)leftTailLight == (Object)null)
+				{
+					if (lightType == LightType.Normal)
+					{
+						if ((Object)(object)VFactory.FindChild(((Component)car).transform, "TailLightMountL") != (Object)null)
+						{
+							leftTailLight = (TailLight)car.Get("TailLight", "TailLightMountL");
+						}
+					}
+					else if ((Object)(object)VFactory.FindChild(((Component)car).transform, "SupplementaryTailLightMountL") != (Object)null)
+					{
+						leftTailLight = (TailLight)car.Get("TailLight", "SupplementaryTailLightMountL");
+					}
+				}
+			}
+			if (!((Object)redGlass == (Object)null) && Application.isPlaying)
+			{
+				((Renderer)redGlass).material.SetColor("_EmissionColor", Color.clear);
+				currentEmission = 0f;
+			}
+			if ((Object)lightsource != (Object)null)
+			{
+				if (defRange == 0f)
+				{
+					defRange = lightsource.range;
+				}
+				lightsource.range = defRange * VFactory.lightRangeFactor;
+				lightsource.intensity = 0f;
+			}
+			damageFlashing = 1f;
+			damageFlashFactor = 1f - (1f - maxRepairDamage) / 2f;
+			if ((Object)lightsource == (Object)null || (Object)redGlass == (Object)null || ((Object)(object)generator == (Object)null && (Object)(object)battery == (Object)null))
+			{
+				inited = false;
+			}
+		}
+
+		private void SetLight()
+		{
+			isSet = true;
+			if (!car.Driver.isPlayer)
+			{
+				if (isLeft)
+				{
+					if ((Object)(object)rightTailLight != (Object)null)
+					{
+						averagedModifier = (modifier + rightTailLight.modifier) / 2f;
+					}
+					((Component)lightsource).transform.localPosition = new Vector3(0f, ((Component)lightsource).transform.localPosition.y, ((Component)lightsource).transform.localPosition.z);
+					lightsource.range = defRange * 0.6f;
+				}
+				else
+				{
+					if ((Object)(object)leftTailLight != (Object)null)
+					{
+						averagedModifier = (modifier + leftTailLight.modifier) / 2f;
+					}
+					((Component)lightsource).gameObject.SetActive(false);
+				}
+			}
+		}
+
+		private void FixedUpdate()
+		{
+			if (!inited || car.Driver == null)
+			{
+				consumption = 0f;
+				if ((Object)(object)lightsource != (Object)null && lightsource.intensity > 0f)
+				{
+					lightsource.intensity = 0f;
+				}
+			}
+			else
+			{
+				tailBrakeColor = Color.clear;
+				consumption = 0f;
+				requiredAmper = 0f;
+				brightness = 0f;
+				brakeBrightness = 0f;
+				float num = 0f;
+				float num2 = ((!car.Driver.isPlayer) ? averagedModifier : modifier);
+				if (car.lightSwitch && (Object)(object)fusebox != (Object)null && fusebox.TailLightFuse && num2 > maxRepairDamage + 0.1f)
+				{
+					requiredAmper += tailLightAmper;
+					num = CalculateBulbConsumption(tailLightAmper);
+					consumption += num;
+					if (num2 < damageFlashFactor)
+					{
+						damageFlashing = Random.Range(0.25f, num2);
+					}
+					brightness = num / tailLightAmper * num2 * damageFlashing * 0.5f;
+					brightnessColor = brightness * (maxEmissionValue / 2f);
+					tailColor.r = brightnessColor;
+					tailColor.g = brightnessColor * 0.2f;
+					tailColor.b = brightnessColor * 0.2f;
+					tailBrakeColor = tailColor;
+				}
+				if (car.brakeLightSwitch && (Object)(object)fusebox != (Object)null && fusebox.BrakeLightFuse && num2 > maxRepairDamage + 0.1f)
+				{
+					requiredAmper += brakeLightAmper;
+					num = CalculateBulbConsumption(brakeLightAmper);
+					consumption += num;
+					brakeBrightness = num / brakeLightAmper * num2 * 0.5f;
+					brightnessColor = brakeBrightness * (maxEmissionValue / 2f);
+					tailColor.r = brightnessColor;
+					tailColor.g = brightnessColor * 0.2f;
+					tailColor.b = brightnessColor * 0.2f;
+					tailBrakeColor += tailColor;
+				}
+				roundedEmission = Mathf.Round(tailBrakeColor.r * 100f) / 100f;
+			}
+		}
+
+		private void Update()
+		{
+			if (!inited || car.Driver == null || Time.fixedDeltaTime == 0f)
+			{
+				return;
+			}
+			if (!isSet)
+			{
+				SetLight();
+			}
+			if (currentEmission != roundedEmission)
+			{
+				((Renderer)redGlass).material.SetColor("_EmissionColor", tailBrakeColor);
+				float num = lightIntensity * 1.5f * (roundedEmission / maxEmissionValue);
+				if ((Object)(object)EnviroSky.instance != (Object)null && EnviroSky.instance.GameTime != null)
+				{
+					num *= 1f - (EnviroSky.instance.GameTime.solarTime - 0.2f) * 1.25f;
+				}
+				if (car.Driver.isPlayer || (!car.Driver.isPlayer && isLeft))
+				{
+					lightsource.intensity = (car.Driver.isPlayer ? num : (num * 0.8f));
+				}
+				currentEmission = roundedEmission;
+			}
+		}
+
+		private float CalculateBulbConsumption(float amper)
+		{
+			if ((Object)(object)generator != (Object)null)
+			{
+				return amper * generator.ActualConsumptionRatio;
+			}
+			if ((Object)(object)battery != (Object)null)
+			{
+				return amper * battery.ActualConsumptionRatio;
+			}
+			return 0f;
+		}
+
+		public override string GetDetailedInfo(string str)
+		{
+			string result = str;
+			if (((Object)this).name.Contains("_HD"))
+			{
+				result = GetLabelForDetailedInfo("info.TailLight_protector");
+			}
+			return result;
+		}
+	}
+}
