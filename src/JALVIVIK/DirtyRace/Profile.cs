@@ -1,7 +1,6 @@
 using System;
 using JALVIVIK.Vehicle;
 using UnityEngine;
-using Utils;
 using System.Collections.Generic;
 
 namespace JALVIVIK.DirtyRace

@@ -1,5 +1,4 @@
 using JALVIVIK.Vehicle;
-using cpvehicle;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

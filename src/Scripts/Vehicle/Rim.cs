@@ -1,5 +1,4 @@
 using UnityEngine;
-using VC;
 using JALVIVIK.SurfaceMapLegacy;
 using JALVIVIK.MaterialGraph;
 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using VC;
 
 namespace JALVIVIK.Vehicle
 {

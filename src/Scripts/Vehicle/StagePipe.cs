@@ -1,5 +1,4 @@
 using UnityEngine;
-using VC;
 
 namespace JALVIVIK.Vehicle
 {

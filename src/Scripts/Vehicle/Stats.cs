@@ -1,5 +1,4 @@
 using UnityEngine;
-using VC;
 using JALVIVIK.SurfaceMapLegacy;
 
 namespace JALVIVIK.Vehicle

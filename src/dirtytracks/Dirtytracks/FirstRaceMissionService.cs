@@ -1,7 +1,6 @@
 using System.Globalization;
 
 using UnityEngine;
-using UnderwayMissions;
 using JALVIVIK.Vehicle;
 using GameController;
 

@@ -1,5 +1,4 @@
 using GameController;
-using UnderwayMissions;
 
 namespace JALVIVIK.DirtyRace
 {

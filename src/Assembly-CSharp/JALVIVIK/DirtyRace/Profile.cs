@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JALVIVIK.Utils;
 using JALVIVIK.Vehicle;
 using JALVIVIK.Vehicle.Scripting;
-using MissionDebugger;
 using Rewired;
 using UnityEngine;
 using UnityEngine.Rendering;

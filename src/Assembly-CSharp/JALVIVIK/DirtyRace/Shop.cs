@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using JALVIVIK.Vehicle;
-using I2.Loc;
 using UnityEngine;
 
 namespace JALVIVIK.DirtyRace

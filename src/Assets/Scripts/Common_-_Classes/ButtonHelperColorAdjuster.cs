@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using JALVIVIK.Serializers;
 using System.Globalization;
-using TMPro;
 
 namespace JALVIVIK.DirtyRace
 {

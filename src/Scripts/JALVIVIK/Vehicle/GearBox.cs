@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using CP_Framework;
 
 namespace JALVIVIK.Vehicle
 {

@@ -3,7 +3,6 @@ namespace JALVIVIK.Vehicle
     using System;
     using UnityEngine;
     using UnityEngine.UI;
-    using CP_Framework;
 
     [Serializable]
     public class TemperatureLed

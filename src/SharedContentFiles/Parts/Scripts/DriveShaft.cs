@@ -1,4 +1,3 @@
-using EP.U3D.LIB.XmlConfig;
 using UnityEngine;
 
 namespace JALVIVIK.Vehicle

@@ -1,6 +1,3 @@
-using EP.U3D.LIB.SystemEx;
-using EP.U3D.LIB.XmlConfig;
-using EP.U3D.LIB.XmlConfig.XmlReader;
 using UnityEngine;
 
 namespace JALVIVIK.Vehicle 

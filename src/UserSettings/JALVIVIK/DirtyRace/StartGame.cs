@@ -6,10 +6,8 @@ using JALVIVIK.Input;
 using JALVIVIK.Vehicle;
 using JALVIVIK.Vehicle.UI;
 using System.Collections.Generic;
-using UnityEngine.U2D;
 using UnityEngine.SceneManagement;
 using UnityEngine.Analytics;
-using DynamicSoundController;
 using JALVIVIK.Sign;
 
 namespace JALVIVIK.DirtyRace

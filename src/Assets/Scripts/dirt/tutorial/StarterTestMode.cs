@@ -2,7 +2,6 @@ using UnityEngine;
 using JALVIVIK.Vehicle;
 using UnityEngine.UI;
 
-using DynamicSoundController;
 
 namespace JALVIVIK.DirtyRace
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using JALVIVIK.Vehicle;
 using UnityEngine.UI;
-using DynamicSoundController;
 
 namespace JALVIVIK.DirtyRace
 {

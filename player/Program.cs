@@ -1,0 +1,75 @@
+// The start: plays the Unity player's part. It creates what the game's first scene holds (GM, which
+// makes Main, and the start object with StartGame), then runs the player loop frame by frame. Each line
+// typed on standard input is the input device for one frame: Rewired actions by name, separated by
+// spaces, a button as `Submit`, an axis as `Horizontal=0.5`. `quit` or the end of input stops it.
+// It prints the log, and the texts of the active UI Text components whenever they change.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Program
+{
+    const float FrameTime = 1f / 60f;
+
+    static void Main()
+    {
+        var lines = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) lines.Add(line);
+            lines.CompleteAdding();
+        }) { IsBackground = true }.Start();
+
+        StartScene();
+        var screen = new Dictionary<Text, string>();
+        while (Application.isPlaying)
+        {
+            if (lines.TryTake(out var line))
+            {
+                if (line.Trim() == "quit") break;
+                Press(line);
+            }
+            else if (lines.IsCompleted) break;
+            PlayerLoop.Frame(FrameTime);
+            Rewired.Device.NextFrame();
+            PrintScreen(screen);
+            Thread.Sleep((int)(FrameTime * 1000));
+        }
+    }
+
+    /// <summary>What the first scene holds: GM (its constructor makes Main) and the start object.</summary>
+    static void StartScene()
+    {
+        var game = System.Reflection.Assembly.Load("Assembly-CSharp");
+        game.GetType("JALVIVIK.DirtyRace.GM")?.GetProperty("Instance")?.GetValue(null);
+        var start = game.GetType("JALVIVIK.DirtyRace.StartGame");
+        if (start != null) new GameObject("StartGame").AddComponent(start);
+    }
+
+    static void Press(string line)
+    {
+        foreach (var input in line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+        {
+            var parts = input.Split('=');
+            if (parts.Length == 2 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                Rewired.Device.SetAxis(parts[0], value);
+            else Rewired.Device.Press(input);
+        }
+    }
+
+    static void PrintScreen(Dictionary<Text, string> screen)
+    {
+        foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>())
+        {
+            if (screen.TryGetValue(text, out var shown) && shown == text.text) continue;
+            screen[text] = text.text;
+            if (!string.IsNullOrEmpty(text.text)) Console.WriteLine("[screen] " + text.name + ": " + text.text);
+        }
+    }
+}

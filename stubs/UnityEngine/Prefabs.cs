@@ -1,0 +1,207 @@
+// Stand-in for Unity's prefab serialization. A prefab under Resources/ is a JSON file:
+//   { "name": "Window", "active": true, "tag": "Untagged",
+//     "components": [ { "type": "JALVIVIK.DirtyRace.Options", "enabled": true, "fields": { "title": "Panel/Title" } } ],
+//     "children": [ { "name": "Panel", ... } ] }
+// A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
+// the component of the field's type there; a field of an asset type takes a Resources path. Other fields
+// take their JSON value. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
+// references inside the copied hierarchy point at the copies.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace UnityEngine
+{
+    static class Prefabs
+    {
+        static readonly JsonSerializerOptions options = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            Converters = { new JsonStringEnumConverter() },
+        };
+
+        internal static GameObject Load(string file)
+        {
+            using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
+            var binds = new List<Action>();
+            PlayerLoop.assetDepth++;
+            try
+            {
+                var root = Build(doc.RootElement, null, binds, null);
+                root.keepOnLoad = true;
+                foreach (var bind in binds) bind();
+                return root;
+            }
+            finally { PlayerLoop.assetDepth--; }
+        }
+
+        static GameObject Build(JsonElement e, Transform parent, List<Action> binds, GameObject root)
+        {
+            var go = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : "GameObject");
+            root ??= go;
+            if (e.TryGetProperty("tag", out var tag)) go.tag = tag.GetString();
+            if (e.TryGetProperty("active", out var active) && !active.GetBoolean()) go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            if (e.TryGetProperty("components", out var components))
+                foreach (var c in components.EnumerateArray())
+                {
+                    var typeName = c.GetProperty("type").GetString();
+                    var type = FindType(typeName) ?? throw new InvalidOperationException("prefab component type not found: " + typeName);
+                    var component = go.AddComponent(type);
+                    if (c.TryGetProperty("enabled", out var enabled) && component is Behaviour b) b.enabled = enabled.GetBoolean();
+                    if (c.TryGetProperty("fields", out var fields))
+                        foreach (var f in fields.EnumerateObject())
+                        {
+                            var value = f.Value.Clone();
+                            var r = root;
+                            binds.Add(() => SetMember(component, f.Name, value, r));
+                        }
+                }
+            if (e.TryGetProperty("children", out var children))
+                foreach (var child in children.EnumerateArray()) Build(child, go.transform, binds, root);
+            return go;
+        }
+
+        internal static Type FindType(string name) =>
+            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+
+        static void SetMember(object target, string name, JsonElement value, GameObject root)
+        {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, all | BindingFlags.DeclaredOnly);
+                if (field != null) { field.SetValue(target, Convert(value, field.FieldType, root)); return; }
+                var prop = type.GetProperty(name, all | BindingFlags.DeclaredOnly);
+                if (prop != null && prop.CanWrite) { prop.SetValue(target, Convert(value, prop.PropertyType, root)); return; }
+            }
+            throw new InvalidOperationException("prefab field not found: " + target.GetType().Name + "." + name);
+        }
+
+        static object Convert(JsonElement value, Type type, GameObject root)
+        {
+            if (value.ValueKind == JsonValueKind.Null) return null;
+            if (typeof(Object).IsAssignableFrom(type)) return Reference(value.GetString(), type, root);
+            var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            if (element != null && typeof(Object).IsAssignableFrom(element))
+            {
+                var items = value.EnumerateArray().Select(v => Convert(v, element, root)).ToArray();
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                foreach (var item in items) list.Add(item);
+                if (!type.IsArray) return list;
+                var array = Array.CreateInstance(element, items.Length);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            return value.Deserialize(type, options);
+        }
+
+        static Object Reference(string path, Type type, GameObject root)
+        {
+            bool inScene = typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type);
+            if (!inScene) return Resources.Load(path, type);
+            var t = path == "" ? root.transform : root.transform.Find(path);
+            if (t == null) throw new InvalidOperationException("prefab path not found: " + path);
+            return type == typeof(GameObject) ? t.gameObject : t.gameObject.GetComponent(type);
+        }
+
+        /// <summary>Copies a hierarchy as Instantiate does, then wakes it as a new scene object.</summary>
+        internal static GameObject Copy(GameObject original, Transform parent)
+        {
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            GameObject copy;
+            PlayerLoop.suspended++;
+            try
+            {
+                copy = CopyTree(original, map);
+                copy.name = original.name + "(Clone)";
+                copy.keepOnLoad = false;
+                foreach (var pair in map.ToArray())
+                    if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
+                if (parent != null) copy.transform.SetParent(parent, false);
+            }
+            finally { PlayerLoop.suspended--; }
+            PlayerLoop.ActiveChanged(copy, false);
+            return copy;
+        }
+
+        static GameObject CopyTree(GameObject original, Dictionary<object, object> map)
+        {
+            var go = new GameObject(original.name) { tag = original.tag, layer = original.layer };
+            if (original.transform is RectTransform) go.AddComponent<RectTransform>();
+            CopyState(original.transform, go.transform);
+            map[original] = go;
+            map[original.transform] = go.transform;
+            if (!original.activeSelf) go.SetActive(false);
+            foreach (var c in original.components.Where(c => !(c is Transform) && !c.destroyed))
+                map[c] = go.AddComponent(c.GetType());
+            foreach (var child in original.transform.children)
+                CopyTree(child.gameObject, map).transform.SetParent(go.transform, false);
+            return go;
+        }
+
+        static void CopyState(Transform from, Transform to)
+        {
+            to.localPosition = from.localPosition;
+            to.localRotation = from.localRotation;
+            to.localScale = from.localScale;
+            if (from is RectTransform rf && to is RectTransform rt)
+            {
+                rt.anchoredPosition = rf.anchoredPosition; rt.sizeDelta = rf.sizeDelta;
+                rt.anchorMin = rf.anchorMin; rt.anchorMax = rf.anchorMax; rt.pivot = rf.pivot;
+            }
+        }
+
+        static void CopyFields(Component from, Component to, Dictionary<object, object> map)
+        {
+            if (from is Behaviour b) ((Behaviour)to).enabled = b.enabled;
+            foreach (var field in SerializedFields(from.GetType()))
+                field.SetValue(to, CopyValue(field.GetValue(from), map));
+        }
+
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (; type != typeof(Behaviour) && type != typeof(Component) && type != null; type = type.BaseType)
+            {
+                bool engine = type.Assembly == typeof(Object).Assembly;
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsInitOnly && (engine || ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)))
+                        yield return f;
+            }
+        }
+
+        static object CopyValue(object value, Dictionary<object, object> map)
+        {
+            if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum) return value;
+            if (map.TryGetValue(value, out var mapped)) return mapped;
+            if (value is Object) return value;
+            var type = value.GetType();
+            if (value is Array array)
+            {
+                var copy = Array.CreateInstance(type.GetElementType(), array.Length);
+                map[value] = copy;
+                for (int i = 0; i < array.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map), i);
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var copy = (IList)Activator.CreateInstance(type);
+                map[value] = copy;
+                foreach (var item in (IList)value) copy.Add(CopyValue(item, map));
+                return copy;
+            }
+            if (type.IsValueType || !type.IsSerializable || type.Assembly == typeof(object).Assembly) return value;
+            var clone = RuntimeHelpers.GetUninitializedObject(type);
+            map[value] = clone;
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    f.SetValue(clone, CopyValue(f.GetValue(value), map));
+            return clone;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// Stand-in for Unity's Resources: it reads what the game ships under src/Resources/ (copied beside the
+// build). A text asset is a file; a prefab is `<path>.prefab.json` (see Prefabs.cs); art that is not
+// there loads as a blank placeholder; anything else missing loads as null.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        public TextAsset() { }
+        public TextAsset(string text) { this.text = text; bytes = System.Text.Encoding.UTF8.GetBytes(text); }
+        public string text { get; private set; } = "";
+        public byte[] bytes { get; private set; } = new byte[0];
+        internal static TextAsset FromFile(string file) => new TextAsset
+        {
+            name = Path.GetFileNameWithoutExtension(file),
+            bytes = File.ReadAllBytes(file),
+            text = File.ReadAllText(file),
+        };
+    }
+
+    public static class Resources
+    {
+        /// <summary>The folder of the game's resources: src/Resources as copied beside the build.</summary>
+        public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+        static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
+        static readonly Type[] art = { typeof(Sprite), typeof(Texture), typeof(AudioClip), typeof(Material), typeof(Font), typeof(Mesh) };
+
+        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static Object Load(string path, Type type)
+        {
+            if (loaded.TryGetValue((path, type), out var asset)) return asset;
+            asset = Find(path, type);
+            if (asset != null) asset.name ??= Path.GetFileName(path);
+            loaded[(path, type)] = asset;
+            return asset;
+        }
+
+        static Object Find(string path, Type type)
+        {
+            var file = Path.Combine(Root, path);
+            if (type.IsAssignableFrom(typeof(GameObject)) && File.Exists(file + ".prefab.json"))
+                return Prefabs.Load(file + ".prefab.json");
+            if (type.IsAssignableFrom(typeof(TextAsset)))
+            {
+                var dir = Path.GetDirectoryName(file);
+                var match = Directory.Exists(dir)
+                    ? Directory.GetFiles(dir, Path.GetFileName(file) + ".*").FirstOrDefault(f => !f.EndsWith(".prefab.json"))
+                    : null;
+                if (match != null) return TextAsset.FromFile(match);
+            }
+            var placeholder = art.FirstOrDefault(a => type.IsAssignableFrom(a) && type != typeof(Object));
+            return placeholder == null ? null : (Object)Activator.CreateInstance(placeholder == typeof(Texture) ? typeof(Texture2D) : placeholder);
+        }
+
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>();
+        public static void UnloadUnusedAssets() { }
+    }
+}
