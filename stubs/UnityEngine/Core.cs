@@ -12,25 +12,19 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float maximumParticleDeltaTime { get; set; } = 0.03f;
-        public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 
         internal static void Advance(float dt)
         {
             dt = Mathf.Min(dt, maximumDeltaTime);
             unscaledDeltaTime = dt;
-            unscaledTime += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
-            frameCount++;
         }
     }
 
@@ -38,26 +32,20 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>Raised for every message logged, as Application.logMessageReceived is in Unity.</summary>
-        public static event Action<string, LogType> Logged;
         static void Write(LogType type, object message)
         {
             var text = message?.ToString() ?? "Null";
             Console.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
-            Logged?.Invoke(text, type);
         }
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -86,11 +74,9 @@ namespace UnityEngine
             }
             set => dataFolder = value;
         }
-        public static event Action Quitting;
         public static void Quit()
         {
             isPlaying = false;
-            Quitting?.Invoke();
         }
     }
 

@@ -28,8 +28,6 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(float at, MonoBehaviour owner, string method, float repeat, Action action)> timers = new List<(float, MonoBehaviour, string, float, Action)>();
 
-        public static event Action<Exception> ExceptionLogged;
-
         internal static int assetDepth, suspended;
 
         internal static void Register(GameObject go)
@@ -78,11 +76,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void LogException(Exception e)
-        {
-            Debug.LogException(e);
-            ExceptionLogged?.Invoke(e);
-        }
+        internal static void LogException(Exception e) => Debug.LogException(e);
 
         internal static void Added(Component c)
         {
@@ -216,7 +210,6 @@ namespace UnityEngine
         internal static void After(float time, Action action) => timers.Add((Time.time + time, null, null, -1f, action));
         internal static void CancelInvoke(MonoBehaviour owner, string method) =>
             timers.RemoveAll(x => x.owner == owner && (method == null || x.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => timers.Any(x => x.owner == owner && x.method == method);
 
         static void RunTimers()
         {

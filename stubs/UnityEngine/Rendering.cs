@@ -248,7 +248,7 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
 
         /// <summary>The first enabled camera tagged "MainCamera" in the scene.</summary>
-        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera");
 
         // A ray from the camera's position along its forward direction, whatever the screen point.
         public Ray ScreenPointToRay(Vector3 position) => new Ray(transform.position, transform.forward);
