@@ -15,7 +15,13 @@ namespace UnityEngine
         int instanceId = ++nextId;
         internal bool destroyed;
 
-        public string name { get; set; }
+        string objectName;
+        /// <summary>A component's name is its GameObject's, as in Unity.</summary>
+        public string name
+        {
+            get => this is Component c && c.gameObject != null ? c.gameObject.name : objectName;
+            set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else objectName = value; }
+        }
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
@@ -34,9 +40,12 @@ namespace UnityEngine
         {
             if (IsNull(obj)) return;
             if (t > 0f) PlayerLoop.After(t, () => Destroy(obj));
-            else PlayerLoop.Destroy(obj);
+            else PlayerLoop.DestroyAtEndOfFrame(obj);
         }
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
+        public static void DestroyImmediate(Object obj)
+        {
+            if (!IsNull(obj)) PlayerLoop.Destroy(obj);
+        }
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -123,7 +132,6 @@ namespace UnityEngine
         internal void Attach(Component c)
         {
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
         }
 
@@ -148,7 +156,6 @@ namespace UnityEngine
         {
             var old = transform;
             t.gameObject = this;
-            t.name = name;
             t.CopyFrom(old);
             components[0] = t;
         }

@@ -51,6 +51,8 @@ namespace UnityEngine
             StepCoroutines(false);
             foreach (var c in live) if (Runs(c)) Send(c, "LateUpdate", null);
             StepCoroutines(true);
+            foreach (var obj in pendingDestroy.ToArray()) if (obj) Destroy(obj);
+            pendingDestroy.Clear();
         }
 
         static IEnumerable<Component> Live() =>
@@ -122,6 +124,9 @@ namespace UnityEngine
             foreach (var child in t.children.ToArray())
                 foreach (var d in Hierarchy(child)) yield return d;
         }
+
+        static readonly List<Object> pendingDestroy = new List<Object>();
+        internal static void DestroyAtEndOfFrame(Object obj) => pendingDestroy.Add(obj);
 
         internal static void Destroy(Object obj)
         {

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Resources: it reads what the game ships under src/Resources/ (copied beside the
-// build). A text asset is a file; a prefab is `<path>.prefab.json` (see Prefabs.cs); art that is not
-// there loads as a blank placeholder; anything else missing loads as null.
+// build). A text asset is a file; a prefab is `<path>.prefab.json` (see Prefabs.cs); an animator
+// controller is a blank `<path>.controller` file; art that is not there (sprites, textures, audio clips,
+// materials, fonts, meshes) loads as a blank placeholder; anything else missing loads as null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +46,8 @@ namespace UnityEngine
             var file = Path.Combine(Root, path);
             if (type.IsAssignableFrom(typeof(GameObject)) && File.Exists(file + ".prefab.json"))
                 return Prefabs.Load(file + ".prefab.json");
+            if (type.IsAssignableFrom(typeof(RuntimeAnimatorController)) && File.Exists(file + ".controller"))
+                return new RuntimeAnimatorController();
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
                 var dir = Path.GetDirectoryName(file);

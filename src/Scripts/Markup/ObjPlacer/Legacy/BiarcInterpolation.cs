@@ -251,7 +251,7 @@ namespace JALVIVIK.ProRoadObsolete
             {
                 if (arc2.m_arcLen < delta)
                 {
-                    point = arc1.m_center + arc1.m_axis2;
+                    point = arc2.m_center + arc2.m_axis1;
                 }
                 else
                 {
