@@ -170,7 +170,7 @@ namespace UnityEngine
             {
                 bool engine = type.Assembly == typeof(Object).Assembly;
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && (engine || ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)))
+                    if (!f.IsInitOnly && (engine || ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)))))
                         yield return f;
             }
         }
@@ -195,7 +195,7 @@ namespace UnityEngine
                 foreach (var item in (IList)value) copy.Add(CopyValue(item, map));
                 return copy;
             }
-            if (type.IsValueType || !type.IsSerializable || type.Assembly == typeof(object).Assembly) return value;
+            if (type.IsValueType || !type.IsDefined(typeof(SerializableAttribute)) || type.Assembly == typeof(object).Assembly) return value;
             var clone = RuntimeHelpers.GetUninitializedObject(type);
             map[value] = clone;
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
