@@ -1,5 +1,5 @@
-// The start: plays the Unity player's part. It creates what the game's first scene holds (GM, which
-// makes Main, and the start object with StartGame), then runs the player loop frame by frame. Each line
+// The start: plays the Unity player's part. It creates what the game's first scene holds (the event system,
+// GM, which makes Main, and the start object with StartGame), then runs the player loop frame by frame. Each line
 // typed on standard input is the input device for one frame: Rewired actions by name, separated by
 // spaces, a button as `Submit`, an axis as `Horizontal=0.5`. `quit` or the end of input stops it.
 // It prints the log, and the texts of the active UI Text components whenever they change.
@@ -43,9 +43,12 @@ static class Program
         }
     }
 
-    /// <summary>What the first scene holds: GM (its constructor makes Main) and the start object.</summary>
+    /// <summary>What the first scene holds: the event system with its input module, GM (its constructor makes Main) and the start object.</summary>
     static void StartScene()
     {
+        var events = new GameObject("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
         var game = System.Reflection.Assembly.Load("Assembly-CSharp");
         game.GetType("JALVIVIK.DirtyRace.GM")?.GetProperty("Instance")?.GetValue(null);
         var start = game.GetType("JALVIVIK.DirtyRace.StartGame");

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALVIVIK;
 using JALVIVIK.Avatar;
-using JALVIVIK.Common;
 using UnityEngine;
 
 namespace JALVIVIK.DirtyRace

@@ -1,6 +1,5 @@
 using JALVIVIK;
 using JALVIVIK.Avatar;
-using JALVIVIK.Common;
 using UnityEngine;
 
 namespace JALVIVIK.DirtyRace

@@ -1,3 +1,4 @@
+using JALVIVIK.DirtyRace;
 using JALVIVIK.Avatar;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using System;
 using System.Globalization;
-using JALVIVIK.UI;
 using JALVIVIK;
+using JALVIVIK.DirtyRace;
 
 public class ActivateOilBarrel : MonoBehaviour
 {

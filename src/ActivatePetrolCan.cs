@@ -1,8 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using JALVIVIK.UI;
 using JALVIVIK;
-using JALVIVIK.Common;
+using JALVIVIK.DirtyRace;
 
 public class ActivatePetrolCan : MonoBehaviour
 {

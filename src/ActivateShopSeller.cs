@@ -1,5 +1,5 @@
 using JALVIVIK.Avatar;
-using JALVIVIK.Common;
+using JALVIVIK.DirtyRace;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -22,7 +22,7 @@ namespace JALVIVIK.DirtyRace
         protected override void Start()
         {
             base.Start();
-            AudioManager.Instance.PlayMusic(new AudioManager.Sound("music.music10"));
+            AudioManager.Instance.PlayMusic(new AudioManager.Sound("music.music10", 0.5f));
             Profile.Instance.EnableSave = false;
             
             if (semaphores.Count == 0)

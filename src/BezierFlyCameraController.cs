@@ -1,3 +1,4 @@
+using JALVIVIK.DirtyRace;
 using UnityEngine;
 
 public class BezierFlyCameraController : CutSceneCameraController

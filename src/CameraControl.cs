@@ -1,3 +1,4 @@
+using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using JALVIVIK;
@@ -38,7 +39,7 @@ public class CameraControl : ACameraControl
 		if (autoAdvance && Time.time - autoAdvanceInterval > timerStart)
 		{
 			timerStart = -1;
-			CameraManager.Instance.NextCamera();
+			CameraManager.Instance.NextCamera(false);
 		}
 	}
 }

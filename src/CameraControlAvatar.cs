@@ -1,5 +1,6 @@
 using JALVIVIK;
 using JALVIVIK.Avatar;
+using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 

@@ -1,8 +1,8 @@
+using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using JALVIVIK;
 using UnityEngine;
 using Rewired;
-using JALVIVIK.Common;
 
 public class CameraControlCar : ACameraControl
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using JALVIVIK.ExtensionMethods;
 
 [RequireComponent(typeof(MeshFilter))]
 public class ExportMesh : MonoBehaviour {

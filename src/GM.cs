@@ -91,7 +91,7 @@ public sealed class GM {
         client.Send(mail);
     }
 
-    public GameController.Mode travelToGameMode = GameController.Mode.FREERIDE;
+    public GameController.Mode travelToGameMode = GameController.Mode.DRIVE;
     public string travelToCarPosition = null;
     public string travelToTrack = null;
 
@@ -235,7 +235,9 @@ public sealed class GM {
     public enum TimeOfDayEnum
     {
         DAY,
-        NIGHT
+        NIGHT,
+        DAWN,
+        SUNSET
     }
     TimeOfDayEnum timeOfDay;
     public TimeOfDayEnum TimeOfDay
@@ -1015,7 +1017,7 @@ public sealed class GM {
         }
     }
 
-    public void ShowPopupLocalized(string title, string text, string answer1, string answer2)
+    public void ShowPopupLocalized(string title, string text, string answer1, string answer2 = null)
     {
         if (currentPopup == null)
         {

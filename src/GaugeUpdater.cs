@@ -1,5 +1,4 @@
 using UnityEngine;
-using JALVIVIK.Editor;
 
 public class GaugeUpdater : MonoBehaviour
 {

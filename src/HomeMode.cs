@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace JALVIVIK.DirtyRace
 {
-    public class HomeMode : global::Game
+    public class HomeMode : Game
     {
         [SerializeField, HideInInspector]
         public List<Home> homes = new List<Home>();

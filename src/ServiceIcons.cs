@@ -229,7 +229,7 @@ namespace JALVIVIK.DirtyRace {
             if (GM.Instance.Player.car == null || GM.Instance.Player.car.Id != carId) {
                 return;
             }
-            if (command == UpdateCommand.UpdateValue) {
+            if (command == UpdateCommand.Notify) {
                 switch ((UpdateValue)value) {
                     case UpdateValue.MotorStart:
                         if (state == State.Down) {

@@ -38,7 +38,7 @@ namespace JALVIVIK.DirtyRace
             serviceicon = gameObject.transform.parent.parent.gameObject.GetComponent<ServiceIcon>();
 
             InitStripes();
-            FocusManager.Instance.ShowHints(global::Hint.Origin.BottomLeft, global::Hint.Orientation.Vertical, 
+            FocusManager.Instance.ShowHints(Hint.Origin.BottomLeft, Hint.Orientation.Vertical, 
                 HintID.SubmitCancel, new Vector2(0.0f, 90f));
             FocusManager.Instance.AppendCanvasGroupToActiveLayer(this, gameObject);
         }
@@ -131,7 +131,7 @@ namespace JALVIVIK.DirtyRace
         
         public FindFocusResult FindFocus(bool force)
         {
-            return global::FindFocusResult.UNIMPLEMENTED;
+            return FindFocusResult.UNIMPLEMENTED;
         }
 
         public void EnableInteraction()

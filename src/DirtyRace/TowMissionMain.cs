@@ -59,7 +59,7 @@ namespace JALVIVIK.DirtyRace
                 mission.Dialog("mission.help.hook_car".i18n(), false, 0, "charlie");
                 return;
             }
-            else if (towMission.GetSemaphoreValue("missioncar_towed") != TaskState.DONE)
+            else if (towMission.GetSemaphoreValue("missioncar_towed") != Mission.TaskState.DONE)
             {
                 mission.Dialog("mission.help.tow_car".i18n(), false, 0, "charlie");
                 return;
@@ -78,7 +78,7 @@ namespace JALVIVIK.DirtyRace
             {
                 return;
             }
-            if (type == GameEventType.Game)
+            if (type == GameEventType.GAME)
             {
                 if (eventName == "hook_attached")
                 {
@@ -147,7 +147,7 @@ namespace JALVIVIK.DirtyRace
                     if (player.car != null && player.car.Name == towMission.missionCar)
                     {
                         towMission.CheckMechanicProgress();
-                        if (towMission.IsMissionComplete() == TaskState.DONE)
+                        if (towMission.IsMissionComplete() == Mission.TaskState.DONE)
                         {
                             isComplete = true;
                         }

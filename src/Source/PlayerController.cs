@@ -9,7 +9,6 @@ using JALVIVIK.Avatar;
 using JALVIVIK.Vehicle;
 using Rewired;
 using UnityEngine.SceneManagement;
-using JALVIVIK.VFX;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -1595,7 +1594,7 @@ namespace JALVIVIK.DirtyRace
                 // button deadzone for user
                 if (b != null)
                 {
-                    if (mode == ControllerMode.Menu)
+                    if (mode == ControllerMode.UI)
                     {
                         Profile.Instance.saveManager.SetFloat("k_deadzone", b.buttonDeadZone);
                         b.buttonDeadZone = 0.5f;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using JALVIVIK.ObjectPlanter;
+using JALVIVIK.ProRoadObsolete;
 
 namespace JALVIVIK.DirtyRace
 {

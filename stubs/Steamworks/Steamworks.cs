@@ -41,6 +41,7 @@ namespace Steamworks
     public static class SteamApps
     {
         public static bool BIsDlcInstalled(AppId_t appID) => SteamStandIn.Online && SteamStandIn.OwnedDlc.Contains(appID.m_AppId);
+        public static string GetCurrentGameLanguage() => "english";
     }
 
     public static class SteamUserStats

@@ -124,7 +124,9 @@ namespace UnityEngine
         public static Vector3 mousePosition => Vector3.zero;
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyUp(string name) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
         public static float GetAxis(string axisName) => 0f;

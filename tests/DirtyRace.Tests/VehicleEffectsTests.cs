@@ -86,6 +86,7 @@ public class VehicleEffectsTests
     [Fact]
     public void FpsCounterReportsFramesPerSecondEachInterval()
     {
+        Time.timeScale = 1f;
         var go = new GameObject("FPS");
         go.SetActive(false);
         var hud = go.AddComponent<FpsHud>();

@@ -14,7 +14,7 @@ namespace JALVIVIK.DirtyRace
             bool locked = true;
             foreach (RaceResult r in results)
             {
-                if (track == r.trackID && (raceMode == Race.Mode.Any || raceMode == r.mode))
+                if (track == r.trackID && (raceMode == Race.Mode.NONE || raceMode == r.mode))
                 {
                     locked = false;
                     break;

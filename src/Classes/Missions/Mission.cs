@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using JALVIVIK.Vehicle;
 using UnityEngine;
-using I18n = Gettext.Implementation.I18n;
 
 public abstract class Mission : MonoBehaviour
 {

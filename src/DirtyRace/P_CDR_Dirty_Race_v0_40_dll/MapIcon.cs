@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using JALVIVIK.DirtyRace.Missions;
 
 namespace JALVIVIK.DirtyRace
 {

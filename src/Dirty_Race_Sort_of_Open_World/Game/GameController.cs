@@ -384,7 +384,7 @@ namespace JALVIVIK.DirtyRace{
                         } else {
                             bool isTaxi = (GM.Instance.Player.taxi != null);
                             
-                            player.SetState(isTaxi ? PlayerController.State.TAXI : PlayerController.State.DRIVE);
+                            player.SetState(isTaxi ? PlayerController.State.PASSENGER : PlayerController.State.DRIVE);
                             
                             if (repositionCar && !isTaxi){
                                 // Disable outlines if active

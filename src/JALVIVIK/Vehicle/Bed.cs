@@ -124,7 +124,7 @@ namespace JALVIVIK.Vehicle
 
         public override void InitPaintMaterial()
         {
-            if (paintableType != PaintableType.None)
+            if (paintableType != PaintableType.NONE)
             {
                 paintMaterialInstance = new Material(paintMaterial);
                 meshRenderer.sharedMaterial = paintMaterialInstance;

@@ -1,5 +1,4 @@
 using JALVIVIK.Vehicle;
-using cpvehicle;
 using System;
 using System.Text;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using JALVIVIK.Misc;
 
 namespace JALVIVIK.DirtyRace
 {

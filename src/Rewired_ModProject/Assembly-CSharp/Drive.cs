@@ -220,7 +220,7 @@ namespace JALVIVIK.DirtyRace
 			}
             switch(command)
             {
-                case Vehicle.UpdateCommand.START_UPDATE:
+                case Vehicle.UpdateCommand.Notify:
                     switch ((UpdateValue)value)
                     {
 						case Vehicle.UpdateValue.MotorStart:

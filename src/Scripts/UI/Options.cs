@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using JALVIVIK.Input;
 using JALVIVIK.Vehicle;
 using Rewired;
 using UnityEngine;

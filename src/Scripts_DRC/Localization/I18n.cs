@@ -13,7 +13,7 @@ namespace JALVIVIK.DirtyRace
         {
             get
             {
-                if (_personType == PersonType.Player)
+                if (_personType == PersonType.PLAYER)
                     return GM.Instance.Player.Name; 
                 else
                     return I18nExtension.i18n(string.Format("drivers.{0}.name", _name));

@@ -2,7 +2,7 @@ using System.Globalization;
 
 using UnityEngine;
 using JALVIVIK.Vehicle;
-using GameController;
+using Mode = JALVIVIK.DirtyRace.GameController.Mode;
 
 namespace JALVIVIK.DirtyRace
 {

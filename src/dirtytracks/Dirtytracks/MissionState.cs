@@ -1,4 +1,5 @@
-using GameController;
+using System;
+using Mode = JALVIVIK.DirtyRace.GameController.Mode;
 
 namespace JALVIVIK.DirtyRace
 {

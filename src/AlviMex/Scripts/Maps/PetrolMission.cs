@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static I18n.I18nExtension;
+using static JALVIVIK.DirtyRace.I18nExtension;
 
 // petrol mission: get petrol and return to garage
 
@@ -33,10 +33,10 @@ namespace JALVIVIK.DirtyRace
             List<Task> tasks = new List<Task>();
             Task task;
 
-            task = new Task(i18n("mission.task.get_petrol_onfoot"), GetSemaphoreValue("has_fuel"));
+            task = new Task(I18nExtension.i18n("mission.task.get_petrol_onfoot"), GetSemaphoreValue("has_fuel"));
             tasks.Add(task);
 
-            task = new Task(i18n("mission.task.garage"), GetSemaphoreValue("garage_reached"));
+            task = new Task(I18nExtension.i18n("mission.task.garage"), GetSemaphoreValue("garage_reached"));
             tasks.Add(task);
             return tasks.ToArray();
         }

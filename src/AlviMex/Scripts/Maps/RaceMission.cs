@@ -1,8 +1,7 @@
-using I18n;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static I18n.I18nExtension;
+using static JALVIVIK.DirtyRace.I18nExtension;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -27,7 +26,7 @@ namespace JALVIVIK.DirtyRace
                 MissionControl.Instance.completedMissions[this.name].lastResult = Mission.Result.UNFINISHED;
                 ResetResult ();
             }
-            string carType = i18n( string.Format("mission.{0}.cartype", this.name) );
+            string carType = I18nExtension.i18n( string.Format("mission.{0}.cartype", this.name) );
             switch (carType)                                                    // The car type for the needed (opponent) cars that need to be instanciated
             {
                 case "race":        this.carTypeForEvent = Driver.CarType.RACE; break;
@@ -88,8 +87,8 @@ namespace JALVIVIK.DirtyRace
             if (string.IsNullOrEmpty(this.key) || string.IsNullOrEmpty(this.positionKey))
                 SetKeys();
             int pos = 1;                                                 // No position -> attack victory is default         
-            if (I18n.I18n.Instance.ContainsKey(this.positionKey))
-                pos = int.Parse(i18n(this.positionKey));
+            if (I18n.Instance.ContainsKey(this.positionKey))
+                pos = int.Parse(I18nExtension.i18n(this.positionKey));
             if ( JALVIVIK.DirtyRace.Profile.Instance.bestResults.ContainsKey(this.key ))
             {
                 JALVIVIK.DirtyRace.RaceResult res = JALVIVIK.DirtyRace.Profile.Instance.bestResults[this.key];
@@ -136,7 +135,7 @@ namespace JALVIVIK.DirtyRace
             Task task;
             if ( string.IsNullOrEmpty( this.car ))                                              // if the player has no mission car
             {
-                task = new Task(i18n("mission.task.buycar"), string.IsNullOrEmpty(this.missionCar) ? TaskState.UNFINISHED : TaskState.DONE);
+                task = new Task(I18nExtension.i18n("mission.task.buycar"), string.IsNullOrEmpty(this.missionCar) ? TaskState.UNFINISHED : TaskState.DONE);
                 tasks.Add(task);
             }
             bool missionComplete = this.IsMissionComplete() == TaskState.DONE;          // see whether the victory has already achieved
@@ -145,7 +144,7 @@ namespace JALVIVIK.DirtyRace
                 ts = TaskState.DONE;
             else if (this.stateId == (int)RaceMission.State.Finish)
                 ts = TaskState.FAILED;
-            task = new Task(i18n("mission.task.winrace"), ts );
+            task = new Task(I18nExtension.i18n("mission.task.winrace"), ts );
             tasks.Add(task);
             return tasks.ToArray();
         }
@@ -154,10 +153,10 @@ namespace JALVIVIK.DirtyRace
         {
             string text = base.GetDescription();
 
-            string trackname = i18n( string.Format("race.{0}.name",this.GetMapPlace()) );
+            string trackname = I18nExtension.i18n( string.Format("race.{0}.name",this.GetMapPlace()) );
 
             if (this.kind == Kind.Challenge)
-                text = text.Replace("[npcname]", i18n( String.Format( "drivers.{0}.name",this.client))) ;
+                text = text.Replace("[npcname]", I18nExtension.i18n( String.Format( "drivers.{0}.name",this.client))) ;
             text = text.Replace("[track]", trackname);
 
             return text;
@@ -203,9 +202,9 @@ namespace JALVIVIK.DirtyRace
         public override bool OnEnter(GameController.Mode mode)
         {
             RaceMission rm = (RaceMission)mission;
-            string text = i18n(string.Format("mission.{0}.intro", mission.GetTemplateKey()));
+            string text = I18nExtension.i18n(string.Format("mission.{0}.intro", mission.GetTemplateKey()));
 
-            string trackname = i18n(string.Format("race.{0}.name", rm.GetMapPlace()));
+            string trackname = I18nExtension.i18n(string.Format("race.{0}.name", rm.GetMapPlace()));
             text = text.Replace("[track]", trackname);
             text = text.Replace("[price]", rm.GetPrize(false));
 
@@ -273,9 +272,9 @@ namespace JALVIVIK.DirtyRace
         public override void Help()
         {
             if (string.IsNullOrEmpty(mission.missionCar))
-                mission.Dialog(i18n("mission.help.markmissioncar"),false);
+                mission.Dialog(I18nExtension.i18n("mission.help.markmissioncar"),false);
             else
-                mission.Dialog(i18n(string.Format("mission.{0}.help",mission.GetTemplateKey())), false);
+                mission.Dialog(I18nExtension.i18n(string.Format("mission.{0}.help",mission.GetTemplateKey())), false);
         }
     }
 }

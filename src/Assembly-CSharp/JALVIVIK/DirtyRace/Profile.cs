@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JALVIVIK.Utils;
 using JALVIVIK.Vehicle;
-using JALVIVIK.Vehicle.Scripting;
 using Rewired;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -84,7 +84,7 @@ namespace JALVIVIK.Vehicle
 					this.driver = this.car.Driver;
 					if (this.driver != null && !this.driver.isPlayer)
 					{
-						if (GM.Instance.TimeOfDay != DayTime.DAY)
+						if (GM.Instance.TimeOfDay != GM.TimeOfDayEnum.DAY)
 						{
 							this.car.lightSwitch = true;
 						}
@@ -402,7 +402,7 @@ namespace JALVIVIK.Vehicle
 				for (int i = 0; i < this.waypointList.Count; i++)
 				{
 					AIWaypoint aIWaypoint = this.waypointList[i];
-					int num = (this.race.trackType == TrackType.RACE) ? this.waypointList.Count : (this.waypointList.Count - i);
+					int num = (this.race.trackType == TrackType.CIRCUIT) ? this.waypointList.Count : (this.waypointList.Count - i);
 					float distanceFromMidline = 0f;
 					aIWaypoint.positionOnTrack = this.GetPositionOnTrack(aIWaypoint.transform.position, ref distanceFromMidline);
 					aIWaypoint.distanceFromMidline = distanceFromMidline;
@@ -440,7 +440,7 @@ namespace JALVIVIK.Vehicle
 					}
 					position2 = position3;
 				}
-				if (this.driver.trackType == TrackType.RACE)
+				if (this.driver.trackType == TrackType.CIRCUIT)
 				{
 					position2 = midline[num3 - 1].position;
 					Vector3 position3 = midline[0].position;
@@ -759,7 +759,7 @@ namespace JALVIVIK.Vehicle
 			}
 			this.FindCarPositionOnTargetLine(this.car.front.position, ref this.carPosition);
 			int nearestTargetLineIndex = this.carPosition.nearestTargetLineIndex;
-			if (this.race.trackType == TrackType.RACE)
+			if (this.race.trackType == TrackType.CIRCUIT)
 			{
 				this.previousActiveWaypoint = ((nearestTargetLineIndex == 0) ? this.waypointList[this.waypointList.Count - 1] : this.waypointList[nearestTargetLineIndex - 1]);
 				this.activeWaypoint = ((nearestTargetLineIndex == this.waypointList.Count - 1) ? this.waypointList[0] : this.waypointList[nearestTargetLineIndex + 1]);
@@ -1190,7 +1190,7 @@ namespace JALVIVIK.Vehicle
 					this.overtakeWait = true;
 				}
 			}
-			else if (this.mode == AIMode.Finish && this.race.trackType == TrackType.RACE && speed > this.minRequiredSpeed)
+			else if (this.mode == AIMode.Finish && this.race.trackType == TrackType.CIRCUIT && speed > this.minRequiredSpeed)
 			{
 				this.overtakeWait = true;
 			}
@@ -1687,7 +1687,7 @@ namespace JALVIVIK.Vehicle
 					num2 = i;
 				}
 			}
-			if (this.driver.trackType == TrackType.RACE)
+			if (this.driver.trackType == TrackType.CIRCUIT)
 			{
 				Vector3 position4 = this.driver.Midline[this.driver.Midline.Length - 1].position;
 				Vector3 position5 = this.driver.Midline[0].position;
@@ -1735,7 +1735,7 @@ namespace JALVIVIK.Vehicle
 					num3 = i;
 				}
 			}
-			if (this.race == null || this.race.trackType == TrackType.RACE)
+			if (this.race == null || this.race.trackType == TrackType.CIRCUIT)
 			{
 				vector = this.targetPointList[num];
 				Vector3 vector3 = this.targetPointList[0];

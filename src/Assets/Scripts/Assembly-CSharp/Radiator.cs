@@ -54,7 +54,7 @@ namespace JALVIVIK.Vehicle
 				fan = (Fan)base.car.Get("Fan", "Root");
 				if (base.car != null)
 				{
-					VComp[] parts = base.car.parts;
+					System.Collections.Generic.List<VComp> parts = base.car.parts;
 					foreach (VComp vComp in parts)
 					{
 						if (vComp.Id == VComponent.RaceLight && vComp.mountPosition == MountPosition.Front)

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using JALVIVIK.Serializers;
 using System.Globalization;
 
 namespace JALVIVIK.DirtyRace
@@ -21,7 +20,7 @@ namespace JALVIVIK.DirtyRace
         public bool initiallySelected = false;
         public bool closeOnClick = false;
         public bool processUIEvent = false;
-        public UIKeyCodes keyCode = UIKeyCodes.NONE;
+        public UIKeyCodes keyCode = UIKeyCodes.None;
         private Button button;
         private UnityAction action;
 
@@ -96,7 +95,7 @@ namespace JALVIVIK.DirtyRace
         void OnEnable()
         {
             // If process ui event and keycode is set listen for events
-            if (processUIEvent || keyCode != UIKeyCodes.NONE)
+            if (processUIEvent || keyCode != UIKeyCodes.None)
                 GM.OnUIEvent += ProcessUIEvent;
 
             // Load backround images and add click listener to button
@@ -137,7 +136,7 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         void OnDisable()
         {
-            if (processUIEvent || keyCode != UIKeyCodes.NONE)
+            if (processUIEvent || keyCode != UIKeyCodes.None)
                 GM.OnUIEvent -= ProcessUIEvent;
 
             CancelInvoke();

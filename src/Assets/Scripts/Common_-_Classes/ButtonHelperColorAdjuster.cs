@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using JALVIVIK.Serializers;
 using System.Globalization;
 
 namespace JALVIVIK.DirtyRace

@@ -1206,7 +1206,7 @@ namespace JALVIVIK.DirtyRace {
                 }
                 if (body != null)
                 {
-                    GM.Instance.Player.car.Event(UpdateCommand.InternalCommand, (float)InternalCommand.PaintCar, 0, VComponent.All, SubSystem.None);
+                    GM.Instance.Player.car.Event(UpdateCommand.InternalCommand, (float)VComp.InternalCommandType.Paint, 0, VComponent.All, SubSystem.None);
                     GM.Instance.Player.Balance -= paintFullPrice;
                     GM.Instance.Event(GameEventType.CAR, "paint_car", String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F1}", paintFullPrice));
                     Profile.Instance.Save();
@@ -1224,7 +1224,7 @@ namespace JALVIVIK.DirtyRace {
         {
             if (GM.Instance.Player.Balance > washPrice)
             {
-                GM.Instance.Player.car.Event(UpdateCommand.InternalCommand, (float)InternalCommand.WashCar, 0, VComponent.All, SubSystem.None);
+                GM.Instance.Player.car.Event(UpdateCommand.InternalCommand, (float)VComp.InternalCommandType.Clean, 0, VComponent.All, SubSystem.None);
                 GM.Instance.Event(GameEventType.CAR, "wash_car", String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F1}", washPrice));
                 GM.Instance.Player.Balance -= washPrice;
                 Profile.Instance.Save();

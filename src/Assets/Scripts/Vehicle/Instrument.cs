@@ -91,7 +91,7 @@ namespace JALVIVIK.Vehicle
 				}
 				else {
 					
-					if (this.GetCondition() <= VCondition.HEAVYDAMAGED) {
+					if (this.GetCondition() <= VComp.Condition.WORNOUT) {
 						if (UnityEngine.Random.Range(0.0f, 1.0f) > this.modifier) {
 							this.UpdateBacklight(false);
 						} else {

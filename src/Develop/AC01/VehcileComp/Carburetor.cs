@@ -187,7 +187,7 @@ namespace JALVIVIK.Vehicle {
 		protected override Compatibility InternalCheckCompatibility(VComp comp) {
 			if(comp.Id == VComponent.Motor) {
 				Supercharger sc = GetComponentInChildren<Supercharger>();
-				if(sc != null && sc.layout != Supercharger.SuperchargerLayout.Stock && comp.Car != null && (AirIntake)comp.Car.Get("AirIntake", "AirIntakeHoodMount") != null) {
+				if(sc != null && sc.layout != Supercharger.LayoutType.Low && comp.Car != null && (AirIntake)comp.Car.Get("AirIntake", "AirIntakeHoodMount") != null) {
 					return Compatibility.Scoop;
 				}
 				if(((Motor)comp).distribution != distribution) {

@@ -68,7 +68,7 @@ namespace JALVIVIK.DirtyRace
                 powerValue.text = "N/A";
             }
 
-            if ((GM.Instance.Player.NumberOfCars > 1 && car != null && car.EditMode == CarLogic.EditModes.IN_SHOP) || (GM.Instance.Player.NumberOfCars > 0 && car == null))
+            if ((GM.Instance.Player.NumberOfCars > 1 && car != null && car.EditMode == CarLogic.MechanicMode.Editing) || (GM.Instance.Player.NumberOfCars > 0 && car == null))
             {
                 if (selectCarText != null) selectCarText.color = new Color(selectCarText.color.r, selectCarText.color.g, selectCarText.color.b, 1.0f);
                 if (selectCar != null) selectCar.interactable = true;

@@ -180,8 +180,8 @@ namespace JALVIVIK.DirtyRace
 
             GameModes playerDifficulty = (loginMode && nameInputMode) ? (GameModes) difficultyButton.Value : Profile.Instance.GameMode;
 
-            if (signature != null) signature.sprite = (playerGender == Gender.MALE) ? maleSignature : femaleSignature;
-            if (playerImage != null) playerImage.sprite = (playerGender == Gender.MALE) ? malePicture : femalePicture;
+            if (signature != null) signature.sprite = (playerGender == Gender.Male) ? maleSignature : femaleSignature;
+            if (playerImage != null) playerImage.sprite = (playerGender == Gender.Male) ? malePicture : femalePicture;
 
             string difficultyString = "";
             

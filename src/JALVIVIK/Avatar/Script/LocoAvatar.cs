@@ -162,7 +162,7 @@ namespace JALVIVIK.Avatar
 				float num2 = GetAxis("Vertical");
 				if (GetAxis("Fire1") > 0f)
 				{
-					currentAnimator.SetBool("Run", value: true);
+					currentAnimator.SetBool("Run", paramValue: true);
 					if (num2 > 0f)
 					{
 						num2 = currentAnimator.runSpeed;
@@ -175,7 +175,7 @@ namespace JALVIVIK.Avatar
 				else if (num > currentAnimator.walkSpeed + walkSpeedLimit)
 				{
 					num2 = Mathf.Lerp(num, currentAnimator.walkSpeed, Time.deltaTime);
-					currentAnimator.SetBool("Run", value: false);
+					currentAnimator.SetBool("Run", paramValue: false);
 				}
 				else
 				{
@@ -183,7 +183,7 @@ namespace JALVIVIK.Avatar
 					{
 						num2 = currentAnimator.walkSpeed;
 					}
-					currentAnimator.SetBool("Run", value: false);
+					currentAnimator.SetBool("Run", paramValue: false);
 				}
 				currentAnimator.SetFloat("Direction", GetAxis("Horizontal"));
 				currentAnimator.SetFloat("Speed", num2);

@@ -51,7 +51,7 @@ namespace JALVIVIK.DirtyRace
 
         bool CheckMode()
         {
-            if(driver.Mode != DriverAvatar.Mode.NONE)
+            if(driver.Mode != DriverAvatarModes.NONE)
                 return false;
                 
             var mode = GM.Instance.gameController.ActiveMode;

@@ -1,4 +1,3 @@
-using JALVIVIK.Obi;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

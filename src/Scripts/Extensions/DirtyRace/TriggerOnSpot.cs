@@ -95,7 +95,7 @@ namespace JALVIVIK.DirtyRace
 						switch (logic.AiMode)
 						{
 							case AIMode.Police:
-							case AIMode.Racing:
+							case AIMode.Race:
 								if (triggerByTowedCar && (!requiredStop || logic.speed < 1.0f))
 								{
 									sent = true;

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using UnityEngine;
 using System.Globalization;
 
-using JALVIVIK.I18n;
 using JALVIVIK.Vehicle;
 
 namespace JALVIVIK.DirtyRace
@@ -256,7 +255,7 @@ namespace JALVIVIK.DirtyRace
                         {
                             if (kind != Kind.Race)
                             {
-                                if (tire.Type != JALVIVIK.Vehicle.Tire.TireType.ALL)
+                                if (tire.Type != JALVIVIK.Vehicle.Tire.TireType.street)
                                 {
                                     wrongtireProblem = true;
                                 }
@@ -491,8 +490,8 @@ namespace JALVIVIK.DirtyRace
                     return;
                 JALVIVIK.Vehicle.Stats stats = (JALVIVIK.Vehicle.Stats)player.car.Get("Stats", "Root");
                 stats.RacePoints -= stats.RacePoints * (penaltyPoint[compId] / 100);
-                String msg = I18n.I18nExtension.i18n("dialog.charlie_missioncar_penalty_applied.text").Replace("[component]", compId.ToString());
-                SpeechBubble(msg, cutScene: "charlie");
+                String msg = I18nExtension.i18n("dialog.charlie_missioncar_penalty_applied.text").Replace("[component]", compId.ToString());
+                SpeechBubble(msg, speeker: "charlie");
             }
         }
 
@@ -507,7 +506,7 @@ namespace JALVIVIK.DirtyRace
 
             if (string.IsNullOrEmpty(car))
             {
-                Task t1 = new Task(I18n.I18nExtension.i18n("mission.task.buycar"), isAccepted ? TaskState.DONE : TaskState.UNFINISHED);
+                Task t1 = new Task(I18nExtension.i18n("mission.task.buycar"), isAccepted ? TaskState.DONE : TaskState.UNFINISHED);
                 tasks.Add(t1);
             }
             if (GetSemaphoreValue("missioncar_delivered") != TaskState.DONE)
@@ -517,36 +516,36 @@ namespace JALVIVIK.DirtyRace
 
             if (this.kind == Kind.Race)
             {
-                Task t1 = new Task(I18n.I18nExtension.i18n("mission.task.collect_racepoints").Replace("[racepoints]", requestedRacePoints.ToString()), (GetSemaphoreValue("missioncar_delivered") == TaskState.DONE || racingPoints >= requestedRacePoints) ? TaskState.DONE : TaskState.UNFINISHED);
+                Task t1 = new Task(I18nExtension.i18n("mission.task.collect_racepoints").Replace("[racepoints]", requestedRacePoints.ToString()), (GetSemaphoreValue("missioncar_delivered") == TaskState.DONE || racingPoints >= requestedRacePoints) ? TaskState.DONE : TaskState.UNFINISHED);
                 tasks.Add(t1);
             }
 
             bool safetyOk = GetSemaphoreValue("missioncar_delivered") == TaskState.DONE || !safetyProblem;
-            Task t2 = new Task(I18n.I18nExtension.i18n("mission.task.prepare_car_safety").Replace("[status]", I18n.I18nExtension.i18n(String.Format("common.status.{0}", minSafety.ToString())).ToLower(CultureInfo.InvariantCulture)), (isAccepted && safetyOk) ? TaskState.DONE : TaskState.UNFINISHED);
+            Task t2 = new Task(I18nExtension.i18n("mission.task.prepare_car_safety").Replace("[status]", I18nExtension.i18n(String.Format("common.status.{0}", minSafety.ToString())).ToLower(CultureInfo.InvariantCulture)), (isAccepted && safetyOk) ? TaskState.DONE : TaskState.UNFINISHED);
             tasks.Add(t2);
             bool genericOk = GetSemaphoreValue("missioncar_delivered") == TaskState.DONE || !genericProblem;
 
-            Task t3 = new Task(I18n.I18nExtension.i18n("mission.task.prepare_car_generic").Replace("[status]", I18n.I18nExtension.i18n(String.Format("common.status.{0}", minGeneric.ToString())).ToLower(CultureInfo.InvariantCulture)), (isAccepted && genericOk) ? TaskState.DONE : TaskState.UNFINISHED);
+            Task t3 = new Task(I18nExtension.i18n("mission.task.prepare_car_generic").Replace("[status]", I18nExtension.i18n(String.Format("common.status.{0}", minGeneric.ToString())).ToLower(CultureInfo.InvariantCulture)), (isAccepted && genericOk) ? TaskState.DONE : TaskState.UNFINISHED);
             tasks.Add(t3);
             if (kind != Kind.Worker)
             {
                 bool paintOk = GetSemaphoreValue("missioncar_delivered") == TaskState.DONE || !paintProblem;
-                Task t5 = new Task(I18n.I18nExtension.i18n("mission.task.prepare_car_paint"), (isAccepted && paintOk) ? TaskState.DONE : TaskState.UNFINISHED);
+                Task t5 = new Task(I18nExtension.i18n("mission.task.prepare_car_paint"), (isAccepted && paintOk) ? TaskState.DONE : TaskState.UNFINISHED);
                 tasks.Add(t5);
             }
-            Task t4 = new Task(I18n.I18nExtension.i18n("mission.task.prepare_car"), (GetSemaphoreValue("missioncar_delivered") == TaskState.DONE || ValidateCar(false)) ? TaskState.DONE : TaskState.UNFINISHED);
+            Task t4 = new Task(I18nExtension.i18n("mission.task.prepare_car"), (GetSemaphoreValue("missioncar_delivered") == TaskState.DONE || ValidateCar(false)) ? TaskState.DONE : TaskState.UNFINISHED);
             tasks.Add(t4);
-            Task t6 = new Task(I18n.I18nExtension.i18n("mission.task.deliver_car"), GetSemaphoreValue("missioncar_delivered"));
+            Task t6 = new Task(I18nExtension.i18n("mission.task.deliver_car"), GetSemaphoreValue("missioncar_delivered"));
             tasks.Add(t6);
             return tasks.ToArray();
         }
         public override string GetDescription()
         {
             string strTemplate = base.GetDescription();
-            strTemplate = strTemplate.Replace("[npcname]", I18n.I18nExtension.i18n(String.Format("drivers.{0}.name", client)));
+            strTemplate = strTemplate.Replace("[npcname]", I18nExtension.i18n(String.Format("drivers.{0}.name", client)));
             if (!String.IsNullOrEmpty(requestedBrand))
             {
-                strTemplate = strTemplate.Replace("[brand]", I18n.I18nExtension.i18n(String.Format("vcomp.brand.{0}", requestedBrand)));
+                strTemplate = strTemplate.Replace("[brand]", I18nExtension.i18n(String.Format("vcomp.brand.{0}", requestedBrand)));
             }
             if (kind == Kind.Race)
             {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using JALVIVIK.I18n;
 
 namespace JALVIVIK.DirtyRace
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using JALVIVIK.I18n;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -19,7 +18,7 @@ namespace JALVIVIK.DirtyRace
         {
             DealerMission m = (DealerMission)mission;
             // set up
-            m.client = GM.Instance.GetDriverNames()[0];
+            m.client = GM.Instance.GetDriverNames(1, Race.Skill.ALL)[0];
 
             float price = 0f;
             if (m.kind == DealerMission.Kind.Family || m.kind == DealerMission.Kind.Original)
@@ -55,10 +54,10 @@ namespace JALVIVIK.DirtyRace
             m.finishMoney = (int)((float)(price * UnityEngine.Random.Range(1.1f, 1.25f)) * Mission.payoutFactor / 100) * 100;
             m.deliverPoi = m.GetPoi();
             string msg = String.Format("mission.{0}.intro", mission.GetTemplateKey()).i18n();
-            msg = msg.Replace("[price]", m.GetPrize(hideAmount: false));
+            msg = msg.Replace("[price]", m.GetPrize(withCurrency: false));
             msg = msg.Replace("[brand]", m.requestedBrand);
             // accept button
-            mission.Dialog(msg, "mission.intro.accept", "mission_start", "mission.intro.skip", "mission_cancel", cutScene: mission.client);
+            mission.Dialog(msg, "mission.intro.accept", "mission_start", "mission.intro.skip", "mission_cancel", speeker: mission.client);
             return true;
         }
 

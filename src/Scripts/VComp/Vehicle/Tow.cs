@@ -360,7 +360,7 @@ namespace JALVIVIK.Vehicle
 					if (angleDifference < 40 && distance > magnitudeThreshold ) {
 						if (!hookCanBeAttached) {
 							hookCanBeAttached = true;
-							car.Event(UpdateCommand.Notify, (int) NotifyCommands.Tow);
+							car.Event(UpdateCommand.Notify, (int) UpdateValue.HookCanBeAttached);
 						}
 					}
 					else {

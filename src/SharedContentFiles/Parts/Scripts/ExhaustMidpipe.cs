@@ -277,7 +277,7 @@ namespace JALVIVIK.Vehicle
                         if (!forV)
                             return Compatibility.Manifold;
                     }
-                    if (manifold.distribution == Motor.Distributions.Inline || manifold.distribution == Motor.Distributions.L6)
+                    if (manifold.distribution == Motor.Distributions.L4 || manifold.distribution == Motor.Distributions.L6)
                     {
                         if (forV)
                             return Compatibility.Manifold;

@@ -21,7 +21,7 @@ namespace JALVIVIK.DirtyRace
         private static Dictionary<Language, Dictionary<string, FontData>> fontCollections = new Dictionary<Language, Dictionary<string, FontData>>()
         {
             { 
-                Language.Spanish, new Dictionary<string, FontData>()
+                Language.ESP, new Dictionary<string, FontData>()
                 {
                     {"Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f)   },
                     {"Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) },
@@ -29,7 +29,7 @@ namespace JALVIVIK.DirtyRace
             },
 
             { 
-                Language.English, new Dictionary<string, FontData>()
+                Language.ENG, new Dictionary<string, FontData>()
                 {
                     {"Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f)   },
                     {"Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) },
@@ -37,7 +37,7 @@ namespace JALVIVIK.DirtyRace
             },
 
             { 
-                Language.Italian, new Dictionary<string, FontData>()
+                Language.ITA, new Dictionary<string, FontData>()
                 {
                     {"Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f)   },
                     {"Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) },
@@ -45,7 +45,7 @@ namespace JALVIVIK.DirtyRace
             },
 
             { 
-                Language.Dutch, new Dictionary<string, FontData>()
+                Language.NED, new Dictionary<string, FontData>()
                 {
                     {"Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f)   },
                     {"Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) },
@@ -53,7 +53,7 @@ namespace JALVIVIK.DirtyRace
             },
 
             { 
-                Language.French, new Dictionary<string, FontData>()
+                Language.FRA, new Dictionary<string, FontData>()
                 {
                     {"Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f)   },
                     {"Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) },
@@ -61,7 +61,7 @@ namespace JALVIVIK.DirtyRace
             },
 
             { 
-                Language.Portuguese, new Dictionary<string, FontData>()
+                Language.BRA, new Dictionary<string, FontData>()
                 {
                     {"BebasNeue", new FontData("Bebas_Neue_Cyrillic", -0.025f)   },
                     {"Kalam-Bold", new FontData("Pangolin-Regular", -0.05f) },
@@ -86,7 +86,7 @@ namespace JALVIVIK.DirtyRace
             },
 
             { 
-                Language.Danish, new Dictionary<string, FontData>()
+                Language.DAN, new Dictionary<string, FontData>()
                 {
                     {"Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f)   },
                     {"Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) },
@@ -94,7 +94,7 @@ namespace JALVIVIK.DirtyRace
             },
 
             { 
-                Language.German, new Dictionary<string, FontData>()
+                Language.GER, new Dictionary<string, FontData>()
                 {
                     {"Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f)   },
                     {"Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) },

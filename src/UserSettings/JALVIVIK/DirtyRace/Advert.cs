@@ -1,4 +1,3 @@
-using JALVIVIK.Vehicle.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

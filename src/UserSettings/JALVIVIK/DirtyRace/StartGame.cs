@@ -2,13 +2,10 @@ using UnityEngine.UI;
 using Rewired;
 using UnityEngine;
 using Utils;
-using JALVIVIK.Input;
 using JALVIVIK.Vehicle;
-using JALVIVIK.Vehicle.UI;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using UnityEngine.Analytics;
-using JALVIVIK.Sign;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -51,7 +48,7 @@ namespace JALVIVIK.DirtyRace
              Language.ROM
         };
 
-        private static State initialState = State.CP_LOGO;
+        private static State initialState = State.NONE;
 
         enum State { NONE, CP_LOGO, START_SCREEN, PROFILE, POSTCARD };
         State state;
@@ -78,7 +75,7 @@ namespace JALVIVIK.DirtyRace
             }
 
             state = initialState;
-            initialState = State.CP_LOGO;
+            initialState = State.NONE;
 
             Profile.Instance.EnableSave = true;
             ApplySavedLanguage();

@@ -185,7 +185,7 @@ namespace JALVIVIK.DirtyRace
 
                     if (player.car != null)
                     {
-                        player.car.Event(UpdateCommand.InternalCommand, (int)VehicleUpdateCommand.RefreshImmediately, 0f, VComponent.All, SubSystem.None);
+                        player.car.Event(UpdateCommand.InternalCommand, (int)VComp.InternalCommandType.CheckTow, 0f, VComponent.All, SubSystem.None);
                     }
 
                     if (player.car == null || (player.car != null && player.car.tow == null))

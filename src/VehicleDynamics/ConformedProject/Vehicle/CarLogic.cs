@@ -484,6 +484,11 @@ namespace JALVIVIK.Vehicle
             return Get(comp, root);
         }
 
+        public VComp Get(VComponent id, string mountRoot = "Root")
+        {
+            return Get(id.ToString(), mountRoot);
+        }
+
         public VComp Get(string id, string mountRoot = "Root")
         {
             VComp comp;
@@ -518,7 +523,7 @@ namespace JALVIVIK.Vehicle
                             }
                             p3 = p4;
                         }
-                        if (driver.trackType == DirtyRace.TrackType.Loop) {
+                        if (driver.trackType == DirtyRace.TrackType.CIRCUIT) {
                             p3 = driver.Midline[lastIdx - 1].position;
                             Vector3 p5 = driver.Midline[0].position;
                             float dist = dist3(p3.x, p3.z, p5.x, p5.z, gg.x, gg.z);
@@ -2487,7 +2492,7 @@ namespace JALVIVIK.Vehicle
                 {
                     if (comp.Id == VComponent.Supercharger) {
                         Supercharger charger = (Supercharger)comp;
-                        if (charger.layout != Supercharger.Layout.Front) {
+                        if (charger.layout != Supercharger.LayoutType.Low) {
                             mountNamesToRemove.Add("AirIntakeHoodMount");
                         }
                     }

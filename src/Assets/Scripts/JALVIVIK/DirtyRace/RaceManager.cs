@@ -638,11 +638,11 @@ namespace JALVIVIK.DirtyRace
 							randList.Add (npc.Split (',') [0]);
 						}
 					} else {
-						var skill = (r.driverSkill != Race.Skill.RANDOM) ? r.driverSkill : GetSkillForPlayer();
+						var skill = (r.driverSkill != Race.Skill.PLAYER) ? r.driverSkill : GetSkillForPlayer();
 						randList = GetLimitedOpponentForSkills (npcList, GetSkillPriorityForSkill (skill), r.numberOfRacers -1);
 					}
 				} else {
-					var skill = (r.driverSkill != Race.Skill.RANDOM) ? r.driverSkill : GetSkillForPlayer();
+					var skill = (r.driverSkill != Race.Skill.PLAYER) ? r.driverSkill : GetSkillForPlayer();
 					foreach (string npc in GM.Instance.GetDriverNames(-1, skill)) {
 						randList.Add (npc);
 					}
@@ -729,7 +729,7 @@ namespace JALVIVIK.DirtyRace
 			Driver driver = null;
 			while (driver == null) {
 				Race.Skill skill = GetSkillForPlayer();
-				if (skill < Race.Skill.ALLTRACK)
+				if (skill < Race.Skill.ALL)
 					skill++;
 				var keys = GM.Instance.GetDriverNames(1, skill);
 				driver = GM.Instance.GetDriver (

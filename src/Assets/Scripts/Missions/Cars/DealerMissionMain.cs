@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using Gm = JALVIVIK.Util.GeneralMethods;
-using Sfx = JALVIVIK.Util.Sfx;
 
 namespace JALVIVIK.DirtyRace
 {

@@ -1,3 +1,4 @@
+using System;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
 using JALVIVIK.Vehicle;
-using Gm = JALVIVIK.Util.GeneralMethods;
-using Sfx = JALVIVIK.Util.Sfx;
 
 namespace JALVIVIK.DirtyRace
 {

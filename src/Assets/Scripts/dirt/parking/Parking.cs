@@ -177,7 +177,7 @@ namespace JALVIVIK.DirtyRace
 
 		void OnEnable()
 		{
-			int price = ParkingManager.Instance.GetParkingHousePrice( id );
+			float price = ParkingManager.Instance.GetParkingHousePrice( id );
 			
 			if( saleBoard != null )
 				saleBoard.SetActive( !ParkingManager.Instance.IsParkingHouseAvailable( id ) );

@@ -22,7 +22,7 @@ namespace JALVIVIK.DirtyRace
         {
             get
             {
-                if (brand == Brand.NONE)
+                if (brand == Brand.None)
                     return string.Format("vcomp.name." + name).i18n();
                 else
                     return ("vcomp.brand." + brand.ToString()).i18n() + " " + string.Format("vcomp.name." + name).i18n();

@@ -108,7 +108,7 @@ namespace JALVIVIK.DirtyRace
           }
       }
 
-      bool isEnded = MissionControl.Instance.completedMissions.ContainsKey(mission.name) && MissionControl.Instance.completedMissions[mission.name].lastResult != Mission.Result.UNDEFINED;
+      bool isEnded = MissionControl.Instance.completedMissions.ContainsKey(mission.name) && MissionControl.Instance.completedMissions[mission.name].lastResult != Mission.Result.UNFINISHED;
 
       Mission.Task[] tasklist = mission.GetTasklist();
       bool finished = true;

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
+using JALVIVIK.Vehicle;
 namespace JALVIVIK.DirtyRace
 {
     public class ShoppingCart : MonoBehaviour, IFocusHandler
@@ -29,7 +30,7 @@ namespace JALVIVIK.DirtyRace
         JALVIVIK.Vehicle.Cargo pCargo;
         float massCapacity;
         float spaceCapacity;
-        Outline weightOutline, priceOutline;
+        UnityEngine.UI.Outline weightOutline, priceOutline;
         readonly Color greenColor = new Color(0.250980406f, 0.988235354f, 0.560784399f, 1f);
         readonly Color redColor = new Color(0.988235354f, 0.250980406f, 0.250980406f, 1f);
 
@@ -77,11 +78,11 @@ namespace JALVIVIK.DirtyRace
 
             if (totalText != null)
             {
-                priceOutline = totalText.GetComponent<Outline>();
+                priceOutline = totalText.GetComponent<UnityEngine.UI.Outline>();
             }
             if (totalWeightText != null)
             {
-                weightOutline = totalWeightText.GetComponent<Outline>();
+                weightOutline = totalWeightText.GetComponent<UnityEngine.UI.Outline>();
             }
 
             GM.OnUIEvent += new GM.GameEvent(ProcessUIEvent);
@@ -225,7 +226,7 @@ namespace JALVIVIK.DirtyRace
                 {
                     if (sci.item.productID == data)
                     {
-                        if (sci.item.contentOrigin == ContentOrigin.UNITY || DLCManager.Instance.IsPurchased(sci.item.contentOrigin.ToString()))
+                        if (sci.item.contentOrigin == ContentOrigin.BuiltIn || DLCManager.Instance.IsPurchased(sci.item.contentOrigin.ToString()))
                         {
                             sci.count++;
                             RefreshUI();
@@ -242,7 +243,7 @@ namespace JALVIVIK.DirtyRace
                 ShoppingCartItem newSci = new ShoppingCartItem(data);
                 if (newSci.item != null)
                 {
-                    if (newSci.item.contentOrigin == ContentOrigin.UNITY || DLCManager.Instance.IsPurchased(newSci.item.contentOrigin.ToString()))
+                    if (newSci.item.contentOrigin == ContentOrigin.BuiltIn || DLCManager.Instance.IsPurchased(newSci.item.contentOrigin.ToString()))
                     {
                         cart.Add(newSci);
                     }

@@ -101,7 +101,7 @@ namespace JALVIVIK.DirtyRace
 							string text3 = text2.i18n().Trim();
 							if (!string.IsNullOrEmpty(text3))
 							{
-								GameObject gameObject = GM.Instance.CreateUI("Gift", 400, set_active: true);
+								GameObject gameObject = GM.Instance.CreateUI("Gift", 400, visible: true);
 								if (gameObject != null)
 								{
 									Gift component = gameObject.GetComponent<Gift>();

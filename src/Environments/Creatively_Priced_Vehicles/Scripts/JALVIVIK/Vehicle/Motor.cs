@@ -1312,7 +1312,7 @@ namespace JALVIVIK.Vehicle {
                 ExhaustManifold excomp = transform.GetComponentInChildren<ExhaustManifold>();
                 Supercharger scharger = GetComponentInChildren<Supercharger>();
                 if (comp.Car != null) {                    
-                    if (scharger != null && scharger.layout != SuperchargerLayout.None) {
+                    if (scharger != null && scharger.layout != Supercharger.LayoutType.Low) {
                         if (comp.Car.Get("AirIntake", "AirIntakeHoodMount") != null) {
                             return Compatibility.Scoop;
                         }

@@ -459,7 +459,7 @@ namespace JALVIVIK.Vehicle
 
 		public override void InitPaintMaterial()
 		{
-			if (paintableType == PaintableType.None) return;
+			if (paintableType == PaintableType.NONE) return;
 
             paintMaterialInstance = new Material(paintMaterial);
             meshRenderer.sharedMaterial = paintMaterialInstance;

@@ -413,7 +413,7 @@ namespace JALVIVIK.DirtyRace
 
             if (playerCargo == null)
             {
-                playerCargo = (Cargo)VFactory.Instance.CreatePart("Cargo", "Cargo");
+                playerCargo = (Cargo)VFactory.Instance.CreatePart("Cargo", "Cargo", "None");
             }
 
             if (Profile.Instance.playerPetrolCanSerial > 0)
@@ -435,7 +435,7 @@ namespace JALVIVIK.DirtyRace
 
             if (petrolCan == null)
             {
-                petrolCan = (Fuel)VFactory.Instance.CreatePart("Fuel", "PetrolCan_5L");
+                petrolCan = (Fuel)VFactory.Instance.CreatePart("Fuel", "PetrolCan_5L", "None");
             }
 
             if (petrolCan != null)

@@ -242,7 +242,7 @@ namespace JALVIVIK.DirtyRace {
                 if (firstSerial == 0) firstSerial = serial;
 
                 // set default pos in dropdowns of parts
-                if (vcomp.GetCondition() == VComponentCondition.Bad) {
+                if (vcomp.GetCondition() == VComp.Condition.BAD) {
                     int box = boxes.IndexOf("box.trash");
                     if (box != -1) {
                         removeDropdown.value = box;

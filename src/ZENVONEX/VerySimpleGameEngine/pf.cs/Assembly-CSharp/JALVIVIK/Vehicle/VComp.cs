@@ -386,7 +386,7 @@ namespace JALVIVIK.Vehicle
 				return true;
 			}
 			this.defaultLayer = LayerMask.NameToLayer("Component");
-			using (IEnumerator enumerator = base.transform.GetEnumerator())
+			IEnumerator enumerator = base.transform.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{
@@ -416,7 +416,7 @@ namespace JALVIVIK.Vehicle
 		private void MoveToLayer(Transform root, int layer)
 		{
 			root.gameObject.layer = layer;
-			using (IEnumerator enumerator = root.GetEnumerator())
+			IEnumerator enumerator = root.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{
@@ -806,7 +806,7 @@ namespace JALVIVIK.Vehicle
 
 		private Transform GetChild(Transform tr, string childType)
 		{
-			using (IEnumerator enumerator = tr.GetEnumerator())
+			IEnumerator enumerator = tr.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{
@@ -1116,7 +1116,7 @@ namespace JALVIVIK.Vehicle
 
 		public void InitEmptyVComp()
 		{
-			using (IEnumerator enumerator = base.transform.GetEnumerator())
+			IEnumerator enumerator = base.transform.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{
@@ -1273,7 +1273,7 @@ namespace JALVIVIK.Vehicle
 
 		public bool IsMissingAnyPart(bool includeChildren = true)
 		{
-			using (IEnumerator enumerator = base.transform.GetEnumerator())
+			IEnumerator enumerator = base.transform.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{
@@ -1439,6 +1439,25 @@ namespace JALVIVIK.Vehicle
 			Roof,
 			RearSupplementaryL,
 			RearSupplementaryR
+		}
+
+		// Value of an UpdateCommand.InternalCommand event, handled by the parts in InternalCommand().
+		public enum InternalCommandType
+		{
+			Paint = 0,
+			Clean = 1,
+			CheckTow = 2,
+			TowStateChanged = 3,
+			IgnitionBackfire = 4,
+			StartIgnition = 5,
+			StopIgnition = 6,
+			MotorStarted = 7,
+			MotorStop = 8,
+			MotorNotStart = 9,
+			AiModeChanged = 10,
+			RepositionCar = 11,
+			UpdateMaterials = 12,
+			MechanicModeChanged = 13
 		}
 	}
 }

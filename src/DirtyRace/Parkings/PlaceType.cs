@@ -1,0 +1,10 @@
+namespace JALVIVIK.DirtyRace
+{
+    public enum PlaceType
+    {
+        PARKING,
+        MECHANIC,
+        STORAGE,
+        TEMP_PARKING
+    }
+}

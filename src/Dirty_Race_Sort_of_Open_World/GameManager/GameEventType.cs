@@ -1,0 +1,9 @@
+namespace JALVIVIK.DirtyRace{
+	public enum GameEventType {
+        ERROR,
+        GAME,
+        RACE,
+        CAR,
+        UI
+	}
+}

@@ -1,0 +1,10 @@
+namespace JALVIVIK.DirtyRace
+{
+	public enum GameModes
+	{
+		EASY,
+		MEDIUM,
+		HARD,
+		PARTY
+	}
+}

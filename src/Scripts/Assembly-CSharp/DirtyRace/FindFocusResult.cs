@@ -1,0 +1,8 @@
+namespace JALVIVIK.DirtyRace {
+	public enum FindFocusResult {
+		SUCCESS,
+		FAIL,
+		UNIMPLEMENTED,
+		DONOTCARE
+	}
+}

@@ -1,0 +1,9 @@
+namespace JALVIVIK.DirtyRace
+{
+    // Input bindings of one control mode of the player (car, garage, home, shop, ...).
+    public interface IControl
+    {
+        void SetProfile(string name);
+        void ProcessInput();
+    }
+}

@@ -1,0 +1,161 @@
+using System.IO;
+using JALVIVIK.DirtyRace;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class CoreTests
+{
+    static CoreTests()
+    {
+        System.Environment.SetEnvironmentVariable("DIRTYRACE_DATA", Path.Combine(Path.GetTempPath(), "dirtyrace-tests-" + System.Guid.NewGuid()));
+    }
+
+    [Fact]
+    public void ProfileIsSavedAndReadBackFromItsFileAndCanBeDeleted()
+    {
+        Profile profile = Profile.Instance;
+        profile.EnableSave = true;
+        Assert.False(profile.IsProfileExists(2));
+        profile.CreateProfile(2);
+        profile.Name = "Ruby";
+        Profile.gender = Gender.Female;
+        profile.GameMode = GameModes.HARD;
+        profile.Save();
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "profile2.sav")));
+
+        profile.Name = "changed";
+        Profile.gender = Gender.Male;
+        Assert.True(profile.IsProfileExists(2));
+        profile.LoadProfile(2);
+        Assert.Equal("Ruby", profile.Name);
+        Assert.Equal(Gender.Female, Profile.gender);
+        Assert.Equal(GameModes.HARD, profile.GameMode);
+        Assert.Equal(2, profile.savedIndex);
+
+        profile.Delete(2);
+        Assert.False(profile.IsProfileExists(2));
+        Assert.False(profile.IsProfileExists(3));
+    }
+
+    [Fact]
+    public void NoDlcIsOwnedWhileSteamIsOffline()
+    {
+        SteamStandIn.Reset();
+        Assert.Empty(new DLCProvider_Steam().GetAvailableDLCs());
+        Assert.False(DLCManager.Instance.IsPurchased(JALVIVIK.Vehicle.ContentOrigin.Turbo.ToString()));
+        Assert.False(DLCManager.Instance.IsCompatible(DLCManager.packageVision));
+        Assert.Empty(DLCManager.Instance.GetDrivers());
+        Assert.NotEmpty(DLCManager.Instance.GetShopItems(DLCManager.packageTurbo));
+    }
+
+    [Fact]
+    public void OwnedDlcWithoutItsBundleInstalledIsNotOffered()
+    {
+        SteamStandIn.Reset();
+        SteamStandIn.Online = true;
+        SteamStandIn.OwnedDlc.Add(111111u);
+        try
+        {
+            Assert.Empty(new DLCProvider_Steam().GetAvailableDLCs());
+        }
+        finally
+        {
+            SteamStandIn.Reset();
+        }
+    }
+
+    [Fact]
+    public void TitleScreenLanguageButtonsSwitchTranslationsAndTheProfileKeepsTheChoice()
+    {
+        Profile.Instance.currentLang = Language.AUS;
+        GameObject start = new GameObject("StartGame");
+        start.AddComponent<StartGame>();
+        try
+        {
+            GM.Instance.Event(GameEventType.UI, "NextLang");
+            Assert.Equal(Language.GER, Profile.Instance.currentLang);
+            Assert.Equal("Deutsch", "common.language.GER".i18n());
+
+            GM.Instance.Event(GameEventType.UI, "PrevLang");
+            GM.Instance.Event(GameEventType.UI, "PrevLang");
+            Assert.Equal(Language.ROM, Profile.Instance.currentLang);
+        }
+        finally
+        {
+            Object.DestroyImmediate(start);
+        }
+    }
+
+    [Fact]
+    public void TranslationsFollowTheLanguageAndUnknownKeysStayAsTheyAre()
+    {
+        I18n.Instance.SetLang(Language.GER);
+        Assert.Equal("Deutsch", "common.language.GER".i18n());
+        Assert.Equal("Leer", I18n.Instance.Get("common.gameprofile.empty"));
+        I18n.Instance.SetLang(Language.AUS);
+        Assert.Equal("German", "common.language.GER".i18n());
+        Assert.Equal("no.such.key", "no.such.key".i18n());
+        Assert.Contains("language", I18n.Instance.Keys("common"));
+    }
+
+    [Fact]
+    public void FocusLayersLetOnlyTheTopScreenInteractAndGiveFocusBack()
+    {
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        DropdownCanvasLayer lower = Screen("Lower");
+        DropdownCanvasLayer upper = Screen("Upper");
+        FocusManager focus = FocusManager.Instance;
+        focus.Cleanup();
+
+        focus.RegisterCanvasGroupLayer(lower, lower.gameObject);
+        Assert.Equal(FindFocusResult.SUCCESS, focus.FindFocus(lower));
+        GameObject lowerToggle = focus.GetFocusedItem();
+        Assert.True(focus.GameObjectIsOnActiveLayer(lowerToggle));
+
+        focus.RegisterCanvasGroupLayer(upper, upper.gameObject);
+        Assert.False(lower.GetComponent<CanvasGroup>().interactable);
+        Assert.True(upper.GetComponent<CanvasGroup>().interactable);
+        Assert.False(focus.IsIFocusHandlerOnActiveLayer(lower));
+        Assert.False(focus.GameObjectIsOnActiveLayer(lowerToggle));
+        Assert.True(focus.SetFocus("UpperToggle"));
+
+        focus.UnregisterActiveCanvasGroupLayer(upper, upper.gameObject);
+        Assert.True(lower.GetComponent<CanvasGroup>().interactable);
+        Assert.Same(lowerToggle, focus.GetFocusedItem());
+        Assert.False(focus.SetFocus("UpperToggle"));
+        focus.Cleanup();
+    }
+
+    static DropdownCanvasLayer Screen(string name)
+    {
+        GameObject screen = new GameObject(name);
+        screen.AddComponent<CanvasGroup>();
+        GameObject toggle = new GameObject(name + "Toggle");
+        toggle.transform.SetParent(screen.transform);
+        toggle.AddComponent<Toggle>();
+        return screen.AddComponent<DropdownCanvasLayer>();
+    }
+
+    [Fact]
+    public void DelayedGameEventsArriveWhenTheirTimeHasCome()
+    {
+        string received = null;
+        GM.GameEvent handler = (name, data) => { if (name == "Ping") received = data; };
+        GM.OnRaceEvent += handler;
+        try
+        {
+            GM.Instance.Event(GameEventType.RACE, "Ping", "later", 1f);
+            GM.Instance.Update(0.5f);
+            Assert.Null(received);
+            GM.Instance.Update(0.6f);
+            Assert.Equal("later", received);
+        }
+        finally
+        {
+            GM.OnRaceEvent -= handler;
+        }
+    }
+}
