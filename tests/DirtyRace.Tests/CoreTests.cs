@@ -90,6 +90,35 @@ public class CoreTests
     }
 
     [Fact]
+    public void StartShowsTheLogoThenTheTitleWhoseStartButtonMovesOn()
+    {
+        Time.timeScale = 1f;
+        GameObject events = new GameObject("EventSystem");
+        events.AddComponent<EventSystem>();
+        events.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
+        GameObject start = new GameObject("StartGame");
+        start.AddComponent<StartGame>();
+        try
+        {
+            Assert.Equal("GameLogo", GM.Instance.GetCurrentWindowName());
+            for (int i = 0; i < 90; i++) PlayerLoop.Frame(1f / 60f);
+            Assert.Equal("GameTitle", GM.Instance.GetCurrentWindowName());
+            Assert.Equal("StartButton", FocusManager.Instance.GetFocusedItem().name);
+
+            Rewired.Device.Press("UISubmit");
+            PlayerLoop.Frame(1f / 60f);
+            Rewired.Device.NextFrame();
+            PlayerLoop.Frame(1f / 60f);
+            Assert.Null(GameObject.Find("/GameTitle"));
+        }
+        finally
+        {
+            Object.DestroyImmediate(start);
+            Object.DestroyImmediate(events);
+        }
+    }
+
+    [Fact]
     public void TranslationsFollowTheLanguageAndUnknownKeysStayAsTheyAre()
     {
         I18n.Instance.SetLang(Language.GER);
