@@ -119,6 +119,36 @@ public class CoreTests
     }
 
     [Fact]
+    public void PopupAsksThroughGmAndItsAnswersComeBackAsUiEvents()
+    {
+        string answer = null;
+        GM.GameEvent handler = (name, data) => { if (name == "common.delete_profile.text") answer = data; };
+        GM.OnUIEvent += handler;
+        try
+        {
+            GM.Instance.ShowPopup("common.delete_profile.title", "common.delete_profile.text", "common.delete_profile.no", "common.delete_profile.yes");
+            Popup popup = Object.FindObjectOfType<Popup>();
+            Assert.Equal("common.delete_profile.yes", popup.answer2.text);
+            popup.OnAnswer2Click();
+            Assert.Equal("common.delete_profile.yes", answer);
+            PlayerLoop.Frame(0f);
+            Assert.Null(Object.FindObjectOfType<Popup>());
+
+            GM.Instance.ShowPopupLocalized("", "common.delete_profile.text", "OK");
+            popup = Object.FindObjectOfType<Popup>();
+            Assert.False(popup.answer2_object.activeSelf);
+            GM.Instance.Event(GameEventType.UI, "popup_close");
+            Assert.Equal("MenuButton", answer);
+            PlayerLoop.Frame(0f);
+            Assert.Null(Object.FindObjectOfType<Popup>());
+        }
+        finally
+        {
+            GM.OnUIEvent -= handler;
+        }
+    }
+
+    [Fact]
     public void TranslationsFollowTheLanguageAndUnknownKeysStayAsTheyAre()
     {
         I18n.Instance.SetLang(Language.GER);
