@@ -1,21 +1,27 @@
-// Stand-in for Unity's animation: the Animator keeps its parameters; nothing is animated.
+// Stand-in for Unity's animation: the Animator keeps its parameters; nothing is animated. A controller may list
+// its states in order ("<full path> <seconds>" per line): the Animator is in each for that long, then in the last.
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object { }
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly List<(string state, float length)> states = new List<(string, float)>();
+    }
 
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
     }
 
-    /// <summary>The state an Animator is in; with nothing animated there is no named state.</summary>
+    /// <summary>The state an Animator is in; none when its controller lists no states.</summary>
     public struct AnimatorStateInfo
     {
+        internal AnimatorStateInfo(string state) { this.state = state; fullPathHash = state == null ? 0 : Animator.StringToHash(state); }
+        readonly string state;
         public int fullPathHash { get; }
-        public bool IsName(string name) => false;
+        public bool IsName(string name) => state != null && (state == name || state.EndsWith("." + name));
     }
 
     public class Animator : Behaviour
@@ -24,7 +30,9 @@ namespace UnityEngine
         readonly Dictionary<int, object> values = new Dictionary<int, object>();
         readonly Dictionary<AvatarIKGoal, Quaternion> ikRotations = new Dictionary<AvatarIKGoal, Quaternion>();
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        RuntimeAnimatorController controller;
+        float startTime;
+        public RuntimeAnimatorController runtimeAnimatorController { get => controller; set { controller = value; startTime = Time.time; } }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public float humanScale => 1f;
@@ -62,7 +70,17 @@ namespace UnityEngine
         public void SetInteger(int id, int value) => values[id] = value;
         public int GetInteger(string name) => Get<int>(StringToHash(name));
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            if (controller == null || controller.states.Count == 0) return default;
+            float played = (Time.time - startTime) * speed;
+            foreach (var (state, length) in controller.states)
+            {
+                if (played < length) return new AnimatorStateInfo(state);
+                played -= length;
+            }
+            return new AnimatorStateInfo(controller.states[controller.states.Count - 1].state);
+        }
         public void Update(float deltaTime) { }
 
         // IK goals are taken and, for rotations, kept; nothing is solved.

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Resources: it reads what the game ships under src/Resources/ (copied beside the
 // build). A text asset is a file; a prefab is `<path>.prefab.json` (see Prefabs.cs); an animator
-// controller is a blank `<path>.controller` file; art that is not there (sprites, textures, audio clips,
+// controller is a `<path>.controller` file, blank or listing its states (see Animation.cs); art that is not there (sprites, textures, audio clips,
 // materials, fonts, meshes) loads as a blank placeholder; anything else missing loads as null.
 using System;
 using System.Collections.Generic;
@@ -47,7 +47,19 @@ namespace UnityEngine
             if (type.IsAssignableFrom(typeof(GameObject)) && File.Exists(file + ".prefab.json"))
                 return Prefabs.Load(file + ".prefab.json");
             if (type.IsAssignableFrom(typeof(RuntimeAnimatorController)) && File.Exists(file + ".controller"))
-                return new RuntimeAnimatorController();
+            {
+                var controller = new RuntimeAnimatorController();
+                foreach (var line in File.ReadAllLines(file + ".controller").Where(l => l.Trim() != ""))
+                {
+                    var text = line.Trim();
+                    int cut = text.LastIndexOf(' ');
+                    float length = 0f;
+                    if (cut > 0 && float.TryParse(text.Substring(cut + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out length))
+                        text = text.Substring(0, cut);
+                    controller.states.Add((text, length));
+                }
+                return controller;
+            }
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
                 var dir = Path.GetDirectoryName(file);

@@ -89,8 +89,18 @@ public class CoreTests
         }
     }
 
+    static void Frames(int count, string press = null)
+    {
+        if (press != null) Rewired.Device.Press(press);
+        for (int i = 0; i < count; i++)
+        {
+            PlayerLoop.Frame(1f / 60f);
+            Rewired.Device.NextFrame();
+        }
+    }
+
     [Fact]
-    public void StartShowsTheLogoThenTheTitleWhoseStartButtonMovesOn()
+    public void StartGoesFromLogoThroughTitleProfileAndPostcardToRedland()
     {
         Time.timeScale = 1f;
         GameObject events = new GameObject("EventSystem");
@@ -98,24 +108,29 @@ public class CoreTests
         events.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
         GameObject start = new GameObject("StartGame");
         start.AddComponent<StartGame>();
-        try
-        {
-            Assert.Equal("GameLogo", GM.Instance.GetCurrentWindowName());
-            for (int i = 0; i < 90; i++) PlayerLoop.Frame(1f / 60f);
-            Assert.Equal("GameTitle", GM.Instance.GetCurrentWindowName());
-            Assert.Equal("StartButton", FocusManager.Instance.GetFocusedItem().name);
 
-            Rewired.Device.Press("UISubmit");
-            PlayerLoop.Frame(1f / 60f);
-            Rewired.Device.NextFrame();
-            PlayerLoop.Frame(1f / 60f);
-            Assert.Null(GameObject.Find("/GameTitle"));
-        }
-        finally
-        {
-            Object.DestroyImmediate(start);
-            Object.DestroyImmediate(events);
-        }
+        Assert.Equal("GameLogo", GM.Instance.GetCurrentWindowName());
+        Frames(90);
+        Assert.Equal("GameTitle", GM.Instance.GetCurrentWindowName());
+        Assert.Equal("StartButton", FocusManager.Instance.GetFocusedItem().name);
+
+        Frames(2, "UISubmit");
+        Assert.Equal("GameProfile", GM.Instance.GetCurrentWindowName());
+        CardPlayer card = Object.FindObjectOfType<CardPlayer>();
+        card.nameInput.text = "Keith";
+        Frames(1);
+        Assert.True(FocusManager.Instance.SetFocus("AnswerB"));
+        Frames(2, "UISubmit");
+        Assert.Equal("Keith", Profile.Instance.Name);
+        Assert.True(Profile.Instance.IsProfileExists(Profile.Instance.Index));
+
+        Assert.Equal("GameIntro", GM.Instance.GetCurrentWindowName());
+        GameObject postcardButton = GameObject.Find("/GameIntro/Button");
+        Assert.Null(postcardButton);
+        Frames(150);
+        Assert.Equal("Button", FocusManager.Instance.GetFocusedItem().name);
+        Frames(5, "UISubmit");
+        Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
     [Fact]
