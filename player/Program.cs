@@ -1,8 +1,9 @@
 // The start: plays the Unity player's part. It creates what the game's first scene holds (the event system,
 // GM, which makes Main, and the start object with StartGame), then runs the player loop frame by frame. Each line
 // typed on standard input is the input device for one frame: Rewired actions by name, separated by
-// spaces, a button as `Submit`, an axis as `Horizontal=0.5`. `quit` or the end of input stops it.
-// It prints the log, and the texts of the active UI Text components whenever they change.
+// spaces, a button as `UISubmit`, an axis as `UIHorizontal=1`; `type <text>` is text typed on the keyboard
+// (the selected input field takes it). `quit` or the end of input stops it.
+// It prints the log, the scene each time one is loaded, and the texts of the active UI Text components whenever they change.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,6 +27,7 @@ static class Program
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[scene] " + scene.name);
         StartScene();
         var screen = new Dictionary<Text, string>();
         while (Application.isPlaying)
@@ -33,11 +35,13 @@ static class Program
             if (lines.TryTake(out var line))
             {
                 if (line.Trim() == "quit") break;
-                Press(line);
+                if (line.StartsWith("type ")) Input.inputString = line.Substring(5);
+                else Press(line);
             }
             else if (lines.IsCompleted) break;
             PlayerLoop.Frame(FrameTime);
             Rewired.Device.NextFrame();
+            Input.inputString = "";
             PrintScreen(screen);
             Thread.Sleep((int)(FrameTime * 1000));
         }

@@ -122,6 +122,8 @@ namespace UnityEngine
     public static class Input
     {
         public static Vector3 mousePosition => Vector3.zero;
+        /// <summary>The text typed this frame: set by the host (the start's `type` lines), read by InputField.</summary>
+        public static string inputString { get; set; } = "";
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetKeyDown(string name) => false;

@@ -279,6 +279,17 @@ namespace UnityEngine.UI
 
         public void ActivateInputField() => isFocused = true;
         public override void OnDeselect(BaseEventData eventData) { isFocused = false; base.OnDeselect(eventData); }
+
+        // While selected, takes the text typed this frame, each character through onValidateInput ('\0' drops it).
+        void Update()
+        {
+            if (EventSystem.current == null || EventSystem.current.currentSelectedGameObject != gameObject) return;
+            foreach (char typed in Input.inputString)
+            {
+                char c = onValidateInput != null ? onValidateInput(text, text.Length, typed) : typed;
+                if (c != '\0') text += c;
+            }
+        }
     }
 
     public class ScrollRect : MonoBehaviour
