@@ -1,4 +1,4 @@
-// Stand-in for Rewired's ReInput and Player: one player, a keyboard and a mouse that the Device hook drives; actions are known by the names used.
+// Stand-in for Rewired's ReInput and Player: one player, a keyboard and a mouse that the Device hook drives; actions are the game's (Rewired/Actions) and any other name read.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,18 +59,40 @@ namespace Rewired
         // No Input Manager data: an action exists once something names it (the device or a read); all are user-assignable, in category "Default".
         public class MappingHelper
         {
-            private readonly List<InputAction> actions = new List<InputAction>();
+            private List<InputAction> actions;
             private readonly List<InputLayout> layouts = new List<InputLayout> { new InputLayout(0, "Default") };
             private const string DefaultCategory = "Default";
 
-            public IList<InputAction> Actions => actions.AsReadOnly();
+            public IList<InputAction> Actions => Configured.AsReadOnly();
 
-            public InputAction GetAction(string actionName) => actions.FirstOrDefault(a => a.name == actionName);
-            internal InputAction GetAction(int actionId) => actions.FirstOrDefault(a => a.id == actionId);
+            public InputAction GetAction(string actionName) => Configured.FirstOrDefault(a => a.name == actionName);
+            internal InputAction GetAction(int actionId) => Configured.FirstOrDefault(a => a.id == actionId);
+
+            // The game's actions, as its input manager data sets them up: the text asset Rewired/Actions, one action a
+            // line, "<name> <Axis|ButtonInput> [<positive name> <negative name>]". Others are added when first read.
+            private List<InputAction> Configured
+            {
+                get
+                {
+                    if (actions != null)
+                    {
+                        return actions;
+                    }
+                    actions = new List<InputAction>();
+                    UnityEngine.TextAsset data = UnityEngine.Resources.Load<UnityEngine.TextAsset>("Rewired/Actions");
+                    foreach (string line in (data != null ? data.text : "").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
+                    {
+                        string[] parts = line.Split(' ');
+                        actions.Add(new InputAction(actions.Count, parts[0], (InputActionType)Enum.Parse(typeof(InputActionType), parts[1]),
+                            parts.Length > 3 ? parts[2] : null, parts.Length > 3 ? parts[3] : null));
+                    }
+                    return actions;
+                }
+            }
 
             public IEnumerable<InputAction> UserAssignableActionsInCategory(int categoryId, bool sort = false)
             {
-                return Sorted(actions.Where(a => a.categoryId == categoryId && a.userAssignable), sort);
+                return Sorted(Configured.Where(a => a.categoryId == categoryId && a.userAssignable), sort);
             }
 
             public IEnumerable<InputAction> UserAssignableActionsInCategory(string categoryName, bool sort = false)
@@ -102,7 +124,7 @@ namespace Rewired
                 InputAction action = GetAction(actionName);
                 if (action == null)
                 {
-                    action = new InputAction(actions.Count, actionName, type);
+                    action = new InputAction(actions.Count, actionName, type, null, null);
                     actions.Add(action);
                 }
                 return action;
@@ -112,11 +134,13 @@ namespace Rewired
 
     public class InputAction
     {
-        internal InputAction(int id, string name, InputActionType type)
+        internal InputAction(int id, string name, InputActionType type, string positiveName, string negativeName)
         {
             this.id = id;
             this.name = name;
             this.type = type;
+            positiveDescriptiveName = positiveName ?? name + " +";
+            negativeDescriptiveName = negativeName ?? name + " -";
         }
 
         public int id { get; }
@@ -125,8 +149,8 @@ namespace Rewired
         internal int categoryId => 0;
         internal bool userAssignable => true;
         public string descriptiveName => name;
-        public string positiveDescriptiveName => name + " +";
-        public string negativeDescriptiveName => name + " -";
+        public string positiveDescriptiveName { get; }
+        public string negativeDescriptiveName { get; }
     }
 
     public class InputLayout

@@ -2,6 +2,9 @@
 //   { "name": "Window", "active": true, "tag": "Untagged",
 //     "components": [ { "type": "JALVIVIK.DirtyRace.Options", "enabled": true, "fields": { "title": "Panel/Title" } } ],
 //     "children": [ { "name": "Panel", ... } ] }
+// An event field (e.g. a Slider's "onValueChanged") takes its persistent calls:
+//   [ { "target": "", "method": "OnVolumeValueChanged" }, { "target": "Panel", "method": "OnQualityValueChanged", "argument": 1 } ]
+// calling that method of a component of the target object with the event's argument, or the fixed argument.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
 // take their JSON value. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
@@ -75,6 +78,15 @@ namespace UnityEngine
             const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (var type = target.GetType(); type != null; type = type.BaseType)
             {
+                var member = (MemberInfo)type.GetField(name, all | BindingFlags.DeclaredOnly) ?? type.GetProperty(name, all | BindingFlags.DeclaredOnly);
+                var current = member is FieldInfo fi ? fi.GetValue(target) : (member as PropertyInfo)?.GetValue(target);
+                if (current is Events.UnityEventBase events)
+                {
+                    foreach (var call in value.EnumerateArray())
+                        events.persistent.Add((Reference(call.GetProperty("target").GetString(), typeof(GameObject), root), call.GetProperty("method").GetString(),
+                            !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
+                    return;
+                }
                 var field = type.GetField(name, all | BindingFlags.DeclaredOnly);
                 if (field != null) { field.SetValue(target, Convert(value, field.FieldType, root)); return; }
                 var prop = type.GetProperty(name, all | BindingFlags.DeclaredOnly);
@@ -162,6 +174,16 @@ namespace UnityEngine
             if (from is Behaviour b) ((Behaviour)to).enabled = b.enabled;
             foreach (var field in SerializedFields(from.GetType()))
                 field.SetValue(to, CopyValue(field.GetValue(from), map));
+            for (var type = from.GetType(); type != null; type = type.BaseType)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!(field.GetValue(from) is Events.UnityEventBase events) || events.persistent.Count == 0) continue;
+                    var copy = field.GetValue(to) as Events.UnityEventBase;
+                    if (copy == null || ReferenceEquals(copy, events))
+                        field.SetValue(to, copy = (Events.UnityEventBase)Activator.CreateInstance(events.GetType()));
+                    foreach (var (target, method, argument) in events.persistent)
+                        copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method, argument));
+                }
         }
 
         static IEnumerable<FieldInfo> SerializedFields(Type type)

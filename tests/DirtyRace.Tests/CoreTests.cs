@@ -37,7 +37,6 @@ public class CoreTests
 
         profile.Delete(2);
         Assert.False(profile.IsProfileExists(2));
-        Assert.False(profile.IsProfileExists(3));
     }
 
     [Fact]
@@ -131,6 +130,45 @@ public class CoreTests
         Assert.Equal("Button", FocusManager.Instance.GetFocusedItem().name);
         Frames(5, "UISubmit");
         Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void OptionsApplyTheSettingsTheyChangeAndTheProfileKeepsThem()
+    {
+        Time.timeScale = 1f;
+        Profile profile = Profile.Instance;
+        Assert.False(profile.IsProfileExists(3));
+        profile.CreateProfile(3);
+        profile.Name = "Zara";
+        GameObject player = new GameObject("Player");
+        player.AddComponent<PlayerController>();
+        try
+        {
+            GM.Instance.Event(GameEventType.UI, "Show", "Options");
+            Options options = Object.FindObjectOfType<Options>();
+            Assert.NotNull(options);
+            int quality = Profile.VisualQualitySettings.currentQualityLevel;
+
+            options.volumeSlider.value = 0.3f;
+            Assert.Equal(0.3f, AudioManager.Instance.Volume);
+            options.qualitySelector.transform.Find("Plus").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(quality + 1, QualitySettings.GetQualityLevel());
+
+            GM.Instance.Event(GameEventType.UI, "close");
+            PlayerLoop.Frame(0f);
+            Assert.Null(Object.FindObjectOfType<Options>());
+
+            profile.Save();
+            AudioManager.Instance.Volume = 1f;
+            profile.LoadProfile(3);
+            Assert.Equal(0.3f, Profile.volume);
+            Assert.Equal(quality + 1, Profile.VisualQualitySettings.currentQualityLevel);
+        }
+        finally
+        {
+            Object.DestroyImmediate(player);
+            profile.Delete(3);
+        }
     }
 
     [Fact]
