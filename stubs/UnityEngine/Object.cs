@@ -171,11 +171,12 @@ namespace UnityEngine
             Collect(transform, includeInactive, found);
             return found.ToArray();
         }
+        // The object searched from counts even when inactive; below it, inactive children are skipped with their children.
         static void Collect<T>(Transform t, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
             found.AddRange(t.gameObject.GetComponents<T>());
-            foreach (var child in t.children) Collect(child, includeInactive, found);
+            foreach (var child in t.children)
+                if (includeInactive || child.gameObject.activeSelf) Collect(child, includeInactive, found);
         }
         public T GetComponentInParent<T>(bool includeInactive = false)
         {

@@ -179,9 +179,10 @@ public class CoreTests
         GM.OnUIEvent += handler;
         try
         {
+            I18n.Instance.SetLang(Language.AUS);
             GM.Instance.ShowPopup("common.delete_profile.title", "common.delete_profile.text", "common.delete_profile.no", "common.delete_profile.yes");
             Popup popup = Object.FindObjectOfType<Popup>();
-            Assert.Equal("common.delete_profile.yes", popup.answer2.text);
+            Assert.Equal("Yes", popup.answer2.text);
             popup.OnAnswer2Click();
             Assert.Equal("common.delete_profile.yes", answer);
             PlayerLoop.Frame(0f);
@@ -199,6 +200,115 @@ public class CoreTests
         {
             GM.OnUIEvent -= handler;
         }
+    }
+
+    [Fact]
+    public void HelpAboutAndLegalOpenAndCloseThroughUiEvents()
+    {
+        GameObject player = new GameObject("Player");
+        player.AddComponent<PlayerController>();
+        I18n.Instance.SetLang(Language.AUS);
+        int menus = GM.Instance.MenuRefCount;
+        try
+        {
+            GM.Instance.Event(GameEventType.UI, "Show", "Help");
+            Assert.Equal("Help", GM.Instance.GetCurrentWindowName());
+            Assert.Equal(menus + 1, GM.Instance.MenuRefCount);
+            GM.Instance.Event(GameEventType.UI, "help_close");
+            PlayerLoop.Frame(0f);
+            Assert.Null(GM.Instance.GetCurrentWindowName());
+            Assert.Equal(menus, GM.Instance.MenuRefCount);
+
+            GM.Instance.Event(GameEventType.UI, "Show", "About");
+            PlayerLoop.Frame(0f);
+            About about = Object.FindObjectOfType<About>();
+            Assert.Equal(Application.version, about.versionNumber.text);
+            Assert.Equal("Dirty Race by JALVIVIK.", about.credits.text);
+            GM.Instance.Event(GameEventType.UI, "about_legal");
+            PlayerLoop.Frame(0f);
+            Assert.Equal("Legal", GM.Instance.GetCurrentWindowName());
+            Assert.Null(Object.FindObjectOfType<About>());
+            GM.Instance.Event(GameEventType.UI, "legal_close");
+            PlayerLoop.Frame(0f);
+            Assert.Null(GM.Instance.GetCurrentWindowName());
+        }
+        finally
+        {
+            Object.DestroyImmediate(player);
+        }
+    }
+
+    [Fact]
+    public void MessagesShowOneAfterAnotherInTheMessageBox()
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        GM.Instance.SetMessageBox("MessageBoxDrive");
+        Text text = GameObject.Find("/MessageBoxDrive").GetComponentInChildren<Text>(true);
+        Assert.False(text.gameObject.activeSelf);
+
+        GM.Instance.Message("common.start.ok");
+        GM.Instance.Message("common.gameprofile.empty");
+        PlayerLoop.Frame(0f);
+        Assert.True(text.gameObject.activeSelf);
+        Assert.Equal("OK", text.text);
+        PlayerLoop.Frame(0f);
+        Assert.Equal("OK", text.text);
+    }
+
+    [Fact]
+    public void DialogAnswersComeBackAsUiEventsAndCloseTheDialog()
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        GameObject player = new GameObject("Player");
+        GameObject controller = new GameObject("GameController");
+        controller.SetActive(false);
+        GM.Instance.gameController = controller.AddComponent<GameController>();
+        GM.Instance.gameController.player = player.AddComponent<PlayerController>();
+        GameObject ui = new GameObject("UI");
+        ui.AddComponent<EventSystem>();
+        DialogBox box = Child(ui, "DialogBox", false).AddComponent<DialogBox>();
+        box.gameObject.AddComponent<CanvasGroup>();
+        box.msgText = Child(box.gameObject, "Message", true).AddComponent<Text>();
+        box.speakerText = Child(box.gameObject, "Speaker", true).AddComponent<Text>();
+        Button answer = Child(box.gameObject, "Answer", true).AddComponent<Button>();
+        Child(answer.gameObject, "Label", true).AddComponent<Text>();
+        answer.onClick.AddListener(() => box.OnAction(1));
+        box.actions = new[] { answer };
+        DialogManager dialogs = ui.AddComponent<DialogManager>();
+        dialogs.dialogBox = box;
+        dialogs.speechBubble = Child(ui, "SpeechBubble", false).AddComponent<SpeechBubble>();
+        string answered = null;
+        GM.GameEvent handler = (name, data) => { if (name == "mission_accept") answered = data; };
+        GM.OnUIEvent += handler;
+        try
+        {
+            GM.Instance.Event(GameEventType.UI, "Mission", "charlie,Ready to go?,common.start.ok,mission_accept");
+            PlayerLoop.Frame(0f);
+            Assert.True(box.gameObject.activeSelf);
+            Assert.Equal("Ready to go?", box.msgText.text);
+            Assert.Equal("OK", answer.GetComponentInChildren<Text>().text);
+            Assert.Same(answer.gameObject, FocusManager.Instance.GetFocusedItem());
+
+            ExecuteEvents.Execute(answer.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            Assert.Equal("1", answered);
+            Assert.False(box.gameObject.activeSelf);
+        }
+        finally
+        {
+            GM.OnUIEvent -= handler;
+            GM.Instance.gameController = null;
+            Object.DestroyImmediate(ui);
+            Object.DestroyImmediate(player);
+            Object.DestroyImmediate(controller);
+        }
+    }
+
+    static GameObject Child(GameObject parent, string name, bool active)
+    {
+        GameObject child = new GameObject(name);
+        child.SetActive(active);
+        child.transform.SetParent(parent.transform);
+        return child;
     }
 
     [Fact]
