@@ -133,6 +133,49 @@ public class CoreTests
     }
 
     [Fact]
+    public void ProfileScreenPicksAProfileAndDeletesItAfterAskingFirst()
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        Profile profile = Profile.Instance;
+        profile.IsProfileExists(1);
+        profile.CreateProfile(1);
+        profile.Name = "Hunter";
+        profile.Save();
+        GameObject events = new GameObject("EventSystem");
+        events.AddComponent<EventSystem>();
+        GameProfile screen = GM.Instance.ShowWindow("GameProfile").GetComponent<GameProfile>();
+        try
+        {
+            PlayerLoop.Frame(0f);
+            Assert.Equal("Hunter", screen.profile1.text);
+            Assert.Equal("Load", screen.textB.text);
+
+            GM.Instance.Event(GameEventType.UI, "next_tab");
+            Assert.Equal(2, profile.Index);
+            Assert.Equal("Create", screen.textB.text);
+            Assert.False(screen.answerA.interactable);
+            GM.Instance.Event(GameEventType.UI, "prev_tab");
+            Assert.Equal(1, profile.Index);
+            Assert.True(screen.answerA.interactable);
+
+            GM.Instance.Event(GameEventType.UI, "Profile", "AnswerA");
+            Popup popup = Object.FindObjectOfType<Popup>();
+            Assert.Equal("Do you really want to delete this profile?", popup.text.text);
+            popup.OnAnswer2Click();
+            PlayerLoop.Frame(0f);
+            Assert.False(profile.IsProfileExists(1));
+            Assert.Equal("Empty", screen.profile1.text);
+        }
+        finally
+        {
+            GM.Instance.HideWindow("GameProfile");
+            GM.Instance.DestroyUI("PlayerInfo");
+            Object.DestroyImmediate(events);
+            PlayerLoop.Frame(0f);
+        }
+    }
+
+    [Fact]
     public void OptionsApplyTheSettingsTheyChangeAndTheProfileKeepsThem()
     {
         Time.timeScale = 1f;
