@@ -40,6 +40,26 @@ public class CoreTests
     }
 
     [Fact]
+    public void NothingIsReadOrWrittenWhileSavingIsDisabled()
+    {
+        Profile profile = Profile.Instance;
+        profile.EnableSave = false;
+        try
+        {
+            Assert.False(profile.IsProfileExists(4));
+            profile.CreateProfile(4);
+            profile.Name = "Lucy";
+            profile.Save();
+            Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "profile4.sav")));
+            Assert.Equal(7, profile.saveManager.GetInt("version", 7));
+        }
+        finally
+        {
+            profile.EnableSave = true;
+        }
+    }
+
+    [Fact]
     public void NoDlcIsOwnedWhileSteamIsOffline()
     {
         SteamStandIn.Reset();
@@ -69,28 +89,49 @@ public class CoreTests
     [Fact]
     public void TitleScreenLanguageButtonsSwitchTranslationsAndTheProfileKeepsTheChoice()
     {
+        Time.timeScale = 1f;
         Profile.Instance.currentLang = Language.AUS;
+        GameObject events = new GameObject("EventSystem");
+        events.AddComponent<EventSystem>();
+        events.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
         GameObject start = new GameObject("StartGame");
         start.AddComponent<StartGame>();
         try
         {
-            GM.Instance.Event(GameEventType.UI, "NextLang");
-            Assert.Equal(Language.GER, Profile.Instance.currentLang);
-            Assert.Equal("Deutsch", "common.language.GER".i18n());
+            Frames(90);
+            Text startText = GameObject.Find("/GameTitle/Start/StartButton/StartText").GetComponent<Text>();
+            Text langText = GameObject.Find("/GameTitle/Start/Lang/LangText").GetComponent<Text>();
+            Assert.Equal("Start", startText.text);
+            Assert.Equal("English", langText.text);
 
-            GM.Instance.Event(GameEventType.UI, "PrevLang");
-            GM.Instance.Event(GameEventType.UI, "PrevLang");
+            Frames(1, "UIVertical=-1");
+            Assert.Equal("Lang", FocusManager.Instance.GetFocusedItem().name);
+            Frames(1, "UIHorizontal=1");
+            Assert.Equal(Language.GER, Profile.Instance.currentLang);
+            Assert.Equal("Deutsch", langText.text);
+            Assert.Equal("Spiel starten", startText.text);
+
+            Frames(1, "UIHorizontal=-1");
+            Frames(1, "UIHorizontal=-1");
             Assert.Equal(Language.ROM, Profile.Instance.currentLang);
+            Assert.Equal("common.language.ROM", langText.text);
         }
         finally
         {
             Object.DestroyImmediate(start);
+            Object.DestroyImmediate(events);
+            GM.Instance.HideWindow("GameTitle");
+            I18n.Instance.SetLang(Language.AUS);
+            Profile.Instance.currentLang = Language.AUS;
+            PlayerLoop.Frame(0f);
         }
     }
 
     static void Frames(int count, string press = null)
     {
-        if (press != null) Rewired.Device.Press(press);
+        if (press != null && press.Contains('='))
+            Rewired.Device.SetAxis(press.Split('=')[0], float.Parse(press.Split('=')[1], System.Globalization.CultureInfo.InvariantCulture));
+        else if (press != null) Rewired.Device.Press(press);
         for (int i = 0; i < count; i++)
         {
             PlayerLoop.Frame(1f / 60f);
