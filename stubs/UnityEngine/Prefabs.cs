@@ -78,18 +78,16 @@ namespace UnityEngine
             const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (var type = target.GetType(); type != null; type = type.BaseType)
             {
-                var member = (MemberInfo)type.GetField(name, all | BindingFlags.DeclaredOnly) ?? type.GetProperty(name, all | BindingFlags.DeclaredOnly);
-                var current = member is FieldInfo fi ? fi.GetValue(target) : (member as PropertyInfo)?.GetValue(target);
-                if (current is Events.UnityEventBase events)
+                var field = type.GetField(name, all | BindingFlags.DeclaredOnly);
+                var prop = type.GetProperty(name, all | BindingFlags.DeclaredOnly);
+                if ((field != null ? field.GetValue(target) : prop?.GetValue(target)) is Events.UnityEventBase events)
                 {
                     foreach (var call in value.EnumerateArray())
                         events.persistent.Add((Reference(call.GetProperty("target").GetString(), typeof(GameObject), root), call.GetProperty("method").GetString(),
                             !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
                     return;
                 }
-                var field = type.GetField(name, all | BindingFlags.DeclaredOnly);
                 if (field != null) { field.SetValue(target, Convert(value, field.FieldType, root)); return; }
-                var prop = type.GetProperty(name, all | BindingFlags.DeclaredOnly);
                 if (prop != null && prop.CanWrite) { prop.SetValue(target, Convert(value, prop.PropertyType, root)); return; }
             }
             throw new InvalidOperationException("prefab field not found: " + target.GetType().Name + "." + name);

@@ -8,11 +8,7 @@ namespace JALVIVIK.DirtyRace
     {
         public static Loader CreateUI()
         {
-            GameObject ui = GM.Instance.CreateUI("Loader", 1000);
-            if (ui == null)
-                ui = new GameObject("Loader");
-            Loader loader = ui.GetComponent<Loader>();
-            return loader != null ? loader : ui.AddComponent<Loader>();
+            return GM.Instance.CreateUI("Loader", 1000).GetComponent<Loader>();
         }
 
         public void LoadLevel(string levelName)
