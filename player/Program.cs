@@ -1,5 +1,6 @@
 // The start: plays the Unity player's part. It creates what the game's first scene holds (the event system,
-// GM, which makes Main, and the start object with StartGame), then runs the player loop frame by frame. Each line
+// GM, which makes Main, and the start object with StartGame) and, each time the game loads a scene, what that
+// scene holds (Scenes.cs), and runs the player loop frame by frame. Each line
 // typed on standard input is the input device for one frame: Rewired actions by name, separated by
 // spaces, a button as `UISubmit`, an axis as `UIHorizontal=1`; `type <text>` is text typed on the keyboard
 // (the selected input field takes it). `quit` or the end of input stops it.
@@ -27,8 +28,12 @@ static class Program
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[scene] " + scene.name);
-        StartScene();
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            Console.WriteLine("[scene] " + scene.name);
+            Scenes.Load(scene.name);
+        };
+        Scenes.Start();
         var screen = new Dictionary<Text, string>();
         while (Application.isPlaying)
         {
@@ -45,18 +50,6 @@ static class Program
             PrintScreen(screen);
             Thread.Sleep((int)(FrameTime * 1000));
         }
-    }
-
-    /// <summary>What the first scene holds: the event system with its input module, GM (its constructor makes Main) and the start object.</summary>
-    static void StartScene()
-    {
-        var events = new GameObject("EventSystem");
-        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
-        events.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
-        var game = System.Reflection.Assembly.Load("Assembly-CSharp");
-        game.GetType("JALVIVIK.DirtyRace.GM")?.GetProperty("Instance")?.GetValue(null);
-        var start = game.GetType("JALVIVIK.DirtyRace.StartGame");
-        if (start != null) new GameObject("StartGame").AddComponent(start);
     }
 
     static void Press(string line)

@@ -12,7 +12,9 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static float deltaTime { get; private set; }
+        static float frameDeltaTime;
+        internal static bool fixedStep;
+        public static float deltaTime { get => fixedStep ? fixedDeltaTime : frameDeltaTime; private set => frameDeltaTime = value; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity player's loop: it keeps the scene's objects and sends the messages Unity sends
-// (Awake and OnEnable on add and activation, Start before the first Update, FixedUpdate/Update/LateUpdate
+// (Awake and OnEnable on add and activation, Start before the first Update, FixedUpdate once for each fixed step of scaled time, Update/LateUpdate
 // each frame, OnDisable/OnDestroy), runs coroutines and Invoke. An exception thrown by one message is
 // logged with Debug.LogException and the loop goes on. The host (player/) calls Frame() once a frame.
 using System;
@@ -29,6 +29,7 @@ namespace UnityEngine
         static readonly List<(float at, MonoBehaviour owner, string method, float repeat, Action action)> timers = new List<(float, MonoBehaviour, string, float, Action)>();
 
         internal static int assetDepth, suspended;
+        static double fixedTime;
 
         internal static void Register(GameObject go)
         {
@@ -38,14 +39,19 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> AllObjects() => objects.Where(go => !go.destroyed).ToArray();
         internal static IEnumerable<GameObject> Roots() => AllObjects().Where(go => go.transform.parent == null);
 
-        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate, end of frame.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate once for each fixed step of scaled time, Update, coroutines, Invoke, LateUpdate, end of frame.</summary>
         public static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
             var live = Live().ToArray();
             foreach (var c in live)
                 if (!started.Contains(c) && Runs(c)) { started.Add(c); Send(c, "Start", null); }
-            foreach (var c in live) if (Runs(c)) Send(c, "FixedUpdate", null);
+            for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime - 1e-6; fixedTime -= Time.fixedDeltaTime)
+            {
+                Time.fixedStep = true;
+                foreach (var c in live) if (Runs(c)) Send(c, "FixedUpdate", null);
+                Time.fixedStep = false;
+            }
             foreach (var c in live) if (Runs(c)) Send(c, "Update", null);
             RunTimers();
             StepCoroutines(false);

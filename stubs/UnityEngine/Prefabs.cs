@@ -7,7 +7,7 @@
 // calling that method of a component of the target object with the event's argument, or the fixed argument.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
-// take their JSON value. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
+// take their JSON value; a serializable class takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
 // references inside the copied hierarchy point at the copies.
 using System;
 using System.Collections;
@@ -98,7 +98,7 @@ namespace UnityEngine
             if (value.ValueKind == JsonValueKind.Null) return null;
             if (typeof(Object).IsAssignableFrom(type)) return Reference(value.GetString(), type, root);
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            if (element != null && typeof(Object).IsAssignableFrom(element))
+            if (element != null && (typeof(Object).IsAssignableFrom(element) || IsSerializable(element)))
             {
                 var items = value.EnumerateArray().Select(v => Convert(v, element, root)).ToArray();
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
@@ -108,8 +108,18 @@ namespace UnityEngine
                 list.CopyTo(array, 0);
                 return array;
             }
+            if (value.ValueKind == JsonValueKind.Object && IsSerializable(type))
+            {
+                // A serializable class: made without its constructor, its serialized fields set as Unity does.
+                var obj = RuntimeHelpers.GetUninitializedObject(type);
+                foreach (var f in value.EnumerateObject()) SetMember(obj, f.Name, f.Value.Clone(), root);
+                return obj;
+            }
             return value.Deserialize(type, options);
         }
+
+        static bool IsSerializable(Type type) =>
+            type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly != typeof(object).Assembly;
 
         static Object Reference(string path, Type type, GameObject root)
         {

@@ -8,11 +8,6 @@ using Xunit;
 
 public class CoreTests
 {
-    static CoreTests()
-    {
-        System.Environment.SetEnvironmentVariable("DIRTYRACE_DATA", Path.Combine(Path.GetTempPath(), "dirtyrace-tests-" + System.Guid.NewGuid()));
-    }
-
     [Fact]
     public void ProfileIsSavedAndReadBackFromItsFileAndCanBeDeleted()
     {
@@ -169,8 +164,18 @@ public class CoreTests
         Assert.Null(postcardButton);
         Frames(150);
         Assert.Equal("Button", FocusManager.Instance.GetFocusedItem().name);
-        Frames(5, "UISubmit");
-        Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Frames(40, "UISubmit");
+        try
+        {
+            Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(PlayerController.State.WALK, GM.Instance.gameController.player.state);
+            Assert.Equal("ArriveMission", MissionControl.Instance.MissionName);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
     }
 
     [Fact]

@@ -1,0 +1,129 @@
+// The scenes' contents. Scene files are the engine's and are not written: each time the game loads a scene, the
+// start creates what that scene holds from the game's own classes, with the fields the scene would set, so that
+// their Awake, OnEnable and Start run as in the game. Parts the game loads by name stay prefabs under src/Resources/.
+using System.Linq;
+using JALVIVIK.DirtyRace;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Scenes
+{
+    /// <summary>Creates what the named scene holds; the start calls it when SceneManager reports a scene loaded.</summary>
+    public static void Load(string scene)
+    {
+        switch (scene)
+        {
+            case "Start": Start(); break;
+            case "Redland": Redland(); break;
+        }
+    }
+
+    /// <summary>The first scene: the event system with its input module, GM (its constructor makes Main) and the start object.</summary>
+    public static void Start()
+    {
+        EventSystem();
+        _ = GM.Instance;
+        new GameObject("StartGame").AddComponent<StartGame>();
+    }
+
+    /// <summary>Redland: the game world with the player's garage; GameController and its modes, the player, the
+    /// cameras, the dialogs and the objects the game finds by name.</summary>
+    public static void Redland()
+    {
+        EventSystem();
+        new GameObject("Vehicles");
+        new GameObject("Humans");
+        Add<EnviroSky>("EnviroSky").gameObject.AddComponent<EnviroSkyMgr>();
+        Add<TimeOfDayManager>("TimeOfDay");
+        Add<JALVIVIK.SurfaceMapLegacy.SurfaceMapLegacy>("SurfaceMap");
+
+        GameObject ui = new GameObject("UI");
+        DialogManager dialogs = Add<DialogManager>("Dialogs", ui);
+        dialogs.dialogBox = Add<DialogBox>("DialogBox", dialogs.gameObject, false);
+        dialogs.dialogBox.gameObject.AddComponent<CanvasGroup>();
+        dialogs.dialogBox.speakerText = Add<Text>("Speaker", dialogs.dialogBox.gameObject);
+        dialogs.dialogBox.msgText = Add<Text>("Message", dialogs.dialogBox.gameObject);
+        dialogs.dialogBox.actions = new Button[3];
+        for (int i = 0; i < 3; i++)
+        {
+            int id = i + 1;
+            Button answer = dialogs.dialogBox.actions[i] = Add<Button>("Answer" + id, dialogs.dialogBox.gameObject);
+            Add<Text>("Label", answer.gameObject);
+            answer.onClick.AddListener(() => dialogs.dialogBox.OnAction(id));
+        }
+        dialogs.speechBubble = Add<Image>("SpeechBubble", dialogs.gameObject, false).gameObject.AddComponent<SpeechBubble>();
+        dialogs.speechBubble.speakerText = Add<Text>("Speaker", dialogs.speechBubble.gameObject);
+        dialogs.speechBubble.messageText = Add<Text>("Message", dialogs.speechBubble.gameObject);
+        dialogs.subtitle = Add<Subtitle>("Subtitle", dialogs.gameObject, false);
+        dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
+        dialogs.subtitle.gameObject.SetActive(true);
+        Add<HintHelper>("Hints", ui).root = ui.transform;
+
+        GameObject game = new GameObject("Game");
+        game.SetActive(false);
+        Add<Canvas>("Canvas", game);
+        GameController controller = game.AddComponent<GameController>();
+        controller.startMode = GameController.Mode.GARAGE;
+        controller.cams = Add<Cams>("Cams", game);
+        controller.cams.CameraSets = new[] { "Garage", "Race", "Walk", "Parking", "Photo", "Shop", "Home" }.Select(set =>
+        {
+            GameObject cameras = Add<Transform>("Set_" + set, controller.cams.gameObject).gameObject;
+            foreach (string name in set == "Race" ? new[] { "Hood", "Cockpit" } : new[] { set }) Add<Camera>(name, cameras);
+            return cameras;
+        }).ToArray();
+        controller.player = Add<PlayerController>("Player", game);
+        controller.player.infoPanel = Add<InfoPanel>("InfoPanel", ui);
+        controller.garageMode = Mode<Garage>("Garage", game);
+        controller.driveMode = Mode<Drive>("Drive", game);
+        controller.driveMode.alternativeCarPositions = new Transform[0];
+        controller.raceMode = Mode<Racing>("Racing", game);
+        controller.raceMode.currentTrackID = "Redland";
+        controller.raceMode.lobbyCamera = "Race";
+        controller.parkingMode = Mode<ParkingLot>("ParkingLot", game);
+        Parking garage = Add<Parking>("Parking_garage", controller.parkingMode.gameObject);
+        garage.id = "garage";
+        garage.carPosition = Point("CarPosition", garage);
+        garage.driveExitPosition = Point("DriveExit", garage);
+        garage.cameraTransform = Point("Camera", garage);
+        garage.positions = Enumerable.Range(0, 11).Select(i => Point("Place" + i, garage)).ToArray();
+        controller.parkingMode.parkings.Add(garage);
+        controller.shopMode = Mode<ShopMode>("ShopMode", game);
+        controller.shopMode.shops = new ShopProperties[0];
+        controller.homeMode = Mode<HomeMode>("HomeMode", game);
+        Home motel = Add<Home>("Motel", controller.homeMode.gameObject);
+        motel.id = controller.homeMode.homeID = "motel";
+        motel.exitPosition = Point("Exit", motel);
+        motel.cameraSleepPosition = Point("CameraSleep", motel);
+        motel.lights = new GameObject[0];
+        controller.homeMode.homes.Add(motel);
+        controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
+        game.SetActive(true);
+    }
+
+    static T Mode<T>(string name, GameObject game) where T : Game
+    {
+        T mode = Add<T>(name, game);
+        mode.gameCtrl = game.GetComponent<GameController>();
+        mode.playerCtrl = game.GetComponentInChildren<PlayerController>(true);
+        mode.carPosition = Point("CarPosition", mode);
+        return mode;
+    }
+
+    static Transform Point(string name, Component parent) => Add<Transform>(name, parent.gameObject);
+
+    static void EventSystem()
+    {
+        GameObject events = new GameObject("EventSystem");
+        events.AddComponent<EventSystem>();
+        events.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
+    }
+
+    static T Add<T>(string name, GameObject parent = null, bool active = true) where T : Component
+    {
+        GameObject obj = new GameObject(name);
+        obj.SetActive(active);
+        if (parent != null) obj.transform.SetParent(parent.transform, false);
+        return obj.GetComponent<T>() ?? obj.AddComponent<T>();
+    }
+}

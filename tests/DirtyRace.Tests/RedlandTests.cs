@@ -1,0 +1,129 @@
+using JALVIVIK.DirtyRace;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class RedlandTests
+{
+    /// <summary>A profile saved in slot 3 as the game keeps it after the missions given were done.</summary>
+    internal static void SaveProfile(string name, double balance, params string[] missionsDone)
+    {
+        Profile profile = Profile.Instance;
+        profile.EnableSave = true;
+        profile.IsProfileExists(3);
+        profile.CreateProfile(3);
+        profile.Name = name;
+        Profile.balance = balance;
+        MissionControl.Instance.completedMissions.Clear();
+        foreach (string mission in missionsDone)
+            MissionControl.Instance.completedMissions[mission] = new Mission.SaveData();
+        profile.Save();
+        Profile.balance = 0;
+        MissionControl.Instance.completedMissions.Clear();
+    }
+
+    /// <summary>Picks the profile of slot 3 on the profile screen and loads it: the game goes on to Redland.</summary>
+    internal static void LoadOnProfileScreen()
+    {
+        Time.timeScale = 1f;
+        GM.Instance.ShowWindow("GameProfile");
+        Frames(1);
+        GM.Instance.Event(GameEventType.UI, "SelectProfile", "3");
+        GM.Instance.Event(GameEventType.UI, "Profile", "AnswerB");
+        Frames(40);
+        Assert.Equal("Redland", SceneManager.GetActiveScene().name);
+    }
+
+    /// <summary>Leaves Redland for an empty scene and deletes the profile of slot 3, as the next test starts from.</summary>
+    internal static void Leave()
+    {
+        Application.isPlaying = true;
+        Profile.Instance.EnableSave = true;
+        MissionControl.Instance.Reset();
+        GM.Instance.HideWindow();
+        GM.Instance.HidePopup();
+        SceneManager.LoadScene("Test");
+        GM.Instance.gameController = null;
+        FocusManager.Instance.Cleanup();
+        Frames(1);
+        GM.Instance.Play();
+        if (Profile.Instance.IsProfileExists(3)) Profile.Instance.Delete(3);
+        Profile.Instance.saveManager.SetGlobalInt("selectedIndex", 1);
+    }
+
+    internal static void Frames(int count, string press = null)
+    {
+        if (press != null) Rewired.Device.Press(press);
+        for (int i = 0; i < count; i++)
+        {
+            PlayerLoop.Frame(1f / 60f);
+            Rewired.Device.NextFrame();
+        }
+    }
+
+    static void Click(string path)
+    {
+        GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
+        Frames(1);
+    }
+
+    [Fact]
+    public void SavedProfileGoesStraightToRedlandWithItsMoneyAndTheModeItsMissionsLeadTo()
+    {
+        SaveProfile("Ruby", 1234, "ArriveMission", "MotelMission");
+        try
+        {
+            LoadOnProfileScreen();
+            Assert.Equal("Ruby", Profile.Instance.Name);
+            Assert.Equal(1234, GM.Instance.Player.Balance);
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(PlayerController.State.GARAGE, GM.Instance.gameController.player.state);
+            Assert.True(GM.Instance.gameController.garageMode.gameObject.activeSelf);
+            Assert.False(GM.Instance.gameController.driveMode.gameObject.activeSelf);
+            Assert.Equal(1f, Time.timeScale);
+        }
+        finally
+        {
+            Leave();
+        }
+    }
+
+    [Fact]
+    public void MainMenuOpensWithTheMenuActionAndItsEntriesOpenTheirWindowsAndQuit()
+    {
+        SaveProfile("Kai", 500, "ArriveMission", "MotelMission");
+        try
+        {
+            LoadOnProfileScreen();
+            foreach ((string entry, string window) in new[] { ("Options", "Options"), ("Help", "Help"), ("About", "About"), ("Store", "Store") })
+            {
+                Frames(3, "Menu");
+                Assert.Equal("MainMenu", GM.Instance.GetCurrentWindowName());
+                Assert.Equal(0f, Time.timeScale);
+                Click("/MainMenu/" + entry);
+                Assert.Equal(window, GM.Instance.GetCurrentWindowName());
+                Frames(2, "Menu");
+                Assert.Null(GM.Instance.GetCurrentWindowName());
+            }
+            Assert.Equal(1f, Time.timeScale);
+
+            Frames(1, "Menu");
+            Click("/MainMenu/Close");
+            Assert.Null(GM.Instance.GetCurrentWindowName());
+
+            Frames(1, "Menu");
+            Click("/MainMenu/Quit");
+            Click("/Popup/Answer1");
+            Assert.True(Application.isPlaying);
+            Click("/MainMenu/Quit");
+            Click("/Popup/Answer2");
+            Assert.NotNull(GameObject.Find("/QuitOverlay"));
+            Assert.False(Application.isPlaying);
+        }
+        finally
+        {
+            Leave();
+        }
+    }
+}
