@@ -58,7 +58,8 @@ public static class Scenes
         dialogs.subtitle = Add<Subtitle>("Subtitle", dialogs.gameObject, false);
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);
-        Add<HintHelper>("Hints", ui).root = ui.transform;
+        HintHelper hints = Add<HintHelper>("Hints", ui);
+        hints.root = hints.transform;
 
         GameObject game = new GameObject("Game");
         game.SetActive(false);
@@ -98,6 +99,9 @@ public static class Scenes
         motel.lights = new GameObject[0];
         controller.homeMode.homes.Add(motel);
         controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
+
+        // Missions: the speech bubble's message has the room of a few lines
+        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(600, 60);
         game.SetActive(true);
     }
 

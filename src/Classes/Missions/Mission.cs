@@ -347,6 +347,14 @@ public abstract class Mission : MonoBehaviour
 
 	private void ProcessUIEvent(string eventName, string data)
 	{
+		if (eventName == "mission_help")
+		{
+			Help();
+		}
+		else if (eventName == "mission_cancel" && accepted)
+		{
+			Cancel();
+		}
 		if (HasActiveState)
 		{
 			states[stateId].OnEvent(GameEventType.UI, eventName, data);

@@ -66,6 +66,7 @@ namespace JALVIVIK.DirtyRace
                 case GameEventType.GAME:
                 if(eventName == "GameModeChanged") {
                     if(GM.Instance.gameController.ActiveMode == GameController.Mode.GARAGE) {
+                        mission.SetSemaphoreValue("garage_reached", Mission.TaskState.DONE);
                         isComplete = true;
                     }
                 }
