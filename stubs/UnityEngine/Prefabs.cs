@@ -211,7 +211,7 @@ namespace UnityEngine
             if (map.TryGetValue(value, out var mapped)) return mapped;
             if (value is Object) return value;
             var type = value.GetType();
-            if (value is Array array)
+            if (value is Array array && array.Rank == 1)
             {
                 var copy = Array.CreateInstance(type.GetElementType(), array.Length);
                 map[value] = copy;

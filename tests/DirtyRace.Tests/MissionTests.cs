@@ -22,6 +22,8 @@ public class MissionTests
     static void Load(params string[] missionsDone)
     {
         I18n.Instance.SetLang(Language.AUS);
+        Profile.time = GM.OneHour * 8;
+        MissionControl.Instance.LastMissionTime = 0;
         RedlandTests.SaveProfile("Ruby", 100, missionsDone);
         RedlandTests.LoadOnProfileScreen();
     }
@@ -59,6 +61,170 @@ public class MissionTests
             Assert.Equal("FirstRaceMission", MissionControl.Instance.MissionName);
             Assert.Equal(1, MissionControl.Instance.completedMissions["MotelMission"].successes);
             Assert.False(MissionControl.Instance.IsTutorialsCompleted());
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    static readonly string[] Tutorial = { "ArriveMission", "MotelMission", "FirstRaceMission" };
+
+    static void Done(string mission, int triggers, double lastEnd)
+    {
+        MissionControl.Instance.completedMissions[mission] = new Mission.SaveData(triggers, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED) { lastEnd = lastEnd };
+    }
+
+    /// <summary>The garage's mission button: Charlie offers a mission when none is on.</summary>
+    static void MissionButton()
+    {
+        if (GM.Instance.gameController.ActiveMode != GameController.Mode.GARAGE)
+        {
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(2);
+        }
+        MissionControl.Instance.MissionInfoPressed();
+    }
+
+    [Fact]
+    public void AfterTheTutorialTheMostFrequentNewMissionComesFirstThenTheLeastTriggeredOneOffCooldown()
+    {
+        try
+        {
+            Load(Tutorial);
+            MissionButton();
+            Assert.Equal("Dealer_Family_Low", MissionControl.Instance.MissionName);
+            MissionControl.Instance.RemoveMission();
+
+            Profile.time = 10 * GM.OneDay;
+            Done("Dealer_Family_Low", 0, Profile.time - GM.OneDay);
+            Done("PetrolMission", 6, 0);
+            Done("Dealer_Worker_Medium", 3, 0);
+            MissionButton();
+            Assert.Equal("Dealer_Worker_Medium", MissionControl.Instance.MissionName);
+            MissionControl.Instance.RemoveMission();
+
+            Done("Dealer_Worker_Medium", 3, Profile.time);
+            Done("PetrolMission", 6, Profile.time);
+            MissionButton();
+            Assert.Null(MissionControl.Instance.Mission);
+            Assert.Equal("", MissionControl.Instance.MissionName);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    /// <summary>Past the tutorial with every other mission on its cooldown: the mission button offers this one.</summary>
+    static Mission Offer(string mission)
+    {
+        foreach (string other in "common.mission.missions".i18n().Split(','))
+            if (other != mission) Done(other, 1, Profile.time);
+        MissionButton();
+        Assert.Equal(mission, MissionControl.Instance.MissionName);
+        return MissionControl.Instance.Mission;
+    }
+
+    static void OfferPetrol()
+    {
+        Load(Tutorial);
+        Offer("PetrolMission");
+        Answer("dialog.petrol_intro.text".i18n());
+        Assert.True(MissionControl.Instance.Mission.Accepted);
+    }
+
+    /// <summary>A race the player finished at Gutta, as the race keeps it: the track is open for missions.</summary>
+    static void RaceResult(string race, int position)
+    {
+        RaceResult result = new RaceResult { trackID = "Gutta", race = race, mode = Race.Mode.RACE, driver = GM.Instance.Player.Name, position = position, finished = true };
+        Profile.Instance.bestResults[result.Key] = result;
+    }
+
+    [Fact]
+    public void PetrolMissionIsWalkedToTheServoAndBackAndPaysItsRewardOnce()
+    {
+        try
+        {
+            OfferPetrol();
+            PetrolMission mission = (PetrolMission)MissionControl.Instance.Mission;
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("left_garage"));
+
+            GM.Instance.Event(GameEventType.GAME, "petrol_purchased", "");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("has_fuel"));
+            Assert.True(mission.waypoints_back.activeSelf);
+            Assert.False(mission.waypoints.activeSelf);
+
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(30);
+            double balance = GM.Instance.Player.Balance;
+            Answer("dialog.petrol_finish.text".i18n());
+            Assert.Equal(balance + 50, GM.Instance.Player.Balance);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["PetrolMission"].lastResult);
+            Assert.Equal("Paid " + I18n.Currency(50), Shown("/MissionInfo/Result"));
+
+            GM.Instance.Event(GameEventType.GAME, "CheckMissionProgress");
+            GM.Instance.Event(GameEventType.GAME, "EnteredToGarage");
+            RedlandTests.Frames(60);
+            Assert.Equal(balance + 50, GM.Instance.Player.Balance);
+            Assert.Equal(1, MissionControl.Instance.completedMissions["PetrolMission"].successes);
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+            Assert.Null(MissionControl.Instance.Mission);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void AMissionEndsSkippedWhenTurnedDownOrGivenUpAndTimedOutWhenLate()
+    {
+        try
+        {
+            Load(Tutorial);
+            RaceResult("Practice", 1);
+            Mission quicky = Offer("Racer_Quicky");
+            RedlandTests.Frames(2);
+            Assert.True(Box.gameObject.activeSelf);
+            RedlandTests.Frames(2, "Menu");
+            Assert.False(quicky.Accepted);
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.Equal("mission.info.skip".i18n(), Shown("/MissionInfo/Result"));
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+            Assert.Null(MissionControl.Instance.Mission);
+
+            Profile.time += 10 * GM.OneDay;
+            Offer("Racer_Quicky");
+            RedlandTests.Frames(2);
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.True(MissionControl.Instance.Mission.Accepted);
+            Profile.time += 3 * GM.OneDay;
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.Result.TIMEOUT, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.Equal("mission.info.timeout".i18n(), Shown("/MissionInfo/Result"));
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+
+            RedlandTests.Leave();
+
+            OfferPetrol();
+            double balance = GM.Instance.Player.Balance;
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.True(GameObject.Find("/MissionInfo/Cancel").activeSelf);
+            RedlandTests.Frames(2, "UISubmitThird");
+            Assert.Null(GameObject.Find("/MissionInfo"));
+            Answer("dialog.charlie_cancel_misison.text".i18n());
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["PetrolMission"].lastResult);
+            Assert.Equal(1, MissionControl.Instance.completedMissions["PetrolMission"].skips);
+            Assert.Equal("mission.info.skip".i18n(), Shown("/MissionInfo/Result"));
+            Assert.Equal(balance, GM.Instance.Player.Balance);
         }
         finally
         {
