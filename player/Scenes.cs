@@ -98,6 +98,10 @@ public static class Scenes
         motel.lights = new GameObject[0];
         controller.homeMode.homes.Add(motel);
         controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
+
+        // Achievements: the speech bubble's message box has its size in the scene (SpeechBubble splits a text to fit
+        // it), so that what the player says on discovering a place shows.
+        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 100f);
         game.SetActive(true);
     }
 

@@ -7,11 +7,17 @@ namespace JALVIVIK.DirtyRace
 {
 public sealed class AchievementManager
 {
-	private static readonly AchievementManager instance = new AchievementManager();
+	private static AchievementManager instance = new AchievementManager();
 
     public static AchievementManager Instance
     {
         get { return instance; }
+    }
+
+    // a profile's game starts: every achievement is registered again, less those the profile has already
+    public static void Init()
+    {
+        instance = new AchievementManager();
     }
 
 	private List<AchievementBase> achievements = new List<AchievementBase>();
@@ -78,6 +84,8 @@ public sealed class AchievementManager
 				string platformId = achievements [i].platformId;
 				Profile.Instance.AchievementComplete (id);
 				RegisterAchievement(platformId, id);
+				GM.Instance.CreateUI("AchievementMessage", 280);
+				GM.Instance.Event(GameEventType.UI, "achievement", string.Format("{0}\n{1}", ("achievements." + id + ".name").i18n(), ("achievements." + id + ".description").i18n()));
                 achievements.RemoveAt(i);
             }
         }

@@ -550,6 +550,7 @@ namespace JALVIVIK.DirtyRace
 				GM.Instance.Player.SetActiveCar(ActiveCar, false, null, null, true);
 			}
 			RaceManager.Instance.Init(GM.Instance.Player);
+			AchievementManager.Init();
 			if (!debugMode)
 			{
 				RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");

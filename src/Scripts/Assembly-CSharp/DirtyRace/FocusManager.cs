@@ -108,8 +108,15 @@ namespace JALVIVIK.DirtyRace {
 			List<IFocusHandler> handlers = focusHandler != null ? new List<IFocusHandler> { focusHandler }
 				: ActiveLayer != null ? new List<IFocusHandler>(ActiveLayer.focusHandlers) : new List<IFocusHandler>();
 			foreach (IFocusHandler handler in handlers) {
-				if (handler.FindFocus(force) == FindFocusResult.SUCCESS)
+				FindFocusResult result = handler.FindFocus(force);
+				if (result == FindFocusResult.SUCCESS)
 					return FindFocusResult.SUCCESS;
+				// a screen that leaves it to the manager: its first interactable button takes the focus
+				if (result == FindFocusResult.UNIMPLEMENTED) {
+					foreach (Button button in handler.GetTransform().GetComponentsInChildren<Button>())
+						if (button.interactable && SetFocus(button.gameObject))
+							return FindFocusResult.SUCCESS;
+				}
 			}
 			return FindFocusResult.FAIL;
 		}
