@@ -94,6 +94,35 @@ public class AchievementTests
     }
 
     [Fact]
+    public void AStreetRaceWonUnlocksUndergroundWhenTheRaceAppliesThePlayersResult()
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        RedlandTests.SaveProfile("Ada", 100, "ArriveMission", "MotelMission");
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            Driver player = GM.Instance.Player;
+            foreach (int position in new[] { 2, 1 })
+            {
+                player.result.Reset("StreetRace", Race.Mode.STREETRACE);
+                player.result.driver = player.Name;
+                player.result.trackID = "Redland";
+                player.result.otherDriver = "Joe";
+                player.result.position = position;
+                player.result.finished = true;
+                player.ApplyLastResult(false);
+                RedlandTests.Frames(1);
+                Assert.Equal(position == 1, Profile.Instance.IsAchievementCompleted("underground"));
+            }
+            Assert.Equal("Underground\nWin a street race.", Message());
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void NewlyHeldRulesAreReportedOnceToProfileAndOnlineSteamAndShownOneAfterAnother()
     {
         I18n.Instance.SetLang(Language.AUS);
@@ -203,12 +232,6 @@ public class AchievementTests
             Assert.False(saucer.IsCompleted());
             Result("BulletRun.Challenge", 2, topSpeed: 500f);
             Assert.True(saucer.IsCompleted());
-
-            AchievementUnderground underground = new AchievementUnderground();
-            Result("Redland.Street_Joe", 2, mode: Race.Mode.STREETRACE);
-            Assert.False(underground.IsCompleted());
-            Result("Redland.Street_Joe", 1, mode: Race.Mode.STREETRACE);
-            Assert.True(underground.IsCompleted());
         }
         finally
         {
