@@ -18,6 +18,7 @@ namespace UnityEngine
     public class AnimationCurve
     {
         Keyframe[] keyframes;
+        public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public Keyframe[] keys
         {

@@ -162,7 +162,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
+        // The named script type (its name, or with its namespace) or one derived from it.
+        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && Named(c.GetType(), type));
+        static bool Named(Type t, string type) => t != null && (t.Name == type || t.FullName == type || Named(t.BaseType, type));
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

@@ -5,6 +5,7 @@
 // An event field (e.g. a Slider's "onValueChanged") takes its persistent calls:
 //   [ { "target": "", "method": "OnVolumeValueChanged" }, { "target": "Panel", "method": "OnQualityValueChanged", "argument": 1 } ]
 // calling that method of a component of the target object with the event's argument, or the fixed argument.
+// An AnimationCurve field takes its keys as [time, value] or [time, value, inTangent, outTangent] arrays.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
 // take their JSON value. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
@@ -56,6 +57,7 @@ namespace UnityEngine
                     var typeName = c.GetProperty("type").GetString();
                     var type = FindType(typeName) ?? throw new InvalidOperationException("prefab component type not found: " + typeName);
                     var component = go.AddComponent(type);
+                    SetDefaults(component);
                     if (c.TryGetProperty("enabled", out var enabled) && component is Behaviour b) b.enabled = enabled.GetBoolean();
                     if (c.TryGetProperty("fields", out var fields))
                         foreach (var f in fields.EnumerateObject())
@@ -68,6 +70,22 @@ namespace UnityEngine
             if (e.TryGetProperty("children", out var children))
                 foreach (var child in children.EnumerateArray()) Build(child, go.transform, binds, root);
             return go;
+        }
+
+        // As Unity deserializes a prefab, a serialized field of the game's scripts is never null: a string is
+        // empty, an array or list has no items, a curve has no keys, a serializable class is a new instance.
+        static void SetDefaults(Component component)
+        {
+            foreach (var f in SerializedFields(component.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(component) != null || typeof(Object).IsAssignableFrom(t)) continue;
+                if (t == typeof(string)) f.SetValue(component, "");
+                else if (t.IsArray) f.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t == typeof(AnimationCurve) || t == typeof(Gradient) || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                    || (t.IsClass && t.Assembly != typeof(object).Assembly && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null))
+                    f.SetValue(component, Activator.CreateInstance(t));
+            }
         }
 
         internal static Type FindType(string name) =>
@@ -97,6 +115,9 @@ namespace UnityEngine
         {
             if (value.ValueKind == JsonValueKind.Null) return null;
             if (typeof(Object).IsAssignableFrom(type)) return Reference(value.GetString(), type, root);
+            if (type == typeof(AnimationCurve) && value.ValueKind == JsonValueKind.Array)
+                return new AnimationCurve(value.EnumerateArray().Select(k => k.EnumerateArray().Select(n => n.GetSingle()).ToArray())
+                    .Select(k => new Keyframe(k[0], k[1], k.Length > 2 ? k[2] : 0f, k.Length > 3 ? k[3] : 0f)).ToArray());
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
             if (element != null && typeof(Object).IsAssignableFrom(element))
             {

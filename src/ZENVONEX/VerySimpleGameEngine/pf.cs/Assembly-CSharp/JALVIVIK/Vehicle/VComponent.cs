@@ -1,6 +1,7 @@
 namespace JALVIVIK.Vehicle
 {
 	// Kind of a car part (VComp.Id). None (0) is the empty mount node, All addresses every part of a car in CarLogic.Event.
+	// CenterOfMassOffset is the empty node's name in VFactory.CreatePart, which gives it no serial (serial 0 is empty).
 	// Saved by name (VProp "id"), so the numbers are free; the parts are listed in VCompComparer.initOrder order.
 	public enum VComponent
 	{
@@ -73,7 +74,7 @@ namespace JALVIVIK.Vehicle
 		Cargo,
 		Bed,
 		Tow,
-		CenterOfMassOffset,
-		All
+		All,
+		CenterOfMassOffset = None
 	}
 }
