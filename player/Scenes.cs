@@ -58,7 +58,10 @@ public static class Scenes
         dialogs.subtitle = Add<Subtitle>("Subtitle", dialogs.gameObject, false);
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);
-        Add<HintHelper>("Hints", ui).root = ui.transform;
+        HintHelper hints = Add<HintHelper>("Hints", ui);
+        hints.root = Add<RectTransform>("Root", hints.gameObject);
+        hints.labelTemplate = Add<LocalizedText>("Label", hints.gameObject, false);
+        hints.keycapTemplate = Add<Text>("Key", Add<RectTransform>("Keycap", hints.gameObject, false).gameObject).transform.parent.gameObject;
 
         GameObject game = new GameObject("Game");
         game.SetActive(false);
