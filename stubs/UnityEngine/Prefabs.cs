@@ -8,7 +8,7 @@
 // An AnimationCurve field takes its keys as [time, value] or [time, value, inTangent, outTangent] arrays.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
-// take their JSON value. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
+// take their JSON value; a serializable class takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
 // references inside the copied hierarchy point at the copies.
 using System;
 using System.Collections;
@@ -119,7 +119,7 @@ namespace UnityEngine
                 return new AnimationCurve(value.EnumerateArray().Select(k => k.EnumerateArray().Select(n => n.GetSingle()).ToArray())
                     .Select(k => new Keyframe(k[0], k[1], k.Length > 2 ? k[2] : 0f, k.Length > 3 ? k[3] : 0f)).ToArray());
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            if (element != null && typeof(Object).IsAssignableFrom(element))
+            if (element != null && (typeof(Object).IsAssignableFrom(element) || IsSerializable(element)))
             {
                 var items = value.EnumerateArray().Select(v => Convert(v, element, root)).ToArray();
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
@@ -129,8 +129,18 @@ namespace UnityEngine
                 list.CopyTo(array, 0);
                 return array;
             }
+            if (value.ValueKind == JsonValueKind.Object && IsSerializable(type))
+            {
+                // A serializable class: made without its constructor, its serialized fields set as Unity does.
+                var obj = RuntimeHelpers.GetUninitializedObject(type);
+                foreach (var f in value.EnumerateObject()) SetMember(obj, f.Name, f.Value.Clone(), root);
+                return obj;
+            }
             return value.Deserialize(type, options);
         }
+
+        static bool IsSerializable(Type type) =>
+            type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly != typeof(object).Assembly;
 
         static Object Reference(string path, Type type, GameObject root)
         {
