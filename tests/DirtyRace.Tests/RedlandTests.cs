@@ -7,7 +7,10 @@ using Xunit;
 public class RedlandTests
 {
     /// <summary>A profile saved in slot 3 as the game keeps it after the missions given were done.</summary>
-    internal static void SaveProfile(string name, double balance, params string[] missionsDone)
+    internal static void SaveProfile(string name, double balance, params string[] missionsDone) => SaveProfile(name, balance, null, missionsDone);
+
+    /// <summary>The same, with the player's car of that model as the active one.</summary>
+    internal static void SaveProfile(string name, double balance, string car, string[] missionsDone)
     {
         Profile profile = Profile.Instance;
         profile.EnableSave = true;
@@ -15,11 +18,13 @@ public class RedlandTests
         profile.CreateProfile(3);
         profile.Name = name;
         Profile.balance = balance;
+        if (car != null) GM.Instance.Player.SetActiveCar(car);
         MissionControl.Instance.completedMissions.Clear();
         foreach (string mission in missionsDone)
             MissionControl.Instance.completedMissions[mission] = new Mission.SaveData();
         profile.Save();
         Profile.balance = 0;
+        GM.Instance.Player.RemoveCar("");
         MissionControl.Instance.completedMissions.Clear();
     }
 
@@ -35,7 +40,7 @@ public class RedlandTests
         Assert.Equal("Redland", SceneManager.GetActiveScene().name);
     }
 
-    /// <summary>Leaves Redland for an empty scene and deletes the profile of slot 3, as the next test starts from.</summary>
+    /// <summary>Leaves Redland for an empty scene and deletes the profile of slot 3: the next test starts as the game does.</summary>
     internal static void Leave()
     {
         Application.isPlaying = true;
@@ -45,6 +50,7 @@ public class RedlandTests
         GM.Instance.HidePopup();
         SceneManager.LoadScene("Test");
         GM.Instance.gameController = null;
+        GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
         FocusManager.Instance.Cleanup();
         Frames(1);
         GM.Instance.Play();
@@ -71,12 +77,14 @@ public class RedlandTests
     [Fact]
     public void SavedProfileGoesStraightToRedlandWithItsMoneyAndTheModeItsMissionsLeadTo()
     {
-        SaveProfile("Ruby", 1234, "ArriveMission", "MotelMission");
+        SaveProfile("Ruby", 1234, "Wanja_SE_4x4", new[] { "ArriveMission", "MotelMission" });
         try
         {
             LoadOnProfileScreen();
             Assert.Equal("Ruby", Profile.Instance.Name);
             Assert.Equal(1234, GM.Instance.Player.Balance);
+            Assert.Equal("Wanja_SE_4x4", GM.Instance.Player.car.Name);
+            Assert.True(Vector3.Distance(GM.Instance.gameController.garageMode.carPosition.position, GM.Instance.Player.car.transform.position) < 1f);
             Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
             Assert.Equal(PlayerController.State.GARAGE, GM.Instance.gameController.player.state);
             Assert.True(GM.Instance.gameController.garageMode.gameObject.activeSelf);
@@ -120,6 +128,42 @@ public class RedlandTests
             Click("/Popup/Answer2");
             Assert.NotNull(GameObject.Find("/QuitOverlay"));
             Assert.False(Application.isPlaying);
+        }
+        finally
+        {
+            Leave();
+        }
+    }
+
+    [Fact]
+    public void GameEventsSwitchTheModeAndThePlayerFollows()
+    {
+        SaveProfile("Zara", 0, "ArriveMission", "MotelMission", "FirstRaceMission");
+        try
+        {
+            LoadOnProfileScreen();
+            GameController game = GM.Instance.gameController;
+            Assert.Equal(GameController.Mode.DRIVE, game.ActiveMode);
+            Assert.Equal(PlayerController.State.WALK, game.player.state);
+            Assert.NotNull(GM.Instance.Player.Avatar);
+
+            foreach ((string gameEvent, GameController.Mode mode, PlayerController.State state, Game active) in new (string, GameController.Mode, PlayerController.State, Game)[] {
+                ("Garage", GameController.Mode.GARAGE, PlayerController.State.GARAGE, game.garageMode),
+                ("Parking", GameController.Mode.PARKING, PlayerController.State.PARKING, game.parkingMode),
+                ("HomeMode", GameController.Mode.HOME, PlayerController.State.HOME, game.homeMode),
+                ("Drive", GameController.Mode.DRIVE, PlayerController.State.WALK, game.driveMode) })
+            {
+                GM.Instance.Event(GameEventType.GAME, gameEvent);
+                Frames(2);
+                Assert.Equal(mode, game.ActiveMode);
+                Assert.Equal(state, game.player.state);
+                Assert.True(active.Active && active.gameObject.activeSelf);
+                Assert.Single(new Game[] { game.garageMode, game.driveMode, game.parkingMode, game.homeMode, game.shopMode }, g => g.gameObject.activeSelf);
+            }
+
+            // A shop that is not in the scene does not open.
+            GM.Instance.Event(GameEventType.GAME, "ShopMode", "no_such_shop");
+            Assert.Equal(GameController.Mode.DRIVE, game.ActiveMode);
         }
         finally
         {
