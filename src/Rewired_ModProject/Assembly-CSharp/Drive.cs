@@ -98,6 +98,7 @@ namespace JALVIVIK.DirtyRace
         public override void ExitGame()
         {
             base.ExitGame();
+            ShowDash(false);
             if (garageDoor != null)
             {
                 garageDoor.SetActive(false);
