@@ -136,7 +136,10 @@ namespace JALVIVIK.DirtyRace {
 			ShowHints(origin, orientation, id, Vector2.zero, newHints);
 		}
 
+		// The hints of a screen are drawn once: a screen that asks again with the same id keeps what is shown.
 		public void ShowHints(Hint.Origin origin, Hint.Orientation orientation, HintID id, Vector2 offset, params Hint[] newHints) {
+			if (id != HintID.None && id == hintID)
+				return;
 			RemoveHints();
 			hintID = id;
 			HintHelper helper = Object.FindObjectOfType<HintHelper>();
