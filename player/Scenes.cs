@@ -59,7 +59,9 @@ public static class Scenes
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);
         HintHelper hints = Add<HintHelper>("Hints", ui);
-        hints.root = hints.transform;
+        hints.root = Add<RectTransform>("Root", hints.gameObject);
+        hints.labelTemplate = Add<LocalizedText>("Label", hints.gameObject, false);
+        hints.keycapTemplate = Add<Text>("Key", Add<RectTransform>("Keycap", hints.gameObject, false).gameObject).transform.parent.gameObject;
 
         GameObject game = new GameObject("Game");
         game.SetActive(false);
@@ -100,8 +102,9 @@ public static class Scenes
         controller.homeMode.homes.Add(motel);
         controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
 
-        // Missions: the speech bubble's message has the room of a few lines
-        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(600, 60);
+        // Achievements: the speech bubble's message box has its size in the scene (SpeechBubble splits a text to fit
+        // it), so that what the player says on discovering a place shows.
+        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 100f);
         game.SetActive(true);
     }
 
