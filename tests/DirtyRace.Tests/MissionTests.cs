@@ -24,6 +24,7 @@ public class MissionTests
         I18n.Instance.SetLang(Language.AUS);
         Profile.time = GM.OneHour * 8;
         MissionControl.Instance.LastMissionTime = 0;
+        MissionControl.Instance.raceMissionPoints = 0;
         RedlandTests.SaveProfile("Ruby", 100, missionsDone);
         RedlandTests.LoadOnProfileScreen();
     }
@@ -173,6 +174,36 @@ public class MissionTests
             RedlandTests.Frames(2, "UICancel");
             RedlandTests.Frames(2);
             Assert.Null(MissionControl.Instance.Mission);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void RaceMissionIsAcceptedWonAtItsTrackAndPaidBackAtTheGarage()
+    {
+        try
+        {
+            Load(Tutorial);
+            RaceResult("Practice", 1);
+            Mission mission = Offer("Racer_Quicky");
+            RedlandTests.Frames(2);
+            Assert.Contains("Gutta", Box.msgText.text);
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.True(mission.Accepted);
+            Assert.Equal("Gutta_RaceLap", mission.GetRaceEvent());
+            Assert.Equal("Gutta", mission.GetMapPlace());
+
+            double balance = GM.Instance.Player.Balance;
+            RaceResult("RaceLap", 1);
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.Equal(1, MissionControl.Instance.raceMissionPoints);
+            Assert.Equal(balance + 500, GM.Instance.Player.Balance);
+            Assert.Equal("Paid " + I18n.Currency(500), Shown("/MissionInfo/Result"));
         }
         finally
         {
