@@ -105,6 +105,8 @@ public static class Scenes
         // Achievements: the speech bubble's message box has its size in the scene (SpeechBubble splits a text to fit
         // it), so that what the player says on discovering a place shows.
         dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 100f);
+
+        Missions(controller);
         game.SetActive(true);
     }
 
@@ -132,5 +134,18 @@ public static class Scenes
         obj.SetActive(active);
         if (parent != null) obj.transform.SetParent(parent.transform, false);
         return obj.GetComponent<T>() ?? obj.AddComponent<T>();
+    }
+
+    // Missions: the garage's mission button, which asks Charlie for a mission or shows the one on.
+    static void Missions(GameController controller)
+    {
+        GameObject panel = Add<Canvas>("MissionUI", controller.garageMode.gameObject).gameObject;
+        panel.AddComponent<CanvasGroup>();
+        Button mission = Add<Button>("Button_Mission", panel);
+        panel.AddComponent<GarageProfile>().buttonset = new[] { mission };
+        Add<LocalizedText>("Label", mission.gameObject).Key = "mission.info.button";
+        ButtonHelper helper = mission.gameObject.AddComponent<ButtonHelper>();
+        helper.eventName = "mission_info";
+        helper.processUIEvent = true;
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -69,6 +70,60 @@ public class MissionTests
         }
     }
 
+    [Fact]
+    public void FirstRaceMissionGivesItsCarFixedServicedAndRacedThenTheStarterCarAndEndsTheTutorial()
+    {
+        try
+        {
+            Load("ArriveMission", "MotelMission");
+            RedlandTests.Frames(3);
+            FirstRaceMission mission = (FirstRaceMission)MissionControl.Instance.Mission;
+            CarLogic car = GM.Instance.Player.car;
+            Assert.Equal("Walea_75", car.Name);
+            Assert.Equal(0.1f, car.Get("OilFilter", "Root").Modifier);
+            Assert.Equal("Button_Mission", FocusManager.Instance.GetFocusedItem().name);
+
+            RedlandTests.Frames(2, "UISubmit");
+            Answer("dialog.firstrace_accept.text".i18n());
+            Assert.Equal("mission.task.change_oilfilter".i18n(), Shown("/MissionInfo/Tasks/task/Description"));
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(30);
+            Assert.Equal("dialog.firstrace_mechanicmode.text".i18n(), Shown("/UI/Dialogs/SpeechBubble/Message"));
+
+            VComp filter = car.Get("OilFilter", "Root");
+            filter.Modifier = 1f;
+            GM.Instance.Event(GameEventType.UI, "install_component", filter.serial.ToString());
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("filterchanged"));
+            GM.Instance.Event(GameEventType.UI, "carlift_position_down");
+            RedlandTests.Frames(30);
+            GM.Instance.Event(GameEventType.CAR, "full_oil_car", "5.0");
+            GM.Instance.Event(GameEventType.CAR, "add_water_car", "5.0");
+            GM.Instance.Event(GameEventType.CAR, "wash_car");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("washed"));
+            RedlandTests.Frames(30);
+
+            Answer("dialog.firstrace_gorace.text".i18n());
+            RedlandTests.Frames(40);
+            Assert.Equal("Gutta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Time.timeScale = 1f;
+            GM.Instance.Event(GameEventType.RACE, "Stop");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("racedone"));
+            GM.Instance.travelToGameMode = GameController.Mode.GARAGE;
+            GM.Instance.LoadLevel("Redland");
+            RedlandTests.Frames(60);
+
+            Answer("dialog.firstrace_finish_getcar.text".i18n());
+            Assert.True(MissionControl.Instance.IsTutorialsCompleted());
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["FirstRaceMission"].lastResult);
+            Assert.False(GM.Instance.Player.HasCar("Walea_75"));
+            Assert.True(GM.Instance.Player.HasCar("Walea_startercar_medium"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
     static readonly string[] Tutorial = { "ArriveMission", "MotelMission", "FirstRaceMission" };
 
     static void Done(string mission, int triggers, double lastEnd)
@@ -76,7 +131,7 @@ public class MissionTests
         MissionControl.Instance.completedMissions[mission] = new Mission.SaveData(triggers, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED) { lastEnd = lastEnd };
     }
 
-    /// <summary>The garage's mission button: Charlie offers a mission when none is on.</summary>
+    /// <summary>The garage's mission button: Charlie offers a mission when none is on, else it shows the one on.</summary>
     static void MissionButton()
     {
         if (GM.Instance.gameController.ActiveMode != GameController.Mode.GARAGE)
@@ -84,7 +139,7 @@ public class MissionTests
             GM.Instance.Event(GameEventType.GAME, "Garage");
             RedlandTests.Frames(2);
         }
-        MissionControl.Instance.MissionInfoPressed();
+        GameObject.Find("/Game/Garage/MissionUI/Button_Mission").GetComponent<Button>().onClick.Invoke();
     }
 
     [Fact]

@@ -63,6 +63,12 @@ namespace JALVIVIK.DirtyRace {
 
         public override void OnEvent(GameEventType type, string eventName, string data)
         {
+            if (type == GameEventType.CAR && eventName == "firstrace_getcar" && player.car == null)
+            {
+                player.AddCar(data);
+                player.SetActiveCar(data);
+                return;
+            }
             if (type == GameEventType.UI)
             {
                 if (eventName == "firstrace_initbuttons")

@@ -35,11 +35,13 @@ namespace JALVIVIK.DirtyRace
       activeMissionName = "";
       activeMissionData = null;
       GM.OnGameEvent += ProcessGameEvent;
+      GM.OnUIEvent += ProcessUIEvent;
     }
 
     // Destructor
     ~MissionControl() {
         GM.OnGameEvent -= ProcessGameEvent;
+        GM.OnUIEvent -= ProcessUIEvent;
     }
 
     public void Init(bool triggerNew = true) {
@@ -484,6 +486,12 @@ namespace JALVIVIK.DirtyRace
     }
 
     public MissionInfo missionInfo = null;
+
+    private void ProcessUIEvent(string eventName, string data) {
+        if(eventName == "mission_info") {
+            MissionInfoPressed();
+        }
+    }
 
     private void ProcessGameEvent(string eventName, string data) { 
         if(eventName == "petrol_purchased") {
