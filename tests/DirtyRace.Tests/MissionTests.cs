@@ -124,6 +124,52 @@ public class MissionTests
         }
     }
 
+    [Fact]
+    public void AJobIsTakenFromCharlieItsCarFixedWithTheBudgetAndThePayKeptByTheProfile()
+    {
+        try
+        {
+            Load(Tutorial);
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(2);
+            Driver player = GM.Instance.Player;
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Answer("dialog.charlie_job_offer.text".i18n());
+            Job job = player.job;
+            Assert.NotNull(job);
+            Assert.Same(job.Car, player.car);
+            Assert.Equal(job.budget, player.Balance);
+            Assert.Equal(job.text, Shown("/JobHeader/Problem"));
+            Assert.Equal(I18n.Currency(job.budget, true), Shown("/JobHeader/Balance"));
+            RedlandTests.Frames(2);
+            Assert.Equal(job.text, Shown("/UI/Dialogs/SpeechBubble/Message"));
+            RedlandTests.Frames(600);
+
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Answer("dialog.charlie_job_unfinished.text".i18n());
+            Assert.Same(job, player.job);
+
+            foreach (VComp part in job.Car.parts.Where(job.Contains))
+            {
+                part.Modifier = 1f;
+                if (part is Oil oil) oil.Amount = oil.MaxAmount;
+                if (part is Ignition ignition) ignition.Timing = 1f;
+            }
+            player.Balance -= 20;
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Assert.Null(player.job);
+            Assert.Equal(100 + job.budget - 20 + job.bonus, player.Balance);
+            Assert.Equal(job.budget - 20 + job.bonus, Profile.Instance.jobIncome);
+            RedlandTests.Frames(2);
+            Assert.Null(GameObject.Find("/JobHeader"));
+            Assert.Null(player.car);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
     static readonly string[] Tutorial = { "ArriveMission", "MotelMission", "FirstRaceMission" };
 
     static void Done(string mission, int triggers, double lastEnd)

@@ -571,6 +571,55 @@ namespace JALVIVIK.DirtyRace
 			return (Math.Round((compSum + workfee) / 10)) * 10;
 		}
 
+		// Talking to Charlie in the garage (ActivateAvatar): he offers a job, takes a finished one back and pays it, or lets it go
+		public static void ProcessUIEvent(string eventName, string data)
+		{
+			Driver player = GM.Instance.Player;
+
+			switch (eventName)
+			{
+				case "charlie":
+					if (data == "nojob")
+						GM.Instance.Dialog("Charlie", "charlie_nojob");
+					else if (player.job == null)
+						GM.Instance.Dialog("Charlie", "charlie_job_offer");
+					else if (player.job.IsFinished())
+					{
+						player.job.Done(true);
+						player.job = null;
+						GM.Instance.Dialog("Charlie", "charlie_job_done");
+					}
+					else
+						GM.Instance.Dialog("Charlie", "charlie_job_unfinished");
+					break;
+
+				case "job_accept":
+					Job job = new Job(GM.Instance.gameController.garageMode.carPosition);
+					List<string> jobids = new List<string>(I18n.Instance.Keys("job"));
+					GM.Randomize(jobids);
+
+					foreach (string jobid in jobids)
+					{
+						if ((job.Car != null) && job.IsAvailableForCar(jobid) && job.Set(jobid))
+						{
+							player.job = job;
+							GM.Instance.Event(GameEventType.UI, "Job", "Charlie," + jobid);
+							return;
+						}
+					}
+
+					if (job.Car != null)
+						job.Cancel();
+					GM.Instance.Dialog("Charlie", "charlie_job_none");
+					break;
+
+				case "job_cancel":
+					player.job.Cancel();
+					player.job = null;
+					break;
+			}
+		}
+
 		static Queue<string> lastCars = new Queue<string>();
 
 		public static string[] names = new string[]

@@ -490,6 +490,8 @@ namespace JALVIVIK.DirtyRace
     private void ProcessUIEvent(string eventName, string data) {
         if(eventName == "mission_info") {
             MissionInfoPressed();
+        } else {
+            Job.ProcessUIEvent(eventName, data);
         }
     }
 
