@@ -99,6 +99,87 @@ public class VehicleTests
         }
     }
 
+    // One frame of the player's device: the buttons pressed and the axes held in it.
+    static void Input(int frames, params string[] held)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            foreach (string input in held)
+            {
+                string[] axis = input.Split('=');
+                if (axis.Length == 2) Rewired.Device.SetAxis(axis[0], float.Parse(axis[1], System.Globalization.CultureInfo.InvariantCulture));
+                else Rewired.Device.Press(input);
+            }
+            PlayerLoop.Frame(1f / 60f);
+            Rewired.Device.NextFrame();
+        }
+    }
+
+    // Presses the button again, a frame apart, until the car's controls, which read it in the fixed step, took it.
+    static void Press(string button, Func<bool> done, params string[] held)
+    {
+        for (int i = 0; i < 3 && !done(); i++)
+        {
+            Input(1, held.Append(button).ToArray());
+            Input(1, held);
+        }
+    }
+
+    [Fact]
+    public void ThePlayerDrivesHisCarOutOfTheMotelWithTheCarControls()
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        Profile profile = Profile.Instance;
+        profile.EnableSave = true;
+        profile.IsProfileExists(3);
+        profile.CreateProfile(3);
+        profile.Name = "Keith";
+        foreach (string mission in new[] { "ArriveMission", "MotelMission", "FirstRaceMission" })
+            MissionControl.Instance.completedMissions[mission] = new Mission.SaveData();
+        Profile.lastMode = "HOME";
+        GM.Instance.Player.SetActiveCar("Walea_startercar_easy");
+        profile.Save();
+        GM.Instance.Player.RemoveCar("");
+        VFactory.Instance.Clear();
+        MissionControl.Instance.completedMissions.Clear();
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
+            GM.Instance.Event(GameEventType.UI, "leave_home", "", 0.01f); // the motel's Leave button
+            Input(5);
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            CarLogic car = GM.Instance.Player.car;
+            Assert.Equal(AIMode.Player, car.AiMode);
+            float fuel = car.fuel.Amount;
+
+            Press("Ignition", () => car.Ignition);
+            Input(120);
+            Assert.True(car.IsMotorRunning);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text == "Engine started");
+            float idle = car.RPM;
+            Input(120, "Accelerate=1", "Steering=1");
+            Assert.True(car.RPM > idle + 1000f);
+            Assert.True(car.fuel.Amount < fuel);
+            Assert.True(car.motor.temperature > Motor.MIN_TEMP);
+            Assert.True(car.SteerAngle > 0f);
+
+            Press("GearUp", () => car.Gear == 2, "Clutch=1"); // first gear, the clutch pedal down
+            Input(90, "Clutch=1", "Brake=1");
+            Assert.Equal(2, car.Gear);
+            Assert.True(car.brakes.All(b => b.brakeTorque > 0f));
+
+            Press("Ignition", () => !car.Ignition);
+            Input(60);
+            Assert.False(car.IsMotorRunning);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+            VFactory.Instance.Clear(true);
+        }
+    }
+
     [Fact]
     public void EveryCarTheGameNamesIsBuiltFromItsBlueprint()
     {
@@ -108,6 +189,7 @@ public class VehicleTests
             CarLogic car = GM.Instance.GetCar("test_" + name, name);
             Assert.True(car != null && car.Inited && car.parts.All(p => p.Inited), name);
             GM.Instance.RemoveCar("test_" + name);
+            Frames(1);
         }
         Assert.Equal(4, GM.Instance.GetCar("test_4x4", "Wanja_SE_4x4").NumberOfDrivenWheels);
         GM.Instance.RemoveCar("test_4x4");
