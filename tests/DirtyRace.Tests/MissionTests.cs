@@ -11,10 +11,10 @@ public class MissionTests
 
     static string Shown(string path) => GameObject.Find(path)?.GetComponent<Text>()?.text;
 
-    /// <summary>Answers the dialog box with the focused answer, as the player's submit does.</summary>
+    /// <summary>Answers the dialog box with the focused answer, as the player's submit does, once the speech bubbles before it are gone.</summary>
     static void Answer(string expected)
     {
-        RedlandTests.Frames(2);
+        for (int i = 0; i < 900 && !Box.gameObject.activeSelf; i++) RedlandTests.Frames(1);
         Assert.True(Box.gameObject.activeSelf);
         Assert.Equal(expected, Box.msgText.text);
         RedlandTests.Frames(2, "UISubmit");
@@ -163,6 +163,57 @@ public class MissionTests
             RedlandTests.Frames(2);
             Assert.Null(GameObject.Find("/JobHeader"));
             Assert.Null(player.car);
+        }
+        finally
+        {
+            GM.Instance.Player.job?.Cancel();
+            GM.Instance.Player.job = null;
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void ATowPlaceOnTheRoadAsksForATowAndTheTowMissionTakesItsCarCustomerAndBudgetUntilGivenUp()
+    {
+        try
+        {
+            I18n.Instance.SetLang(Language.AUS);
+            Profile.time = GM.OneHour * 8;
+            VProp noPlace = new VProp();
+            noPlace.SetString("poi", "");
+            noPlace.SetDouble("cooldownExpiry", 0);
+            TowPlaceManager.Instance.SetTowPlaceProps(noPlace);
+            RedlandTests.SaveProfile("Ruby", 100, "Wanja_SE_4x4", Tutorial);
+            RedlandTests.LoadOnProfileScreen();
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            TowPlace place = GameObject.Find("/Game/Drive/TowPlace").GetComponent<TowPlace>();
+            CarLogic broken = GM.Instance.GetCar(place.brokeDownCar);
+            Assert.True(Vector3.Distance(place.carposition.position, broken.transform.position) < 1f);
+            float budget = TowPlaceManager.Instance.Budget;
+
+            Collider body = new GameObject("body").AddComponent<BoxCollider>();
+            body.transform.SetParent(GM.Instance.Player.car.transform);
+            typeof(TriggerOnSpot).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(place.activatorCollider.GetComponent<TriggerOnSpot>(), new object[] { body });
+            Answer((TowPlaceManager.Instance.IsMechanic ? "dialog.towplace_mechanic.text" : "dialog.towplace.text").i18n(budget));
+            TowMission mission = (TowMission)MissionControl.Instance.Mission;
+            Assert.Equal(place.brokeDownCar, mission.missionCar);
+            Assert.Same(broken, mission.car);
+            Assert.Equal(place.customer.Id, mission.client);
+            Assert.Equal(budget * Mission.payoutFactor, mission.finishMoney);
+            RedlandTests.Frames(30);
+            Assert.True(mission.Accepted);
+
+            GM.Instance.Event(GameEventType.GAME, "hook_attached");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_hooked"));
+            Assert.Null(mission.GetMapPlace());
+
+            MissionButton();
+            RedlandTests.Frames(2);
+            RedlandTests.Frames(2, "UISubmitThird");
+            Answer("dialog.charlie_cancel_misison.text".i18n());
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions[mission.name].lastResult);
+            Assert.Null(GM.Instance.GetCar(place.brokeDownCar));
         }
         finally
         {

@@ -46,8 +46,11 @@ public class RedlandTests
         Application.isPlaying = true;
         Profile.Instance.EnableSave = true;
         MissionControl.Instance.Reset();
+        MissionControl.Instance.MissionName = "";
+        MissionControl.Instance.MissionData = null;
         GM.Instance.HideWindow();
         GM.Instance.HidePopup();
+        GM.Instance.gameController?.ActiveGameExit(GM.Instance.gameController.ActiveMode);
         SceneManager.LoadScene("Test");
         GM.Instance.gameController = null;
         GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
