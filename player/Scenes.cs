@@ -1,8 +1,10 @@
 // The scenes' contents. Scene files are the engine's and are not written: each time the game loads a scene, the
 // start creates what that scene holds from the game's own classes, with the fields the scene would set, so that
 // their Awake, OnEnable and Start run as in the game. Parts the game loads by name stay prefabs under src/Resources/.
+using System.Collections.Generic;
 using System.Linq;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -98,7 +100,80 @@ public static class Scenes
         motel.lights = new GameObject[0];
         controller.homeMode.homes.Add(motel);
         controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
+        Economy(controller);
         game.SetActive(true);
+    }
+
+    // Economy: the garage's screens (profile card, mechanic buttons, main icons and service icons), which the
+    // garage mode shows, and the Redland shops with their sellers.
+    static void Economy(GameController controller)
+    {
+        GameObject garage = Add<Canvas>("GarageUI", controller.garageMode.gameObject).gameObject;
+        GarageFocusHandler screens = garage.AddComponent<GarageFocusHandler>();
+        screens.profile = Panel<GarageProfile>("Profile", garage);
+        screens.profile.buttonset = new[] { IconButton("ProgressCard", screens.profile, -300, 400, "Show", "ProgressCard") };
+        screens.profile.missionBadge = Add<Image>("MissionBadge", screens.profile.gameObject);
+        screens.mechanicButtons = Panel<GarageMechanicButtons>("MechanicButtons", garage, false);
+        screens.mechanicButtons.subButton = Add<SelectorButton>("SubButton", screens.mechanicButtons.gameObject);
+        screens.mainIcons = Panel<MainIcons>("MainIcons", garage);
+        screens.serviceIcons = Panel<ServiceIcons>("ServiceIcons", garage, false);
+        screens.mainIcons.buttonset = new[] { IconButton("Newspaper", screens.mainIcons, -200, -400, "Show", "Newspaper"),
+            IconButton("Service", screens.mainIcons, 0, -400), IconButton("Carinfo", screens.mainIcons, 200, -400, "Show", "Carinfo") };
+        screens.mainIcons.buttonset[1].onClick.AddListener(() => { screens.mainIcons.gameObject.SetActive(false); screens.serviceIcons.gameObject.SetActive(true); });
+        controller.garageMode.GetComponent<Garage>().mainIcons = screens.mainIcons;
+
+        ServiceIcons services = screens.serviceIcons;
+        services.backgroundLayer = Add<Image>("Background", services.gameObject, false).gameObject;
+        services.backButton = IconButton("Back", services, -600, -400);
+        services.backButton.onClick.AddListener(() => { services.gameObject.SetActive(false); screens.mainIcons.gameObject.SetActive(true); });
+        services.carliftButton = IconButton("CarLift", services, 600, -400, "carlift_switch");
+        services.buttonset = new Button[0];
+
+        // The shops: a parts shop with brand pages, and Burnu's tyre shop with its filter; each has its camera and a
+        // spot at its door that switches to the shop mode.
+        var parts = new List<Shop.Category>((Shop.Category[])System.Enum.GetValues(typeof(Shop.Category)));
+        parts.Remove(Shop.Category.None);
+        controller.shopMode.shops = new[] {
+            ShopAt(controller, "partsshop", "nico", true, parts, null, new Vector3(200, 0, 100),
+                Brand.None, Brand.Walea, Brand.Buthanbang, Brand.Narnoo, Brand.Wanja, Brand.Jingu, Brand.Magura, Brand.Panania, Brand.Camira, Brand.Kanji),
+            ShopAt(controller, "burnu", "burnu", false, new List<Shop.Category> { Shop.Category.Tire, Shop.Category.Rim, Shop.Category.Wheel },
+                "CatalogFilterBurnuNoordu", new Vector3(-200, 0, 100), Brand.Burnu) };
+    }
+
+    static ShopProperties ShopAt(GameController controller, string id, string seller, bool brandPages, List<Shop.Category> categories,
+        string filter, Vector3 door, params Brand[] brands)
+    {
+        GameObject shop = new GameObject("Shop_" + id);
+        shop.transform.SetParent(controller.shopMode.transform, false);
+        shop.transform.localPosition = door;
+        TriggerOnSpot spot = Add<BoxCollider>("Door", shop).gameObject.AddComponent<TriggerOnSpot>();
+        spot.eventType = GameEventType.GAME;
+        spot.command = "ShopMode";
+        spot.data = id;
+        Add<Camera>(id, controller.cams.CameraSets[5]);
+        return new ShopProperties { ID = id, seller = seller, catalogBrandPages = brandPages, brands = new List<Brand>(brands), categories = categories,
+            filter = filter, catalogCover = "Cover", sellerPosition = Point("Seller", shop.transform), exitCarPosition = Point("Exit", shop.transform) };
+    }
+
+    static T Panel<T>(string name, GameObject parent, bool active = true) where T : Component
+    {
+        GameObject panel = Add<RectTransform>(name, parent, active).gameObject;
+        panel.AddComponent<CanvasGroup>();
+        return panel.AddComponent<T>();
+    }
+
+    /// <summary>A garage button: its icon first (the service icons colour child 0), its label, and the game event it raises.</summary>
+    static Button IconButton(string name, Component parent, float x, float y, string eventName = null, string data = "")
+    {
+        Button button = Add<RectTransform>(name, parent.gameObject).gameObject.AddComponent<Button>();
+        ((RectTransform)button.transform).anchoredPosition = new Vector2(x, y);
+        button.image = Add<Image>("Icon", button.gameObject);
+        Add<LocalizedText>("Label", button.gameObject).Key = "garage.mainicons." + name.ToLowerInvariant();
+        if (eventName == null) return button;
+        ButtonHelper helper = button.gameObject.AddComponent<ButtonHelper>();
+        helper.eventName = eventName;
+        helper.data = data;
+        return button;
     }
 
     static T Mode<T>(string name, GameObject game) where T : Game

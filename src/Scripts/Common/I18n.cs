@@ -7,7 +7,7 @@ namespace JALVIVIK.DirtyRace
     {
         #region singleton implementation
 
-        private static readonly I18n instance = new I18n(Language.ENG);
+        private static readonly I18n instance = new I18n(Language.AUS);
         public static I18n Instance
         {
             get { return instance; }

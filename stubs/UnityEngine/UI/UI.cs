@@ -273,7 +273,10 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-        public string text { get; set; } = "";
+        public class OnChangeEvent : UnityEvent<string> { }
+        string current = "";
+        public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
+        public string text { get => current; set { if (current == (value ?? "")) return; current = value ?? ""; onValueChanged.Invoke(current); } }
         public OnValidateInput onValidateInput { get; set; }
         public bool isFocused { get; private set; }
 
