@@ -57,10 +57,12 @@ public static class Scenes
         dialogs.speechBubble = Add<Image>("SpeechBubble", dialogs.gameObject, false).gameObject.AddComponent<SpeechBubble>();
         dialogs.speechBubble.speakerText = Add<Text>("Speaker", dialogs.speechBubble.gameObject);
         dialogs.speechBubble.messageText = Add<Text>("Message", dialogs.speechBubble.gameObject);
+        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(800, 100);
         dialogs.subtitle = Add<Subtitle>("Subtitle", dialogs.gameObject, false);
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);
-        Add<HintHelper>("Hints", ui).root = ui.transform;
+        HintHelper hints = Add<HintHelper>("Hints", ui);
+        hints.root = hints.transform;
 
         GameObject game = new GameObject("Game");
         game.SetActive(false);

@@ -433,6 +433,7 @@ namespace JALVIVIK.DirtyRace
 					items.Add(shopItem4);
 				}
 			}
+			items.RemoveAll(item => item.productID == null);
 			items.Sort(new ShopItemComparer(OrderBy.PRODUCTID));
 		}
 
