@@ -57,12 +57,13 @@ public static class Scenes
         dialogs.speechBubble = Add<Image>("SpeechBubble", dialogs.gameObject, false).gameObject.AddComponent<SpeechBubble>();
         dialogs.speechBubble.speakerText = Add<Text>("Speaker", dialogs.speechBubble.gameObject);
         dialogs.speechBubble.messageText = Add<Text>("Message", dialogs.speechBubble.gameObject);
-        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(800, 100);
         dialogs.subtitle = Add<Subtitle>("Subtitle", dialogs.gameObject, false);
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);
         HintHelper hints = Add<HintHelper>("Hints", ui);
-        hints.root = hints.transform;
+        hints.root = Add<RectTransform>("Root", hints.gameObject);
+        hints.labelTemplate = Add<LocalizedText>("Label", hints.gameObject, false);
+        hints.keycapTemplate = Add<Text>("Key", Add<RectTransform>("Keycap", hints.gameObject, false).gameObject).transform.parent.gameObject;
 
         GameObject game = new GameObject("Game");
         game.SetActive(false);
@@ -103,6 +104,10 @@ public static class Scenes
         controller.homeMode.homes.Add(motel);
         controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
         Economy(controller);
+
+        // Achievements: the speech bubble's message box has its size in the scene (SpeechBubble splits a text to fit
+        // it), so that what the player says on discovering a place shows.
+        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 100f);
         game.SetActive(true);
     }
 

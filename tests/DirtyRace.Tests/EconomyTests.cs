@@ -33,6 +33,8 @@ public class EconomyTests
         try
         {
             Garage(5000);
+            Assert.Equal("ProgressCard", Focused());
+            Move("UIVertical", -1);
             Assert.Equal("Newspaper", Focused());
             RedlandTests.Frames(2, "UISubmit");
             Assert.NotNull(GM.Instance.GetUI("Newspaper"));
@@ -64,7 +66,6 @@ public class EconomyTests
         {
             Garage(5000);
             Profile.Instance.mechanicpoints = 42;
-            Move("UIVertical", 1);
             Assert.Equal("ProgressCard", Focused());
             RedlandTests.Frames(2, "UISubmit");
             Assert.NotNull(GM.Instance.GetUI("ProgressCard"));
