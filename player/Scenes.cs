@@ -125,9 +125,42 @@ public static class Scenes
         screens.mainIcons = Panel<MainIcons>("MainIcons", garage);
         screens.serviceIcons = Panel<ServiceIcons>("ServiceIcons", garage, false);
         screens.mainIcons.buttonset = new[] { IconButton("Newspaper", screens.mainIcons, -200, -400, "Show", "Newspaper"),
-            IconButton("Service", screens.mainIcons, 0, -400), IconButton("Carinfo", screens.mainIcons, 200, -400, "Show", "Carinfo") };
+            IconButton("Service", screens.mainIcons, 0, -400), IconButton("Carinfo", screens.mainIcons, 200, -400, "Show", "Carinfo"),
+            IconButton("Checklist", screens.mainIcons, 400, -400, "Notepad", "Checklist"), IconButton("Fixlist", screens.mainIcons, 600, -400, "Notepad", "Problems"),
+            IconButton("Storage", screens.mainIcons, 800, -400, "Show", "NotepadStore") };
         screens.mainIcons.buttonset[1].onClick.AddListener(() => { screens.mainIcons.gameObject.SetActive(false); screens.serviceIcons.gameObject.SetActive(true); });
         controller.garageMode.GetComponent<Garage>().mainIcons = screens.mainIcons;
+
+        // The notepad: the checklist of what the mechanic checks, and the fix list of the car's parts.
+        Notepad notepad = Add<Notepad>("Notepad", garage);
+        NotepadChecklist checklist = Panel<NotepadChecklist>("Checklist", notepad.gameObject, false);
+        notepad.checkingList = checklist.gameObject;
+        var checks = new (string, UnityEngine.Events.UnityAction<bool>)[] { ("hull", checklist.OnHullValueChanged), ("power", checklist.OnPowerValueChanged),
+            ("drive", checklist.OnDriveValueChanged), ("electric", checklist.OnElectricValueChanged), ("cooling", checklist.OnCollingValueChanged) };
+        for (int i = 0; i < checks.Length; i++)
+        {
+            Toggle check = Widget<Toggle>(checks[i].Item1, checklist.gameObject);
+            ((RectTransform)check.transform).anchoredPosition = new Vector2(0, 200 - 60 * i);
+            Add<LocalizedText>("Label", check.gameObject).Key = "notepad.checklist." + checks[i].Item1;
+            check.isOn = false;
+            check.onValueChanged.AddListener(checks[i].Item2);
+        }
+        Button checkNow = IconButton("Check", checklist, 0, -200);
+        checkNow.onClick.AddListener(() => checklist.OnCheck(true));
+        NotepadStatusFixlist fixlist = Panel<NotepadStatusFixlist>("Fixlist", notepad.gameObject, false);
+        notepad.problemsList = fixlist.gameObject;
+        fixlist.itemTemplate = Widget<Button>("Item", fixlist.gameObject, false).gameObject;
+        fixlist.emptyTemplate = Widget<Button>("Empty", fixlist.gameObject, false).gameObject;
+        foreach (GameObject row in new[] { fixlist.itemTemplate, fixlist.emptyTemplate })
+        {
+            ((RectTransform)row.transform).sizeDelta = new Vector2(600, 40);
+            foreach (string label in new[] { "TypeLabel", "ItemLabel", "StatusLabel", "BrandLabel" }) Add<Text>(label, row);
+            row.GetComponent<Button>().onClick.AddListener(fixlist.OnSelectItem);
+        }
+        fixlist.totalText = Add<Text>("Total", fixlist.gameObject);
+        fixlist.firstRow = Add<RectTransform>("FirstRow", fixlist.gameObject);
+        IconButton("Close", fixlist, 0, -300).onClick.AddListener(() => fixlist.gameObject.SetActive(false));
+        notepad.itemList = Add<RectTransform>("Items", notepad.gameObject, false).gameObject;
 
         ServiceIcons services = screens.serviceIcons;
         services.backgroundLayer = Add<Image>("Background", services.gameObject, false).gameObject;
@@ -169,10 +202,13 @@ public static class Scenes
         return panel.AddComponent<T>();
     }
 
+    static T Widget<T>(string name, GameObject parent, bool active = true) where T : Component =>
+        Add<RectTransform>(name, parent, active).gameObject.AddComponent<T>();
+
     /// <summary>A garage button: its icon first (the service icons colour child 0), its label, and the game event it raises.</summary>
     static Button IconButton(string name, Component parent, float x, float y, string eventName = null, string data = "")
     {
-        Button button = Add<RectTransform>(name, parent.gameObject).gameObject.AddComponent<Button>();
+        Button button = Widget<Button>(name, parent.gameObject);
         ((RectTransform)button.transform).anchoredPosition = new Vector2(x, y);
         button.image = Add<Image>("Icon", button.gameObject);
         Add<LocalizedText>("Label", button.gameObject).Key = "garage.mainicons." + name.ToLowerInvariant();

@@ -34,6 +34,23 @@ namespace JALVIVIK.DirtyRace
             }
 
             Clear();
+
+            // The car's state: each part that needs fixing, each empty mount point, and what fixing costs.
+            container = GM.Instance.CreateUIObject("List", gameObject);
+            float total = 0f;
+            foreach (VComp comp in GM.Instance.Player.car.parts)
+            {
+                if (comp.RepairCost > 0f)
+                {
+                    AddRow(comp);
+                    total += comp.RepairCost;
+                }
+                foreach (GameObject mount in comp.GetMountPoints(true))
+                {
+                    AddEmptyRaw(mount.name);
+                }
+            }
+            totalText.text = I18n.Currency(total);
         }
 
         void OnDisable()

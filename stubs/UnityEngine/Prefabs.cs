@@ -4,7 +4,8 @@
 //     "children": [ { "name": "Panel", ... } ] }
 // An event field (e.g. a Slider's "onValueChanged") takes its persistent calls:
 //   [ { "target": "", "method": "OnVolumeValueChanged" }, { "target": "Panel", "method": "OnQualityValueChanged", "argument": 1 } ]
-// calling that method of a component of the target object with the event's argument, or the fixed argument.
+// calling that method of a component of the target object with the event's argument, or the fixed argument; a fixed
+// object argument is a path ("object": "Panel/Button"), given as the component the method takes there.
 // An AnimationCurve field takes its keys as [time, value] or [time, value, inTangent, outTangent] arrays.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
@@ -102,7 +103,8 @@ namespace UnityEngine
                 {
                     foreach (var call in value.EnumerateArray())
                         events.persistent.Add((Reference(call.GetProperty("target").GetString(), typeof(GameObject), root), call.GetProperty("method").GetString(),
-                            !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
+                            call.TryGetProperty("object", out var obj) ? Reference(obj.GetString(), typeof(GameObject), root)
+                            : !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
                     return;
                 }
                 if (field != null) { field.SetValue(target, Convert(value, field.FieldType, root)); return; }
@@ -211,7 +213,8 @@ namespace UnityEngine
                     if (copy == null || ReferenceEquals(copy, events))
                         field.SetValue(to, copy = (Events.UnityEventBase)Activator.CreateInstance(events.GetType()));
                     foreach (var (target, method, argument) in events.persistent)
-                        copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method, argument));
+                        copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method,
+                            argument != null && map.TryGetValue(argument, out var arg) ? arg : argument));
                 }
         }
 

@@ -6,20 +6,37 @@ namespace JALVIVIK.DirtyRace{
     {
         public MainIcons mainIcons;
 
+        // The garage's storage: its parts are kept under the garage, and the notepad store lists them.
+        public override bool InitGame(){
+            ParkingManager.Instance.GetParkingHouse("garage").LoadStore(transform);
+            return base.InitGame();
+        }
+
         public override void StartGame(){
             base.StartGame();
             GM.OnUIEvent += ProcessUIEvent;
+            NotepadStore.onGetItems += GetStoreItems;
         }
 
         public override void ExitGame(){
             base.ExitGame();
             GM.OnUIEvent -= ProcessUIEvent;
+            NotepadStore.onGetItems -= GetStoreItems;
+        }
+
+        VComp[] GetStoreItems(VComponent componentId){
+            return ParkingManager.Instance.GetParkingHouse("garage").GetStoreItems(componentId);
         }
 
         void ProcessUIEvent(string eventName, string data){
             switch (eventName){
                 case "show_mainicons":
                     mainIcons.gameObject.SetActive(true);
+                    break;
+                case "Show":
+                    if (data == "NotepadStore"){
+                        GM.Instance.ShowItem(0);
+                    }
                     break;
                 case "newspaper_buy_ad":
                     Deliver(GM.Instance.Newspaper.Get(data));
@@ -66,8 +83,8 @@ namespace JALVIVIK.DirtyRace{
                 return;
             }
             part.Modifier = modifier;
-            storage.AddItemToStore(null, part);
-            Destroy(part.gameObject);
+            storage.AddItemToStore(transform, part);
+            storage.UpdateStorageList();
         }
     }
 }
