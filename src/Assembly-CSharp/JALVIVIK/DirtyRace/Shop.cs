@@ -433,7 +433,7 @@ namespace JALVIVIK.DirtyRace
 					items.Add(shopItem4);
 				}
 			}
-			items.RemoveAll(item => item.productID == null);
+			items.RemoveAll(item => string.IsNullOrEmpty(item.productID));
 			items.Sort(new ShopItemComparer(OrderBy.PRODUCTID));
 		}
 
