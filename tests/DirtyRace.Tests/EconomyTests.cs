@@ -1,5 +1,6 @@
 using System.Linq;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -7,12 +8,51 @@ using Xunit;
 
 public class EconomyTests
 {
-    /// <summary>A saved profile past the arrival and the motel goes to Redland in the garage mode.</summary>
-    static void Garage(double balance)
+    /// <summary>A saved profile past the arrival and the motel goes to Redland in the garage mode, with its car if it has one.</summary>
+    static void Garage(double balance, string car = null)
     {
-        RedlandTests.SaveProfile("Ruby", balance, "ArriveMission", "MotelMission");
+        RedlandTests.SaveProfile("Ruby", balance, car, new[] { "ArriveMission", "MotelMission" });
         RedlandTests.LoadOnProfileScreen();
         RedlandTests.Frames(2);
+    }
+
+    /// <summary>At ten in the morning the player walks into the parts shop and asks the seller for the catalogue.</summary>
+    static ShoppingCart Shop(string shop = "partsshop")
+    {
+        Profile.time = GM.OneHour * 2;
+        GM.Instance.Event(GameEventType.GAME, "ShopMode", shop);
+        RedlandTests.Frames(2);
+        Assert.Equal(GameController.Mode.SHOP, GM.Instance.gameController.ActiveMode);
+        Assert.Equal("Answer2", Focused());
+        RedlandTests.Frames(2, "UISubmit");
+        return GM.Instance.GetUI("ShopUI").GetComponentInChildren<ShoppingCart>();
+    }
+
+    /// <summary>Lets the game run until the screen shows the text (what is said before it has its time).</summary>
+    static void Until(string text)
+    {
+        for (int i = 0; i < 1200 && !Screen().Contains(text); i++) RedlandTests.Frames(1);
+        Assert.Contains(text, Screen());
+    }
+
+    static void Click(string path)
+    {
+        GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
+        RedlandTests.Frames(1);
+    }
+
+    static void AddToCart(string productID) =>
+        GM.Instance.GetUI("ShopUI").GetComponentsInChildren<ButtonHelper>().First(b => b.data == productID).GetComponent<Button>().onClick.Invoke();
+
+    /// <summary>The garage's newspaper icon opens this morning's issue at its cover.</summary>
+    static void Newspaper()
+    {
+        GM.Instance.Newspaper.Randomize();
+        GM.Instance.Newspaper.activePage = 0;
+        Move("UIVertical", -1);
+        Assert.Equal("Newspaper", Focused());
+        RedlandTests.Frames(2, "UISubmit");
+        Assert.NotNull(GM.Instance.GetUI("Newspaper"));
     }
 
     static string[] Screen() => Object.FindObjectsOfType<Text>().Select(t => t.text).Where(t => t != "").ToArray();
@@ -34,10 +74,7 @@ public class EconomyTests
         {
             Garage(5000);
             Assert.Equal("ProgressCard", Focused());
-            Move("UIVertical", -1);
-            Assert.Equal("Newspaper", Focused());
-            RedlandTests.Frames(2, "UISubmit");
-            Assert.NotNull(GM.Instance.GetUI("Newspaper"));
+            Newspaper();
 
             RedlandTests.Frames(2, "UIPageNext");
             RedlandTests.Frames(2, "UIPageNext");
@@ -102,6 +139,224 @@ public class EconomyTests
         }
         finally
         {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheShopSellsWhatTheCartHoldsAndThePartsGoWithThePlayer()
+    {
+        try
+        {
+            Garage(5000);
+            Shop();
+            Assert.Contains("Pick what you need from the catalogue.", Screen());
+            RedlandTests.Frames(2, "UIPageNext");
+            Assert.Contains("Generic", Screen());
+            RedlandTests.Frames(2, "UIPageNext");
+            Assert.Contains("N11-100", Screen());
+            Assert.Contains("Radiator", Screen());
+
+            AddToCart("N11-100");
+            RedlandTests.Frames(1);
+            Assert.Contains("1x", Screen());
+            Assert.Contains("$155.00", Screen());
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            Assert.Equal(4845, GM.Instance.Player.Balance);
+            Assert.Equal(8, GM.Instance.Player.playerCargo.cargoMass);
+            Assert.IsType<Radiator>(VFactory.Instance.Load(int.Parse(Assert.Single(GM.Instance.Player.playerCargo.GetContent()))));
+            Assert.Null(GM.Instance.GetUI("ShopUI"));
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheCartCountsWhatIsAddedAndRemovedAndRefusesWhatThePlayerCannotPayOrCarry()
+    {
+        try
+        {
+            Garage(200);
+            ShoppingCart cart = Shop();
+            RedlandTests.Frames(2, "UIPageNext");
+            RedlandTests.Frames(2, "UIPageNext");
+            AddToCart("N11-100");
+            AddToCart("N11-100");
+            RedlandTests.Frames(1);
+            Assert.Contains("2x", Screen());
+            Assert.Contains("$310.00", Screen());
+
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            RedlandTests.Frames(2);
+            Assert.Contains("Sorry mate, you can't afford all that.", Screen());
+            Assert.Equal(200, GM.Instance.Player.Balance);
+            Assert.Equal(0, GM.Instance.Player.playerCargo.cargoMass);
+            Assert.Equal(GameController.Mode.SHOP, GM.Instance.gameController.ActiveMode);
+
+            Click("/ShopUI/ShoppingCart/Content/Container/Item/Minus");
+            Assert.Contains("1x", Screen());
+            Assert.Contains("$155.00", Screen());
+
+            GM.Instance.Player.Balance = 5000;
+            AddToCart("N12-100");
+            AddToCart("N12-100");
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            RedlandTests.Frames(2);
+            Assert.Contains("You can't carry that much.", Screen());
+            Assert.Equal(5000, GM.Instance.Player.Balance);
+
+            Click("/ShopUI/ShoppingCart/Button_ClearAll");
+            Until("Put everything back?");
+            Click("/UI/Dialogs/DialogBox/Answer2");
+            Assert.DoesNotContain("1x", Screen());
+            Assert.Contains("$0.00", Screen());
+
+            Click("/ShopUI/ShoppingCart/Button_Exit");
+            Assert.Null(GM.Instance.GetUI("ShopUI"));
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(5000, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheCatalogueSearchesByProductIdAndTheTyreShopFiltersItsWheels()
+    {
+        try
+        {
+            Garage(5000);
+            Shop();
+            RedlandTests.Frames(2, "UICancel");
+            Assert.NotNull(GameObject.Find("/ShopUI/Catalog/Pages/Search"));
+            RedlandTests.Frames(1);
+            Input.inputString = "n12";
+            RedlandTests.Frames(1);
+            Input.inputString = "";
+            RedlandTests.Frames(1);
+            Assert.Equal("N12-", GameObject.Find("/ShopUI/Catalog/Pages/Search/Input").GetComponent<InputField>().text);
+            Assert.Contains("Battery 12 V", Screen());
+            Assert.DoesNotContain("Radiator", Screen());
+
+            Click("/ShopUI/ShoppingCart/Button_Exit");
+            RedlandTests.Frames(2);
+            Shop("burnu");
+            Assert.Contains("Here is our tyre catalogue.", Screen());
+            GM.Instance.Event(GameEventType.UI, "catalog_wheels");
+            RedlandTests.Frames(1);
+            Assert.Contains("Burnu Street wheel 15 in", Screen());
+            Assert.Contains("Burnu Offroad wheel 15 in", Screen());
+            Assert.DoesNotContain("Burnu Slick wheel 15 in", Screen());
+            Assert.Contains("slick", GM.Instance.Shop.GetItem("B15-300").properties);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    /// <summary>The newspaper's ad of that category as the player picks it on its page: its dialog opens.</summary>
+    static Ad PickAd(Ad.Category category) => PickAd(a => a.category == category);
+
+    static Ad PickAd(System.Func<Ad, bool> which)
+    {
+        AdvertTemplate advert = GM.Instance.GetUI("Newspaper").GetComponentsInChildren<AdvertTemplate>(true)
+            .First(a => which(GM.Instance.Newspaper.Get(a.id)));
+        advert.GetComponent<Button>().onClick.Invoke();
+        RedlandTests.Frames(1);
+        return GM.Instance.Newspaper.Get(advert.id);
+    }
+
+    [Fact]
+    public void ACarBoughtFromTheNewspaperIsThePlayersAndACarSoldGivesItsPrice()
+    {
+        try
+        {
+            Garage(20000, "Walea_75");
+            Newspaper();
+            RedlandTests.Frames(2, "UIPageNext");
+            RedlandTests.Frames(2, "UIPageNext");
+            Ad ad = PickAd(Ad.Category.Usedcar);
+            string car = ad.items[0];
+            Assert.Contains("Price: " + ad.price + "$", Screen().Single(t => t.StartsWith("Do you want")));
+            Assert.Equal(ad.brand, GameObject.Find("/Dialog_Newspaper_Car/Data/Type").GetComponent<Text>().text);
+            Assert.Null(GameObject.Find("/Vehicles/" + car));
+
+            Move("UIHorizontal", -1);
+            Assert.Equal("Btn_Buy", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Null(GM.Instance.GetUI("Dialog_Newspaper_Car"));
+            Assert.Equal(20000 - ad.price, GM.Instance.Player.Balance);
+            Assert.Contains(car, GM.Instance.Player.CarList);
+            Assert.Equal(1, Profile.Instance.newspaperCars);
+            Assert.Equal(Ad.Status.Sold, ad.status);
+            Assert.Contains(ParkingManager.Instance.GetParkingHouse("garage").places, place => place.car == car);
+
+            RedlandTests.Frames(2, "UICancel");
+            double balance = GM.Instance.Player.Balance, price = GM.Instance.Player.car.SellPrice;
+            Move("UIHorizontal", 1);
+            Move("UIHorizontal", 1);
+            Assert.Equal("Carinfo", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Walea", Screen());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("I can give you $" + price + " for this car.", Screen());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal(balance + price, GM.Instance.Player.Balance);
+            Assert.DoesNotContain("Walea_75", GM.Instance.Player.CarList);
+            Assert.Null(GM.Instance.Player.car);
+            Assert.Null(GM.Instance.GetUI("Carinfo"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheNewspaperRefusesWhatThePlayerCannotPayAndThePartsItSellsGoToTheGarageStorage()
+    {
+        var messages = new System.Collections.Generic.List<string>();
+        GM.GameEvent listen = (name, data) => { if (name == "Message") messages.Add(data); };
+        GM.OnUIEvent += listen;
+        try
+        {
+            Garage(50, "Walea_75");
+            Newspaper();
+            for (int i = 0; i < 3; i++) RedlandTests.Frames(2, "UIPageNext");
+            Ad ad = PickAd(a => a.id == "newspaper.Battery_good");
+            Assert.Contains("Battery, hardly used", Screen().Single(t => t.StartsWith("Do you want")));
+            Assert.Equal("Good (90%)", GameObject.Find("/Dialog_Newspaper_Parts/Datasheets").GetComponentsInChildren<Text>(true).First(t => t.name == "data_status").text);
+            Click("/Dialog_Newspaper_Parts/Btn_Buy");
+            Assert.Equal(new[] { "Not enough money." }, messages);
+            Assert.Equal(50, GM.Instance.Player.Balance);
+            Assert.Equal(Ad.Status.Available, ad.status);
+
+            GM.Instance.Player.Balance = 500;
+            PickAd(a => a == ad);
+            Click("/Dialog_Newspaper_Parts/Btn_Buy");
+            Assert.Equal(440, GM.Instance.Player.Balance);
+            Assert.Equal(Ad.Status.Sold, ad.status);
+            Battery battery = Assert.IsType<Battery>(Assert.Single(ParkingManager.Instance.GetParkingHouse("garage").GetStoreItems()));
+            Assert.Equal(0.9f, battery.Modifier, 3);
+
+            PickAd(a => a == ad);
+            RedlandTests.Frames(2);
+            Assert.Contains("Sorry, that one is sold.", Screen());
+            Assert.Null(GM.Instance.GetUI("Dialog_Newspaper_Parts"));
+
+            RedlandTests.Frames(2, "UICancel");
+            Click("/Game/Garage/GarageUI/MainIcons/Storage");
+            Assert.NotNull(GameObject.Find("/NotepadStore/List/" + battery.serial));
+        }
+        finally
+        {
+            GM.OnUIEvent -= listen;
             RedlandTests.Leave();
         }
     }

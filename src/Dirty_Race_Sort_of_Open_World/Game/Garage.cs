@@ -12,14 +12,12 @@ namespace JALVIVIK.DirtyRace{
             return base.InitGame();
         }
 
-        public override void StartGame(){
-            base.StartGame();
+        void OnEnable(){
             GM.OnUIEvent += ProcessUIEvent;
             NotepadStore.onGetItems += GetStoreItems;
         }
 
-        public override void ExitGame(){
-            base.ExitGame();
+        void OnDisable(){
             GM.OnUIEvent -= ProcessUIEvent;
             NotepadStore.onGetItems -= GetStoreItems;
         }
