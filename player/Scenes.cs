@@ -128,7 +128,6 @@ public static class Scenes
             IconButton("Service", screens.mainIcons, 0, -400), IconButton("Carinfo", screens.mainIcons, 200, -400, "Show", "Carinfo"),
             IconButton("Checklist", screens.mainIcons, 400, -400, "Notepad", "Checklist"), IconButton("Fixlist", screens.mainIcons, 600, -400, "Notepad", "Problems"),
             IconButton("Storage", screens.mainIcons, 800, -400, "Show", "NotepadStore") };
-        screens.mainIcons.buttonset[1].onClick.AddListener(() => { screens.mainIcons.gameObject.SetActive(false); screens.serviceIcons.gameObject.SetActive(true); });
         controller.garageMode.GetComponent<Garage>().mainIcons = screens.mainIcons;
 
         // The notepad: the checklist of what the mechanic checks, and the fix list of the car's parts.
@@ -165,9 +164,69 @@ public static class Scenes
         ServiceIcons services = screens.serviceIcons;
         services.backgroundLayer = Add<Image>("Background", services.gameObject, false).gameObject;
         services.backButton = IconButton("Back", services, -600, -400);
-        services.backButton.onClick.AddListener(() => { services.gameObject.SetActive(false); screens.mainIcons.gameObject.SetActive(true); });
         services.carliftButton = IconButton("CarLift", services, 600, -400, "carlift_switch");
-        services.buttonset = new Button[0];
+        Add<RectTransform>("Buttons", services.gameObject);
+        ServiceIcon fuel = Service<AdjustPanelFuel>(services, ServiceIcon.ServiceType.Fuel, 5f, "ButtonPlus", "ButtonMinus");
+        fuel.canSlider = Widget<Slider>("Can", fuel.panel);
+        ServiceIcon oil = Service<AdjustPanelOil>(services, ServiceIcon.ServiceType.Oil, 1f, "ButtonPlus", "ButtonMinus", "ButtonChange");
+        oil.changePriceText = Widget<Text>("ChangePrice", oil.panel);
+        oil.oilColor = Widget<Image>("OilColor", oil.panel);
+        oil.oilGradient = new Gradient();
+        oil.oilAlpha = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        GameObject[] oils = new[] { "Normal", "Sport", "Racing" }.SelectMany(type => new[] { "", "_inactive" }.Select(state =>
+        {
+            Button change = Widget<Button>(type + "Oil" + state, oil.panel);
+            change.onClick.AddListener(() => oil.OnChangeOilType(type.ToLowerInvariant()));
+            return change.gameObject;
+        })).ToArray();
+        (oil.normalOilButton, oil.normalOilButton_inactive, oil.sportOilButton, oil.sportOilButton_inactive, oil.racingOilButton, oil.racingOilButton_inactive) =
+            (oils[0], oils[1], oils[2], oils[3], oils[4], oils[5]);
+        ServiceIcon water = Service<AdjustPanelWater>(services, ServiceIcon.ServiceType.Water, 1f);
+        Widget<Button>("ButtonPlus", water.panel).onClick.AddListener(water.OnChange);
+        ServiceIcon spark = Service<AdjustPanelSpark>(services, ServiceIcon.ServiceType.Spark, 0.1f, "ButtonPlus", "ButtonMinus");
+        ServiceIcon wash = Service<AdjustPanelWash>(services, ServiceIcon.ServiceType.Wash, 0f);
+        Widget<Button>("WashButtonPay", wash.panel).onClick.AddListener(wash.PayForWash);
+        ServiceIcon hammer = Service<AdjustPanelHammer>(services, ServiceIcon.ServiceType.Body, 1f, "ButtonPlus");
+        ServiceIcon air = Service<AdjustPanelAir>(services, ServiceIcon.ServiceType.Air, 0.025f, "ButtonPlus", "ButtonMinus");
+        Button[] tires = new[] { "Full", "FL", "FR", "RL", "RR" }.SelectMany(tire => new[] { "", "_inactive" }.Select(state =>
+        {
+            Button mode = Widget<Button>("Air" + tire + state, air.panel);
+            mode.onClick.AddListener(() => air.OnChangeTireMode(tire));
+            return mode;
+        })).ToArray();
+        (air.airButtonFull, air.airButtonFull_inactive, air.airButtonFL, air.airButtonFL_inactive, air.airButtonFR, air.airButtonFR_inactive) =
+            (tires[0], tires[1], tires[2], tires[3], tires[4], tires[5]);
+        (air.airButtonRL, air.airButtonRL_inactive, air.airButtonRR, air.airButtonRR_inactive) = (tires[6], tires[7], tires[8], tires[9]);
+        ServiceIcon battery = Service<AdjustPanelBattery>(services, ServiceIcon.ServiceType.Battery, 0.1f, "ButtonPlus");
+
+        // The paint shop: body and stripe colours, stripes and rim colours, each a panel of its own under the paint panel.
+        ServiceIcon paint = Service<AdjustPanelPaint>(services, ServiceIcon.ServiceType.Paint, 0f);
+        paint.BodyPaintIconColor = Widget<Image>("BodyColor", paint.panel);
+        paint.StripePaintIconColor = Widget<Image>("StripeColor", paint.panel);
+        paint.bodyPaintPanel = ColourPanel("BodyPaintPanel", paint);
+        paint.stripePaintPanel = ColourPanel("StripePaintPanel", paint);
+        StripesPanel stripes = Panel<StripesPanel>("StripesPanel", paint.panel, false);
+        Toggle[] stripe = Enumerable.Range(0, 8).Select(i => Widget<Toggle>("Stripe" + (char)('A' + i), stripes.gameObject)).ToArray();
+        (stripes.stripeA, stripes.stripeB, stripes.stripeC, stripes.stripeD, stripes.stripeE, stripes.stripeF, stripes.stripeG, stripes.stripeH) =
+            (stripe[0], stripe[1], stripe[2], stripe[3], stripe[4], stripe[5], stripe[6], stripe[7]);
+        foreach (Toggle toggle in stripe) toggle.onValueChanged.AddListener(on => stripes.ToggleChanged());
+        paint.stripesPanel = stripes.gameObject;
+        RimPanel rims = Panel<RimPanel>("RimPaintPanel", paint.panel, false);
+        rims.colors = Enumerable.Range(0, 12).Select(i => Widget<Toggle>("Colour" + i, rims.gameObject)).ToArray();
+        foreach (Toggle toggle in rims.colors) toggle.onValueChanged.AddListener(on => rims.ToggleChanged());
+        paint.rimPaintPanel = rims.gameObject;
+        foreach (GameObject panel in new[] { paint.bodyPaintPanel, paint.stripePaintPanel, paint.stripesPanel, paint.rimPaintPanel })
+            Widget<Button>("Button" + panel.name.Replace("PaintPanel", "Color").Replace("Panel", ""), paint.panel).onClick.AddListener(() => panel.SetActive(!panel.activeSelf));
+        Widget<Button>("ButtonPay", paint.panel).onClick.AddListener(paint.OnClick);
+
+        services.buttonset = services.transform.Find("Buttons").GetComponentsInChildren<Button>();
+        Button service = screens.mainIcons.buttonset[1];
+        service.onClick.AddListener(() => { screens.mainIcons.gameObject.SetActive(false); services.gameObject.SetActive(true); fuel.GetComponent<Button>().Select(); });
+        services.backButton.onClick.AddListener(() => { services.gameObject.SetActive(false); screens.mainIcons.gameObject.SetActive(true); service.Select(); });
+        services.liftDownSet = new[] { fuel, water, wash, hammer, paint }.Select(service => service.GetComponent<Button>()).ToArray();
+        services.liftUpSet = new Button[0];
+        (services.oilSet, services.sparkSet, services.chargeSet, services.airSet) =
+            (new[] { oil.GetComponent<Button>() }, new[] { spark.GetComponent<Button>() }, new[] { battery.GetComponent<Button>() }, new[] { air.GetComponent<Button>() });
 
         // The shops: a parts shop with brand pages, and Burnu's tyre shop with its filter; each has its camera and a
         // spot at its door that switches to the shop mode.
@@ -193,6 +252,35 @@ public static class Scenes
         Add<Camera>(id, controller.cams.CameraSets[5]);
         return new ShopProperties { ID = id, seller = seller, catalogBrandPages = brandPages, brands = new List<Brand>(brands), categories = categories,
             filter = filter, catalogCover = "Cover", sellerPosition = Point("Seller", shop.transform), exitCarPosition = Point("Exit", shop.transform) };
+    }
+
+    /// <summary>A service icon of the garage, its panel with the panel's slider, price and the buttons that step its value.</summary>
+    static ServiceIcon Service<TPanel>(ServiceIcons services, ServiceIcon.ServiceType type, float step, params string[] steps) where TPanel : Component
+    {
+        Transform buttons = services.transform.Find("Buttons");
+        Button icon = IconButton(type.ToString(), buttons, -500 + 100 * buttons.childCount, -300);
+        ServiceIcon service = icon.gameObject.AddComponent<ServiceIcon>();
+        service.serviceType = type;
+        service.stepValue = step;
+        icon.onClick.AddListener(service.OnClick);
+        service.panel = Panel<TPanel>(type + "Panel", icon.gameObject, false).gameObject;
+        service.panel.GetComponent<CanvasGroup>().ignoreParentGroups = true;
+        service.slider = Widget<Slider>("Slider", service.panel);
+        service.priceText = Widget<Text>("Price", service.panel);
+        foreach (string name in steps)
+            Widget<Button>(name, service.panel).onClick.AddListener(name == "ButtonPlus" ? service.OnIncrement : name == "ButtonMinus" ? service.OnDecrement : service.OnChange);
+        return service;
+    }
+
+    static GameObject ColourPanel(string name, ServiceIcon paint)
+    {
+        PaintPanel colours = Panel<PaintPanel>(name, paint.panel, false);
+        colours.colorPalette = Widget<ColorPickerImage>("Palette", colours.gameObject);
+        colours.colorPalette.rectTransform.sizeDelta = new Vector2(256, 256);
+        colours.gradient = new Gradient();
+        colours.colorSlider = Widget<Slider>("Hue", colours.gameObject);
+        colours.crossHair = Widget<Image>("CrossHair", colours.gameObject);
+        return colours.gameObject;
     }
 
     static T Panel<T>(string name, GameObject parent, bool active = true) where T : Component

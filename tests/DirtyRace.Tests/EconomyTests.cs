@@ -360,4 +360,112 @@ public class EconomyTests
             RedlandTests.Leave();
         }
     }
+
+    const string Services = "/Game/Garage/GarageUI/ServiceIcons/Buttons/";
+
+    /// <summary>The player drives into Charlie's garage (its door's event) with his car and opens the service icons.</summary>
+    static CarLogic ServiceIcons(double balance)
+    {
+        Garage(balance, "Walea_75");
+        GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "the_garage");
+        Move("UIVertical", -1);
+        Move("UIHorizontal", 1);
+        Assert.Equal("Service", Focused());
+        RedlandTests.Frames(2, "UISubmit");
+        Assert.NotNull(GameObject.Find(Services + "Oil"));
+        return GM.Instance.Player.car;
+    }
+
+    [Fact]
+    public void TheGarageChangesTheOilThroughItsServicePanelAndChargesForIt()
+    {
+        try
+        {
+            CarLogic car = ServiceIcons(100);
+            Oil oil = (Oil)car.Get("Oil", "Root");
+            Motor motor = (Motor)car.Get("Motor", "Root");
+            oil.Modifier = 0.4f;
+            oil.Amount = motor.maxOilAmount / 2f;
+            Assert.Equal("Fuel", Focused());
+            Move("UIHorizontal", 1);
+            Assert.Equal("Oil", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Oil change: $" + (Profile.normalOilPrice * motor.maxOilAmount).ToString("F2"), Screen());
+            Assert.Equal("ButtonChange", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal(1f, oil.Modifier);
+            Assert.Equal(motor.maxOilAmount, oil.Amount);
+            Assert.Equal(100 - Profile.normalOilPrice * motor.maxOilAmount, GM.Instance.Player.Balance, 3);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void EachGarageServiceChangesItsPartsAsItsPanelSaysAndChargesWhatItCosts()
+    {
+        try
+        {
+            CarLogic car = ServiceIcons(1000);
+            Fuel fuel = (Fuel)car.Get("Fuel", "Root");
+            fuel.Amount = fuel.maxAmount - 10f;
+            ParkingManager.Instance.AddFuel("garage", 8f);
+            Click(Services + "Fuel");
+            Click(Services + "Fuel/FuelPanel/ButtonPlus");
+            Assert.Equal(fuel.maxAmount - 5f, fuel.Amount, 3);
+            Assert.Equal(3f, ParkingManager.Instance.GetFuel("garage"), 3);
+            Assert.Equal(1000, GM.Instance.Player.Balance);
+
+            Water water = (Water)car.Get("Water", "Root");
+            water.Amount = water.maxAmount / 4f;
+            Click(Services + "Water");
+            Click(Services + "Water/WaterPanel/ButtonPlus");
+            Assert.Equal(water.maxAmount, water.Amount);
+            Assert.Equal(1000 - water.price * 0.75f, GM.Instance.Player.Balance, 3);
+
+            Battery battery = (Battery)car.Get("Battery", "Root");
+            battery.ChargeLevel = 0.5f;
+            Click(Services + "Battery");
+            Click(Services + "Battery/BatteryPanel/ButtonPlus");
+            Assert.Equal(0.6f, battery.ChargeLevel, 3);
+
+            Ignition ignition = (Ignition)car.Get("Ignition", "Root");
+            Assert.False(GameObject.Find(Services + "Spark").GetComponent<Button>().interactable);
+            Click(Services + "Spark");
+            Click(Services + "Spark/SparkPanel/ButtonPlus");
+            Assert.Equal(1.1f, ignition.Timing, 3);
+
+            Tire[] tires = car.parts.OfType<Tire>().ToArray();
+            float pressure = tires[0].DefaultPressure;
+            Click(Services + "Air");
+            Click(Services + "Air/AirPanel/ButtonMinus");
+            Assert.All(tires, tire => Assert.Equal(pressure - 0.025f, tire.DefaultPressure, 3));
+
+            double balance = GM.Instance.Player.Balance;
+            Click(Services + "Wash");
+            Click(Services + "Wash/WashPanel/WashButtonPay");
+            Assert.Equal(balance - 4.99f, GM.Instance.Player.Balance, 3);
+
+            Body body = (Body)car.Get("Body", "Root");
+            body.Modifier = 0.5f;
+            Click(Services + "Body");
+            string price = Screen().Single(t => t.StartsWith("Repair: $"));
+            balance = GM.Instance.Player.Balance;
+            Click(Services + "Body/BodyPanel/ButtonPlus");
+            Assert.Equal(1f, body.Modifier);
+            Assert.Equal("Repair: $" + (balance - GM.Instance.Player.Balance).ToString("F2"), price);
+
+            body.Modifier = 0.5f;
+            GM.Instance.Player.Balance = 10;
+            Click(Services + "Body/BodyPanel/ButtonPlus");
+            Assert.Equal(0.5f, body.Modifier);
+            Assert.Equal(10, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
 }
