@@ -154,7 +154,7 @@ public static class Scenes
         {
             ((RectTransform)row.transform).sizeDelta = new Vector2(600, 40);
             foreach (string label in new[] { "TypeLabel", "ItemLabel", "StatusLabel", "BrandLabel" }) Add<Text>(label, row);
-            row.GetComponent<Button>().onClick.AddListener(fixlist.OnSelectItem);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(row.GetComponent<Button>().onClick, fixlist.OnSelectItem);
         }
         fixlist.totalText = Add<Text>("Total", fixlist.gameObject);
         fixlist.firstRow = Add<RectTransform>("FirstRow", fixlist.gameObject);

@@ -58,3 +58,14 @@ namespace UnityEngine.Events
         }
     }
 }
+
+namespace UnityEditor.Events
+{
+    // Stand-in for the editor's UnityEventTools: how a scene's event is wired to a method of a scene object, saved with
+    // the scene, so that a copy of the object (Instantiate) keeps the call.
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
+            unityEvent.persistent.Add(((UnityEngine.Object)call.Target, call.Method.Name, null));
+    }
+}

@@ -468,4 +468,46 @@ public class EconomyTests
             RedlandTests.Leave();
         }
     }
+
+    [Fact]
+    public void TheNotepadListsWhatTheCarNeedsItsItemInfoFixesAPartAndTheChecklistAsksTheMechanic()
+    {
+        string checks = null;
+        GM.GameEvent listen = (name, data) => { if (name == "Check") checks = data; };
+        GM.OnCarEvent += listen;
+        try
+        {
+            Garage(2000, "Walea_75");
+            VComp radiator = GM.Instance.Player.car.Get("Radiator", "Root");
+            radiator.Modifier = 0.5f;
+            float cost = radiator.RepairCost;
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            Assert.Contains(I18n.Currency(cost), Screen());
+            Assert.Contains("Worn out (50%)", Screen());
+            GameObject.Find("/Game/Garage/GarageUI/Notepad/Fixlist/List/" + radiator.serial).GetComponent<Button>().Select();
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal("Worn out (50%)", GameObject.Find("/NotepadIteminfo/Status").GetComponent<Text>().text);
+            Assert.Contains(I18n.Currency(cost), Screen());
+
+            Click("/NotepadIteminfo/FixLine/Fix");
+            Assert.Equal(1f, radiator.Modifier);
+            Assert.Equal(2000 - cost, GM.Instance.Player.Balance, 3);
+            Assert.Equal(1, GM.Instance.Player.MechanicPoints);
+            Assert.Equal("New (100%)", GameObject.Find("/NotepadIteminfo/Status").GetComponent<Text>().text);
+            Click("/NotepadIteminfo/Close");
+            Assert.Null(GM.Instance.GetUI("NotepadIteminfo"));
+
+            Click("/Game/Garage/GarageUI/MainIcons/Checklist");
+            GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist/hull").GetComponent<Toggle>().isOn = true;
+            GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist/cooling").GetComponent<Toggle>().isOn = true;
+            Click("/Game/Garage/GarageUI/Notepad/Checklist/Check");
+            Assert.Equal("hull,cooling", checks);
+            Assert.Null(GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist"));
+        }
+        finally
+        {
+            GM.OnCarEvent -= listen;
+            RedlandTests.Leave();
+        }
+    }
 }
