@@ -510,4 +510,62 @@ public class EconomyTests
             RedlandTests.Leave();
         }
     }
+
+    [Fact]
+    public void AGiftShowsEachPartGivenWithItsCountKeepsThemInTheGarageStorageAndClosesWithOk()
+    {
+        try
+        {
+            Garage(2000);
+            Gift gift = GM.Instance.CreateUI("Gift", 400, true).GetComponent<Gift>();
+            gift.SetTitle("common.gift.you_got");
+            gift.SetItems(new[] { "None/Battery", "None/Battery", "None/Sparks" }, null);
+            RedlandTests.Frames(100);
+            Assert.Contains("You got", Screen());
+            Assert.Equal(2, Screen().Count(t => t.StartsWith("vcomp.name.")));
+            Assert.Contains("2x", Screen());
+            Assert.All(gift.GetComponentsInChildren<CanvasGroup>().Skip(1), card => Assert.Equal(1f, card.alpha));
+            Assert.Equal(3, ParkingManager.Instance.GetParkingHouse("garage").storage.Split(',').Length);
+
+            Assert.Equal("Ok", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Null(GM.Instance.GetUI("Gift"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheRoadMapOpensWhileDrivingPausesTheGameTurnsItsPagesAndCloses()
+    {
+        try
+        {
+            RedlandTests.SaveProfile("Ruby", 2000, "Walea_75", new[] { "ArriveMission", "MotelMission", "FirstRaceMission" });
+            RedlandTests.LoadOnProfileScreen();
+            Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
+            CarMap.currentPage = 0;
+            RedlandTests.Frames(5);
+            RedlandTests.Frames(2, "Map");
+            Assert.NotNull(GM.Instance.GetUI("CarMap"));
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Contains("Road map of Redland", Screen());
+
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Map, page 2", Screen());
+            Move("UIHorizontal", 1);
+            Assert.Contains("3", Screen());
+            Move("UIVertical", -1);
+            Assert.Contains("Map, page 4", Screen());
+
+            RedlandTests.Frames(2, "UICancel");
+            Assert.Null(GM.Instance.GetUI("CarMap"));
+            Assert.Equal(1f, Time.timeScale);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
 }
