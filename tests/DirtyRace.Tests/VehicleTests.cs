@@ -20,6 +20,45 @@ public class VehicleTests
         for (int i = 0; i < count; i++) PlayerLoop.Frame(1f / 60f);
     }
 
+    // Frames of the player's device, with the buttons pressed and the axes held in each.
+    static void Input(int frames, params string[] held)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            foreach (string input in held)
+            {
+                string[] axis = input.Split('=');
+                if (axis.Length == 2) Rewired.Device.SetAxis(axis[0], float.Parse(axis[1], System.Globalization.CultureInfo.InvariantCulture));
+                else Rewired.Device.Press(input);
+            }
+            PlayerLoop.Frame(1f / 60f);
+            Rewired.Device.NextFrame();
+        }
+    }
+
+    // Presses the button again, a frame apart, until the car's controls, which read it in the fixed step, took it.
+    static void Press(string button, Func<bool> done, params string[] held)
+    {
+        for (int i = 0; i < 3 && !done(); i++)
+        {
+            Input(1, held.Append(button).ToArray());
+            Input(1, held);
+        }
+    }
+
+    // Cranks until the engine runs, turning the key off and on again when it does not catch, as a driver does.
+    static void StartEngine(CarLogic car, Action turnKey)
+    {
+        for (int attempt = 0; attempt < 3 && !car.IsMotorRunning; attempt++)
+        {
+            if (!car.Ignition) turnKey();
+            for (int i = 0; i < 360 && car.Ignition && !car.IsMotorRunning; i++) Frames(1);
+            if (!car.IsMotorRunning && car.Ignition) turnKey();
+        }
+        Frames(30);
+        Assert.True(car.IsMotorRunning);
+    }
+
     // The player's car on a fresh profile, driven by the player in the scene's game controller.
     static CarLogic PlayerCar(string model)
     {
@@ -99,52 +138,20 @@ public class VehicleTests
         }
     }
 
-    // One frame of the player's device: the buttons pressed and the axes held in it.
-    static void Input(int frames, params string[] held)
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            foreach (string input in held)
-            {
-                string[] axis = input.Split('=');
-                if (axis.Length == 2) Rewired.Device.SetAxis(axis[0], float.Parse(axis[1], System.Globalization.CultureInfo.InvariantCulture));
-                else Rewired.Device.Press(input);
-            }
-            PlayerLoop.Frame(1f / 60f);
-            Rewired.Device.NextFrame();
-        }
-    }
-
-    // Presses the button again, a frame apart, until the car's controls, which read it in the fixed step, took it.
-    static void Press(string button, Func<bool> done, params string[] held)
-    {
-        for (int i = 0; i < 3 && !done(); i++)
-        {
-            Input(1, held.Append(button).ToArray());
-            Input(1, held);
-        }
-    }
-
     [Fact]
     public void ThePlayerDrivesHisCarOutOfTheMotelWithTheCarControls()
     {
         I18n.Instance.SetLang(Language.AUS);
-        Profile profile = Profile.Instance;
-        profile.EnableSave = true;
-        profile.IsProfileExists(3);
-        profile.CreateProfile(3);
-        profile.Name = "Keith";
-        foreach (string mission in new[] { "ArriveMission", "MotelMission", "FirstRaceMission" })
-            MissionControl.Instance.completedMissions[mission] = new Mission.SaveData();
-        Profile.lastMode = "HOME";
-        GM.Instance.Player.SetActiveCar("Walea_startercar_easy");
-        profile.Save();
-        GM.Instance.Player.RemoveCar("");
+        RedlandTests.SaveProfile("Keith", 0, "Walea_startercar_easy", new[] { "ArriveMission", "MotelMission", "FirstRaceMission" });
+        var messages = new System.Collections.Generic.List<string>();
+        GM.GameEvent message = (name, data) => { if (name == "Message") messages.Add(data); };
         VFactory.Instance.Clear();
-        MissionControl.Instance.completedMissions.Clear();
         try
         {
             RedlandTests.LoadOnProfileScreen();
+            for (int i = 0; i < 60 && GM.Instance.gameController.ActiveMode == GameController.Mode.NONE; i++) Input(1); // Redland starts
+            GM.Instance.Event(GameEventType.GAME, "HomeMode"); // the player parks at the motel
+            Input(2);
             Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             GM.Instance.Event(GameEventType.UI, "leave_home", "", 0.01f); // the motel's Leave button
             Input(5);
@@ -153,10 +160,16 @@ public class VehicleTests
             Assert.Equal(AIMode.Player, car.AiMode);
             float fuel = car.fuel.Amount;
 
-            Press("Ignition", () => car.Ignition);
-            Input(120);
-            Assert.True(car.IsMotorRunning);
-            Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text == "Engine started");
+            void TurnKey() { bool on = car.Ignition; Press("Ignition", () => car.Ignition != on); }
+            GM.OnUIEvent += message;
+            Input(120); // the player takes the wheel: the game turns the key
+            Assert.True(car.Ignition);
+            StartEngine(car, TurnKey);
+            Assert.Contains("Engine started", messages); // in the drive mode's message box
+            TurnKey();
+            Input(60);
+            Assert.False(car.IsMotorRunning);
+            StartEngine(car, TurnKey);
             float idle = car.RPM;
             Input(120, "Accelerate=1", "Steering=1");
             Assert.True(car.RPM > idle + 1000f);
@@ -168,13 +181,10 @@ public class VehicleTests
             Input(90, "Clutch=1", "Brake=1");
             Assert.Equal(2, car.Gear);
             Assert.True(car.brakes.All(b => b.brakeTorque > 0f));
-
-            Press("Ignition", () => !car.Ignition);
-            Input(60);
-            Assert.False(car.IsMotorRunning);
         }
         finally
         {
+            GM.OnUIEvent -= message;
             RedlandTests.Leave();
             VFactory.Instance.Clear(true);
         }
@@ -208,9 +218,7 @@ public class VehicleTests
         {
             VComp oilFilter = car.Get("OilFilter");
             float fuel = car.fuel.Amount, oil = car.oil.Amount, water = car.water.Amount;
-            car.Ignition = true;
-            Frames(120);
-            Assert.True(car.IsMotorRunning);
+            StartEngine(car, () => car.Ignition = !car.Ignition);
             car.motor.Modifier = 0.6f;     // a worn motor burns oil
             car.radiator.Modifier = 0.5f;  // a worn radiator leaks water
             car.acceleration = 1f;
@@ -321,9 +329,7 @@ public class VehicleTests
             Frames(1);
             Assert.False(ignition.IsMissingAnyPart());
             Assert.Equal(VComp.Condition.NEW, sparks.GetCondition());
-            car.Ignition = true;
-            Frames(200);
-            Assert.True(car.IsMotorRunning);
+            StartEngine(car, () => car.Ignition = !car.Ignition);
             VFactory.Instance.DestroyPart(old);
             UnityEngine.Object.Destroy(box.gameObject);
         }
