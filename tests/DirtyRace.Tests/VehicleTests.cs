@@ -153,8 +153,9 @@ public class VehicleTests
             GM.Instance.Event(GameEventType.GAME, "HomeMode"); // the player parks at the motel
             Input(2);
             Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
-            GM.Instance.Event(GameEventType.UI, "leave_home", "", 0.01f); // the motel's Leave button
-            Input(5);
+            Input(2, "UIHorizontal=1"); // the motel's buttons: Sleep, then Leave
+            Assert.Equal("Leave", FocusManager.Instance.GetFocusedItem().name);
+            Input(5, "UISubmit");
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
             CarLogic car = GM.Instance.Player.car;
             Assert.Equal(AIMode.Player, car.AiMode);
