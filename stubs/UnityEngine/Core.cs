@@ -14,6 +14,7 @@ namespace UnityEngine
         public static float time { get; private set; }
         static float frameDeltaTime;
         internal static bool fixedStep;
+        internal static int fixedSteps;
         public static float deltaTime { get => fixedStep ? fixedDeltaTime : frameDeltaTime; private set => frameDeltaTime = value; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;

@@ -49,6 +49,7 @@ namespace UnityEngine
             for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime - 1e-6; fixedTime -= Time.fixedDeltaTime)
             {
                 Time.fixedStep = true;
+                Time.fixedSteps++;
                 foreach (var c in live) if (Runs(c)) Send(c, "FixedUpdate", null);
                 Time.fixedStep = false;
             }

@@ -9,7 +9,7 @@
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
 // take their JSON value; a serializable class takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
-// references inside the copied hierarchy point at the copies.
+// references inside the copied hierarchy point at the copies. A prefab variant is its base prefab with overrides (BuildFile).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,17 +31,39 @@ namespace UnityEngine
 
         internal static GameObject Load(string file)
         {
-            using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
             var binds = new List<Action>();
             PlayerLoop.assetDepth++;
             try
             {
-                var root = Build(doc.RootElement, null, binds, null);
+                var root = BuildFile(file, binds);
                 root.keepOnLoad = true;
                 foreach (var bind in binds) bind();
                 return root;
             }
             finally { PlayerLoop.assetDepth--; }
+        }
+
+        // A prefab variant ({ "variantOf": "<Resources path>", "name": ..., "overrides": [ { "path": "Child", "type": ..., "fields": {...} } ] })
+        // is its base prefab under its own name, with the fields it overrides.
+        static GameObject BuildFile(string file, List<Action> binds)
+        {
+            using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
+            var e = doc.RootElement;
+            if (!e.TryGetProperty("variantOf", out var basePath)) return Build(e, null, binds, null);
+            var root = BuildFile(System.IO.Path.Combine(Resources.Root, basePath.GetString()) + ".prefab.json", binds);
+            root.name = e.GetProperty("name").GetString();
+            if (e.TryGetProperty("overrides", out var overrides))
+                foreach (var o in overrides.EnumerateArray())
+                {
+                    var path = o.GetProperty("path").GetString();
+                    var component = (path == "" ? root.transform : root.transform.Find(path)).gameObject.GetComponent(FindType(o.GetProperty("type").GetString()));
+                    foreach (var f in o.GetProperty("fields").EnumerateObject())
+                    {
+                        var (name, value) = (f.Name, f.Value.Clone());
+                        binds.Add(() => SetMember(component, name, value, root));
+                    }
+                }
+            return root;
         }
 
         static GameObject Build(JsonElement e, Transform parent, List<Action> binds, GameObject root)
@@ -62,9 +84,8 @@ namespace UnityEngine
                     if (c.TryGetProperty("fields", out var fields))
                         foreach (var f in fields.EnumerateObject())
                         {
-                            var value = f.Value.Clone();
-                            var r = root;
-                            binds.Add(() => SetMember(component, f.Name, value, r));
+                            var (name, value, r) = (f.Name, f.Value.Clone(), root);
+                            binds.Add(() => SetMember(component, name, value, r));
                         }
                 }
             if (e.TryGetProperty("children", out var children))
