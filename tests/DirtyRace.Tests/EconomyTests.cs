@@ -548,6 +548,7 @@ public class EconomyTests
             CarMap.currentPage = 0;
             RedlandTests.Frames(5);
             RedlandTests.Frames(2, "Map");
+            RedlandTests.Frames(5);
             Assert.NotNull(GM.Instance.GetUI("CarMap"));
             Assert.Equal(0f, Time.timeScale);
             Assert.Contains("Road map of Redland", Screen());

@@ -20,6 +20,45 @@ public class VehicleTests
         for (int i = 0; i < count; i++) PlayerLoop.Frame(1f / 60f);
     }
 
+    // Frames of the player's device, with the buttons pressed and the axes held in each.
+    static void Input(int frames, params string[] held)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            foreach (string input in held)
+            {
+                string[] axis = input.Split('=');
+                if (axis.Length == 2) Rewired.Device.SetAxis(axis[0], float.Parse(axis[1], System.Globalization.CultureInfo.InvariantCulture));
+                else Rewired.Device.Press(input);
+            }
+            PlayerLoop.Frame(1f / 60f);
+            Rewired.Device.NextFrame();
+        }
+    }
+
+    // Presses the button again, a frame apart, until the car's controls, which read it in the fixed step, took it.
+    static void Press(string button, Func<bool> done, params string[] held)
+    {
+        for (int i = 0; i < 3 && !done(); i++)
+        {
+            Input(1, held.Append(button).ToArray());
+            Input(1, held);
+        }
+    }
+
+    // Cranks until the engine runs, turning the key off and on again when it does not catch, as a driver does.
+    static void StartEngine(CarLogic car, Action turnKey)
+    {
+        for (int attempt = 0; attempt < 3 && !car.IsMotorRunning; attempt++)
+        {
+            if (!car.Ignition) turnKey();
+            for (int i = 0; i < 360 && car.Ignition && !car.IsMotorRunning; i++) Frames(1);
+            if (!car.IsMotorRunning && car.Ignition) turnKey();
+        }
+        Frames(30);
+        Assert.True(car.IsMotorRunning);
+    }
+
     // The player's car on a fresh profile, driven by the player in the scene's game controller.
     static CarLogic PlayerCar(string model)
     {
@@ -100,6 +139,59 @@ public class VehicleTests
     }
 
     [Fact]
+    public void ThePlayerDrivesHisCarOutOfTheMotelWithTheCarControls()
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        RedlandTests.SaveProfile("Keith", 0, "Walea_startercar_easy", new[] { "ArriveMission", "MotelMission", "FirstRaceMission" });
+        var messages = new System.Collections.Generic.List<string>();
+        GM.GameEvent message = (name, data) => { if (name == "Message") messages.Add(data); };
+        VFactory.Instance.Clear();
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            for (int i = 0; i < 60 && GM.Instance.gameController.ActiveMode == GameController.Mode.NONE; i++) Input(1); // Redland starts
+            GM.Instance.Event(GameEventType.GAME, "HomeMode"); // the player parks at the motel
+            Input(2);
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
+            Input(2, "UIHorizontal=1"); // the motel's buttons: Sleep, then Leave
+            Assert.Equal("Leave", FocusManager.Instance.GetFocusedItem().name);
+            Input(5, "UISubmit");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            CarLogic car = GM.Instance.Player.car;
+            Assert.Equal(AIMode.Player, car.AiMode);
+            float fuel = car.fuel.Amount;
+
+            void TurnKey() { bool on = car.Ignition; Press("Ignition", () => car.Ignition != on); }
+            GM.OnUIEvent += message;
+            Input(120); // the player takes the wheel: the game turns the key
+            Assert.True(car.Ignition);
+            StartEngine(car, TurnKey);
+            Assert.Contains("Engine started", messages); // in the drive mode's message box
+            TurnKey();
+            Input(60);
+            Assert.False(car.IsMotorRunning);
+            StartEngine(car, TurnKey);
+            float idle = car.RPM;
+            Input(120, "Accelerate=1", "Steering=1");
+            Assert.True(car.RPM > idle + 1000f);
+            Assert.True(car.fuel.Amount < fuel);
+            Assert.True(car.motor.temperature > Motor.MIN_TEMP);
+            Assert.True(car.SteerAngle > 0f);
+
+            Press("GearUp", () => car.Gear == 2, "Clutch=1"); // first gear, the clutch pedal down
+            Input(90, "Clutch=1", "Brake=1");
+            Assert.Equal(2, car.Gear);
+            Assert.True(car.brakes.All(b => b.brakeTorque > 0f));
+        }
+        finally
+        {
+            GM.OnUIEvent -= message;
+            RedlandTests.Leave();
+            VFactory.Instance.Clear(true);
+        }
+    }
+
+    [Fact]
     public void EveryCarTheGameNamesIsBuiltFromItsBlueprint()
     {
         var names = Job.cars.Concat(Job.npcCars).Concat(GM.Instance.carModels).Concat(new[] { "Walea_startercar_easy", "Walea_startercar_medium" });
@@ -108,6 +200,7 @@ public class VehicleTests
             CarLogic car = GM.Instance.GetCar("test_" + name, name);
             Assert.True(car != null && car.Inited && car.parts.All(p => p.Inited), name);
             GM.Instance.RemoveCar("test_" + name);
+            Frames(1);
         }
         Assert.Equal(4, GM.Instance.GetCar("test_4x4", "Wanja_SE_4x4").NumberOfDrivenWheels);
         GM.Instance.RemoveCar("test_4x4");
@@ -126,9 +219,7 @@ public class VehicleTests
         {
             VComp oilFilter = car.Get("OilFilter");
             float fuel = car.fuel.Amount, oil = car.oil.Amount, water = car.water.Amount;
-            car.Ignition = true;
-            Frames(120);
-            Assert.True(car.IsMotorRunning);
+            StartEngine(car, () => car.Ignition = !car.Ignition);
             car.motor.Modifier = 0.6f;     // a worn motor burns oil
             car.radiator.Modifier = 0.5f;  // a worn radiator leaks water
             car.acceleration = 1f;
@@ -239,9 +330,7 @@ public class VehicleTests
             Frames(1);
             Assert.False(ignition.IsMissingAnyPart());
             Assert.Equal(VComp.Condition.NEW, sparks.GetCondition());
-            car.Ignition = true;
-            Frames(200);
-            Assert.True(car.IsMotorRunning);
+            StartEngine(car, () => car.Ignition = !car.Ignition);
             VFactory.Instance.DestroyPart(old);
             UnityEngine.Object.Destroy(box.gameObject);
         }
