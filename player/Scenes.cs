@@ -120,6 +120,7 @@ public static class Scenes
         screens.profile = Panel<GarageProfile>("Profile", garage);
         screens.profile.buttonset = new[] { IconButton("ProgressCard", screens.profile, -300, 400, "Show", "ProgressCard") };
         screens.profile.missionBadge = Add<Image>("MissionBadge", screens.profile.gameObject);
+        Widget<DriverCashHUD>("Cash", screens.profile.gameObject).balance = Widget<Text>("Balance", screens.profile.gameObject);
         screens.mechanicButtons = Panel<GarageMechanicButtons>("MechanicButtons", garage, false);
         screens.mechanicButtons.subButton = Add<SelectorButton>("SubButton", screens.mechanicButtons.gameObject);
         screens.mainIcons = Panel<MainIcons>("MainIcons", garage);
@@ -165,6 +166,10 @@ public static class Scenes
         services.backgroundLayer = Add<Image>("Background", services.gameObject, false).gameObject;
         services.backButton = IconButton("Back", services, -600, -400);
         services.carliftButton = IconButton("CarLift", services, 600, -400, "carlift_switch");
+        CarLift lift = Add<CarLift>("CarLift", controller.garageMode.gameObject);
+        (lift.carliftSFX, lift.carliftLockSFX) = (lift.gameObject.AddComponent<AudioSource>(), lift.gameObject.AddComponent<AudioSource>());
+        Add<Transform>("ForkInner", Add<Transform>("CarLiftInner", lift.gameObject).gameObject);
+        Add<Transform>("ForkOuter", Add<Transform>("CarLiftOuter", lift.gameObject).gameObject);
         Add<RectTransform>("Buttons", services.gameObject);
         ServiceIcon fuel = Service<AdjustPanelFuel>(services, ServiceIcon.ServiceType.Fuel, 5f, "ButtonPlus", "ButtonMinus");
         fuel.canSlider = Widget<Slider>("Can", fuel.panel);

@@ -462,6 +462,15 @@ public class EconomyTests
             Click(Services + "Body/BodyPanel/ButtonPlus");
             Assert.Equal(0.5f, body.Modifier);
             Assert.Equal(10, GM.Instance.Player.Balance);
+
+            Click("/Game/Garage/GarageUI/ServiceIcons/CarLift");
+            Assert.False(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
+            RedlandTests.Frames(120);
+            Assert.True(GameObject.Find("/Game/Garage/GarageUI/ServiceIcons/Back").GetComponent<Button>().interactable);
+            Assert.False(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
+            Click("/Game/Garage/GarageUI/ServiceIcons/CarLift");
+            RedlandTests.Frames(120);
+            Assert.True(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
         }
         finally
         {

@@ -118,7 +118,7 @@ namespace JALVIVIK.DirtyRace
                 forkOuter.localPosition = position;
 
                 if (startTime >= liftDuration)
-                    state = LiftState.UP;
+                    GM.Instance.Event(GameEventType.UI, "carlift_position_changed", "up");
             }
             else if (state == LiftState.MOVING_DOWN)
             {
@@ -130,7 +130,7 @@ namespace JALVIVIK.DirtyRace
                 forkOuter.localPosition = position;
 
                 if (startTime >= liftDuration)
-                    state = LiftState.DOWN;
+                    GM.Instance.Event(GameEventType.UI, "carlift_position_changed", "down");
             }
         }
 
