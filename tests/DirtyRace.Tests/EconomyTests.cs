@@ -149,6 +149,9 @@ public class EconomyTests
         try
         {
             Garage(5000);
+            Profile.time = 0;
+            GM.Instance.Event(GameEventType.GAME, "ShopMode", "partsshop");
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
             Shop();
             Assert.Contains("Pick what you need from the catalogue.", Screen());
             RedlandTests.Frames(2, "UIPageNext");
