@@ -1,115 +1,41 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using Xunit;
 
-// The vehicle instruments: each gauge reads its part in the driven car, and the dashboard HUD opens for that car.
-// No car blueprint fits a dashboard yet, so the tests fit one and its gauges to a car built from its blueprint,
-// each part made as its part prefab would hold it (the serialized id and fields set, mounted through CarLogic.Add).
+// The vehicle instruments in the game's own cars: each brand's blueprint fits a Dashboard and its gauges
+// (Prefabs/CarComponents/None), each gauge reads its part, and the dashboard HUD opens for the car the player drives.
 public class InstrumentTests
 {
-    static readonly string[] mounts = { "LargeInstrumentMount1", "LargeInstrumentMount2", "SmallInstrumentMount1", "SmallInstrumentMount2",
-        "SmallInstrumentMount3", "SmallInstrumentMount4", "SmallInstrumentMount5" };
-    static int serial = 90000;
-
-    static T Part<T>() where T : VComp
-    {
-        T part = new GameObject(typeof(T).Name).AddComponent<T>();
-        typeof(VComp).GetField("id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(part, Enum.Parse<VComponent>(typeof(T).Name));
-        part.serial = ++serial;
-        return part;
-    }
-
-    static RectTransform Rect(string name, Transform parent, float x = 0f)
-    {
-        RectTransform rect = new GameObject(name).AddComponent<RectTransform>();
-        rect.SetParent(parent, false);
-        rect.anchoredPosition = new Vector2(x, 0f);
-        return rect;
-    }
-
-    // The in-car canvas "2D" holding the graphics the HUD copies ("Gauge"), and the 3D objects under "3D".
-    static void Graphics(GameObject part, out Canvas canvas, out RectTransform gfx2d)
-    {
-        canvas = new GameObject("2D").AddComponent<Canvas>();
-        canvas.transform.SetParent(part.transform, false);
-        gfx2d = Rect("Gauge", canvas.transform);
-        new GameObject("3D").transform.SetParent(part.transform, false);
-    }
-
-    static Dashboard FitDashboard(CarLogic car)
-    {
-        if (car.body.cameraMounts == null) // the camera mounts a drive camera follows, which the body prefabs do not hold yet
-        {
-            car.body.cameraMounts = new GameObject("CameraMounts").transform;
-            car.body.cameraMounts.SetParent(car.body.transform, false);
-        }
-        new GameObject("DashboardMount").transform.SetParent(car.body.transform, false);
-        Dashboard dashboard = Part<Dashboard>();
-        Graphics(dashboard.gameObject, out dashboard.canvas, out dashboard.gfx2d);
-        for (int i = 0; i < mounts.Length; i++)
-        {
-            Rect(mounts[i], dashboard.gfx2d, 100f * i);
-            new GameObject(mounts[i]).transform.SetParent(dashboard.transform, false);
-        }
-        car.Add(dashboard, "BodyMount", "DashboardMount");
-        return dashboard;
-    }
-
-    static T Gauge<T>(CarLogic car, string mount, Action<T> logic) where T : Instrument
-    {
-        T gauge = Part<T>();
-        gauge.mountPosition = mount.StartsWith("Large") ? VComp.MountPosition.LargeInstrument : VComp.MountPosition.SmallInstrument;
-        Graphics(gauge.gameObject, out gauge.canvas, out gauge.gfx2d);
-        logic(gauge);
-        car.Add(gauge, "DashboardMount", mount);
-        return gauge;
-    }
-
-    // A pointer turning clockwise from 120° over 240° of its scale, in the HUD and in the car.
-    static GaugePointer Pointer(Instrument gauge, string name, float start, float end, float warnFrom = 1f, float warnTo = 0f)
-    {
-        Transform needle3d = new GameObject(name).transform;
-        needle3d.SetParent(gauge.transform.Find("3D"), false);
-        needle3d.localRotation = Quaternion.Euler(0f, 0f, 120f);
-        return new GaugePointer { startValue = start, endValue = end, startAngle = 120f, maxMovementAngle = 240f, restAngle = 120f,
-            pointer2D = Rect(name, gauge.gfx2d), pointer3D = needle3d, warningLimitBottom = warnFrom, warningLimitTop = warnTo,
-            warningLed = new Led { on2D = Rect(name + "LedOn", gauge.gfx2d), off2D = Rect(name + "LedOff", gauge.gfx2d) } };
-    }
-
-    static TemperatureLed[] TireLeds(Instrument gauge, string wheel) =>
-        new[] { Tire.TempRange.COLD, Tire.TempRange.NORMAL, Tire.TempRange.WARM, Tire.TempRange.HOT }.Select(range => new TemperatureLed
-        {
-            tempRange = range,
-            onState = Rect(wheel + range + "On", gauge.gfx2d).gameObject,
-            offState = Rect(wheel + range + "Off", gauge.gfx2d).gameObject,
-            mesh3d = Lamp(gauge, wheel + range),
-        }).ToArray();
-
-    static Renderer Lamp(Instrument gauge, string name)
-    {
-        MeshRenderer lamp = new GameObject(name).AddComponent<MeshRenderer>();
-        lamp.transform.SetParent(gauge.transform.Find("3D"), false);
-        lamp.sharedMaterial = new Material();
-        return lamp;
-    }
-
-    static bool Lit(TemperatureLed led) => led.mesh3d.sharedMaterial.GetColor("_EmissionColor") != Color.clear;
-
     static float Angle(Transform pointer) => Mathf.DeltaAngle(0f, pointer.localRotation.eulerAngles.z);
 
-    static float Expected(GaugePointer pointer, float value) =>
-        pointer.startAngle - pointer.maxMovementAngle * Mathf.Clamp01((value - pointer.startValue) / (pointer.endValue - pointer.startValue));
+    static float Expected(GaugePointer pointer, float value) => Mathf.DeltaAngle(0f,
+        pointer.startAngle - pointer.maxMovementAngle * Mathf.Clamp01((value - pointer.startValue) / (pointer.endValue - pointer.startValue)));
+
+    static bool Lit(TemperatureLed led) => led.mesh3d.sharedMaterial.GetColor("_EmissionColor") != Color.clear;
 
     static void Frames(int count)
     {
         for (int i = 0; i < count; i++) PlayerLoop.Frame(1f / 60f);
     }
 
-    // The player's car, built from its blueprint, driven by the player.
+    // Cranks until the engine runs, turning the key off and on again when it does not catch.
+    static void StartEngine(CarLogic car)
+    {
+        for (int attempt = 0; attempt < 3 && !car.IsMotorRunning; attempt++)
+        {
+            car.Ignition = true;
+            for (int i = 0; i < 360 && car.Ignition && !car.IsMotorRunning; i++) Frames(1);
+            if (car.IsMotorRunning) break;
+            car.Ignition = false;
+            Frames(2);
+        }
+        Assert.True(car.IsMotorRunning, car.Name);
+    }
+
+    // The player's car, built from its blueprint by the game, driven by the player.
     static CarLogic DrivenCar(string model)
     {
         Time.timeScale = 1f;
@@ -126,83 +52,80 @@ public class InstrumentTests
     {
         GM.Instance.Player.RemoveCar("");
         VFactory.Instance.Clear(true);
-        if (GM.Instance.gameController != null) UnityEngine.Object.Destroy(GM.Instance.gameController.gameObject);
+        if (GM.Instance.gameController != null) Object.Destroy(GM.Instance.gameController.gameObject);
         GM.Instance.gameController = null;
         Profile.Instance.EnableSave = true;
         Profile.time = 0;
         Frames(1);
     }
 
-    [Fact]
-    public void EachGaugeShowsItsPartsStateInTheDrivenCar()
+    static T Gauge<T>(CarLogic car) where T : Instrument => car.parts.OfType<T>().Single();
+
+    // Each pointer of the car's gauges with the value of the part it shows.
+    static IEnumerable<(GaugePointer pointer, float value)> Readings(CarLogic car)
     {
-        CarLogic car = DrivenCar("Kanji");
-        try
-        {
-            FitDashboard(car);
-            RpmGauge rpm = Gauge<RpmGauge>(car, mounts[0], g =>
+        float fill = car.fuel.Amount / car.fuel.maxAmount;
+        foreach (Instrument gauge in car.parts.OfType<Instrument>())
+            switch (gauge)
             {
-                g.rpmGaugeLogic = new RpmGaugeLogic { gaugePointer = Pointer(g, "Rpm", 0f, 8000f) };
-                g.hasBoostGauge = true;
-                g.boostLogic = new BoostGaugeLogic { gaugePointer = Pointer(g, "Boost", -1f, 1f) };
-                g.hasTireTempGauge = true;
-                g.tireTempGaugeLogic = new TireTempGaugeLogic { ledsFL = TireLeds(g, "FL"), ledsFR = TireLeds(g, "FR"), ledsRL = TireLeds(g, "RL"), ledsRR = TireLeds(g, "RR") };
-            });
-            Speedometer speedo = Gauge<Speedometer>(car, mounts[1], g =>
-            {
-                g.speedoMeterLogic = new SpeedGaugeLogic { gaugePointer = Pointer(g, "Speed", 0f, 200f) };
-                g.hasWaterTempLogic = true;
-                g.waterTempLogic = new WaterTempGaugeLogic { gaugePointer = Pointer(g, "Water", 40f, 130f) };
-                g.hasFuelLevelLogic = true;
-                g.fuelLevelLogic = new FuelLevelGaugeLogic { gaugePointer = Pointer(g, "Fuel", 0f, 1f) };
-            });
-            OilTempGauge oil = Gauge<OilTempGauge>(car, mounts[2], g => g.oilTempLogic = new OilTemperatureGaugeLogic { gaugePointer = Pointer(g, "Oil", 40f, 42f) });
-            BatteryChargeGauge charge = Gauge<BatteryChargeGauge>(car, mounts[3], g => g.batteryChargeLogic = new BatteryChargeGaugeLogic { gaugePointer = Pointer(g, "Charge", -100f, 100f) });
-            BatteryLevelGauge volts = Gauge<BatteryLevelGauge>(car, mounts[4], g => g.batteryLevelLogic = new BatteryLevelGaugeLogic { gaugePointer = Pointer(g, "Volt", 8f, 18f) });
-            ClockGauge clock = Gauge<ClockGauge>(car, mounts[5], g => g.clockLogic = new ClockGaugeLogic { pointerHours = Pointer(g, "Hours", 0f, 12f), pointerMinutes = Pointer(g, "Minutes", 0f, 60f) });
-            MultiGauge multi = Gauge<MultiGauge>(car, mounts[6], g =>
-            {
-                g.fuelLevelLogic = new FuelLevelGaugeLogic { gaugePointer = Pointer(g, "Fuel", 0f, 1f) };
-                g.waterTempLogic = new WaterTempGaugeLogic { gaugePointer = Pointer(g, "Water", 40f, 41f) };
-            });
-            FuelLevelGauge fuel = Gauge<FuelLevelGauge>(car, mounts[2], g => g.fuelLevelLogic = new FuelLevelGaugeLogic { gaugePointer = Pointer(g, "Fuel", 0f, 1f) });
-            WaterTempGauge water = Gauge<WaterTempGauge>(car, mounts[3], g => g.waterTempLogic = new WaterTempGaugeLogic { gaugePointer = Pointer(g, "Water", 40f, 41f) });
-            BoostGauge boost = Gauge<BoostGauge>(car, mounts[4], g => g.boostLogic = new BoostGaugeLogic { gaugePointer = Pointer(g, "Boost", -0.01f, 0.01f) });
-            TireTempGauge tires = Gauge<TireTempGauge>(car, mounts[5], g => g.tireTempGaugeLogic = new TireTempGaugeLogic { ledsFL = TireLeds(g, "FL"), ledsFR = TireLeds(g, "FR"), ledsRL = TireLeds(g, "RL"), ledsRR = TireLeds(g, "RR") });
-            car.Inited = true;
-            Assert.All(car.parts.OfType<Instrument>(), gauge => Assert.True(gauge.Inited, gauge.name));
+                case Speedometer g: yield return (g.speedoMeterLogic.gaugePointer, Mathf.Abs(car.wheelSpeed)); break;
+                case RpmGauge g: yield return (g.rpmGaugeLogic.gaugePointer, car.RPM); break;
+                case FuelLevelGauge g: yield return (g.fuelLevelLogic.gaugePointer, fill); break;
+                case WaterTempGauge g: yield return (g.waterTempLogic.gaugePointer, car.water.temperature); break;
+                case OilTempGauge g: yield return (g.oilTempLogic.gaugePointer, car.oil.temperature); break;
+                case BatteryChargeGauge g: yield return (g.batteryChargeLogic.gaugePointer, ((Generator)car.Get("Generator")).ChargeRate); break;
+                case BatteryLevelGauge g: yield return (g.batteryLevelLogic.gaugePointer, ((Battery)car.Get("Battery")).Volt); break;
+                case BoostGauge g: yield return (g.boostLogic.gaugePointer, car.newFrame.airBoost); break;
+                case ClockGauge g:
+                    yield return (g.clockLogic.pointerHours, car.GetClock(false));
+                    yield return (g.clockLogic.pointerMinutes, car.GetClock(true));
+                    break;
+                case MultiGauge g:
+                    yield return (g.fuelLevelLogic.gaugePointer, fill);
+                    yield return (g.waterTempLogic.gaugePointer, car.water.temperature);
+                    break;
+            }
+    }
 
-            car.Ignition = true;
-            Frames(20);
-            Assert.True(charge.batteryChargeLogic.gaugePointer.warningLed.TurnedOn); // cranking: the generator does not charge yet
-            car.acceleration = 1f;
-            Frames(200);
-            Assert.True(car.IsMotorRunning);
-            Assert.False(charge.batteryChargeLogic.gaugePointer.warningLed.TurnedOn);
-
-            float fill = car.fuel.Amount / car.fuel.maxAmount;
-            var readings = new (GaugePointer pointer, float value)[]
-            {
-                (rpm.rpmGaugeLogic.gaugePointer, car.RPM), (rpm.boostLogic.gaugePointer, car.newFrame.airBoost), (boost.boostLogic.gaugePointer, car.newFrame.airBoost),
-                (speedo.speedoMeterLogic.gaugePointer, car.wheelSpeed), (speedo.waterTempLogic.gaugePointer, car.water.temperature), (speedo.fuelLevelLogic.gaugePointer, fill),
-                (oil.oilTempLogic.gaugePointer, car.oil.temperature), (charge.batteryChargeLogic.gaugePointer, ((Generator)car.Get("Generator")).ChargeRate),
-                (volts.batteryLevelLogic.gaugePointer, ((Battery)car.Get("Battery")).Volt), (clock.clockLogic.pointerHours, car.GetClock(false)), (clock.clockLogic.pointerMinutes, car.GetClock(true)),
-                (multi.fuelLevelLogic.gaugePointer, fill), (multi.waterTempLogic.gaugePointer, car.water.temperature),
-                (fuel.fuelLevelLogic.gaugePointer, fill), (water.waterTempLogic.gaugePointer, car.water.temperature),
-            };
-            foreach (var (pointer, value) in readings)
-                Assert.True(Mathf.Abs(Angle(pointer.pointer3D) - Expected(pointer, value)) < 1.5f,
-                    $"{pointer.pointer3D.parent.parent.name} {pointer.pointer3D.name}: {Angle(pointer.pointer3D)}° for {value}");
-            Assert.True(Angle(rpm.rpmGaugeLogic.gaugePointer.pointer3D) < 60f); // the motor revs: the needle has left its rest
-            Assert.Equal(car.newFrame.needsShift, rpm.rpmGaugeLogic.gaugePointer.warningLed.TurnedOn);
-            Assert.All(car.tires, tire => Assert.Equal(Tire.TempRange.COLD, tire.GetTempRange()));
-            foreach (TireTempGaugeLogic logic in new[] { rpm.tireTempGaugeLogic, tires.tireTempGaugeLogic })
-                Assert.All(logic.ledsFL.Concat(logic.ledsRR), led => Assert.Equal(led.tempRange == Tire.TempRange.COLD, Lit(led)));
-        }
-        finally
+    [Fact]
+    public void EachGaugeOfTheGamesCarsShowsItsPartsStateWhileTheEngineRuns()
+    {
+        var kinds = new HashSet<System.Type>();
+        foreach (string model in new[] { "Kanji", "Buthanbang", "Magura" }) // between them, every kind of gauge
         {
-            CleanUp();
+            CarLogic car = DrivenCar(model);
+            try
+            {
+                Assert.All(car.parts.OfType<Instrument>(), gauge => Assert.True(gauge.Inited, model + " " + gauge.name));
+                kinds.UnionWith(car.parts.OfType<Instrument>().Select(gauge => gauge.GetType()));
+                Profile.time = 825;
+                car.fuel.Amount = car.fuel.maxAmount * 0.75f;
+                StartEngine(car);
+                car.acceleration = 1f;
+                car.water.temperature = 90f; // a warm engine
+                car.oil.temperature = 100f;
+                float[] temperatures = { 30f, 80f, 95f, 180f };
+                for (int i = 0; i < 4; i++) car.tires[i].SurfaceTemperature = temperatures[i];
+                Frames(60);
+
+                foreach (var (pointer, value) in Readings(car))
+                    Assert.True(Mathf.Abs(Mathf.DeltaAngle(Angle(pointer.pointer3D), Expected(pointer, value))) < 1.5f,
+                        $"{model} {pointer.pointer3D.parent.parent.name} {pointer.pointer3D.name}: {Angle(pointer.pointer3D)}° for {value}");
+                GaugePointer rpm = Gauge<RpmGauge>(car).rpmGaugeLogic.gaugePointer;
+                Assert.True(Angle(rpm.pointer3D) < -20f, model); // the motor revs: the needle has left its rest
+                Assert.Equal(car.newFrame.needsShift, rpm.warningLed.TurnedOn);
+                if (model != "Magura") continue;
+                TireTempGaugeLogic tires = Gauge<TireTempGauge>(car).tireTempGaugeLogic;
+                Assert.Equal(new[] { Tire.TempRange.COLD, Tire.TempRange.NORMAL, Tire.TempRange.WARM, Tire.TempRange.HOT }, car.tires.Select(t => t.GetTempRange()));
+                foreach ((TemperatureLed[] leds, int wheel) in new[] { (tires.ledsFL, 0), (tires.ledsFR, 1), (tires.ledsRL, 2), (tires.ledsRR, 3) })
+                    Assert.Equal(leds.Select(led => led.tempRange <= car.tires[wheel].GetTempRange()), leds.Select(Lit));
+            }
+            finally
+            {
+                CleanUp();
+            }
         }
+        Assert.Equal(11, kinds.Count);
     }
 
     [Fact]
@@ -213,11 +136,7 @@ public class InstrumentTests
         {
             RedlandTests.LoadOnProfileScreen();
             CarLogic car = GM.Instance.Player.car;
-            Dashboard dashboard = FitDashboard(car);
-            dashboard.origin2d = new Vector2(0f, 50f);
-            RpmGauge rpm = Gauge<RpmGauge>(car, mounts[1], g => g.rpmGaugeLogic = new RpmGaugeLogic { gaugePointer = Pointer(g, "Rpm", 0f, 8000f) });
-            BatteryChargeGauge charge = Gauge<BatteryChargeGauge>(car, mounts[3], g => g.batteryChargeLogic = new BatteryChargeGaugeLogic { gaugePointer = Pointer(g, "Charge", -100f, 100f) });
-            car.Inited = true;
+            Dashboard dashboard = (Dashboard)car.Get("Dashboard");
             Assert.Null(GameObject.Find("/DashboardKanji"));
 
             GM.Instance.Event(GameEventType.GAME, "Drive", "", 0.05f);
@@ -225,18 +144,20 @@ public class InstrumentTests
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
             GameObject hud = GameObject.Find("/DashboardKanji");
             Assert.NotNull(hud);
-            Assert.Equal(new Vector2(0f, 50f), hud.transform.Find("Gauge(Clone)").GetComponent<RectTransform>().anchoredPosition);
-            Assert.Equal(new Vector2(100f, 50f), hud.transform.Find("RpmGauge").GetComponent<RectTransform>().anchoredPosition);
-            Assert.Equal(new Vector2(300f, 50f), hud.transform.Find("BatteryChargeGauge").GetComponent<RectTransform>().anchoredPosition);
-            Transform needle = hud.transform.Find("RpmGauge/Rpm");
+            Assert.Equal(dashboard.origin2d, hud.transform.Find("Gauge(Clone)").GetComponent<RectTransform>().anchoredPosition);
+            Assert.Equal(new Vector2(160f, 130f), hud.transform.Find("RpmGauge").GetComponent<RectTransform>().anchoredPosition);
+            Assert.All(car.parts.OfType<Instrument>(), gauge => Assert.Equal(dashboard.GetMount2dPos(gauge.MountPoint),
+                hud.transform.Find(gauge.name).GetComponent<RectTransform>().anchoredPosition));
+            Transform needle = hud.transform.Find("RpmGauge/Needle");
             Assert.True(car.Ignition); // the driver turns the key: the starter cranks, the generator does not charge yet
-            Assert.True(hud.transform.Find("BatteryChargeGauge/ChargeLedOn").gameObject.activeSelf);
-            Assert.False(hud.transform.Find("BatteryChargeGauge/ChargeLedOff").gameObject.activeSelf);
-            RedlandTests.Frames(200);
-            Assert.True(car.IsMotorRunning);
-            Assert.InRange(Angle(needle), Expected(rpm.rpmGaugeLogic.gaugePointer, car.RPM) - 1.5f, Expected(rpm.rpmGaugeLogic.gaugePointer, car.RPM) + 1.5f);
-            Assert.True(Angle(needle) < 100f);
-            Assert.False(hud.transform.Find("BatteryChargeGauge/ChargeLedOn").gameObject.activeSelf);
+            Assert.True(hud.transform.Find("BatteryChargeGauge/LedOn").gameObject.activeSelf);
+            Assert.False(hud.transform.Find("BatteryChargeGauge/LedOff").gameObject.activeSelf);
+            StartEngine(car);
+            Frames(30);
+            GaugePointer rpm = Gauge<RpmGauge>(car).rpmGaugeLogic.gaugePointer;
+            Assert.InRange(Angle(needle), Expected(rpm, car.RPM) - 1.5f, Expected(rpm, car.RPM) + 1.5f);
+            Assert.True(Angle(needle) < -10f);
+            Assert.False(hud.transform.Find("BatteryChargeGauge/LedOn").gameObject.activeSelf);
 
             GM.Instance.Event(GameEventType.UI, "GoGarage", "", 0.05f);
             RedlandTests.Frames(10);
@@ -283,7 +204,7 @@ public class InstrumentTests
         }
         finally
         {
-            UnityEngine.Object.Destroy(needle.gameObject);
+            Object.Destroy(needle.gameObject);
             Frames(1);
         }
     }
@@ -294,34 +215,25 @@ public class InstrumentTests
         CarLogic car = DrivenCar("Kanji");
         try
         {
-            FitDashboard(car);
-            Speedometer speedo = Gauge<Speedometer>(car, mounts[1], g =>
-            {
-                g.speedoMeterLogic = new SpeedGaugeLogic { gaugePointer = Pointer(g, "Speed", 0f, 200f) };
-                g.hasFuelLevelLogic = true;
-                g.fuelLevelLogic = new FuelLevelGaugeLogic { gaugePointer = Pointer(g, "Fuel", 0f, 1f) };
-            });
-            ClockGauge clock = Gauge<ClockGauge>(car, mounts[5], g => g.clockLogic = new ClockGaugeLogic { pointerHours = Pointer(g, "Hours", 0f, 12f), pointerMinutes = Pointer(g, "Minutes", 0f, 60f) });
-            RpmGauge rpm = Gauge<RpmGauge>(car, mounts[0], g => g.rpmGaugeLogic = new RpmGaugeLogic { gaugePointer = Pointer(g, "Rpm", 0f, 8000f), slider = Rect("Redline", g.gfx2d), slider3d = Lamp(g, "Redline").transform });
-            RpmGauge small = Gauge<RpmGauge>(car, mounts[0], g => g.rpmGaugeLogic = new RpmGaugeLogic { gaugePointer = Pointer(g, "Rpm", 0f, 4000f), slider = Rect("Redline", g.gfx2d), slider3d = Lamp(g, "Redline").transform });
-            car.Inited = true;
             car.Ignition = true;
             Frames(1);
+            Speedometer speedo = Gauge<Speedometer>(car);
+            ClockGauge clock = Gauge<ClockGauge>(car);
+            RpmGauge rpm = Gauge<RpmGauge>(car);
 
             // the redline marks the motor's highest revs, or the end of a scale that stops short of them
             GaugePointer scale = rpm.rpmGaugeLogic.gaugePointer;
             Assert.Equal(Expected(scale, car.motor.MaxRPM), Angle(rpm.rpmGaugeLogic.slider), 3);
             Assert.Equal(Angle(rpm.rpmGaugeLogic.slider), Angle(rpm.rpmGaugeLogic.slider3d), 3);
             Assert.Equal((car.motor.MaxRPM - 1500f, car.motor.MaxRPM), (scale.warningLimitBottom, scale.warningLimitTop));
-            Assert.Equal(-120f, Angle(small.rpmGaugeLogic.slider), 3);
+            scale.endValue = car.motor.MaxRPM / 2f;
+            rpm.rpmGaugeLogic.Init(rpm);
+            Assert.Equal(Mathf.DeltaAngle(0f, scale.startAngle - scale.maxMovementAngle), Angle(rpm.rpmGaugeLogic.slider), 3);
 
-            car.fuel.Amount = car.fuel.maxAmount * 0.75f; // the fuel gauge shows the share of the tank
-            car.wheelSpeed = -50f;                        // the speedometer shows the speed backwards too
-            Profile.time = 825;                           // 13:30: the hours hand on a 12 hour dial
-            speedo.fuelLevelLogic.Update(0f);
+            car.wheelSpeed = -50f; // the speedometer shows the speed backwards too
+            Profile.time = 825;    // 13:30: the hours hand on a 12 hour dial
             speedo.speedoMeterLogic.Update(0f);
             clock.clockLogic.Update(0f);
-            Assert.Equal(Expected(speedo.fuelLevelLogic.gaugePointer, 0.75f), Angle(speedo.fuelLevelLogic.gaugePointer.pointer3D), 3);
             Assert.Equal(Expected(speedo.speedoMeterLogic.gaugePointer, 50f), Angle(speedo.speedoMeterLogic.gaugePointer.pointer3D), 3);
             Assert.Equal(Expected(clock.clockLogic.pointerHours, 1.5f), Angle(clock.clockLogic.pointerHours.pointer3D), 3);
             Assert.Equal(Expected(clock.clockLogic.pointerMinutes, 30f), Angle(clock.clockLogic.pointerMinutes.pointer3D), 3);
@@ -333,64 +245,32 @@ public class InstrumentTests
     }
 
     [Fact]
-    public void TireLedsLightUpToEachTiresTemperatureRange()
+    public void GaugesWorkOnlyWhileTheDashboardHasCurrent()
     {
         CarLogic car = DrivenCar("Kanji");
         try
         {
-            FitDashboard(car);
-            TireTempGauge gauge = Gauge<TireTempGauge>(car, mounts[2], g => g.tireTempGaugeLogic = new TireTempGaugeLogic { ledsFL = TireLeds(g, "FL"), ledsFR = TireLeds(g, "FR"), ledsRL = TireLeds(g, "RL"), ledsRR = TireLeds(g, "RR") });
-            car.Inited = true;
-            car.Ignition = true;
-            float[] temperatures = { 30f, 80f, 95f, 180f };
-            for (int i = 0; i < 4; i++) car.tires[i].SurfaceTemperature = temperatures[i];
-            Frames(1);
-
-            TireTempGaugeLogic logic = gauge.tireTempGaugeLogic;
-            Assert.Equal(new[] { Tire.TempRange.COLD, Tire.TempRange.NORMAL, Tire.TempRange.WARM, Tire.TempRange.HOT }, car.tires.Select(t => t.GetTempRange()));
-            foreach ((TemperatureLed[] leds, int wheel) in new[] { (logic.ledsFL, 0), (logic.ledsFR, 1), (logic.ledsRL, 2), (logic.ledsRR, 3) })
-                Assert.Equal(leds.Select(led => led.tempRange <= car.tires[wheel].GetTempRange()), leds.Select(Lit));
-        }
-        finally
-        {
-            CleanUp();
-        }
-    }
-
-    [Fact]
-    public void GaugesWorkOnlyOnADashboardWithCurrent()
-    {
-        CarLogic car = DrivenCar("Kanji");
-        try
-        {
-            new GameObject("GaugeMount").transform.SetParent(car.body.transform, false);
-            OilTempGauge oil = Part<OilTempGauge>();
-            Graphics(oil.gameObject, out oil.canvas, out oil.gfx2d);
-            oil.oilTempLogic = new OilTemperatureGaugeLogic { gaugePointer = Pointer(oil, "Oil", 40f, 140f) };
-            car.Add(oil, "BodyMount", "GaugeMount");
-            car.Inited = true;
-            Assert.False(oil.Inited); // a car without a dashboard
-
-            Dashboard dashboard = FitDashboard(car);
-            car.Inited = true;
-            Assert.True(oil.Inited);
+            Dashboard dashboard = (Dashboard)car.Get("Dashboard");
+            OilTempGauge oil = Gauge<OilTempGauge>(car);
             Transform needle = oil.oilTempLogic.gaugePointer.pointer3D;
 
-            car.oil.temperature = 90f;
+            car.oil.temperature = 100f;
+            car.Ignition = false; // the driver's key, which the player's car turns at once
             Frames(1);
-            Assert.False(dashboard.Current); // ignition off
-            Assert.Equal(120f, Angle(needle), 3);
+            Assert.False(dashboard.Current); // ignition off: the needle rests
+            Assert.Equal(oil.oilTempLogic.gaugePointer.restAngle, Angle(needle), 3);
 
             car.Get("Fusebox").Modifier = 0f; // a blown dash fuse
             car.Ignition = true;
             Frames(2);
             Assert.False(dashboard.Current);
-            Assert.Equal(120f, Angle(needle), 3);
+            Assert.Equal(oil.oilTempLogic.gaugePointer.restAngle, Angle(needle), 3);
 
             car.Get("Fusebox").Modifier = 1f;
             Frames(2); // the gauges see the current a frame after the dashboard
             Assert.True(dashboard.Current);
             Assert.Equal(Expected(oil.oilTempLogic.gaugePointer, car.oil.temperature), Angle(needle), 1);
+            Assert.True(Angle(needle) < -10f);
         }
         finally
         {
