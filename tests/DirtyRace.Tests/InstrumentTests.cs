@@ -35,30 +35,6 @@ public class InstrumentTests
         Assert.True(car.IsMotorRunning, car.Name);
     }
 
-    // The player's car, built from its blueprint by the game, driven by the player.
-    static CarLogic DrivenCar(string model)
-    {
-        Time.timeScale = 1f;
-        Profile.Instance.EnableSave = false;
-        Profile.Instance.CreateProfile(6);
-        GM.Instance.gameController = new GameObject("GameController").AddComponent<GameController>();
-        GM.Instance.gameController.enabled = false;
-        CarLogic car = GM.Instance.Player.SetActiveCar(model);
-        car.AiMode = AIMode.Player;
-        return car;
-    }
-
-    static void CleanUp()
-    {
-        GM.Instance.Player.RemoveCar("");
-        VFactory.Instance.Clear(true);
-        if (GM.Instance.gameController != null) Object.Destroy(GM.Instance.gameController.gameObject);
-        GM.Instance.gameController = null;
-        Profile.Instance.EnableSave = true;
-        Profile.time = 0;
-        Frames(1);
-    }
-
     static T Gauge<T>(CarLogic car) where T : Instrument => car.parts.OfType<T>().Single();
 
     // Each pointer of the car's gauges with the value of the part it shows.
@@ -93,7 +69,7 @@ public class InstrumentTests
         var kinds = new HashSet<System.Type>();
         foreach (string model in new[] { "Kanji", "Buthanbang", "Magura" }) // between them, every kind of gauge
         {
-            CarLogic car = DrivenCar(model);
+            CarLogic car = VehicleTests.PlayerCar(model);
             try
             {
                 Assert.All(car.parts.OfType<Instrument>(), gauge => Assert.True(gauge.Inited, model + " " + gauge.name));
@@ -122,7 +98,7 @@ public class InstrumentTests
             }
             finally
             {
-                CleanUp();
+                VehicleTests.CleanUp();
             }
         }
         Assert.Equal(11, kinds.Count);
@@ -167,7 +143,7 @@ public class InstrumentTests
         finally
         {
             RedlandTests.Leave();
-            CleanUp();
+            VehicleTests.CleanUp();
         }
     }
 
@@ -212,7 +188,7 @@ public class InstrumentTests
     [Fact]
     public void GaugesReadTheirPartsInTheirScalesUnits()
     {
-        CarLogic car = DrivenCar("Kanji");
+        CarLogic car = VehicleTests.PlayerCar("Kanji");
         try
         {
             car.Ignition = true;
@@ -240,14 +216,14 @@ public class InstrumentTests
         }
         finally
         {
-            CleanUp();
+            VehicleTests.CleanUp();
         }
     }
 
     [Fact]
     public void GaugesWorkOnlyWhileTheDashboardHasCurrent()
     {
-        CarLogic car = DrivenCar("Kanji");
+        CarLogic car = VehicleTests.PlayerCar("Kanji");
         try
         {
             Dashboard dashboard = (Dashboard)car.Get("Dashboard");
@@ -274,7 +250,7 @@ public class InstrumentTests
         }
         finally
         {
-            CleanUp();
+            VehicleTests.CleanUp();
         }
     }
 }

@@ -60,7 +60,7 @@ public class VehicleTests
     }
 
     // The player's car on a fresh profile, driven by the player in the scene's game controller.
-    static CarLogic PlayerCar(string model)
+    internal static CarLogic PlayerCar(string model)
     {
         Time.timeScale = 1f;
         Profile.Instance.EnableSave = false;
@@ -72,7 +72,7 @@ public class VehicleTests
         return car;
     }
 
-    static void CleanUp()
+    internal static void CleanUp()
     {
         GM.Instance.Player.RemoveCar("");
         VFactory.Instance.Clear(true);
