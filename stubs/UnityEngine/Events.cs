@@ -24,7 +24,8 @@ namespace UnityEngine.Events
                     var m = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method);
                     if (m == null) continue;
                     var ps = m.GetParameters();
-                    var values = ps.Select((p, i) => argument != null ? System.Convert.ChangeType(argument, p.ParameterType)
+                    var values = ps.Select((p, i) => argument is GameObject fixedObject ? fixedObject.GetComponent(p.ParameterType)
+                        : argument != null ? System.Convert.ChangeType(argument, p.ParameterType)
                         : i < args.Length ? args[i] : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
                     m.Invoke(owner, values);
                     break;
@@ -55,5 +56,16 @@ namespace UnityEngine.Events
             foreach (var l in listeners.ToArray()) l(arg0);
             InvokePersistent(new object[] { arg0 });
         }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    // Stand-in for the editor's UnityEventTools: how a scene's event is wired to a method of a scene object, saved with
+    // the scene, so that a copy of the object (Instantiate) keeps the call.
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
+            unityEvent.persistent.Add(((UnityEngine.Object)call.Target, call.Method.Name, null));
     }
 }

@@ -4,12 +4,13 @@
 //     "children": [ { "name": "Panel", ... } ] }
 // An event field (e.g. a Slider's "onValueChanged") takes its persistent calls:
 //   [ { "target": "", "method": "OnVolumeValueChanged" }, { "target": "Panel", "method": "OnQualityValueChanged", "argument": 1 } ]
-// calling that method of a component of the target object with the event's argument, or the fixed argument.
+// calling that method of a component of the target object with the event's argument, or the fixed argument; a fixed
+// object argument is a path ("object": "Panel/Button"), given as the component the method takes there.
 // An AnimationCurve field takes its keys as [time, value] or [time, value, inTangent, outTangent] arrays.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
 // take their JSON value; a serializable class takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
-// references inside the copied hierarchy point at the copies.
+// references inside the copied hierarchy point at the copies. A prefab variant is its base prefab with overrides (BuildFile).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,17 +32,39 @@ namespace UnityEngine
 
         internal static GameObject Load(string file)
         {
-            using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
             var binds = new List<Action>();
             PlayerLoop.assetDepth++;
             try
             {
-                var root = Build(doc.RootElement, null, binds, null);
+                var root = BuildFile(file, binds);
                 root.keepOnLoad = true;
                 foreach (var bind in binds) bind();
                 return root;
             }
             finally { PlayerLoop.assetDepth--; }
+        }
+
+        // A prefab variant ({ "variantOf": "<Resources path>", "name": ..., "overrides": [ { "path": "Child", "type": ..., "fields": {...} } ] })
+        // is its base prefab under its own name, with the fields it overrides.
+        static GameObject BuildFile(string file, List<Action> binds)
+        {
+            using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
+            var e = doc.RootElement;
+            if (!e.TryGetProperty("variantOf", out var basePath)) return Build(e, null, binds, null);
+            var root = BuildFile(System.IO.Path.Combine(Resources.Root, basePath.GetString()) + ".prefab.json", binds);
+            root.name = e.GetProperty("name").GetString();
+            if (e.TryGetProperty("overrides", out var overrides))
+                foreach (var o in overrides.EnumerateArray())
+                {
+                    var path = o.GetProperty("path").GetString();
+                    var component = (path == "" ? root.transform : root.transform.Find(path)).gameObject.GetComponent(FindType(o.GetProperty("type").GetString()));
+                    foreach (var f in o.GetProperty("fields").EnumerateObject())
+                    {
+                        var (name, value) = (f.Name, f.Value.Clone());
+                        binds.Add(() => SetMember(component, name, value, root));
+                    }
+                }
+            return root;
         }
 
         static GameObject Build(JsonElement e, Transform parent, List<Action> binds, GameObject root)
@@ -62,9 +85,8 @@ namespace UnityEngine
                     if (c.TryGetProperty("fields", out var fields))
                         foreach (var f in fields.EnumerateObject())
                         {
-                            var value = f.Value.Clone();
-                            var r = root;
-                            binds.Add(() => SetMember(component, f.Name, value, r));
+                            var (name, value, r) = (f.Name, f.Value.Clone(), root);
+                            binds.Add(() => SetMember(component, name, value, r));
                         }
                 }
             if (e.TryGetProperty("children", out var children))
@@ -102,7 +124,8 @@ namespace UnityEngine
                 {
                     foreach (var call in value.EnumerateArray())
                         events.persistent.Add((Reference(call.GetProperty("target").GetString(), typeof(GameObject), root), call.GetProperty("method").GetString(),
-                            !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
+                            call.TryGetProperty("object", out var obj) ? Reference(obj.GetString(), typeof(GameObject), root)
+                            : !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
                     return;
                 }
                 if (field != null) { field.SetValue(target, Convert(value, field.FieldType, root)); return; }
@@ -211,7 +234,8 @@ namespace UnityEngine
                     if (copy == null || ReferenceEquals(copy, events))
                         field.SetValue(to, copy = (Events.UnityEventBase)Activator.CreateInstance(events.GetType()));
                     foreach (var (target, method, argument) in events.persistent)
-                        copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method, argument));
+                        copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method,
+                            argument != null && map.TryGetValue(argument, out var arg) ? arg : argument));
                 }
         }
 
