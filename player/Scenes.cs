@@ -340,13 +340,12 @@ public static class Scenes
         return obj.GetComponent<T>() ?? obj.AddComponent<T>();
     }
 
-    // Missions: the garage's mission button, which asks Charlie for a mission or shows the one on.
+    // Missions: the mission button on the garage's profile card, which asks Charlie for a mission or shows the one on.
     static void Missions(GameController controller)
     {
-        GameObject panel = Add<Canvas>("MissionUI", controller.garageMode.gameObject).gameObject;
-        panel.AddComponent<CanvasGroup>();
-        Button mission = Add<Button>("Button_Mission", panel);
-        panel.AddComponent<GarageProfile>().buttonset = new[] { mission };
+        GarageProfile profile = controller.garageMode.GetComponentInChildren<GarageProfile>(true);
+        Button mission = Add<RectTransform>("Button_Mission", profile.gameObject).gameObject.AddComponent<Button>();
+        ((RectTransform)mission.transform).anchoredPosition = new Vector2(-100, 400);
         Add<LocalizedText>("Label", mission.gameObject).Key = "mission.info.button";
         ButtonHelper helper = mission.gameObject.AddComponent<ButtonHelper>();
         helper.eventName = "mission_info";

@@ -11,8 +11,9 @@ public class EconomyTests
     /// <summary>A saved profile past the arrival and the motel goes to Redland in the garage mode, with its car if it has one.</summary>
     static void Garage(double balance, string car = null)
     {
-        RedlandTests.SaveProfile("Ruby", balance, car, new[] { "ArriveMission", "MotelMission" });
+        RedlandTests.SaveProfile("Ruby", balance, car, new[] { "ArriveMission", "MotelMission", "FirstRaceMission" });
         RedlandTests.LoadOnProfileScreen();
+        GM.Instance.Event(GameEventType.GAME, "Garage");
         RedlandTests.Frames(2);
     }
 

@@ -236,7 +236,7 @@ public class MissionTests
             GM.Instance.Event(GameEventType.GAME, "Garage");
             RedlandTests.Frames(2);
         }
-        GameObject.Find("/Game/Garage/MissionUI/Button_Mission").GetComponent<Button>().onClick.Invoke();
+        GameObject.Find("/Game/Garage/GarageUI/Profile/Button_Mission").GetComponent<Button>().onClick.Invoke();
     }
 
     [Fact]

@@ -154,7 +154,7 @@ public class VehicleTests
             Input(2);
             Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             Input(2, "UIHorizontal=1"); // the motel's buttons: Sleep, then Leave
-            Assert.Equal("Leave", FocusManager.Instance.GetFocusedItem().name);
+            Assert.Equal("Button_Drive", FocusManager.Instance.GetFocusedItem().name);
             Input(5, "UISubmit");
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
             CarLogic car = GM.Instance.Player.car;
