@@ -364,6 +364,46 @@ public class MissionTests
     }
 
     [Fact]
+    public void DealerMissionAsksForACarItsDeliveryPlaceWaitsOnTheRoadAndACarShortOfPartsIsTurnedAway()
+    {
+        try
+        {
+            Load(Tutorial);
+            DealerMission mission = (DealerMission)Offer("Dealer_Family_Low");
+            RedlandTests.Frames(2);
+            Assert.Contains(mission.GetPrize(false), Box.msgText.text);
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.True(mission.Accepted);
+            Assert.Contains(mission.requestedBrand, new[] { "Buthanbang", "Wanja" });
+            Assert.True(mission.finishMoney > 0);
+            Assert.Equal(mission.deliverPoi, mission.GetMapPlace());
+
+            Driver player = GM.Instance.Player;
+            player.AddCar(mission.requestedBrand);
+            player.SetActiveCar(mission.requestedBrand);
+            mission.missionCar = mission.requestedBrand;
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            RedlandTests.Frames(2);
+            DeliveryPlace place = mission.GetComponentInChildren<DeliveryPlace>();
+            Assert.True(place.gameObject.activeSelf);
+            Assert.Equal(place.places.Find(mission.deliverPoi).localPosition, place.transform.position);
+
+            Collider body = new GameObject("body").AddComponent<BoxCollider>();
+            body.transform.SetParent(player.car.transform);
+            typeof(TriggerOnSpot).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(place.GetComponentInChildren<TriggerOnSpot>(), new object[] { body });
+            Answer("dialog.missioncar_delivered_rejected.text".i18n());
+            Assert.True(mission.missingpartProblem);
+            Assert.NotEqual(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_delivered"));
+            Assert.Equal(AIMode.Player, player.AI);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void AMissionEndsSkippedWhenTurnedDownOrGivenUpAndTimedOutWhenLate()
     {
         try
