@@ -350,5 +350,6 @@ public static class Scenes
         ButtonHelper helper = mission.gameObject.AddComponent<ButtonHelper>();
         helper.eventName = "mission_info";
         helper.processUIEvent = true;
+        profile.buttonset = profile.buttonset.Append(mission).ToArray();
     }
 }

@@ -426,6 +426,13 @@ public class MissionTests
             RedlandTests.Frames(2);
             RedlandTests.Frames(2, "UISubmit");
             Assert.True(MissionControl.Instance.Mission.Accepted);
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.Result.UNFINISHED, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.True(GameObject.Find("/MissionInfo/Cancel").activeSelf);
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+            Assert.NotNull(MissionControl.Instance.Mission);
             Profile.time += 3 * GM.OneDay;
             MissionButton();
             RedlandTests.Frames(2);
