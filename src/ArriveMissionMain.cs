@@ -138,6 +138,7 @@ namespace JALVIVIK.DirtyRace
                         break;
                     
                     case "finish":
+                        mission.SetSemaphoreValue("motel_reached", Mission.TaskState.DONE);
                         isComplete = true;
                         break;
                     

@@ -63,6 +63,10 @@ public class MissionTests
             Assert.Equal("FirstRaceMission", MissionControl.Instance.MissionName);
             Assert.Equal(1, MissionControl.Instance.completedMissions["MotelMission"].successes);
             Assert.False(MissionControl.Instance.IsTutorialsCompleted());
+            MissionControl.Instance.completedMissions.Clear();
+            Profile.Instance.LoadProfile(3);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["MotelMission"].lastResult);
+            Assert.Equal(1, MissionControl.Instance.completedMissions["MotelMission"].successes);
         }
         finally
         {
