@@ -204,6 +204,7 @@ public class EconomyTests
             Assert.Contains("$155.00", Screen());
 
             GM.Instance.Player.Balance = 5000;
+            RedlandTests.Frames(2, "UIPageNext");
             AddToCart("N12-100");
             AddToCart("N12-100");
             Click("/ShopUI/ShoppingCart/Button_Buy");
@@ -221,6 +222,35 @@ public class EconomyTests
             Assert.Null(GM.Instance.GetUI("ShopUI"));
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
             Assert.Equal(5000, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void PartsBoughtWithTheCarGoInItsBootAsFarAsItsBodyCarries()
+    {
+        try
+        {
+            Garage(5000, "Walea_75");
+            Shop();
+            for (int i = 0; i < 4; i++) RedlandTests.Frames(2, "UIPageNext");
+            Assert.Contains("Walea SL4 engine", Screen());
+            AddToCart("E10-100");
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            RedlandTests.Frames(2);
+            Assert.Contains("That's too heavy for your car.", Screen());
+            Assert.Equal(5000, GM.Instance.Player.Balance);
+
+            Click("/ShopUI/ShoppingCart/Content/Container/Item/Minus");
+            AddToCart("N23-100");
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            Body body = (Body)GM.Instance.Player.car.Get("Body", "Root");
+            Assert.Equal(3f, body.cargoMass);
+            Assert.IsType<Fan>(VFactory.Instance.Load(int.Parse(Assert.Single(body.GetContent()))));
+            Assert.Equal(5000 - 99, GM.Instance.Player.Balance);
         }
         finally
         {
@@ -534,7 +564,8 @@ public class EconomyTests
             gift.SetItems(new[] { "None/Battery", "None/Battery", "None/Sparks" }, null);
             RedlandTests.Frames(100);
             Assert.Contains("You got", Screen());
-            Assert.Equal(2, Screen().Count(t => t.StartsWith("vcomp.name.")));
+            Assert.Contains("Battery", Screen());
+            Assert.Contains("Spark plugs", Screen());
             Assert.Contains("2x", Screen());
             Assert.All(gift.GetComponentsInChildren<CanvasGroup>().Skip(1), card => Assert.Equal(1f, card.alpha));
             Assert.Equal(3, ParkingManager.Instance.GetParkingHouse("garage").storage.Split(',').Length);
