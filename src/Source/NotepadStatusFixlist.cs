@@ -164,7 +164,7 @@ namespace JALVIVIK.DirtyRace
                         GM.installMountPoint = item_name;
                     }
 
-                    GM.Instance.ShowWindow("NotepadStore");
+                    GM.Instance.ShowItem(0);
                 }
             }
             else

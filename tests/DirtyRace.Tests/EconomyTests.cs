@@ -511,6 +511,99 @@ public class EconomyTests
         }
     }
 
+    const string Notepad = "/Game/Garage/GarageUI/Notepad/";
+
+    [Fact]
+    public void ThePlayerTakesAPartOffTheCarIntoTheStorageAndPutsItBackOnTheMountItFits()
+    {
+        try
+        {
+            Garage(1000, "Walea_75");
+            CarLogic car = GM.Instance.Player.car;
+            VComp radiator = car.Get("Radiator", "Root"), water = car.Get("Water", "Root");
+            ParkingHouse storage = ParkingManager.Instance.GetParkingHouse("garage");
+            radiator.Modifier = 0.5f;
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            GameObject.Find(Notepad + "Fixlist/List/" + radiator.serial).GetComponent<Button>().Select();
+            RedlandTests.Frames(2, "UISubmit");
+            Click("/NotepadIteminfo/List/" + water.serial);
+            Assert.Equal("Coolant", GameObject.Find("/NotepadIteminfo/Title").GetComponent<Text>().text);
+            Assert.Null(GameObject.Find("/NotepadIteminfo/RemoveLine"));
+            Click("/NotepadIteminfo/Close");
+            Assert.Equal("Radiator", GameObject.Find("/NotepadIteminfo/Title").GetComponent<Text>().text);
+            Click("/NotepadIteminfo/RemoveLine/Remove");
+            Assert.Null(GM.Instance.GetUI("NotepadIteminfo"));
+            Assert.Null(car.Get("Radiator", "Root"));
+            Assert.DoesNotContain(water, car.parts);
+            Assert.Equal(new[] { radiator, water, radiator.GetComponentInChildren<Fan>() }, storage.GetStoreItems());
+            Assert.Equal((0, "Walea\n"), (radiator.parentSerial, radiator.StorageBox));
+
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            GameObject.Find(Notepad + "Fixlist/List/RadiatorMount").GetComponent<Button>().Select();
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Parts for the radiator", Screen());
+            Click("/NotepadStore/List/" + radiator.serial);
+            Click("/NotepadIteminfo/InstallLine/Install");
+            Assert.Null(GM.Instance.GetUI("NotepadStore"));
+            Assert.Same(radiator, car.Get("Radiator", "Root"));
+            Assert.Contains(water, car.parts);
+            Assert.Equal(car.Get("Frame").serial, radiator.parentSerial);
+            Assert.Empty(storage.GetStoreItems());
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheStorageSellsAPartAndItsBoxPagesSellEmptyOrDeleteWhatTheyHold()
+    {
+        try
+        {
+            Garage(100);
+            ParkingHouse storage = ParkingManager.Instance.GetParkingHouse("garage");
+            Profile.Instance.CreateStorageBox("Spares");
+            Profile.Instance.CreateStorageBox("Old bits");
+            string[] boxes = Profile.Instance.customBoxes.Keys.ToArray();
+            VComp Stored(string part, string box, float modifier)
+            {
+                VComp stored = VFactory.Instance.CreatePart(part, part, "None");
+                (stored.StorageBox, stored.Modifier) = (box, modifier);
+                storage.AddItemToStore(GM.Instance.gameController.garageMode.transform, stored);
+                return stored;
+            }
+            VComp battery = Stored("Battery", NotepadStore.favoriteBox, 1f), fan = Stored("Fan", boxes[0], 1f), pump = Stored("WaterPump", boxes[0], 0.5f);
+            VComp sparks = Stored("Sparks", "", 0f), starter = Stored("Starter", boxes[1], 1f);
+            double balance = 100 + battery.SellPrice;
+
+            Click("/Game/Garage/GarageUI/MainIcons/Storage");
+            Assert.Null(GameObject.Find("/NotepadStore/List/" + sparks.serial));
+            Click("/NotepadStore/List/" + battery.serial);
+            Assert.Equal(I18n.Currency(battery.SellPrice, true), GameObject.Find("/NotepadIteminfo/SellUI/Price").GetComponent<Text>().text);
+            Click("/NotepadIteminfo/SellUI/Sell");
+            Assert.Equal(balance, GM.Instance.Player.Balance, 3);
+            Assert.Null(VFactory.Instance.GetPart(battery.serial));
+
+            balance += fan.SellPrice + pump.SellPrice;
+            foreach (string box in new[] { boxes[0], NotepadStore.trashBox, boxes[1] })
+            {
+                Click("/NotepadStore/Tabs/Boxes");
+                Click("/NotepadStore/Categories/" + box);
+                Click("/NotepadStore/List/BoxPage(Clone)/" + (box == boxes[0] ? "Sell_box" : box == boxes[1] ? "Delete_box" : "Empty_box"));
+            }
+            Assert.Equal(balance, GM.Instance.Player.Balance, 3);
+            Assert.Equal(new[] { starter }, storage.GetStoreItems());
+            Assert.Equal("", starter.StorageBox);
+            Assert.Equal(new[] { boxes[0] }, Profile.Instance.customBoxes.Keys);
+            Assert.Equal(starter.serial.ToString(), storage.storage);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
     [Fact]
     public void TheNotepadListsWhatTheCarNeedsItsItemInfoFixesAPartAndTheChecklistAsksTheMechanic()
     {
@@ -545,6 +638,7 @@ public class EconomyTests
             Click("/Game/Garage/GarageUI/Notepad/Checklist/Check");
             Assert.Equal("hull,cooling", checks);
             Assert.Null(GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist"));
+            Assert.NotNull(GameObject.Find("/Game/Garage/GarageUI/Notepad/Fixlist/List"));
         }
         finally
         {

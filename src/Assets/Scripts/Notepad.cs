@@ -17,11 +17,22 @@ namespace JALVIVIK.DirtyRace
         void OnEnable()
         {
             GM.OnUIEvent += ProcessEvent;
+            GM.OnCarEvent += ProcessCarEvent;
         }
 
         void OnDisable()
         {
             GM.OnUIEvent -= ProcessEvent;
+            GM.OnCarEvent -= ProcessCarEvent;
+        }
+
+        // The checklist's Check: the mechanic has looked the car over, and the notepad shows the fix list of what he found.
+        private void ProcessCarEvent(string eventName, string data)
+        {
+            if (eventName == "Check")
+            {
+                ShowProblemsList();
+            }
         }
 
         void Start()

@@ -39,7 +39,82 @@ namespace JALVIVIK.DirtyRace{
                 case "newspaper_buy_ad":
                     Deliver(GM.Instance.Newspaper.Get(data));
                     break;
+                case "install_component":
+                    Install(VFactory.Instance.GetPart(int.Parse(data)));
+                    break;
+                case "remove_component":
+                    string[] args = data.Split(',');
+                    Remove(VFactory.Instance.GetPart(int.Parse(args[0])), args[1]);
+                    break;
+                case "sell_item":
+                    Sell(VFactory.Instance.GetPart(int.Parse(data)));
+                    Saved();
+                    break;
+                case "empty_box":
+                case "sell_box":
+                case "delete_box":
+                    foreach (VComp part in Storage.GetStoreItems()){
+                        if (!InBox(part, data)){
+                            continue;
+                        }
+                        if (eventName == "delete_box"){
+                            part.StorageBox = "";
+                        } else if (eventName == "sell_box"){
+                            Sell(part);
+                        } else {
+                            Storage.RemoveItemFromStore(part, true);
+                        }
+                    }
+                    if (eventName == "delete_box"){
+                        Profile.Instance.DeleteStorageBox(data);
+                    }
+                    Saved();
+                    break;
             }
+        }
+
+        ParkingHouse Storage {
+            get { return ParkingManager.Instance.GetParkingHouse("garage"); }
+        }
+
+        // The notepad's Install: the storage part goes on the mount point the notepad picked (GM.installParent, installMountPoint).
+        void Install(VComp part){
+            part.Attach(GM.installParent, GM.installMountPoint);
+            if (part.Car != null){
+                Storage.RemoveItemFromStore(part);
+                part.Car.Init();
+            }
+            Saved();
+        }
+
+        // The notepad's Remove: the part comes off (only a detachable one does) and goes into the garage storage, in the box picked.
+        void Remove(VComp part, string box){
+            CarLogic car = part.Car;
+            if (!part.Detach(transform)){
+                return;
+            }
+            part.StorageBox = Profile.Instance.lastStorageBox = box;
+            Storage.AddItemToStore(transform, part);
+            if (car != null){
+                car.Init();
+            }
+            Saved();
+        }
+
+        void Sell(VComp part){
+            GM.Instance.Player.Balance += part.SellPrice;
+            Storage.RemoveItemFromStore(part, true);
+        }
+
+        void Saved(){
+            Storage.UpdateStorageList();
+            Profile.Instance.Save();
+        }
+
+        // The parts a box page of the notepad store shows: those kept in that box, and in the scrap box the broken ones kept in none.
+        static bool InBox(VComp part, string box){
+            return part.parentSerial == 0 && (part.StorageBox == box
+                || box == NotepadStore.trashBox && string.IsNullOrEmpty(part.StorageBox) && part.GetCondition() == VComp.Condition.BROKEN);
         }
 
         // What the newspaper sold (Newspaper.BuyItem) comes to Charlie's garage: the cars to its parking places,
