@@ -211,18 +211,19 @@ public static class Scenes
         paint.bodyPaintPanel = ColourPanel("BodyPaintPanel", paint);
         paint.stripePaintPanel = ColourPanel("StripePaintPanel", paint);
         StripesPanel stripes = Panel<StripesPanel>("StripesPanel", paint.panel, false);
-        Toggle[] stripe = Enumerable.Range(0, 8).Select(i => Widget<Toggle>("Stripe" + (char)('A' + i), stripes.gameObject)).ToArray();
+        Toggle[] stripe = Enumerable.Range(0, 8).Select(i => At(Widget<Toggle>("Stripe" + (char)('A' + i), stripes.gameObject), -400 + 100 * i, 200)).ToArray();
         (stripes.stripeA, stripes.stripeB, stripes.stripeC, stripes.stripeD, stripes.stripeE, stripes.stripeF, stripes.stripeG, stripes.stripeH) =
             (stripe[0], stripe[1], stripe[2], stripe[3], stripe[4], stripe[5], stripe[6], stripe[7]);
         foreach (Toggle toggle in stripe) toggle.onValueChanged.AddListener(on => stripes.ToggleChanged());
         paint.stripesPanel = stripes.gameObject;
         RimPanel rims = Panel<RimPanel>("RimPaintPanel", paint.panel, false);
-        rims.colors = Enumerable.Range(0, 12).Select(i => Widget<Toggle>("Colour" + i, rims.gameObject)).ToArray();
+        rims.colors = Enumerable.Range(0, 12).Select(i => At(Widget<Toggle>("Colour" + i, rims.gameObject), -600 + 100 * i, 300)).ToArray();
         foreach (Toggle toggle in rims.colors) toggle.onValueChanged.AddListener(on => rims.ToggleChanged());
         paint.rimPaintPanel = rims.gameObject;
+        int x = -200;
         foreach (GameObject panel in new[] { paint.bodyPaintPanel, paint.stripePaintPanel, paint.stripesPanel, paint.rimPaintPanel })
-            Widget<Button>("Button" + panel.name.Replace("PaintPanel", "Color").Replace("Panel", ""), paint.panel).onClick.AddListener(() => panel.SetActive(!panel.activeSelf));
-        Widget<Button>("ButtonPay", paint.panel).onClick.AddListener(paint.OnClick);
+            At(Widget<Button>("Button" + panel.name.Replace("PaintPanel", "Color").Replace("Panel", ""), paint.panel), x += 100, 100).onClick.AddListener(() => panel.SetActive(!panel.activeSelf));
+        At(Widget<Button>("ButtonPay", paint.panel), 300, 100).onClick.AddListener(paint.OnClick);
 
         services.buttonset = services.transform.Find("Buttons").GetComponentsInChildren<Button>();
         Button service = screens.mainIcons.buttonset[1];
@@ -282,7 +283,7 @@ public static class Scenes
         PaintPanel colours = Panel<PaintPanel>(name, paint.panel, false);
         colours.colorPalette = Widget<ColorPickerImage>("Palette", colours.gameObject);
         colours.colorPalette.rectTransform.sizeDelta = new Vector2(256, 256);
-        colours.gradient = new Gradient();
+        colours.gradient = new Gradient { colorKeys = Enumerable.Range(0, 7).Select(i => new GradientColorKey(Color.HSVToRGB(i % 6 / 6f, 1f, 1f), i / 6f)).ToArray() };
         colours.colorSlider = Widget<Slider>("Hue", colours.gameObject);
         colours.crossHair = Widget<Image>("CrossHair", colours.gameObject);
         return colours.gameObject;
@@ -297,6 +298,13 @@ public static class Scenes
 
     static T Widget<T>(string name, GameObject parent, bool active = true) where T : Component =>
         Add<RectTransform>(name, parent, active).gameObject.AddComponent<T>();
+
+    /// <summary>The widget placed in its panel, so that the UI axes reach it.</summary>
+    static T At<T>(T widget, float x, float y) where T : Component
+    {
+        ((RectTransform)widget.transform).anchoredPosition = new Vector2(x, y);
+        return widget;
+    }
 
     /// <summary>A garage button: its icon first (the service icons colour child 0), its label, and the game event it raises.</summary>
     static Button IconButton(string name, Component parent, float x, float y, string eventName = null, string data = "")

@@ -511,6 +511,59 @@ public class EconomyTests
         }
     }
 
+    [Fact]
+    public void ThePaintShopShowsItsColoursStripesAndRimsOnTheCarAndKeepsThemOnlyWhenPaidFor()
+    {
+        const string Paint = Services + "Paint/PaintPanel/";
+        try
+        {
+            CarLogic car = ServiceIcons(1000);
+            Body body = (Body)car.Get("Body", "Root");
+            Rim rim = (Rim)car.Get("Rim", "SuspensionMountFL");
+            Color.RGBToHSV(body.PaintColor, out float hue, out _, out _);
+            Click(Services + "Paint");
+            Assert.Contains("Paint job: $250.00", Screen());
+            Click(Paint + "ButtonBodyColor");
+            for (int i = 0; i < 30; i++)
+            {
+                Rewired.Device.SetAxis("UINext", 1);
+                RedlandTests.Frames(1);
+            }
+            Color.RGBToHSV(body.PaintColor, out float newHue, out _, out _);
+            Assert.Equal(hue + 0.25f, newHue, 2);
+            Color painted = body.PaintColor;
+            Click(Paint + "ButtonBodyColor");
+            Click(Paint + "ButtonStripes");
+            GameObject.Find(Paint + "StripesPanel/StripeC").GetComponent<Toggle>().isOn = true;
+            Assert.Equal(1 + 4, body.Stripetype);
+            Click(Paint + "ButtonRimColor");
+            GameObject.Find(Paint + "RimPaintPanel/Colour8").GetComponent<Toggle>().isOn = true;
+            Assert.Equal(new Color(0.6117647f, 0f, 0f), rim.PaintColor);
+            Assert.Contains("Paint job: $450.00", Screen());
+
+            Click(Paint + "ButtonPay");
+            Assert.Contains("Pay $450.00 for the new paint or lose it?", Screen());
+            Click("/Popup/Answer2");
+            Assert.Equal(550, GM.Instance.Player.Balance, 3);
+            Assert.False(GameObject.Find(Services + "Paint/PaintPanel"));
+            Assert.Equal((painted, 5, new Color(0.6117647f, 0f, 0f)), (body.PaintColor, body.Stripetype, rim.PaintColor));
+
+            GM.Instance.Player.Balance = 100;
+            Click(Services + "Paint");
+            Click(Paint + "ButtonStripes");
+            GameObject.Find(Paint + "StripesPanel/StripeA").GetComponent<Toggle>().isOn = false;
+            Assert.Equal(4, body.Stripetype);
+            Click(Paint + "ButtonPay");
+            Click("/Popup/Answer2");
+            Assert.Equal(5, body.Stripetype);
+            Assert.Equal(100, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
     const string Notepad = "/Game/Garage/GarageUI/Notepad/";
 
     [Fact]
