@@ -205,6 +205,7 @@ public class EconomyTests
             Assert.Contains("$155.00", Screen());
 
             GM.Instance.Player.Balance = 5000;
+            RedlandTests.Frames(2, "UIPageNext");
             AddToCart("N12-100");
             AddToCart("N12-100");
             Click("/ShopUI/ShoppingCart/Button_Buy");
@@ -222,6 +223,35 @@ public class EconomyTests
             Assert.Null(GM.Instance.GetUI("ShopUI"));
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
             Assert.Equal(5000, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void PartsBoughtWithTheCarGoInItsBootAsFarAsItsBodyCarries()
+    {
+        try
+        {
+            Garage(5000, "Walea_75");
+            Shop();
+            for (int i = 0; i < 4; i++) RedlandTests.Frames(2, "UIPageNext");
+            Assert.Contains("Walea SL4 engine", Screen());
+            AddToCart("E10-100");
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            RedlandTests.Frames(2);
+            Assert.Contains("That's too heavy for your car.", Screen());
+            Assert.Equal(5000, GM.Instance.Player.Balance);
+
+            Click("/ShopUI/ShoppingCart/Content/Container/Item/Minus");
+            AddToCart("N23-100");
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            Body body = (Body)GM.Instance.Player.car.Get("Body", "Root");
+            Assert.Equal(3f, body.cargoMass);
+            Assert.IsType<Fan>(VFactory.Instance.Load(int.Parse(Assert.Single(body.GetContent()))));
+            Assert.Equal(5000 - 99, GM.Instance.Player.Balance);
         }
         finally
         {
@@ -483,6 +513,152 @@ public class EconomyTests
     }
 
     [Fact]
+    public void ThePaintShopShowsItsColoursStripesAndRimsOnTheCarAndKeepsThemOnlyWhenPaidFor()
+    {
+        const string Paint = Services + "Paint/PaintPanel/";
+        try
+        {
+            CarLogic car = ServiceIcons(1000);
+            Body body = (Body)car.Get("Body", "Root");
+            Rim rim = (Rim)car.Get("Rim", "SuspensionMountFL");
+            Color.RGBToHSV(body.PaintColor, out float hue, out _, out _);
+            Click(Services + "Paint");
+            Assert.Contains("Paint job: $250.00", Screen());
+            Click(Paint + "ButtonBodyColor");
+            for (int i = 0; i < 30; i++)
+            {
+                Rewired.Device.SetAxis("UINext", 1);
+                RedlandTests.Frames(1);
+            }
+            Color.RGBToHSV(body.PaintColor, out float newHue, out _, out _);
+            Assert.Equal(hue + 0.25f, newHue, 2);
+            Color painted = body.PaintColor;
+            Click(Paint + "ButtonBodyColor");
+            Click(Paint + "ButtonStripes");
+            GameObject.Find(Paint + "StripesPanel/StripeC").GetComponent<Toggle>().isOn = true;
+            Assert.Equal(1 + 4, body.Stripetype);
+            Click(Paint + "ButtonRimColor");
+            GameObject.Find(Paint + "RimPaintPanel/Colour8").GetComponent<Toggle>().isOn = true;
+            Assert.Equal(new Color(0.6117647f, 0f, 0f), rim.PaintColor);
+            Assert.Contains("Paint job: $450.00", Screen());
+
+            Click(Paint + "ButtonPay");
+            Assert.Contains("Pay $450.00 for the new paint or lose it?", Screen());
+            Click("/Popup/Answer2");
+            Assert.Equal(550, GM.Instance.Player.Balance, 3);
+            Assert.False(GameObject.Find(Services + "Paint/PaintPanel"));
+            Assert.Equal((painted, 5, new Color(0.6117647f, 0f, 0f)), (body.PaintColor, body.Stripetype, rim.PaintColor));
+
+            GM.Instance.Player.Balance = 100;
+            Click(Services + "Paint");
+            Click(Paint + "ButtonStripes");
+            GameObject.Find(Paint + "StripesPanel/StripeA").GetComponent<Toggle>().isOn = false;
+            Assert.Equal(4, body.Stripetype);
+            Click(Paint + "ButtonPay");
+            Click("/Popup/Answer2");
+            Assert.Equal(5, body.Stripetype);
+            Assert.Equal(100, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    const string Notepad = "/Game/Garage/GarageUI/Notepad/";
+
+    [Fact]
+    public void ThePlayerTakesAPartOffTheCarIntoTheStorageAndPutsItBackOnTheMountItFits()
+    {
+        try
+        {
+            Garage(1000, "Walea_75");
+            CarLogic car = GM.Instance.Player.car;
+            VComp radiator = car.Get("Radiator", "Root"), water = car.Get("Water", "Root");
+            ParkingHouse storage = ParkingManager.Instance.GetParkingHouse("garage");
+            radiator.Modifier = 0.5f;
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            GameObject.Find(Notepad + "Fixlist/List/" + radiator.serial).GetComponent<Button>().Select();
+            RedlandTests.Frames(2, "UISubmit");
+            Click("/NotepadIteminfo/List/" + water.serial);
+            Assert.Equal("Coolant", GameObject.Find("/NotepadIteminfo/Title").GetComponent<Text>().text);
+            Assert.Null(GameObject.Find("/NotepadIteminfo/RemoveLine"));
+            Click("/NotepadIteminfo/Close");
+            Assert.Equal("Radiator", GameObject.Find("/NotepadIteminfo/Title").GetComponent<Text>().text);
+            Click("/NotepadIteminfo/RemoveLine/Remove");
+            Assert.Null(GM.Instance.GetUI("NotepadIteminfo"));
+            Assert.Null(car.Get("Radiator", "Root"));
+            Assert.DoesNotContain(water, car.parts);
+            Assert.Equal(new[] { radiator, water, radiator.GetComponentInChildren<Fan>() }, storage.GetStoreItems());
+            Assert.Equal((0, "Walea\n"), (radiator.parentSerial, radiator.StorageBox));
+
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            GameObject.Find(Notepad + "Fixlist/List/RadiatorMount").GetComponent<Button>().Select();
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Parts for the radiator", Screen());
+            Click("/NotepadStore/List/" + radiator.serial);
+            Click("/NotepadIteminfo/InstallLine/Install");
+            Assert.Null(GM.Instance.GetUI("NotepadStore"));
+            Assert.Same(radiator, car.Get("Radiator", "Root"));
+            Assert.Contains(water, car.parts);
+            Assert.Equal(car.Get("Frame").serial, radiator.parentSerial);
+            Assert.Empty(storage.GetStoreItems());
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheStorageSellsAPartAndItsBoxPagesSellEmptyOrDeleteWhatTheyHold()
+    {
+        try
+        {
+            Garage(100);
+            ParkingHouse storage = ParkingManager.Instance.GetParkingHouse("garage");
+            Profile.Instance.CreateStorageBox("Spares");
+            Profile.Instance.CreateStorageBox("Old bits");
+            string[] boxes = Profile.Instance.customBoxes.Keys.ToArray();
+            VComp Stored(string part, string box, float modifier)
+            {
+                VComp stored = VFactory.Instance.CreatePart(part, part, "None");
+                (stored.StorageBox, stored.Modifier) = (box, modifier);
+                storage.AddItemToStore(GM.Instance.gameController.garageMode.transform, stored);
+                return stored;
+            }
+            VComp battery = Stored("Battery", NotepadStore.favoriteBox, 1f), fan = Stored("Fan", boxes[0], 1f), pump = Stored("WaterPump", boxes[0], 0.5f);
+            VComp sparks = Stored("Sparks", "", 0f), starter = Stored("Starter", boxes[1], 1f);
+            double balance = 100 + battery.SellPrice;
+
+            Click("/Game/Garage/GarageUI/MainIcons/Storage");
+            Assert.Null(GameObject.Find("/NotepadStore/List/" + sparks.serial));
+            Click("/NotepadStore/List/" + battery.serial);
+            Assert.Equal(I18n.Currency(battery.SellPrice, true), GameObject.Find("/NotepadIteminfo/SellUI/Price").GetComponent<Text>().text);
+            Click("/NotepadIteminfo/SellUI/Sell");
+            Assert.Equal(balance, GM.Instance.Player.Balance, 3);
+            Assert.Null(VFactory.Instance.GetPart(battery.serial));
+
+            balance += fan.SellPrice + pump.SellPrice;
+            foreach (string box in new[] { boxes[0], NotepadStore.trashBox, boxes[1] })
+            {
+                Click("/NotepadStore/Tabs/Boxes");
+                Click("/NotepadStore/Categories/" + box);
+                Click("/NotepadStore/List/BoxPage(Clone)/" + (box == boxes[0] ? "Sell_box" : box == boxes[1] ? "Delete_box" : "Empty_box"));
+            }
+            Assert.Equal(balance, GM.Instance.Player.Balance, 3);
+            Assert.Equal(new[] { starter }, storage.GetStoreItems());
+            Assert.Equal("", starter.StorageBox);
+            Assert.Equal(new[] { boxes[0] }, Profile.Instance.customBoxes.Keys);
+            Assert.Equal(starter.serial.ToString(), storage.storage);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void TheNotepadListsWhatTheCarNeedsItsItemInfoFixesAPartAndTheChecklistAsksTheMechanic()
     {
         string checks = null;
@@ -516,6 +692,7 @@ public class EconomyTests
             Click("/Game/Garage/GarageUI/Notepad/Checklist/Check");
             Assert.Equal("hull,cooling", checks);
             Assert.Null(GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist"));
+            Assert.NotNull(GameObject.Find("/Game/Garage/GarageUI/Notepad/Fixlist/List"));
         }
         finally
         {
@@ -535,7 +712,8 @@ public class EconomyTests
             gift.SetItems(new[] { "None/Battery", "None/Battery", "None/Sparks" }, null);
             RedlandTests.Frames(100);
             Assert.Contains("You got", Screen());
-            Assert.Equal(2, Screen().Count(t => t.StartsWith("vcomp.name.")));
+            Assert.Contains("Battery", Screen());
+            Assert.Contains("Spark plugs", Screen());
             Assert.Contains("2x", Screen());
             Assert.All(gift.GetComponentsInChildren<CanvasGroup>().Skip(1), card => Assert.Equal(1f, card.alpha));
             Assert.Equal(3, ParkingManager.Instance.GetParkingHouse("garage").storage.Split(',').Length);
