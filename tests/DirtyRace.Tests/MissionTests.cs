@@ -214,6 +214,9 @@ public class MissionTests
 
             MissionButton();
             RedlandTests.Frames(2);
+            RedlandTests.Frames(2, "UISubmitSecondary");
+            RedlandTests.Frames(2);
+            Assert.Equal("mission.help.tow_car".i18n(), Shown("/UI/Dialogs/SpeechBubble/Message"));
             RedlandTests.Frames(2, "UISubmitThird");
             Answer("dialog.charlie_cancel_misison.text".i18n());
             Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions[mission.name].lastResult);
