@@ -16,6 +16,8 @@ public static class Scenes
         {
             case "Start": Start(); break;
             case "Redland": Redland(); break;
+            case "Yanagin": Track("Yanagin", "Yanagin"); break;
+            case "Boodja": Track("Boodja", "BulletRun"); break;
         }
     }
 
@@ -30,6 +32,41 @@ public static class Scenes
     /// <summary>Redland: the game world with the player's garage; GameController and its modes, the player, the
     /// cameras, the dialogs and the objects the game finds by name.</summary>
     public static void Redland()
+    {
+        GameObject ui = World();
+        GameController controller = Controller(ui, GameController.Mode.GARAGE);
+        GameObject game = controller.gameObject;
+        controller.garageMode = Mode<Garage>("Garage", game);
+        controller.driveMode = Mode<Drive>("Drive", game);
+        controller.driveMode.alternativeCarPositions = new Transform[0];
+        controller.raceMode = Mode<Racing>("Racing", game);
+        controller.raceMode.currentTrackID = "Redland";
+        controller.raceMode.lobbyCamera = "Race";
+        controller.parkingMode = Mode<ParkingLot>("ParkingLot", game);
+        Parking garage = Add<Parking>("Parking_garage", controller.parkingMode.gameObject);
+        garage.id = "garage";
+        garage.carPosition = Point("CarPosition", garage);
+        garage.driveExitPosition = Point("DriveExit", garage);
+        garage.cameraTransform = Point("Camera", garage);
+        garage.positions = Enumerable.Range(0, 11).Select(i => Point("Place" + i, garage)).ToArray();
+        controller.parkingMode.parkings.Add(garage);
+        controller.shopMode = Mode<ShopMode>("ShopMode", game);
+        controller.shopMode.shops = new ShopProperties[0];
+        controller.homeMode = Mode<HomeMode>("HomeMode", game);
+        Home motel = Add<Home>("Motel", controller.homeMode.gameObject);
+        motel.id = controller.homeMode.homeID = "motel";
+        motel.exitPosition = Point("Exit", motel);
+        motel.cameraSleepPosition = Point("CameraSleep", motel);
+        motel.lights = new GameObject[0];
+        controller.homeMode.homes.Add(motel);
+        controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
+        RedlandRaces(controller);
+        game.SetActive(true);
+    }
+
+    /// <summary>What every game scene holds: the event system, the parents the game finds by name, the sky, and the
+    /// dialogs and hints under UI, which it returns.</summary>
+    static GameObject World()
     {
         EventSystem();
         new GameObject("Vehicles");
@@ -59,12 +96,17 @@ public static class Scenes
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);
         Add<HintHelper>("Hints", ui).root = ui.transform;
+        return ui;
+    }
 
+    /// <summary>/Game, inactive until its modes are set: its canvas, GameController with the camera sets and the player.</summary>
+    static GameController Controller(GameObject ui, GameController.Mode startMode)
+    {
         GameObject game = new GameObject("Game");
         game.SetActive(false);
         Add<Canvas>("Canvas", game);
         GameController controller = game.AddComponent<GameController>();
-        controller.startMode = GameController.Mode.GARAGE;
+        controller.startMode = startMode;
         controller.cams = Add<Cams>("Cams", game);
         controller.cams.CameraSets = new[] { "Garage", "Race", "Walk", "Parking", "Photo", "Shop", "Home" }.Select(set =>
         {
@@ -74,32 +116,73 @@ public static class Scenes
         }).ToArray();
         controller.player = Add<PlayerController>("Player", game);
         controller.player.infoPanel = Add<InfoPanel>("InfoPanel", ui);
-        controller.garageMode = Mode<Garage>("Garage", game);
+        return controller;
+    }
+
+    // ---- Races, parking and treasures (driving modes and races area) ----
+
+    /// <summary>Redland's race and parking places: the drive mode's arrival points and street races, the triggers met
+    /// while driving (the backyard track's gate, the garage door, the parking houses' doors), the parking houses beyond
+    /// the garage and the road block to Yanagin.</summary>
+    static void RedlandRaces(GameController controller)
+    {
+        Drive drive = controller.driveMode;
+        drive.alternativeCarPositions = new[] { Place("Backyard", drive, 995, 50), Place("Yanagin", drive, -2000, 0), Place("Boodja", drive, 0, -2000) };
+        drive.streetRaces = new[] { "streetrace1" };
+        Spot("BackyardGate", drive, 980, 50, GameEventType.GAME, "Race", "Redland");
+        Spot("GarageDoor", drive, 0, 20, GameEventType.GAME, "EnteringParkhouse", "the_garage");
+        foreach ((string id, int places, float x) in new[] { ("small_a", 2, 300f), ("medium_a", 4, 350f), ("large_a", 6, 400f), ("small_b", 2, -300f), ("medium_b", 4, -350f), ("large_b", 6, -400f) })
+        {
+            Parking house = Add<Parking>("Parking_" + id, controller.parkingMode.gameObject);
+            house.id = id;
+            house.transform.position = new Vector3(x, 0f, 200f);
+            house.carPosition = Point("CarPosition", house);
+            house.driveExitPosition = Point("DriveExit", house);
+            house.cameraTransform = Point("Camera", house);
+            house.positions = Enumerable.Range(0, places).Select(i => Point("Place" + i, house)).ToArray();
+            Spot("Door_" + id, drive, x, 190, GameEventType.GAME, "EnteringParkhouse", id);
+            controller.parkingMode.parkings.Add(house);
+        }
+        RoadBlock block = Add<RoadBlock>("YanaginBlock", controller.gameObject);
+        block.trackID = "Yanagin";
+        Add<Transform>("Barrier", block.gameObject);
+    }
+
+    /// <summary>A scene of race tracks (Yanagin, Boodja): its world, drive and race modes, and the places the race
+    /// lobby sends the car to when the player leaves a track.</summary>
+    static void Track(string scene, string track)
+    {
+        GameController controller = Controller(World(), GameController.Mode.DRIVE);
+        GameObject game = controller.gameObject;
         controller.driveMode = Mode<Drive>("Drive", game);
-        controller.driveMode.alternativeCarPositions = new Transform[0];
+        controller.driveMode.alternativeCarPositions = (scene == "Yanagin" ? new[] { "YanaginForest", "MountYanagin" } : new[] { "BulletRun", "DoogaMine", "BoodjaLake400" })
+            .Select((name, i) => Place(name, controller.driveMode, 100f * i, 0f)).ToArray();
         controller.raceMode = Mode<Racing>("Racing", game);
-        controller.raceMode.currentTrackID = "Redland";
+        controller.raceMode.currentTrackID = track;
         controller.raceMode.lobbyCamera = "Race";
-        controller.parkingMode = Mode<ParkingLot>("ParkingLot", game);
-        Parking garage = Add<Parking>("Parking_garage", controller.parkingMode.gameObject);
-        garage.id = "garage";
-        garage.carPosition = Point("CarPosition", garage);
-        garage.driveExitPosition = Point("DriveExit", garage);
-        garage.cameraTransform = Point("Camera", garage);
-        garage.positions = Enumerable.Range(0, 11).Select(i => Point("Place" + i, garage)).ToArray();
-        controller.parkingMode.parkings.Add(garage);
-        controller.shopMode = Mode<ShopMode>("ShopMode", game);
-        controller.shopMode.shops = new ShopProperties[0];
-        controller.homeMode = Mode<HomeMode>("HomeMode", game);
-        Home motel = Add<Home>("Motel", controller.homeMode.gameObject);
-        motel.id = controller.homeMode.homeID = "motel";
-        motel.exitPosition = Point("Exit", motel);
-        motel.cameraSleepPosition = Point("CameraSleep", motel);
-        motel.lights = new GameObject[0];
-        controller.homeMode.homes.Add(motel);
-        controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
         game.SetActive(true);
     }
+
+    static Transform Place(string name, Component parent, float x, float z)
+    {
+        Transform place = Point(name, parent);
+        place.position = new Vector3(x, 0f, z);
+        return place;
+    }
+
+    /// <summary>A trigger the car drives into (TriggerOnSpot on the car's "body"), sending the game event given.</summary>
+    static TriggerOnSpot Spot(string name, Component parent, float x, float z, GameEventType type, string command, string data)
+    {
+        TriggerOnSpot spot = Place(name, parent, x, z).gameObject.AddComponent<TriggerOnSpot>();
+        spot.gameObject.AddComponent<BoxCollider>();
+        spot.eventType = type;
+        spot.command = command;
+        spot.data = data;
+        spot.collideWith = "body";
+        return spot;
+    }
+
+    // ---- end of races, parking and treasures ----
 
     static T Mode<T>(string name, GameObject game) where T : Game
     {

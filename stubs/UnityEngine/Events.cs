@@ -24,7 +24,8 @@ namespace UnityEngine.Events
                     var m = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method);
                     if (m == null) continue;
                     var ps = m.GetParameters();
-                    var values = ps.Select((p, i) => argument != null ? System.Convert.ChangeType(argument, p.ParameterType)
+                    var values = ps.Select((p, i) => argument is GameObject o && typeof(Component).IsAssignableFrom(p.ParameterType) ? o.GetComponent(p.ParameterType)
+                        : argument != null ? System.Convert.ChangeType(argument, p.ParameterType)
                         : i < args.Length ? args[i] : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
                     m.Invoke(owner, values);
                     break;

@@ -4,10 +4,11 @@
 //     "children": [ { "name": "Panel", ... } ] }
 // An event field (e.g. a Slider's "onValueChanged") takes its persistent calls:
 //   [ { "target": "", "method": "OnVolumeValueChanged" }, { "target": "Panel", "method": "OnQualityValueChanged", "argument": 1 } ]
-// calling that method of a component of the target object with the event's argument, or the fixed argument.
+// calling that method of a component of the target object with the event's argument, or the fixed argument;
+// `"object": "Path"` instead of "argument" passes the object at that path (its component of the parameter's type).
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
-// take their JSON value; a serializable class takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
+// take their JSON value; a serializable class (or game struct) takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
 // references inside the copied hierarchy point at the copies.
 using System;
 using System.Collections;
@@ -41,6 +42,16 @@ namespace UnityEngine
                 return root;
             }
             finally { PlayerLoop.assetDepth--; }
+        }
+
+        /// <summary>A ScriptableObject asset, `<path>.asset.json`: { "type": "...", "fields": { ... } }, its fields set as a prefab's.</summary>
+        internal static ScriptableObject LoadAsset(string file, Type type)
+        {
+            using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
+            var asset = ScriptableObject.CreateInstance(doc.RootElement.TryGetProperty("type", out var t) ? FindType(t.GetString()) : type);
+            if (doc.RootElement.TryGetProperty("fields", out var fields))
+                foreach (var f in fields.EnumerateObject()) SetMember(asset, f.Name, f.Value.Clone(), null);
+            return asset;
         }
 
         static GameObject Build(JsonElement e, Transform parent, List<Action> binds, GameObject root)
@@ -84,7 +95,8 @@ namespace UnityEngine
                 {
                     foreach (var call in value.EnumerateArray())
                         events.persistent.Add((Reference(call.GetProperty("target").GetString(), typeof(GameObject), root), call.GetProperty("method").GetString(),
-                            !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
+                            call.TryGetProperty("object", out var obj) ? Reference(obj.GetString(), typeof(GameObject), root)
+                            : !call.TryGetProperty("argument", out var argument) ? null : argument.ValueKind == JsonValueKind.Number ? argument.GetDouble() : (object)argument.ToString()));
                     return;
                 }
                 if (field != null) { field.SetValue(target, Convert(value, field.FieldType, root)); return; }
@@ -119,7 +131,7 @@ namespace UnityEngine
         }
 
         static bool IsSerializable(Type type) =>
-            type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly != typeof(object).Assembly;
+            (type.IsClass || type.IsValueType && type.Assembly != typeof(Object).Assembly) && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly != typeof(object).Assembly;
 
         static Object Reference(string path, Type type, GameObject root)
         {
@@ -190,7 +202,8 @@ namespace UnityEngine
                     if (copy == null || ReferenceEquals(copy, events))
                         field.SetValue(to, copy = (Events.UnityEventBase)Activator.CreateInstance(events.GetType()));
                     foreach (var (target, method, argument) in events.persistent)
-                        copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method, argument));
+                        copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method,
+                            argument != null && map.TryGetValue(argument, out var mappedArgument) ? mappedArgument : argument));
                 }
         }
 

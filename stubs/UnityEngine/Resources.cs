@@ -1,6 +1,7 @@
 // Stand-in for Unity's Resources: it reads what the game ships under src/Resources/ (copied beside the
 // build). A text asset is a file; a prefab is `<path>.prefab.json` (see Prefabs.cs); an animator
-// controller is a `<path>.controller` file, blank or listing its states (see Animation.cs); art that is not there (sprites, textures, audio clips,
+// controller is a `<path>.controller` file, blank or listing its states (see Animation.cs); a ScriptableObject asset is
+// `<path>.asset.json` (see Prefabs.LoadAsset); art that is not there (sprites, textures, audio clips,
 // materials, fonts, meshes) loads as a blank placeholder; anything else missing loads as null.
 using System;
 using System.Collections.Generic;
@@ -46,6 +47,8 @@ namespace UnityEngine
             var file = Path.Combine(Root, path);
             if (type.IsAssignableFrom(typeof(GameObject)) && File.Exists(file + ".prefab.json"))
                 return Prefabs.Load(file + ".prefab.json");
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(file + ".asset.json"))
+                return Prefabs.LoadAsset(file + ".asset.json", type);
             if (type.IsAssignableFrom(typeof(RuntimeAnimatorController)) && File.Exists(file + ".controller"))
             {
                 var controller = new RuntimeAnimatorController();

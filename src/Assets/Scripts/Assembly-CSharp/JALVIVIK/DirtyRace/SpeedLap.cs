@@ -151,6 +151,16 @@ namespace JALVIVIK.DirtyRace
 			return result.ToArray();
 		}
 
+		// No mode chosen yet: Charlie asks for the target speed (gold, silver, bronze), as a time trial asks for its time.
+		protected override void StartDialog()
+		{
+			if (speedTrialMode == SpeedMode.NONE)
+			{
+				GM.Instance.Player.AI = AIMode.Stop;
+				GM.Instance.Dialog("Charlie", RaceManager.Instance.TrackID + ".speedtrial_select");
+			}
+		}
+
 		protected override bool SetMode(string mode)
 		{
 			string baseKey = string.Format("events.{0}_{1}", RaceManager.Instance.TrackID, gameObject.name);
