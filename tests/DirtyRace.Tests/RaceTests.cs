@@ -1,22 +1,235 @@
 using System.Linq;
+using System.Reflection;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 public class RaceTests
 {
-    [Fact]
-    public void LobbyOffersTheTracksEventsAndKeepsTheLockedOnesLocked()
+    /// <summary>A profile past the tutorial with the starter car, picked on the profile screen, driven out into Redland.</summary>
+    static Driver Arrive(double balance = 5000)
     {
-        RedlandTests.SaveProfile("Rob", 5000, "ArriveMission", "MotelMission", "FirstRaceMission");
+        I18n.Instance.SetLang(Language.AUS);
+        RedlandTests.SaveProfile("Rob", balance, "ArriveMission", "MotelMission", "FirstRaceMission");
+        Profile.Instance.LoadProfile(3);
+        GM.Instance.Player.SetActiveCar("Walea_startercar_easy");
+        Profile.Instance.Save();
+        RedlandTests.LoadOnProfileScreen();
+        Send(GameEventType.GAME, "Drive");
+        return GM.Instance.Player;
+    }
+
+    /// <summary>What physics does when the driver's car drives through a trigger: its "body" collider enters and leaves.</summary>
+    static void DriveThrough(Component trigger, Driver driver)
+    {
+        Collider body = driver.car.GetComponentsInChildren<Collider>().First(c => c.name == "body");
+        foreach (string message in new[] { "OnTriggerEnter", "OnTriggerExit" })
+            trigger.GetType().GetMethod(message, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(trigger, new object[] { body });
+    }
+
+    static void Cross(string checkpoint, params Driver[] drivers)
+    {
+        Checkpoint line = Object.FindObjectsOfType<Checkpoint>().First(c => c.Event == checkpoint);
+        foreach (Driver driver in drivers) DriveThrough(line, driver);
+    }
+
+    /// <summary>Laps of a circuit (checkpoints cp1, cp2, finish), the given seconds apart.</summary>
+    static void Laps(int laps, float seconds, params Driver[] drivers)
+    {
+        for (int lap = 0; lap < laps; lap++)
+            foreach (string checkpoint in new[] { "cp1", "cp2", "finish" })
+            {
+                RedlandTests.Frames((int)(seconds * 60));
+                Cross(checkpoint, drivers);
+            }
+    }
+
+    /// <summary>A game event sent from within the frame, as the scene's buttons and triggers send it: getting into the car
+    /// throws while the avatars have no rig (CarCockPitAnimator), which the player loop logs.</summary>
+    static void Send(GameEventType type, string name, string data = "")
+    {
+        GM.Instance.Event(type, name, data, 0.01f);
+        RedlandTests.Frames(3);
+    }
+
+    static void Press(string button)
+    {
+        FocusManager.Instance.SetFocus(GameObject.Find(button));
+        Submit();
+    }
+
+    /// <summary>The player presses submit on the focused button (a dialog answer, a window's button).</summary>
+    static void Submit(int frames = 5)
+    {
+        RedlandTests.Frames(2, "UISubmit");
+        RedlandTests.Frames(frames);
+    }
+
+    static EventCard Card(string eventID) =>
+        GameObject.Find("/RaceLobby/Cards").GetComponentsInChildren<EventCard>(true).First(c => c.name == eventID);
+
+    static string Shown(string path) => GameObject.Find(path).GetComponent<Text>().text;
+
+    [Fact]
+    public void FreeDriveRunsTheDriveModeWithAStreetRacerWaitingAndItsMenuGoesToTheGarage()
+    {
         try
         {
-            RedlandTests.LoadOnProfileScreen();
-            GM.Instance.Event(GameEventType.RACE, "Lobby");
-            RedlandTests.Frames(2);
-            var cards = GameObject.Find("/RaceLobby/Cards").GetComponentsInChildren<EventCard>();
-            foreach (var card in cards) System.Console.WriteLine(card.name + " locked=" + card.locked + " title=" + card.title.text + " lockedText=" + card.lockedText.text);
+            Driver player = Arrive();
+            GameController game = GM.Instance.gameController;
+            Assert.Equal(GameController.Mode.DRIVE, game.ActiveMode);
+            Assert.True(game.driveMode.Active);
+            Assert.Equal(PlayerController.State.DRIVE, game.player.state);
+            RedlandTests.Frames(60);
+            StreetRace street = Assert.IsType<StreetRace>(RaceManager.Instance.Race);
+            Driver racer = street.drivers.Single(d => !d.isPlayer);
+            Assert.Equal(AIMode.Parking, racer.AI);
+            Assert.Equal(4, GameObject.Find("/Treasures").transform.childCount);
+
+            RedlandTests.Frames(3, "Menu");
+            Assert.Equal("FreerideMenu", GM.Instance.GetCurrentWindowName());
+            GameObject.Find("/FreerideMenu/Garage").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            Assert.Equal(GameController.Mode.GARAGE, game.ActiveMode);
+            Assert.Equal(Driver.SitPosition.NotInCar, player.SitPositionInCar);
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.Equal(0, GameObject.Find("/Treasures").transform.childCount);
+
+            Send(GameEventType.GAME, "Drive");
+            Assert.Equal(GameController.Mode.DRIVE, game.ActiveMode);
+            Assert.Equal(game.driveMode.carPosition.position.x, player.car.transform.position.x);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheBackyardGateOpensTheLobbyWhereOnlyTheUnlockedRacesCanBeRun()
+    {
+        try
+        {
+            Driver player = Arrive();
+            DriveThrough(GameObject.Find("/Game/Drive/BackyardGate").GetComponent<TriggerOnSpot>(), player);
+            RedlandTests.Frames(3);
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal("Redland", RaceManager.Instance.TrackID);
+            Assert.Equal("Redland", Shown("/RaceLobby/Racemode_header_Redland(Clone)/Data_Name"));
+
+            EventCard timeTrial = Card("Redland_TimeLap");
+            Assert.False(timeTrial.locked);
+            Assert.Equal("Backyard Time Trial", timeTrial.title.text);
+            Assert.Equal("$100.00 - $300.00", timeTrial.bet.text);
+            Assert.False(Card("Redland_TimeLapPractice").locked);
+            EventCard race = Card("Redland_Race");
+            Assert.True(race.locked);
+            Assert.Equal("Finish 3. or better in Redland: Backyard Time Trial", race.lockedText.text);
+            Assert.Equal(Navigation.Mode.None, race.backgroundButton.navigation.mode);
+            Assert.True(Card("Redland_Challenge").locked);
+
+            race.GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            Assert.Null(RaceManager.Instance.Race);
+
+            Press("/RaceLobby/LeaveTrack");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(995f, player.car.transform.position.x);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void ATimeTrialCountsDownTimesItsLapsAndPaysTheBetAndPointsWhenTheTimeIsBeaten()
+    {
+        try
+        {
+            Driver player = Arrive();
+            Send(GameEventType.GAME, "Race", "Redland");
+            Card("Redland_TimeLap").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            TimeLap race = Assert.IsType<TimeLap>(RaceManager.Instance.Race);
+            Assert.Equal("Time trial on the backyard track. Which time do you want to beat?", Shown("/UI/Dialogs/DialogBox/Message"));
+            Submit();
+            Assert.Equal(TimeLap.TimetrialMode.GOLD, race.trialMode);
+            Submit();
+            Assert.Equal(4700, player.Balance);
+            Assert.Equal("3", Shown("/Game/Canvas/Countdown/Counter"));
+            RedlandTests.Frames(200);
+            Assert.Equal(AIMode.Player, player.AI);
+
+            Cross("finish", player);
+            Laps(3, 15f, player);
+            RedlandTests.Frames(90);
+            Assert.Equal(3, player.result.laps.Count);
+            Assert.InRange(player.result.laps[0], 44.9f, 45.1f);
+            Assert.Equal(1, player.result.position);
+            Assert.Equal("TimeTrialOver", GM.Instance.GetCurrentWindowName());
+            Assert.Equal("You won $600", Shown("/TimeTrialOver/Background/Money"));
+
+            Submit();
+            Assert.Equal(5300, player.Balance);
+            Assert.Equal(4, player.RacePoints);
+            Assert.Equal(1, player.GetRaceResult("Rob.Redland.TimeLap").position);
+            Assert.False(Card("Redland_Race").locked);
+            Assert.True(Card("Redland_Challenge").locked);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void OpponentsAreBuiltParkedPutOnTheGridDrivenByTheirAIAndRankedByTheirLaps()
+    {
+        try
+        {
+            Driver player = Arrive();
+            RaceManager.Instance.UnlockRace(Race.Mode.RACE, "Redland", "Race");
+            Send(GameEventType.GAME, "Race", "Redland");
+            Card("Redland_Race").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            RaceLap race = Assert.IsType<RaceLap>(RaceManager.Instance.Race);
+            Driver[] opponents = race.drivers.Where(d => !d.isPlayer).ToArray();
+            Assert.Equal(4, opponents.Length);
+            foreach (Driver npc in opponents)
+            {
+                Assert.Equal(npc.Name + "." + ("drivers." + npc.Id + ".car_race").i18n(), npc.car.name);
+                Assert.Equal(AIMode.Parking, npc.AI);
+                Assert.Equal(-20f, npc.car.transform.position.z);
+            }
+
+            Submit();
+            Assert.Equal(4500, player.Balance);
+            RedlandTests.Frames(200);
+            foreach (Driver npc in opponents)
+            {
+                Assert.Equal(AIMode.Race, npc.AI);
+                Assert.InRange(npc.car.transform.position.x, 950f, 1000f);
+                Assert.True(npc.car.acceleration > 0f);
+            }
+
+            Cross("finish", race.drivers.ToArray());
+            Laps(2, 3f, race.drivers.ToArray());
+            Laps(1, 3f, opponents[0], player, opponents[1]);
+            RedlandTests.Frames(90);
+            Driver[] ranking = race.GetRaceResult();
+            Assert.Equal(new[] { opponents[0], player, opponents[1] }, ranking.Take(3));
+            Assert.False(ranking[3].result.finished);
+            Assert.Equal(750f, player.result.money);
+            Assert.Equal("RaceOver", GM.Instance.GetCurrentWindowName());
+            Assert.Equal(opponents[0].Name, Shown("/RaceOver/Background/Results/Line0/Text"));
+
+            Submit();
+            Assert.Equal(5250, player.Balance);
+            Assert.Equal(5, player.RacePoints);
         }
         finally
         {
