@@ -92,6 +92,7 @@ public static class Scenes
         dialogs.speechBubble = Add<Image>("SpeechBubble", dialogs.gameObject, false).gameObject.AddComponent<SpeechBubble>();
         dialogs.speechBubble.speakerText = Add<Text>("Speaker", dialogs.speechBubble.gameObject);
         dialogs.speechBubble.messageText = Add<Text>("Message", dialogs.speechBubble.gameObject);
+        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(600f, 120f);
         dialogs.subtitle = Add<Subtitle>("Subtitle", dialogs.gameObject, false);
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);

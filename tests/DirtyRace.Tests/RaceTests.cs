@@ -9,13 +9,13 @@ using Xunit;
 
 public class RaceTests
 {
-    /// <summary>A profile past the tutorial with the starter car, picked on the profile screen, driven out into Redland.</summary>
-    static Driver Arrive(double balance = 5000)
+    /// <summary>A profile past the tutorial with a car (the starter car), picked on the profile screen, driven out into Redland.</summary>
+    static Driver Arrive(double balance = 5000, string car = "Walea_startercar_easy")
     {
         I18n.Instance.SetLang(Language.AUS);
         RedlandTests.SaveProfile("Rob", balance, "ArriveMission", "MotelMission", "FirstRaceMission");
         Profile.Instance.LoadProfile(3);
-        GM.Instance.Player.SetActiveCar("Walea_startercar_easy");
+        GM.Instance.Player.SetActiveCar(car);
         Profile.Instance.Save();
         RedlandTests.LoadOnProfileScreen();
         Send(GameEventType.GAME, "Drive");
@@ -57,7 +57,9 @@ public class RaceTests
 
     static void Press(string button)
     {
+        RedlandTests.Frames(5);
         FocusManager.Instance.SetFocus(GameObject.Find(button));
+        RedlandTests.Frames(1);
         Submit();
     }
 
@@ -230,6 +232,78 @@ public class RaceTests
             Submit();
             Assert.Equal(5250, player.Balance);
             Assert.Equal(5, player.RacePoints);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void AParkingHouseIsBoughtAtItsDoorAndKeepsTheCarParkedThereUntilItIsTakenOut()
+    {
+        try
+        {
+            Driver player = Arrive(30000);
+            string car = player.car.name;
+            DriveThrough(GameObject.Find("/Game/Drive/Door_small_a").GetComponent<TriggerOnSpot>(), player);
+            RedlandTests.Frames(3);
+            Assert.Equal("This parking house is for sale: $20000. Want it?", Shown("/UI/Dialogs/DialogBox/Message"));
+            Submit();
+            Assert.Equal(10000, Profile.balance);
+            Assert.Equal(GameController.Mode.PARKING, GM.Instance.gameController.ActiveMode);
+            Assert.NotNull(GameObject.Find("/ParkingUI"));
+
+            Press("/ParkingUI/MainIcons/Button_Walk");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Null(player.car);
+            Assert.Equal(car, ParkingManager.Instance.GetCarForPlace("small_a_0"));
+            Profile.Instance.Save();
+            ParkingManager.Instance.Reset();
+            Profile.Instance.LoadProfile(3);
+            Assert.Equal(car, ParkingManager.Instance.GetCarForPlace("small_a_0"));
+            Assert.True(ParkingManager.Instance.IsParkingHouseAvailable("small_a"));
+
+            Send(GameEventType.GAME, "Parking");
+            Assert.Equal(GameController.Mode.PARKING, GM.Instance.gameController.ActiveMode);
+            RedlandTests.Frames(2, "UIPageNext");
+            Press("/ParkingUI/MainIcons/Button_Drive");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(car, player.car.name);
+            Assert.Null(ParkingManager.Instance.GetCarForPlace("small_a_0"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void FreeDrivePlacesTheTreasuresAndAFoundOneIsCountedOnceAndKeptEmptied()
+    {
+        try
+        {
+            Driver player = Arrive(car: "Walea_pickup_new");
+            Transform treasures = GameObject.Find("/Treasures").transform;
+            Assert.Equal(new[] { "redland_creek", "redland_quarry", "redland_shed", "redland_windmill" }, treasures.Cast<Transform>().Select(t => t.name).OrderBy(n => n));
+            TreasureContainer shed = treasures.Find("redland_shed").GetComponent<TreasureContainer>();
+            Assert.NotEmpty(shed.items);
+            Body body = (Body)player.car.Get("Body", "Root");
+
+            DriveThrough(shed.GetComponent<TriggerOnSpot>(), player);
+            RedlandTests.Frames(3);
+            Assert.Equal(1, Profile.Instance.numberOfTreasures);
+            Assert.Empty(shed.items);
+            Assert.True(body.cargoMass > 0f);
+
+            DriveThrough(shed.GetComponent<TriggerOnSpot>(), player);
+            RedlandTests.Frames(3);
+            Assert.Equal(1, Profile.Instance.numberOfTreasures);
+            Assert.Equal("Someone has already emptied this one.", Shown("/UI/Dialogs/SpeechBubble/Message"));
+
+            Send(GameEventType.GAME, "Garage");
+            Send(GameEventType.GAME, "Drive");
+            Assert.Empty(GameObject.Find("/Treasures/redland_shed").GetComponent<TreasureContainer>().items);
         }
         finally
         {
