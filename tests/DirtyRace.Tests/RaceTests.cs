@@ -274,6 +274,7 @@ public class RaceTests
         }
         finally
         {
+            ParkingManager.Instance.Reset();
             RedlandTests.Leave();
         }
     }
@@ -294,7 +295,7 @@ public class RaceTests
             RedlandTests.Frames(3);
             Assert.Equal(1, Profile.Instance.numberOfTreasures);
             Assert.Empty(shed.items);
-            Assert.True(body.cargoMass > 0f);
+            Assert.NotEmpty(body.GetContent());
 
             DriveThrough(shed.GetComponent<TriggerOnSpot>(), player);
             RedlandTests.Frames(3);
@@ -307,6 +308,140 @@ public class RaceTests
         }
         finally
         {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheSpeedTrapOfBoodjaLoadsItsSceneAndPaysWhenTheTargetSpeedIsBeaten()
+    {
+        try
+        {
+            Driver player = Arrive();
+            Send(GameEventType.GAME, "Race", "BulletRun");
+            RedlandTests.Frames(40);
+            Assert.Equal("Boodja", SceneManager.GetActiveScene().name);
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal("BulletRun", RaceManager.Instance.TrackID);
+            player = GM.Instance.Player;
+
+            Card("BulletRun_HitTheSpeed").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            SpeedLap speed = Assert.IsType<SpeedLap>(RaceManager.Instance.Race);
+            Submit();
+            Assert.Equal(SpeedLap.SpeedMode.GOLD, speed.speedTrialMode);
+            Submit(200);
+            Cross("start", player);
+            player.car.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 60f);
+            RedlandTests.Frames(3);
+            Cross("trap", player);
+            RedlandTests.Frames(60);
+            Cross("finish", player);
+            RedlandTests.Frames(90);
+            Assert.InRange(player.result.topSpeed, 215f, 217f);
+            Assert.Equal(1, player.result.position);
+            Assert.Equal("SpeedRaceOver", GM.Instance.GetCurrentWindowName());
+            Submit();
+            Assert.Equal(5600, player.Balance);
+
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheDragStripsTreeLightsTheCountdownAndTheQuarterMileIsTimed()
+    {
+        try
+        {
+            Driver player = Arrive();
+            Send(GameEventType.GAME, "Race", "BoodjaLake400");
+            RedlandTests.Frames(40);
+            Assert.Equal("Boodja", SceneManager.GetActiveScene().name);
+            player = GM.Instance.Player;
+            Card("BoodjaLake400_TimeLap_Drag").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            Assert.IsType<Dragrace>(RaceManager.Instance.Race);
+            Material green = Object.FindObjectOfType<XmasTree>().greenL;
+            Submit();
+            Submit(100);
+            Assert.NotEqual(new Color(0f, 0.5f, 0.05f, 1f), green.GetColor("_EmissionColor"));
+            RedlandTests.Frames(100);
+            Assert.Equal(new Color(0f, 0.5f, 0.05f, 1f), green.GetColor("_EmissionColor"));
+            Cross("start", player);
+            RedlandTests.Frames(60 * 12);
+            Cross("finish", player);
+            RedlandTests.Frames(90);
+            Assert.Equal(1, player.result.position);
+            Assert.Equal("TimeTrialOver", GM.Instance.GetCurrentWindowName());
+
+            Press("/TimeTrialOver/LeaveTrack");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void RacesUnlockOnlyForThePlaceTheyAskAndYanaginsRoadAndTrackOpenWithThem()
+    {
+        try
+        {
+            Driver player = Arrive();
+            GameObject barrier = GameObject.Find("/Game/YanaginBlock/Barrier");
+            Assert.True(barrier.activeSelf);
+
+            RaceManager.Instance.Unlock("Redland", "TimeLap", 4);
+            Assert.DoesNotContain(RaceManager.Instance.GetAvailableRaces(), r => r.race == "Race");
+            RaceManager.Instance.Unlock("Redland", "TimeLap", 3);
+            Assert.Contains(RaceManager.Instance.GetAvailableRaces(), r => r.race == "Race");
+            Assert.True(RaceManager.Instance.IsLocked("Yanagin"));
+            RaceManager.Instance.Unlock("Redland", "Race", 2);
+            Assert.False(RaceManager.Instance.IsLocked("Yanagin"));
+            Assert.False(barrier.activeSelf);
+
+            Send(GameEventType.GAME, "Race", "Yanagin");
+            RedlandTests.Frames(40);
+            Assert.Equal("Yanagin", SceneManager.GetActiveScene().name);
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Assert.False(Card("Yanagin_Race").locked);
+            Assert.Equal("Yanagin Forest", Shown("/RaceLobby/Racemode_header_Yanagin(Clone)/Data_Name"));
+            Press("/RaceLobby/LeaveTrack");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(GameObject.Find("/Game/Drive/YanaginForest").transform.position.x, GM.Instance.Player.car.transform.position.x);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void AFullParkingHouseTakesNoMoreCarsAndTheNextFreePlaceIsFoundElsewhere()
+    {
+        try
+        {
+            Arrive();
+            ParkingManager parking = ParkingManager.Instance;
+            parking.BuyParkingHouse("small_a");
+            foreach (string car in new[] { "Wanja_SE", "Kanji_SE" }) Profile.Instance.AddCar(car);
+            parking.MoveCar("Wanja_SE", "small_a");
+            parking.MoveCar("Kanji_SE", "small_a");
+            Assert.False(parking.HasFreeSpaceIn("small_a"));
+            Profile.Instance.AddCar("Jingu_57Restored");
+            parking.MoveCar("Jingu_57Restored", "small_a");
+            Assert.DoesNotContain("Jingu_57Restored", new[] { "small_a_0", "small_a_1" }.Select(parking.GetCarForPlace));
+            parking.MoveCarToNextFreeParkingPlace("Jingu_57Restored");
+            Assert.Contains("Jingu_57Restored", Enumerable.Range(0, 11).Select(i => parking.GetCarForPlace("garage_" + i)));
+            Assert.False(parking.GetPlaceIsAvailable("garage_10"));
+        }
+        finally
+        {
+            ParkingManager.Instance.Reset();
             RedlandTests.Leave();
         }
     }
