@@ -15,7 +15,7 @@ public static class Scenes
         switch (scene)
         {
             case "Start": Start(); break;
-            case "Redland": Redland(); break;
+            case "Redland": Redland(); RedlandRaces(GM.Instance.gameController); break;
             case "Yanagin": Track("Yanagin", "Yanagin"); break;
             case "Boodja": Track("Boodja", "BulletRun"); break;
         }
@@ -32,41 +32,6 @@ public static class Scenes
     /// <summary>Redland: the game world with the player's garage; GameController and its modes, the player, the
     /// cameras, the dialogs and the objects the game finds by name.</summary>
     public static void Redland()
-    {
-        GameObject ui = World();
-        GameController controller = Controller(ui, GameController.Mode.GARAGE);
-        GameObject game = controller.gameObject;
-        controller.garageMode = Mode<Garage>("Garage", game);
-        controller.driveMode = Mode<Drive>("Drive", game);
-        controller.driveMode.alternativeCarPositions = new Transform[0];
-        controller.raceMode = Mode<Racing>("Racing", game);
-        controller.raceMode.currentTrackID = "Redland";
-        controller.raceMode.lobbyCamera = "Race";
-        controller.parkingMode = Mode<ParkingLot>("ParkingLot", game);
-        Parking garage = Add<Parking>("Parking_garage", controller.parkingMode.gameObject);
-        garage.id = "garage";
-        garage.carPosition = Point("CarPosition", garage);
-        garage.driveExitPosition = Point("DriveExit", garage);
-        garage.cameraTransform = Point("Camera", garage);
-        garage.positions = Enumerable.Range(0, 11).Select(i => Point("Place" + i, garage)).ToArray();
-        controller.parkingMode.parkings.Add(garage);
-        controller.shopMode = Mode<ShopMode>("ShopMode", game);
-        controller.shopMode.shops = new ShopProperties[0];
-        controller.homeMode = Mode<HomeMode>("HomeMode", game);
-        Home motel = Add<Home>("Motel", controller.homeMode.gameObject);
-        motel.id = controller.homeMode.homeID = "motel";
-        motel.exitPosition = Point("Exit", motel);
-        motel.cameraSleepPosition = Point("CameraSleep", motel);
-        motel.lights = new GameObject[0];
-        controller.homeMode.homes.Add(motel);
-        controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
-        RedlandRaces(controller);
-        game.SetActive(true);
-    }
-
-    /// <summary>What every game scene holds: the event system, the parents the game finds by name, the sky, and the
-    /// dialogs and hints under UI, which it returns.</summary>
-    static GameObject World()
     {
         EventSystem();
         new GameObject("Vehicles");
@@ -92,7 +57,6 @@ public static class Scenes
         dialogs.speechBubble = Add<Image>("SpeechBubble", dialogs.gameObject, false).gameObject.AddComponent<SpeechBubble>();
         dialogs.speechBubble.speakerText = Add<Text>("Speaker", dialogs.speechBubble.gameObject);
         dialogs.speechBubble.messageText = Add<Text>("Message", dialogs.speechBubble.gameObject);
-        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(600f, 120f);
         dialogs.subtitle = Add<Subtitle>("Subtitle", dialogs.gameObject, false);
         dialogs.subtitle.text = dialogs.subtitle.gameObject.AddComponent<LocalizedText>();
         dialogs.subtitle.gameObject.SetActive(true);
@@ -100,17 +64,12 @@ public static class Scenes
         hints.root = Add<RectTransform>("Root", hints.gameObject);
         hints.labelTemplate = Add<LocalizedText>("Label", hints.gameObject, false);
         hints.keycapTemplate = Add<Text>("Key", Add<RectTransform>("Keycap", hints.gameObject, false).gameObject).transform.parent.gameObject;
-        return ui;
-    }
 
-    /// <summary>/Game, inactive until its modes are set: its canvas, GameController with the camera sets and the player.</summary>
-    static GameController Controller(GameObject ui, GameController.Mode startMode)
-    {
         GameObject game = new GameObject("Game");
         game.SetActive(false);
         Add<Canvas>("Canvas", game);
         GameController controller = game.AddComponent<GameController>();
-        controller.startMode = startMode;
+        controller.startMode = GameController.Mode.GARAGE;
         controller.cams = Add<Cams>("Cams", game);
         controller.cams.CameraSets = new[] { "Garage", "Race", "Walk", "Parking", "Photo", "Shop", "Home" }.Select(set =>
         {
@@ -120,7 +79,35 @@ public static class Scenes
         }).ToArray();
         controller.player = Add<PlayerController>("Player", game);
         controller.player.infoPanel = Add<InfoPanel>("InfoPanel", ui);
-        return controller;
+        controller.garageMode = Mode<Garage>("Garage", game);
+        controller.driveMode = Mode<Drive>("Drive", game);
+        controller.driveMode.alternativeCarPositions = new Transform[0];
+        controller.raceMode = Mode<Racing>("Racing", game);
+        controller.raceMode.currentTrackID = "Redland";
+        controller.raceMode.lobbyCamera = "Race";
+        controller.parkingMode = Mode<ParkingLot>("ParkingLot", game);
+        Parking garage = Add<Parking>("Parking_garage", controller.parkingMode.gameObject);
+        garage.id = "garage";
+        garage.carPosition = Point("CarPosition", garage);
+        garage.driveExitPosition = Point("DriveExit", garage);
+        garage.cameraTransform = Point("Camera", garage);
+        garage.positions = Enumerable.Range(0, 11).Select(i => Point("Place" + i, garage)).ToArray();
+        controller.parkingMode.parkings.Add(garage);
+        controller.shopMode = Mode<ShopMode>("ShopMode", game);
+        controller.shopMode.shops = new ShopProperties[0];
+        controller.homeMode = Mode<HomeMode>("HomeMode", game);
+        Home motel = Add<Home>("Motel", controller.homeMode.gameObject);
+        motel.id = controller.homeMode.homeID = "motel";
+        motel.exitPosition = Point("Exit", motel);
+        motel.cameraSleepPosition = Point("CameraSleep", motel);
+        motel.lights = new GameObject[0];
+        controller.homeMode.homes.Add(motel);
+        controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
+
+        // Achievements: the speech bubble's message box has its size in the scene (SpeechBubble splits a text to fit
+        // it), so that what the player says on discovering a place shows.
+        dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 100f);
+        game.SetActive(true);
     }
 
     // ---- Races, parking and treasures (driving modes and races area) ----
@@ -152,19 +139,24 @@ public static class Scenes
         Add<Transform>("Barrier", block.gameObject);
     }
 
-    /// <summary>A scene of race tracks (Yanagin, Boodja): its world, drive and race modes, and the places the race
-    /// lobby sends the car to when the player leaves a track.</summary>
+    /// <summary>A scene of race tracks (Yanagin, Boodja): the world, the UI and /Game as Redland has them, with only the
+    /// drive and race modes, starting in free drive on the scene's track, and the places the race lobby sends the car to
+    /// when the player leaves a track.</summary>
     static void Track(string scene, string track)
     {
-        GameController controller = Controller(World(), GameController.Mode.DRIVE);
-        GameObject game = controller.gameObject;
-        controller.driveMode = Mode<Drive>("Drive", game);
+        Redland();
+        GameController controller = GM.Instance.gameController;
+        foreach (Game mode in new Game[] { controller.garageMode, controller.parkingMode, controller.shopMode, controller.homeMode, controller.photoMode })
+            Object.Destroy(mode.gameObject);
+        controller.garageMode = null;
+        controller.parkingMode = null;
+        controller.shopMode = null;
+        controller.homeMode = null;
+        controller.photoMode = null;
+        controller.startMode = GameController.Mode.DRIVE;
+        controller.raceMode.currentTrackID = track;
         controller.driveMode.alternativeCarPositions = (scene == "Yanagin" ? new[] { "YanaginForest", "MountYanagin" } : new[] { "BulletRun", "DoogaMine", "BoodjaLake400" })
             .Select((name, i) => Place(name, controller.driveMode, 100f * i, 0f)).ToArray();
-        controller.raceMode = Mode<Racing>("Racing", game);
-        controller.raceMode.currentTrackID = track;
-        controller.raceMode.lobbyCamera = "Race";
-        game.SetActive(true);
     }
 
     static Transform Place(string name, Component parent, float x, float z)

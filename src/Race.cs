@@ -1225,7 +1225,11 @@ namespace JALVIVIK.DirtyRace
                 else
                 {
                     d.checkpointCount = 0;
-                    d.AI = AIMode.Stop;
+                    // As AddDriver: a street race waiting in free drive does not take the player's car.
+                    if (!(this.GetType() == typeof(StreetRace)))
+                    {
+                        d.AI = AIMode.Stop;
+                    }
                 }
             }
             drivers.Clear();
