@@ -445,4 +445,118 @@ public class RaceTests
             RedlandTests.Leave();
         }
     }
+
+    [Fact]
+    public void AStreetRacerWaitingInFreeDriveIsChallengedAtHisSpotAndTheWinnerTakesBothBets()
+    {
+        try
+        {
+            Driver player = Arrive();
+            RedlandTests.Frames(60);
+            StreetRace street = Assert.IsType<StreetRace>(RaceManager.Instance.Race);
+            Driver racer = street.drivers.Single(d => !d.isPlayer);
+            DriveThrough(street.GetComponentInChildren<TriggerOnSpot>(), player);
+            RedlandTests.Frames(3);
+            Assert.Equal(racer.Name, Shown("/UI/Dialogs/DialogBox/Speaker"));
+            Submit(200);
+            Assert.Equal(4500, player.Balance);
+            Assert.Equal(AIMode.Race, racer.AI);
+
+            foreach (string checkpoint in new[] { "start", "corner", "finish" })
+            {
+                Cross(checkpoint, player, racer);
+                RedlandTests.Frames(120);
+            }
+            Assert.Equal(1, player.result.position);
+            Assert.Equal("StreetRaceOver", GM.Instance.GetCurrentWindowName());
+            Assert.Equal("You win!", Shown("/StreetRaceOver/Background/Result"));
+            Assert.Equal(5500, player.Balance);
+            Assert.Contains(racer.Id, Profile.Instance.beatenUpRacers);
+
+            Submit();
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(AIMode.Player, player.AI);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void AChallengeAsksForItsSkillAndTheWarmUpStartFromTheLobbyWithOneOpponentAndNone()
+    {
+        try
+        {
+            Driver player = Arrive();
+            RaceManager.Instance.Unlock("Redland", "Race", 1);
+            RaceManager.Instance.Unlock("Redland", "TimeLap", 1);
+            Send(GameEventType.GAME, "Race", "Redland");
+            Card("Redland_Challenge").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.StartsWith("Your car doesn't fit the rules of this race:", Shown("/UI/Dialogs/SpeechBubble/Message"));
+            player.Skill = Driver.Skills.AMATEUR;
+            Card("Redland_Challenge").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            Challenge challenge = Assert.IsType<Challenge>(RaceManager.Instance.Race);
+            Driver rival = challenge.drivers.Single(d => !d.isPlayer);
+            Assert.Equal(Driver.Skills.AMATEUR, rival.Skill);
+            GameObject dialog = Object.FindObjectOfType<DialogManager>().dialogBox.gameObject;
+            for (int i = 0; i < 1200 && !dialog.activeSelf; i++) RedlandTests.Frames(1); // the speech bubble says its line first
+            Assert.Equal(rival.Name, Shown("/UI/Dialogs/DialogBox/Speaker"));
+            Submit(200);
+            Cross("finish", rival, player);
+            Laps(1, 5f, rival, player);
+            RedlandTests.Frames(90);
+            Assert.Equal(2, player.result.position);
+            Assert.Equal("You lost", Shown("/ChallengeOver/Background/Result"));
+            Assert.Equal(4000, player.Balance);
+            Submit();
+
+            Card("Redland_Practice").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            Practice practice = Assert.IsType<Practice>(RaceManager.Instance.Race);
+            Assert.Single(practice.drivers);
+            RedlandTests.Frames(10);
+            Cross("finish", player);
+            Laps(1, 20f, player);
+            Assert.InRange(player.result.laps.Single(), 59.9f, 60.1f);
+            Assert.Equal(500f, player.result.money);
+            Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheArrivalTaxiRideIsCharliesCarDrivenAlongItsRouteWhoseSpotsTellTheStory()
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        RedlandTests.SaveProfile("Rob", 0);
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            RedlandTests.Frames(120);
+            TaxiRace ride = Assert.IsType<TaxiRace>(RaceManager.Instance.Race);
+            Driver charlie = ride.drivers.Single();
+            Assert.Equal("Charlie", charlie.Name);
+            Assert.Equal("Charlie.Wanja_pickup_new", charlie.car.name);
+            Assert.Equal(AIMode.Taxi, charlie.AI);
+
+            string said = null;
+            GM.GameEvent subtitle = (name, data) => { if (name == "welcome") said = name; };
+            GM.OnUIEvent += subtitle;
+            DriveThrough(ride.GetComponentsInChildren<TriggerOnSpot>(true).First(t => t.command == "welcome"), charlie);
+            GM.OnUIEvent -= subtitle;
+            Assert.Equal("welcome", said);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
 }
