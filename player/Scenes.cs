@@ -1,8 +1,10 @@
 // The scenes' contents. Scene files are the engine's and are not written: each time the game loads a scene, the
 // start creates what that scene holds from the game's own classes, with the fields the scene would set, so that
 // their Awake, OnEnable and Start run as in the game. Parts the game loads by name stay prefabs under src/Resources/.
+using System.Collections.Generic;
 using System.Linq;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -103,11 +105,215 @@ public static class Scenes
         motel.lights = new GameObject[0];
         controller.homeMode.homes.Add(motel);
         controller.photoMode = Mode<PhotoMode>("PhotoMode", game);
+        Economy(controller);
 
         // Achievements: the speech bubble's message box has its size in the scene (SpeechBubble splits a text to fit
         // it), so that what the player says on discovering a place shows.
         dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 100f);
+
+        Missions(controller);
         game.SetActive(true);
+    }
+
+    // Economy: the garage's screens (profile card, mechanic buttons, main icons and service icons), which the
+    // garage mode shows, and the Redland shops with their sellers.
+    static void Economy(GameController controller)
+    {
+        GameObject garage = Add<Canvas>("GarageUI", controller.garageMode.gameObject).gameObject;
+        GarageFocusHandler screens = garage.AddComponent<GarageFocusHandler>();
+        screens.profile = Panel<GarageProfile>("Profile", garage);
+        screens.profile.buttonset = new[] { IconButton("ProgressCard", screens.profile, -300, 400, "Show", "ProgressCard") };
+        screens.profile.missionBadge = Add<Image>("MissionBadge", screens.profile.gameObject);
+        Widget<DriverCashHUD>("Cash", screens.profile.gameObject).balance = Widget<Text>("Balance", screens.profile.gameObject);
+        screens.mechanicButtons = Panel<GarageMechanicButtons>("MechanicButtons", garage, false);
+        screens.mechanicButtons.subButton = Add<SelectorButton>("SubButton", screens.mechanicButtons.gameObject);
+        screens.mainIcons = Panel<MainIcons>("MainIcons", garage);
+        screens.serviceIcons = Panel<ServiceIcons>("ServiceIcons", garage, false);
+        screens.mainIcons.buttonset = new[] { IconButton("Newspaper", screens.mainIcons, -200, -400, "Show", "Newspaper"),
+            IconButton("Service", screens.mainIcons, 0, -400), IconButton("Carinfo", screens.mainIcons, 200, -400, "Show", "Carinfo"),
+            IconButton("Checklist", screens.mainIcons, 400, -400, "Notepad", "Checklist"), IconButton("Fixlist", screens.mainIcons, 600, -400, "Notepad", "Problems"),
+            IconButton("Storage", screens.mainIcons, 800, -400, "Show", "NotepadStore") };
+        controller.garageMode.GetComponent<Garage>().mainIcons = screens.mainIcons;
+
+        // The notepad: the checklist of what the mechanic checks, and the fix list of the car's parts.
+        Notepad notepad = Add<Notepad>("Notepad", garage);
+        NotepadChecklist checklist = Panel<NotepadChecklist>("Checklist", notepad.gameObject, false);
+        notepad.checkingList = checklist.gameObject;
+        var checks = new (string, UnityEngine.Events.UnityAction<bool>)[] { ("hull", checklist.OnHullValueChanged), ("power", checklist.OnPowerValueChanged),
+            ("drive", checklist.OnDriveValueChanged), ("electric", checklist.OnElectricValueChanged), ("cooling", checklist.OnCollingValueChanged) };
+        for (int i = 0; i < checks.Length; i++)
+        {
+            Toggle check = Widget<Toggle>(checks[i].Item1, checklist.gameObject);
+            ((RectTransform)check.transform).anchoredPosition = new Vector2(0, 200 - 60 * i);
+            Add<LocalizedText>("Label", check.gameObject).Key = "notepad.checklist." + checks[i].Item1;
+            check.isOn = false;
+            check.onValueChanged.AddListener(checks[i].Item2);
+        }
+        Button checkNow = IconButton("Check", checklist, 0, -200);
+        checkNow.onClick.AddListener(() => checklist.OnCheck(true));
+        NotepadStatusFixlist fixlist = Panel<NotepadStatusFixlist>("Fixlist", notepad.gameObject, false);
+        notepad.problemsList = fixlist.gameObject;
+        fixlist.itemTemplate = Widget<Button>("Item", fixlist.gameObject, false).gameObject;
+        fixlist.emptyTemplate = Widget<Button>("Empty", fixlist.gameObject, false).gameObject;
+        foreach (GameObject row in new[] { fixlist.itemTemplate, fixlist.emptyTemplate })
+        {
+            ((RectTransform)row.transform).sizeDelta = new Vector2(600, 40);
+            foreach (string label in new[] { "TypeLabel", "ItemLabel", "StatusLabel", "BrandLabel" }) Add<Text>(label, row);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(row.GetComponent<Button>().onClick, fixlist.OnSelectItem);
+        }
+        fixlist.totalText = Add<Text>("Total", fixlist.gameObject);
+        fixlist.firstRow = Add<RectTransform>("FirstRow", fixlist.gameObject);
+        IconButton("Close", fixlist, 0, -300).onClick.AddListener(() => fixlist.gameObject.SetActive(false));
+        notepad.itemList = Add<RectTransform>("Items", notepad.gameObject, false).gameObject;
+
+        ServiceIcons services = screens.serviceIcons;
+        services.backgroundLayer = Add<Image>("Background", services.gameObject, false).gameObject;
+        services.backButton = IconButton("Back", services, -600, -400);
+        services.carliftButton = IconButton("CarLift", services, 600, -400, "carlift_switch");
+        CarLift lift = Add<CarLift>("CarLift", controller.garageMode.gameObject);
+        (lift.carliftSFX, lift.carliftLockSFX) = (lift.gameObject.AddComponent<AudioSource>(), lift.gameObject.AddComponent<AudioSource>());
+        Add<Transform>("ForkInner", Add<Transform>("CarLiftInner", lift.gameObject).gameObject);
+        Add<Transform>("ForkOuter", Add<Transform>("CarLiftOuter", lift.gameObject).gameObject);
+        Add<RectTransform>("Buttons", services.gameObject);
+        ServiceIcon fuel = Service<AdjustPanelFuel>(services, ServiceIcon.ServiceType.Fuel, 5f, "ButtonPlus", "ButtonMinus");
+        fuel.canSlider = Widget<Slider>("Can", fuel.panel);
+        ServiceIcon oil = Service<AdjustPanelOil>(services, ServiceIcon.ServiceType.Oil, 1f, "ButtonPlus", "ButtonMinus", "ButtonChange");
+        oil.changePriceText = Widget<Text>("ChangePrice", oil.panel);
+        oil.oilColor = Widget<Image>("OilColor", oil.panel);
+        oil.oilGradient = new Gradient();
+        oil.oilAlpha = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        GameObject[] oils = new[] { "Normal", "Sport", "Racing" }.SelectMany(type => new[] { "", "_inactive" }.Select(state =>
+        {
+            Button change = Widget<Button>(type + "Oil" + state, oil.panel);
+            change.onClick.AddListener(() => oil.OnChangeOilType(type.ToLowerInvariant()));
+            return change.gameObject;
+        })).ToArray();
+        (oil.normalOilButton, oil.normalOilButton_inactive, oil.sportOilButton, oil.sportOilButton_inactive, oil.racingOilButton, oil.racingOilButton_inactive) =
+            (oils[0], oils[1], oils[2], oils[3], oils[4], oils[5]);
+        ServiceIcon water = Service<AdjustPanelWater>(services, ServiceIcon.ServiceType.Water, 1f);
+        Widget<Button>("ButtonPlus", water.panel).onClick.AddListener(water.OnChange);
+        ServiceIcon spark = Service<AdjustPanelSpark>(services, ServiceIcon.ServiceType.Spark, 0.1f, "ButtonPlus", "ButtonMinus");
+        ServiceIcon wash = Service<AdjustPanelWash>(services, ServiceIcon.ServiceType.Wash, 0f);
+        Widget<Button>("WashButtonPay", wash.panel).onClick.AddListener(wash.PayForWash);
+        ServiceIcon hammer = Service<AdjustPanelHammer>(services, ServiceIcon.ServiceType.Body, 1f, "ButtonPlus");
+        ServiceIcon air = Service<AdjustPanelAir>(services, ServiceIcon.ServiceType.Air, 0.025f, "ButtonPlus", "ButtonMinus");
+        Button[] tires = new[] { "Full", "FL", "FR", "RL", "RR" }.SelectMany(tire => new[] { "", "_inactive" }.Select(state =>
+        {
+            Button mode = Widget<Button>("Air" + tire + state, air.panel);
+            mode.onClick.AddListener(() => air.OnChangeTireMode(tire));
+            return mode;
+        })).ToArray();
+        (air.airButtonFull, air.airButtonFull_inactive, air.airButtonFL, air.airButtonFL_inactive, air.airButtonFR, air.airButtonFR_inactive) =
+            (tires[0], tires[1], tires[2], tires[3], tires[4], tires[5]);
+        (air.airButtonRL, air.airButtonRL_inactive, air.airButtonRR, air.airButtonRR_inactive) = (tires[6], tires[7], tires[8], tires[9]);
+        ServiceIcon battery = Service<AdjustPanelBattery>(services, ServiceIcon.ServiceType.Battery, 0.1f, "ButtonPlus");
+
+        // The paint shop: body and stripe colours, stripes and rim colours, each a panel of its own under the paint panel.
+        ServiceIcon paint = Service<AdjustPanelPaint>(services, ServiceIcon.ServiceType.Paint, 0f);
+        paint.BodyPaintIconColor = Widget<Image>("BodyColor", paint.panel);
+        paint.StripePaintIconColor = Widget<Image>("StripeColor", paint.panel);
+        paint.bodyPaintPanel = ColourPanel("BodyPaintPanel", paint);
+        paint.stripePaintPanel = ColourPanel("StripePaintPanel", paint);
+        StripesPanel stripes = Panel<StripesPanel>("StripesPanel", paint.panel, false);
+        Toggle[] stripe = Enumerable.Range(0, 8).Select(i => Widget<Toggle>("Stripe" + (char)('A' + i), stripes.gameObject)).ToArray();
+        (stripes.stripeA, stripes.stripeB, stripes.stripeC, stripes.stripeD, stripes.stripeE, stripes.stripeF, stripes.stripeG, stripes.stripeH) =
+            (stripe[0], stripe[1], stripe[2], stripe[3], stripe[4], stripe[5], stripe[6], stripe[7]);
+        foreach (Toggle toggle in stripe) toggle.onValueChanged.AddListener(on => stripes.ToggleChanged());
+        paint.stripesPanel = stripes.gameObject;
+        RimPanel rims = Panel<RimPanel>("RimPaintPanel", paint.panel, false);
+        rims.colors = Enumerable.Range(0, 12).Select(i => Widget<Toggle>("Colour" + i, rims.gameObject)).ToArray();
+        foreach (Toggle toggle in rims.colors) toggle.onValueChanged.AddListener(on => rims.ToggleChanged());
+        paint.rimPaintPanel = rims.gameObject;
+        foreach (GameObject panel in new[] { paint.bodyPaintPanel, paint.stripePaintPanel, paint.stripesPanel, paint.rimPaintPanel })
+            Widget<Button>("Button" + panel.name.Replace("PaintPanel", "Color").Replace("Panel", ""), paint.panel).onClick.AddListener(() => panel.SetActive(!panel.activeSelf));
+        Widget<Button>("ButtonPay", paint.panel).onClick.AddListener(paint.OnClick);
+
+        services.buttonset = services.transform.Find("Buttons").GetComponentsInChildren<Button>();
+        Button service = screens.mainIcons.buttonset[1];
+        service.onClick.AddListener(() => { screens.mainIcons.gameObject.SetActive(false); services.gameObject.SetActive(true); fuel.GetComponent<Button>().Select(); });
+        services.backButton.onClick.AddListener(() => { services.gameObject.SetActive(false); screens.mainIcons.gameObject.SetActive(true); service.Select(); });
+        services.liftDownSet = new[] { fuel, water, wash, hammer, paint }.Select(service => service.GetComponent<Button>()).ToArray();
+        services.liftUpSet = new Button[0];
+        (services.oilSet, services.sparkSet, services.chargeSet, services.airSet) =
+            (new[] { oil.GetComponent<Button>() }, new[] { spark.GetComponent<Button>() }, new[] { battery.GetComponent<Button>() }, new[] { air.GetComponent<Button>() });
+
+        // The shops: a parts shop with brand pages, and Burnu's tyre shop with its filter; each has its camera and a
+        // spot at its door that switches to the shop mode.
+        var parts = new List<Shop.Category>((Shop.Category[])System.Enum.GetValues(typeof(Shop.Category)));
+        parts.Remove(Shop.Category.None);
+        controller.shopMode.shops = new[] {
+            ShopAt(controller, "partsshop", "nico", true, parts, null, new Vector3(200, 0, 100),
+                Brand.None, Brand.Walea, Brand.Buthanbang, Brand.Narnoo, Brand.Wanja, Brand.Jingu, Brand.Magura, Brand.Panania, Brand.Camira, Brand.Kanji),
+            ShopAt(controller, "burnu", "burnu", false, new List<Shop.Category> { Shop.Category.Tire, Shop.Category.Rim, Shop.Category.Wheel },
+                "CatalogFilterBurnuNoordu", new Vector3(-200, 0, 100), Brand.Burnu) };
+    }
+
+    static ShopProperties ShopAt(GameController controller, string id, string seller, bool brandPages, List<Shop.Category> categories,
+        string filter, Vector3 door, params Brand[] brands)
+    {
+        GameObject shop = new GameObject("Shop_" + id);
+        shop.transform.SetParent(controller.shopMode.transform, false);
+        shop.transform.localPosition = door;
+        TriggerOnSpot spot = Add<BoxCollider>("Door", shop).gameObject.AddComponent<TriggerOnSpot>();
+        spot.eventType = GameEventType.GAME;
+        spot.command = "ShopMode";
+        spot.data = id;
+        Add<Camera>(id, controller.cams.CameraSets[5]);
+        return new ShopProperties { ID = id, seller = seller, catalogBrandPages = brandPages, brands = new List<Brand>(brands), categories = categories,
+            filter = filter, catalogCover = "Cover", sellerPosition = Point("Seller", shop.transform), exitCarPosition = Point("Exit", shop.transform) };
+    }
+
+    /// <summary>A service icon of the garage, its panel with the panel's slider, price and the buttons that step its value.</summary>
+    static ServiceIcon Service<TPanel>(ServiceIcons services, ServiceIcon.ServiceType type, float step, params string[] steps) where TPanel : Component
+    {
+        Transform buttons = services.transform.Find("Buttons");
+        Button icon = IconButton(type.ToString(), buttons, -500 + 100 * buttons.childCount, -300);
+        ServiceIcon service = icon.gameObject.AddComponent<ServiceIcon>();
+        service.serviceType = type;
+        service.stepValue = step;
+        icon.onClick.AddListener(service.OnClick);
+        service.panel = Panel<TPanel>(type + "Panel", icon.gameObject, false).gameObject;
+        service.panel.GetComponent<CanvasGroup>().ignoreParentGroups = true;
+        service.slider = Widget<Slider>("Slider", service.panel);
+        service.priceText = Widget<Text>("Price", service.panel);
+        foreach (string name in steps)
+            Widget<Button>(name, service.panel).onClick.AddListener(name == "ButtonPlus" ? service.OnIncrement : name == "ButtonMinus" ? service.OnDecrement : service.OnChange);
+        return service;
+    }
+
+    static GameObject ColourPanel(string name, ServiceIcon paint)
+    {
+        PaintPanel colours = Panel<PaintPanel>(name, paint.panel, false);
+        colours.colorPalette = Widget<ColorPickerImage>("Palette", colours.gameObject);
+        colours.colorPalette.rectTransform.sizeDelta = new Vector2(256, 256);
+        colours.gradient = new Gradient();
+        colours.colorSlider = Widget<Slider>("Hue", colours.gameObject);
+        colours.crossHair = Widget<Image>("CrossHair", colours.gameObject);
+        return colours.gameObject;
+    }
+
+    static T Panel<T>(string name, GameObject parent, bool active = true) where T : Component
+    {
+        GameObject panel = Add<RectTransform>(name, parent, active).gameObject;
+        panel.AddComponent<CanvasGroup>();
+        return panel.AddComponent<T>();
+    }
+
+    static T Widget<T>(string name, GameObject parent, bool active = true) where T : Component =>
+        Add<RectTransform>(name, parent, active).gameObject.AddComponent<T>();
+
+    /// <summary>A garage button: its icon first (the service icons colour child 0), its label, and the game event it raises.</summary>
+    static Button IconButton(string name, Component parent, float x, float y, string eventName = null, string data = "")
+    {
+        Button button = Widget<Button>(name, parent.gameObject);
+        ((RectTransform)button.transform).anchoredPosition = new Vector2(x, y);
+        button.image = Add<Image>("Icon", button.gameObject);
+        Add<LocalizedText>("Label", button.gameObject).Key = "garage.mainicons." + name.ToLowerInvariant();
+        if (eventName == null) return button;
+        ButtonHelper helper = button.gameObject.AddComponent<ButtonHelper>();
+        helper.eventName = eventName;
+        helper.data = data;
+        return button;
     }
 
     // ---- Races, parking and treasures (driving modes and races area) ----
@@ -204,5 +410,18 @@ public static class Scenes
         obj.SetActive(active);
         if (parent != null) obj.transform.SetParent(parent.transform, false);
         return obj.GetComponent<T>() ?? obj.AddComponent<T>();
+    }
+
+    // Missions: the mission button on the garage's profile card, which asks Charlie for a mission or shows the one on.
+    static void Missions(GameController controller)
+    {
+        GarageProfile profile = controller.garageMode.GetComponentInChildren<GarageProfile>(true);
+        Button mission = Add<RectTransform>("Button_Mission", profile.gameObject).gameObject.AddComponent<Button>();
+        ((RectTransform)mission.transform).anchoredPosition = new Vector2(-100, 400);
+        Add<LocalizedText>("Label", mission.gameObject).Key = "mission.info.button";
+        ButtonHelper helper = mission.gameObject.AddComponent<ButtonHelper>();
+        helper.eventName = "mission_info";
+        helper.processUIEvent = true;
+        profile.buttonset = profile.buttonset.Append(mission).ToArray();
     }
 }

@@ -4,8 +4,8 @@
 //     "children": [ { "name": "Panel", ... } ] }
 // An event field (e.g. a Slider's "onValueChanged") takes its persistent calls:
 //   [ { "target": "", "method": "OnVolumeValueChanged" }, { "target": "Panel", "method": "OnQualityValueChanged", "argument": 1 } ]
-// calling that method of a component of the target object with the event's argument, or the fixed argument;
-// `"object": "Path"` instead of "argument" passes the object at that path (its component of the parameter's type).
+// calling that method of a component of the target object with the event's argument, or the fixed argument; a fixed
+// object argument is a path ("object": "Panel/Button"), given as the component the method takes there.
 // An AnimationCurve field takes its keys as [time, value] or [time, value, inTangent, outTangent] arrays.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
@@ -245,7 +245,7 @@ namespace UnityEngine
                         field.SetValue(to, copy = (Events.UnityEventBase)Activator.CreateInstance(events.GetType()));
                     foreach (var (target, method, argument) in events.persistent)
                         copy.persistent.Add((map.TryGetValue(target, out var mapped) ? (Object)mapped : target, method,
-                            argument != null && map.TryGetValue(argument, out var mappedArgument) ? mappedArgument : argument));
+                            argument != null && map.TryGetValue(argument, out var arg) ? arg : argument));
                 }
         }
 
@@ -266,7 +266,7 @@ namespace UnityEngine
             if (map.TryGetValue(value, out var mapped)) return mapped;
             if (value is Object) return value;
             var type = value.GetType();
-            if (value is Array array)
+            if (value is Array array && array.Rank == 1)
             {
                 var copy = Array.CreateInstance(type.GetElementType(), array.Length);
                 map[value] = copy;

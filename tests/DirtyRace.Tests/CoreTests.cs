@@ -169,7 +169,7 @@ public class CoreTests
         {
             Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
-            Assert.Equal(PlayerController.State.WALK, GM.Instance.gameController.player.state);
+            Assert.Equal(PlayerController.State.PASSENGER, GM.Instance.gameController.player.state); // in the arrival taxi
             Assert.Equal("ArriveMission", MissionControl.Instance.MissionName);
         }
         finally

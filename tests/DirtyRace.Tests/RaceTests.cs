@@ -70,6 +70,14 @@ public class RaceTests
         RedlandTests.Frames(frames);
     }
 
+    /// <summary>Waits while a speech bubble says its line: the dialog box that asks comes after it.</summary>
+    static string Asked()
+    {
+        GameObject dialog = Object.FindObjectOfType<DialogManager>().dialogBox.gameObject;
+        for (int i = 0; i < 1200 && !dialog.activeSelf; i++) RedlandTests.Frames(1);
+        return Shown("/UI/Dialogs/DialogBox/Message");
+    }
+
     static EventCard Card(string eventID) =>
         GameObject.Find("/RaceLobby/Cards").GetComponentsInChildren<EventCard>(true).First(c => c.name == eventID);
 
@@ -157,9 +165,10 @@ public class RaceTests
             Card("Redland_TimeLap").GetComponent<Button>().onClick.Invoke();
             RedlandTests.Frames(3);
             TimeLap race = Assert.IsType<TimeLap>(RaceManager.Instance.Race);
-            Assert.Equal("Time trial on the backyard track. Which time do you want to beat?", Shown("/UI/Dialogs/DialogBox/Message"));
+            Assert.Equal("Time trial on the backyard track. Which time do you want to beat?", Asked());
             Submit();
             Assert.Equal(TimeLap.TimetrialMode.GOLD, race.trialMode);
+            Asked();
             Submit();
             Assert.Equal(4700, player.Balance);
             Assert.Equal("3", Shown("/Game/Canvas/Countdown/Counter"));
@@ -208,6 +217,7 @@ public class RaceTests
                 Assert.Equal(-20f, npc.car.transform.position.z);
             }
 
+            Asked();
             Submit();
             Assert.Equal(4500, player.Balance);
             RedlandTests.Frames(200);
@@ -248,7 +258,7 @@ public class RaceTests
             string car = player.car.name;
             DriveThrough(GameObject.Find("/Game/Drive/Door_small_a").GetComponent<TriggerOnSpot>(), player);
             RedlandTests.Frames(3);
-            Assert.Equal("This parking house is for sale: $20000. Want it?", Shown("/UI/Dialogs/DialogBox/Message"));
+            Assert.Equal("This parking house is for sale: $20000. Want it?", Asked());
             Submit();
             Assert.Equal(10000, Profile.balance);
             Assert.Equal(GameController.Mode.PARKING, GM.Instance.gameController.ActiveMode);
@@ -328,8 +338,10 @@ public class RaceTests
             Card("BulletRun_HitTheSpeed").GetComponent<Button>().onClick.Invoke();
             RedlandTests.Frames(3);
             SpeedLap speed = Assert.IsType<SpeedLap>(RaceManager.Instance.Race);
+            Asked();
             Submit();
             Assert.Equal(SpeedLap.SpeedMode.GOLD, speed.speedTrialMode);
+            Asked();
             Submit(200);
             Cross("start", player);
             player.car.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 60f);
@@ -365,7 +377,9 @@ public class RaceTests
             RedlandTests.Frames(3);
             Assert.IsType<Dragrace>(RaceManager.Instance.Race);
             Material green = Object.FindObjectOfType<XmasTree>().greenL;
+            Asked();
             Submit();
+            Asked();
             Submit(100);
             Assert.NotEqual(new Color(0f, 0.5f, 0.05f, 1f), green.GetColor("_EmissionColor"));
             RedlandTests.Frames(100);
@@ -456,7 +470,7 @@ public class RaceTests
             StreetRace street = Assert.IsType<StreetRace>(RaceManager.Instance.Race);
             Driver racer = street.drivers.Single(d => !d.isPlayer);
             DriveThrough(street.GetComponentInChildren<TriggerOnSpot>(), player);
-            RedlandTests.Frames(3);
+            Asked();
             Assert.Equal(racer.Name, Shown("/UI/Dialogs/DialogBox/Speaker"));
             Submit(200);
             Assert.Equal(4500, player.Balance);
@@ -503,8 +517,7 @@ public class RaceTests
             Challenge challenge = Assert.IsType<Challenge>(RaceManager.Instance.Race);
             Driver rival = challenge.drivers.Single(d => !d.isPlayer);
             Assert.Equal(Driver.Skills.AMATEUR, rival.Skill);
-            GameObject dialog = Object.FindObjectOfType<DialogManager>().dialogBox.gameObject;
-            for (int i = 0; i < 1200 && !dialog.activeSelf; i++) RedlandTests.Frames(1); // the speech bubble says its line first
+            Asked();
             Assert.Equal(rival.Name, Shown("/UI/Dialogs/DialogBox/Speaker"));
             Submit(200);
             Cross("finish", rival, player);

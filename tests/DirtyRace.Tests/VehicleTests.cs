@@ -60,7 +60,7 @@ public class VehicleTests
     }
 
     // The player's car on a fresh profile, driven by the player in the scene's game controller.
-    static CarLogic PlayerCar(string model)
+    internal static CarLogic PlayerCar(string model)
     {
         Time.timeScale = 1f;
         Profile.Instance.EnableSave = false;
@@ -72,7 +72,7 @@ public class VehicleTests
         return car;
     }
 
-    static void CleanUp()
+    internal static void CleanUp()
     {
         GM.Instance.Player.RemoveCar("");
         VFactory.Instance.Clear(true);
@@ -154,7 +154,7 @@ public class VehicleTests
             Input(2);
             Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             Input(2, "UIHorizontal=1"); // the motel's buttons: Sleep, then Leave
-            Assert.Equal("Leave", FocusManager.Instance.GetFocusedItem().name);
+            Assert.Equal("Button_Drive", FocusManager.Instance.GetFocusedItem().name);
             Input(5, "UISubmit");
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
             CarLogic car = GM.Instance.Player.car;

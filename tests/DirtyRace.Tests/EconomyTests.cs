@@ -1,0 +1,585 @@
+using System.Linq;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class EconomyTests
+{
+    /// <summary>A saved profile past the arrival and the motel goes to Redland in the garage mode, with its car if it has one.</summary>
+    static void Garage(double balance, string car = null)
+    {
+        RedlandTests.SaveProfile("Ruby", balance, car, new[] { "ArriveMission", "MotelMission", "FirstRaceMission" });
+        RedlandTests.LoadOnProfileScreen();
+        GM.Instance.Event(GameEventType.GAME, "Garage");
+        RedlandTests.Frames(2);
+    }
+
+    /// <summary>At ten in the morning the player walks into the parts shop and asks the seller for the catalogue.</summary>
+    static ShoppingCart Shop(string shop = "partsshop")
+    {
+        Profile.time = GM.OneHour * 2;
+        GM.Instance.Event(GameEventType.GAME, "ShopMode", shop);
+        RedlandTests.Frames(2);
+        Assert.Equal(GameController.Mode.SHOP, GM.Instance.gameController.ActiveMode);
+        Assert.Equal("Answer2", Focused());
+        RedlandTests.Frames(2, "UISubmit");
+        return GM.Instance.GetUI("ShopUI").GetComponentInChildren<ShoppingCart>();
+    }
+
+    /// <summary>Lets the game run until the screen shows the text (what is said before it has its time).</summary>
+    static void Until(string text)
+    {
+        for (int i = 0; i < 1200 && !Screen().Contains(text); i++) RedlandTests.Frames(1);
+        Assert.Contains(text, Screen());
+    }
+
+    static void Click(string path)
+    {
+        GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
+        RedlandTests.Frames(1);
+    }
+
+    static void AddToCart(string productID) =>
+        GM.Instance.GetUI("ShopUI").GetComponentsInChildren<ButtonHelper>().First(b => b.data == productID).GetComponent<Button>().onClick.Invoke();
+
+    /// <summary>The garage's newspaper icon opens this morning's issue at its cover.</summary>
+    static void Newspaper()
+    {
+        GM.Instance.Newspaper.Randomize();
+        GM.Instance.Newspaper.activePage = 0;
+        Move("UIVertical", -1);
+        Assert.Equal("Newspaper", Focused());
+        RedlandTests.Frames(2, "UISubmit");
+        Assert.NotNull(GM.Instance.GetUI("Newspaper"));
+    }
+
+    static string[] Screen() => Object.FindObjectsOfType<Text>().Select(t => t.text).Where(t => t != "").ToArray();
+
+    static string Focused() => EventSystem.current.currentSelectedGameObject?.name;
+
+    static void Move(string axis, float value)
+    {
+        Rewired.Device.SetAxis(axis, value);
+        RedlandTests.Frames(1);
+        Rewired.Device.SetAxis(axis, 0);
+        RedlandTests.Frames(1);
+    }
+
+    [Fact]
+    public void NewspaperOpensFromTheGarageIconsAndShowsItsOffersPageByPage()
+    {
+        try
+        {
+            Garage(5000);
+            Assert.Equal("ProgressCard", Focused());
+            Newspaper();
+
+            RedlandTests.Frames(2, "UIPageNext");
+            RedlandTests.Frames(2, "UIPageNext");
+            Ad[] cars = GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar).Concat(GM.Instance.Newspaper.GetAds(Ad.Category.Newcar)).Where(ad => ad.inNewspaper).ToArray();
+            Assert.Equal(4, cars.Length);
+            Assert.All(cars, ad => Assert.Contains(ad.Title.unescape(), Screen()));
+            Assert.Contains(I18n.Currency(cars[0].price), Screen());
+
+            RedlandTests.Frames(2, "UIPageNext");
+            Assert.Contains("Battery, hardly used", Screen());
+            Assert.Contains("Tyres", Screen());
+
+            RedlandTests.Frames(2, "UICancel");
+            Assert.Null(GM.Instance.GetUI("Newspaper"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void ProgressCardOpensFromTheGarageProfileWithThePointsTheNextRankNeeds()
+    {
+        try
+        {
+            Garage(5000);
+            Profile.Instance.mechanicpoints = 42;
+            Assert.Equal("ProgressCard", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.NotNull(GM.Instance.GetUI("ProgressCard"));
+            Assert.Contains("42", Screen());
+            Assert.Contains("Amateur", Screen());
+            Assert.Contains(I18n.Number(GM.Instance.mechanicPointsAmateur * GM.skillFactor, false), Screen());
+            Assert.Equal(GM.Instance.bosses.Length, GameObject.Find("/ProgressCard/Bosses").transform.childCount - 1);
+
+            RedlandTests.Frames(2, "UICancel");
+            Assert.Null(GM.Instance.GetUI("ProgressCard"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void UnlockMessagesShowOneAfterAnotherAndTheBoxClosesAfterTheLast()
+    {
+        try
+        {
+            Garage(5000);
+            GM.Instance.UnlockMessage("common.playerinfo.amateur");
+            GM.Instance.UnlockMessage("common.playerinfo.pro");
+            RedlandTests.Frames(2);
+            Assert.Contains("Amateur", Screen());
+            Assert.True(GM.Instance.GetUI("MessageBoxUnlocked").GetComponent<Animator>().GetBool("Open"));
+
+            RedlandTests.Frames(300);
+            Assert.Contains("Pro", Screen());
+            RedlandTests.Frames(300);
+            Assert.Null(GM.Instance.GetUI("MessageBoxUnlocked"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheShopSellsWhatTheCartHoldsAndThePartsGoWithThePlayer()
+    {
+        try
+        {
+            Garage(5000);
+            Profile.time = 0;
+            GM.Instance.Event(GameEventType.GAME, "ShopMode", "partsshop");
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Shop();
+            Assert.Contains("Pick what you need from the catalogue.", Screen());
+            RedlandTests.Frames(2, "UIPageNext");
+            Assert.Contains("Generic", Screen());
+            RedlandTests.Frames(2, "UIPageNext");
+            Assert.Contains("N11-100", Screen());
+            Assert.Contains("Radiator", Screen());
+
+            AddToCart("N11-100");
+            RedlandTests.Frames(1);
+            Assert.Contains("1x", Screen());
+            Assert.Contains("$155.00", Screen());
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            Assert.Equal(4845, GM.Instance.Player.Balance);
+            Assert.Equal(8, GM.Instance.Player.playerCargo.cargoMass);
+            Assert.IsType<Radiator>(VFactory.Instance.Load(int.Parse(Assert.Single(GM.Instance.Player.playerCargo.GetContent()))));
+            Assert.Null(GM.Instance.GetUI("ShopUI"));
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheCartCountsWhatIsAddedAndRemovedAndRefusesWhatThePlayerCannotPayOrCarry()
+    {
+        try
+        {
+            Garage(200);
+            ShoppingCart cart = Shop();
+            RedlandTests.Frames(2, "UIPageNext");
+            RedlandTests.Frames(2, "UIPageNext");
+            AddToCart("N11-100");
+            AddToCart("N11-100");
+            RedlandTests.Frames(1);
+            Assert.Contains("2x", Screen());
+            Assert.Contains("$310.00", Screen());
+
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            RedlandTests.Frames(2);
+            Assert.Contains("Sorry mate, you can't afford all that.", Screen());
+            Assert.Equal(200, GM.Instance.Player.Balance);
+            Assert.Equal(0, GM.Instance.Player.playerCargo.cargoMass);
+            Assert.Equal(GameController.Mode.SHOP, GM.Instance.gameController.ActiveMode);
+
+            Click("/ShopUI/ShoppingCart/Content/Container/Item/Minus");
+            Assert.Contains("1x", Screen());
+            Assert.Contains("$155.00", Screen());
+
+            GM.Instance.Player.Balance = 5000;
+            AddToCart("N12-100");
+            AddToCart("N12-100");
+            Click("/ShopUI/ShoppingCart/Button_Buy");
+            RedlandTests.Frames(2);
+            Assert.Contains("You can't carry that much.", Screen());
+            Assert.Equal(5000, GM.Instance.Player.Balance);
+
+            Click("/ShopUI/ShoppingCart/Button_ClearAll");
+            Until("Put everything back?");
+            Click("/UI/Dialogs/DialogBox/Answer2");
+            Assert.DoesNotContain("1x", Screen());
+            Assert.Contains("$0.00", Screen());
+
+            Click("/ShopUI/ShoppingCart/Button_Exit");
+            Assert.Null(GM.Instance.GetUI("ShopUI"));
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(5000, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheCatalogueSearchesByProductIdAndTheTyreShopFiltersItsWheels()
+    {
+        try
+        {
+            Garage(5000);
+            Shop();
+            RedlandTests.Frames(2, "UICancel");
+            Assert.NotNull(GameObject.Find("/ShopUI/Catalog/Pages/Search"));
+            RedlandTests.Frames(1);
+            Input.inputString = "n12";
+            RedlandTests.Frames(1);
+            Input.inputString = "";
+            RedlandTests.Frames(1);
+            Assert.Equal("N12-", GameObject.Find("/ShopUI/Catalog/Pages/Search/Input").GetComponent<InputField>().text);
+            Assert.Contains("Battery 12 V", Screen());
+            Assert.DoesNotContain("Radiator", Screen());
+
+            Click("/ShopUI/ShoppingCart/Button_Exit");
+            RedlandTests.Frames(2);
+            Shop("burnu");
+            Assert.Contains("Here is our tyre catalogue.", Screen());
+            GM.Instance.Event(GameEventType.UI, "catalog_wheels");
+            RedlandTests.Frames(1);
+            Assert.Contains("Burnu Street wheel 15 in", Screen());
+            Assert.Contains("Burnu Offroad wheel 15 in", Screen());
+            Assert.DoesNotContain("Burnu Slick wheel 15 in", Screen());
+            Assert.Contains("slick", GM.Instance.Shop.GetItem("B15-300").properties);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    /// <summary>The newspaper's ad of that category as the player picks it on its page: its dialog opens.</summary>
+    static Ad PickAd(Ad.Category category) => PickAd(a => a.category == category);
+
+    static Ad PickAd(System.Func<Ad, bool> which)
+    {
+        AdvertTemplate advert = GM.Instance.GetUI("Newspaper").GetComponentsInChildren<AdvertTemplate>(true)
+            .First(a => which(GM.Instance.Newspaper.Get(a.id)));
+        advert.GetComponent<Button>().onClick.Invoke();
+        RedlandTests.Frames(1);
+        return GM.Instance.Newspaper.Get(advert.id);
+    }
+
+    [Fact]
+    public void ACarBoughtFromTheNewspaperIsThePlayersAndACarSoldGivesItsPrice()
+    {
+        try
+        {
+            Garage(20000, "Walea_75");
+            Newspaper();
+            RedlandTests.Frames(2, "UIPageNext");
+            RedlandTests.Frames(2, "UIPageNext");
+            Ad ad = PickAd(Ad.Category.Usedcar);
+            string car = ad.items[0];
+            Assert.Contains("Price: " + ad.price + "$", Screen().Single(t => t.StartsWith("Do you want")));
+            Assert.Equal(ad.brand, GameObject.Find("/Dialog_Newspaper_Car/Data/Type").GetComponent<Text>().text);
+            Assert.Null(GameObject.Find("/Vehicles/" + car));
+
+            Move("UIHorizontal", -1);
+            Assert.Equal("Btn_Buy", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Null(GM.Instance.GetUI("Dialog_Newspaper_Car"));
+            Assert.Equal(20000 - ad.price, GM.Instance.Player.Balance);
+            Assert.Contains(car, GM.Instance.Player.CarList);
+            Assert.Equal(1, Profile.Instance.newspaperCars);
+            Assert.Equal(Ad.Status.Sold, ad.status);
+            Assert.Contains(ParkingManager.Instance.GetParkingHouse("garage").places, place => place.car == car);
+
+            RedlandTests.Frames(2, "UICancel");
+            double balance = GM.Instance.Player.Balance, price = GM.Instance.Player.car.SellPrice;
+            Move("UIHorizontal", 1);
+            Move("UIHorizontal", 1);
+            Assert.Equal("Carinfo", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Walea", Screen());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("I can give you $" + price + " for this car.", Screen());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal(balance + price, GM.Instance.Player.Balance);
+            Assert.DoesNotContain("Walea_75", GM.Instance.Player.CarList);
+            Assert.Null(GM.Instance.Player.car);
+            Assert.Null(GM.Instance.GetUI("Carinfo"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheNewspaperRefusesWhatThePlayerCannotPayAndThePartsItSellsGoToTheGarageStorage()
+    {
+        var messages = new System.Collections.Generic.List<string>();
+        GM.GameEvent listen = (name, data) => { if (name == "Message") messages.Add(data); };
+        GM.OnUIEvent += listen;
+        try
+        {
+            Garage(50, "Walea_75");
+            Newspaper();
+            for (int i = 0; i < 3; i++) RedlandTests.Frames(2, "UIPageNext");
+            Ad ad = PickAd(a => a.id == "newspaper.Battery_good");
+            Assert.Contains("Battery, hardly used", Screen().Single(t => t.StartsWith("Do you want")));
+            Assert.Equal("Good (90%)", GameObject.Find("/Dialog_Newspaper_Parts/Datasheets").GetComponentsInChildren<Text>(true).First(t => t.name == "data_status").text);
+            Click("/Dialog_Newspaper_Parts/Btn_Buy");
+            Assert.Equal(new[] { "Not enough money." }, messages);
+            Assert.Equal(50, GM.Instance.Player.Balance);
+            Assert.Equal(Ad.Status.Available, ad.status);
+
+            GM.Instance.Player.Balance = 500;
+            PickAd(a => a == ad);
+            Click("/Dialog_Newspaper_Parts/Btn_Buy");
+            Assert.Equal(440, GM.Instance.Player.Balance);
+            Assert.Equal(Ad.Status.Sold, ad.status);
+            Battery battery = Assert.IsType<Battery>(Assert.Single(ParkingManager.Instance.GetParkingHouse("garage").GetStoreItems()));
+            Assert.Equal(0.9f, battery.Modifier, 3);
+
+            PickAd(a => a == ad);
+            RedlandTests.Frames(2);
+            Assert.Contains("Sorry, that one is sold.", Screen());
+            Assert.Null(GM.Instance.GetUI("Dialog_Newspaper_Parts"));
+
+            RedlandTests.Frames(2, "UICancel");
+            Click("/Game/Garage/GarageUI/MainIcons/Storage");
+            Assert.NotNull(GameObject.Find("/NotepadStore/List/" + battery.serial));
+        }
+        finally
+        {
+            GM.OnUIEvent -= listen;
+            RedlandTests.Leave();
+        }
+    }
+
+    const string Services = "/Game/Garage/GarageUI/ServiceIcons/Buttons/";
+
+    /// <summary>The player drives into Charlie's garage (its door's event) with his car and opens the service icons.</summary>
+    static CarLogic ServiceIcons(double balance)
+    {
+        Garage(balance, "Walea_75");
+        GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "the_garage");
+        Move("UIVertical", -1);
+        Move("UIHorizontal", 1);
+        Assert.Equal("Service", Focused());
+        RedlandTests.Frames(2, "UISubmit");
+        Assert.NotNull(GameObject.Find(Services + "Oil"));
+        return GM.Instance.Player.car;
+    }
+
+    [Fact]
+    public void TheGarageChangesTheOilThroughItsServicePanelAndChargesForIt()
+    {
+        try
+        {
+            CarLogic car = ServiceIcons(100);
+            Oil oil = (Oil)car.Get("Oil", "Root");
+            Motor motor = (Motor)car.Get("Motor", "Root");
+            oil.Modifier = 0.4f;
+            oil.Amount = motor.maxOilAmount / 2f;
+            Assert.Equal("Fuel", Focused());
+            Move("UIHorizontal", 1);
+            Assert.Equal("Oil", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Oil change: $" + (Profile.normalOilPrice * motor.maxOilAmount).ToString("F2"), Screen());
+            Assert.Equal("ButtonChange", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal(1f, oil.Modifier);
+            Assert.Equal(motor.maxOilAmount, oil.Amount);
+            Assert.Equal(100 - Profile.normalOilPrice * motor.maxOilAmount, GM.Instance.Player.Balance, 3);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void EachGarageServiceChangesItsPartsAsItsPanelSaysAndChargesWhatItCosts()
+    {
+        try
+        {
+            CarLogic car = ServiceIcons(1000);
+            Fuel fuel = (Fuel)car.Get("Fuel", "Root");
+            fuel.Amount = fuel.maxAmount - 10f;
+            ParkingManager.Instance.AddFuel("garage", 8f);
+            Click(Services + "Fuel");
+            Click(Services + "Fuel/FuelPanel/ButtonPlus");
+            Assert.Equal(fuel.maxAmount - 5f, fuel.Amount, 3);
+            Assert.Equal(3f, ParkingManager.Instance.GetFuel("garage"), 3);
+            Assert.Equal(1000, GM.Instance.Player.Balance);
+
+            Water water = (Water)car.Get("Water", "Root");
+            water.Amount = water.maxAmount / 4f;
+            Click(Services + "Water");
+            Click(Services + "Water/WaterPanel/ButtonPlus");
+            Assert.Equal(water.maxAmount, water.Amount);
+            Assert.Equal(1000 - water.price * 0.75f, GM.Instance.Player.Balance, 3);
+
+            Battery battery = (Battery)car.Get("Battery", "Root");
+            battery.ChargeLevel = 0.5f;
+            Click(Services + "Battery");
+            Click(Services + "Battery/BatteryPanel/ButtonPlus");
+            Assert.Equal(0.6f, battery.ChargeLevel, 3);
+
+            Ignition ignition = (Ignition)car.Get("Ignition", "Root");
+            Assert.False(GameObject.Find(Services + "Spark").GetComponent<Button>().interactable);
+            Click(Services + "Spark");
+            Click(Services + "Spark/SparkPanel/ButtonPlus");
+            Assert.Equal(1.1f, ignition.Timing, 3);
+
+            Tire[] tires = car.parts.OfType<Tire>().ToArray();
+            float pressure = tires[0].DefaultPressure;
+            Click(Services + "Air");
+            Click(Services + "Air/AirPanel/ButtonMinus");
+            Assert.All(tires, tire => Assert.Equal(pressure - 0.025f, tire.DefaultPressure, 3));
+
+            double balance = GM.Instance.Player.Balance;
+            Click(Services + "Wash");
+            Click(Services + "Wash/WashPanel/WashButtonPay");
+            Assert.Equal(balance - 4.99f, GM.Instance.Player.Balance, 3);
+
+            Body body = (Body)car.Get("Body", "Root");
+            body.Modifier = 0.5f;
+            Click(Services + "Body");
+            string price = Screen().Single(t => t.StartsWith("Repair: $"));
+            balance = GM.Instance.Player.Balance;
+            Click(Services + "Body/BodyPanel/ButtonPlus");
+            Assert.Equal(1f, body.Modifier);
+            Assert.Equal("Repair: $" + (balance - GM.Instance.Player.Balance).ToString("F2"), price);
+
+            body.Modifier = 0.5f;
+            GM.Instance.Player.Balance = 10;
+            Click(Services + "Body/BodyPanel/ButtonPlus");
+            Assert.Equal(0.5f, body.Modifier);
+            Assert.Equal(10, GM.Instance.Player.Balance);
+
+            Click("/Game/Garage/GarageUI/ServiceIcons/CarLift");
+            Assert.False(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
+            RedlandTests.Frames(120);
+            Assert.True(GameObject.Find("/Game/Garage/GarageUI/ServiceIcons/Back").GetComponent<Button>().interactable);
+            Assert.False(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
+            Click("/Game/Garage/GarageUI/ServiceIcons/CarLift");
+            RedlandTests.Frames(120);
+            Assert.True(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheNotepadListsWhatTheCarNeedsItsItemInfoFixesAPartAndTheChecklistAsksTheMechanic()
+    {
+        string checks = null;
+        GM.GameEvent listen = (name, data) => { if (name == "Check") checks = data; };
+        GM.OnCarEvent += listen;
+        try
+        {
+            Garage(2000, "Walea_75");
+            VComp radiator = GM.Instance.Player.car.Get("Radiator", "Root");
+            radiator.Modifier = 0.5f;
+            float cost = radiator.RepairCost;
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            Assert.Contains(I18n.Currency(cost), Screen());
+            Assert.Contains("Worn out (50%)", Screen());
+            GameObject.Find("/Game/Garage/GarageUI/Notepad/Fixlist/List/" + radiator.serial).GetComponent<Button>().Select();
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal("Worn out (50%)", GameObject.Find("/NotepadIteminfo/Status").GetComponent<Text>().text);
+            Assert.Contains(I18n.Currency(cost), Screen());
+
+            Click("/NotepadIteminfo/FixLine/Fix");
+            Assert.Equal(1f, radiator.Modifier);
+            Assert.Equal(2000 - cost, GM.Instance.Player.Balance, 3);
+            Assert.Equal(1, GM.Instance.Player.MechanicPoints);
+            Assert.Equal("New (100%)", GameObject.Find("/NotepadIteminfo/Status").GetComponent<Text>().text);
+            Click("/NotepadIteminfo/Close");
+            Assert.Null(GM.Instance.GetUI("NotepadIteminfo"));
+
+            Click("/Game/Garage/GarageUI/MainIcons/Checklist");
+            GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist/hull").GetComponent<Toggle>().isOn = true;
+            GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist/cooling").GetComponent<Toggle>().isOn = true;
+            Click("/Game/Garage/GarageUI/Notepad/Checklist/Check");
+            Assert.Equal("hull,cooling", checks);
+            Assert.Null(GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist"));
+        }
+        finally
+        {
+            GM.OnCarEvent -= listen;
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void AGiftShowsEachPartGivenWithItsCountKeepsThemInTheGarageStorageAndClosesWithOk()
+    {
+        try
+        {
+            Garage(2000);
+            Gift gift = GM.Instance.CreateUI("Gift", 400, true).GetComponent<Gift>();
+            gift.SetTitle("common.gift.you_got");
+            gift.SetItems(new[] { "None/Battery", "None/Battery", "None/Sparks" }, null);
+            RedlandTests.Frames(100);
+            Assert.Contains("You got", Screen());
+            Assert.Equal(2, Screen().Count(t => t.StartsWith("vcomp.name.")));
+            Assert.Contains("2x", Screen());
+            Assert.All(gift.GetComponentsInChildren<CanvasGroup>().Skip(1), card => Assert.Equal(1f, card.alpha));
+            Assert.Equal(3, ParkingManager.Instance.GetParkingHouse("garage").storage.Split(',').Length);
+
+            Assert.Equal("Ok", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Null(GM.Instance.GetUI("Gift"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheRoadMapOpensWhileDrivingPausesTheGameTurnsItsPagesAndCloses()
+    {
+        try
+        {
+            RedlandTests.SaveProfile("Ruby", 2000, "Walea_75", new[] { "ArriveMission", "MotelMission", "FirstRaceMission" });
+            RedlandTests.LoadOnProfileScreen();
+            Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
+            CarMap.currentPage = 0;
+            RedlandTests.Frames(5);
+            RedlandTests.Frames(2, "Map");
+            RedlandTests.Frames(5);
+            Assert.NotNull(GM.Instance.GetUI("CarMap"));
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Contains("Road map of Redland", Screen());
+
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Contains("Map, page 2", Screen());
+            Move("UIHorizontal", 1);
+            Assert.Contains("3", Screen());
+            Move("UIVertical", -1);
+            Assert.Contains("Map, page 4", Screen());
+
+            RedlandTests.Frames(2, "UICancel");
+            Assert.Null(GM.Instance.GetUI("CarMap"));
+            Assert.Equal(1f, Time.timeScale);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+}

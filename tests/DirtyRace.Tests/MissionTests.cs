@@ -1,0 +1,468 @@
+using System.Linq;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MissionTests
+{
+    static DialogBox Box => GameObject.Find("/UI/Dialogs").GetComponent<DialogManager>().dialogBox;
+
+    static string Shown(string path) => GameObject.Find(path)?.GetComponent<Text>()?.text;
+
+    /// <summary>Answers the dialog box with the focused answer, as the player's submit does, once the speech bubbles before it are gone.</summary>
+    static void Answer(string expected)
+    {
+        for (int i = 0; i < 900 && !Box.gameObject.activeSelf; i++) RedlandTests.Frames(1);
+        Assert.True(Box.gameObject.activeSelf);
+        Assert.Equal(expected, Box.msgText.text);
+        RedlandTests.Frames(2, "UISubmit");
+    }
+
+    static void Load(params string[] missionsDone)
+    {
+        I18n.Instance.SetLang(Language.AUS);
+        Profile.time = GM.OneHour * 8;
+        MissionControl.Instance.LastMissionTime = 0;
+        MissionControl.Instance.raceMissionPoints = 0;
+        RedlandTests.SaveProfile("Ruby", 100, missionsDone);
+        RedlandTests.LoadOnProfileScreen();
+    }
+
+    [Fact]
+    public void MotelMissionGoesFromTheMotelThroughSleepToTheGarageAndThenTheFirstRaceIsOffered()
+    {
+        try
+        {
+            Load("ArriveMission");
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
+            Assert.Equal("MotelMission", MissionControl.Instance.MissionName);
+            Answer("dialog.motel_intro.text".i18n());
+            Assert.True(MissionControl.Instance.Mission.Accepted);
+            Assert.Equal("Button_Sleep", FocusManager.Instance.GetFocusedItem().name);
+            Assert.False(GameObject.Find("/HomeUI/Button_Drive").GetComponent<Button>().interactable);
+
+            RedlandTests.Frames(2, "UISubmit");
+            RedlandTests.Frames(600);
+            Assert.Equal(Mission.TaskState.DONE, MissionControl.Instance.Mission.GetSemaphoreValue("motel_slept"));
+            Assert.Equal("Button_Drive", FocusManager.Instance.GetFocusedItem().name);
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(Mission.TaskState.DONE, MissionControl.Instance.Mission.GetSemaphoreValue("motel_left"));
+
+            RedlandTests.Frames(2, "Menu");
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Answer("dialog.motel_finish.text".i18n());
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["MotelMission"].lastResult);
+            Assert.Equal("mission.info.success".i18n(), Shown("/MissionInfo/Result"));
+
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(30);
+            Assert.Equal("FirstRaceMission", MissionControl.Instance.MissionName);
+            Assert.Equal(1, MissionControl.Instance.completedMissions["MotelMission"].successes);
+            Assert.False(MissionControl.Instance.IsTutorialsCompleted());
+            MissionControl.Instance.completedMissions.Clear();
+            Profile.Instance.LoadProfile(3);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["MotelMission"].lastResult);
+            Assert.Equal(1, MissionControl.Instance.completedMissions["MotelMission"].successes);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void FirstRaceMissionGivesItsCarFixedServicedAndRacedThenTheStarterCarAndEndsTheTutorial()
+    {
+        try
+        {
+            Load("ArriveMission", "MotelMission");
+            RedlandTests.Frames(3);
+            FirstRaceMission mission = (FirstRaceMission)MissionControl.Instance.Mission;
+            CarLogic car = GM.Instance.Player.car;
+            Assert.Equal("Walea_75", car.Name);
+            Assert.Equal(0.1f, car.Get("OilFilter", "Root").Modifier);
+            Assert.Equal("Button_Mission", FocusManager.Instance.GetFocusedItem().name);
+
+            RedlandTests.Frames(2, "UISubmit");
+            Answer("dialog.firstrace_accept.text".i18n());
+            Assert.Equal("mission.task.change_oilfilter".i18n(), Shown("/MissionInfo/Tasks/task/Description"));
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(30);
+            Assert.Equal("dialog.firstrace_mechanicmode.text".i18n(), Shown("/UI/Dialogs/SpeechBubble/Message"));
+
+            VComp filter = car.Get("OilFilter", "Root");
+            filter.Modifier = 1f;
+            GM.Instance.Event(GameEventType.UI, "install_component", filter.serial.ToString());
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("filterchanged"));
+            GM.Instance.Event(GameEventType.UI, "carlift_position_down");
+            RedlandTests.Frames(30);
+            GM.Instance.Event(GameEventType.CAR, "full_oil_car", "5.0");
+            GM.Instance.Event(GameEventType.CAR, "add_water_car", "5.0");
+            GM.Instance.Event(GameEventType.CAR, "wash_car");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("washed"));
+            RedlandTests.Frames(30);
+
+            Answer("dialog.firstrace_gorace.text".i18n());
+            RedlandTests.Frames(40);
+            Assert.Equal("Gutta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Time.timeScale = 1f;
+            GM.Instance.Event(GameEventType.RACE, "Stop");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("racedone"));
+            GM.Instance.travelToGameMode = GameController.Mode.GARAGE;
+            GM.Instance.LoadLevel("Redland");
+            RedlandTests.Frames(60);
+
+            Answer("dialog.firstrace_finish_getcar.text".i18n());
+            Assert.True(MissionControl.Instance.IsTutorialsCompleted());
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["FirstRaceMission"].lastResult);
+            Assert.False(GM.Instance.Player.HasCar("Walea_75"));
+            Assert.True(GM.Instance.Player.HasCar("Walea_startercar_medium"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void AJobIsTakenFromCharlieItsCarFixedWithTheBudgetAndThePayKeptByTheProfile()
+    {
+        try
+        {
+            Load(Tutorial);
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(2);
+            Driver player = GM.Instance.Player;
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Answer("dialog.charlie_job_offer.text".i18n());
+            Job job = player.job;
+            Assert.NotNull(job);
+            Assert.Same(job.Car, player.car);
+            Assert.Equal(job.budget, player.Balance);
+            Assert.Equal(job.text, Shown("/JobHeader/Problem"));
+            Assert.Equal(I18n.Currency(job.budget, true), Shown("/JobHeader/Balance"));
+            RedlandTests.Frames(2);
+            Assert.Equal(job.text, Shown("/UI/Dialogs/SpeechBubble/Message"));
+            RedlandTests.Frames(600);
+
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Answer("dialog.charlie_job_unfinished.text".i18n());
+            Assert.Same(job, player.job);
+
+            foreach (VComp part in job.Car.parts.Where(job.Contains))
+            {
+                part.Modifier = 1f;
+                if (part is Oil oil) oil.Amount = oil.MaxAmount;
+                if (part is Ignition ignition) ignition.Timing = 1f;
+            }
+            player.Balance -= 20;
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Assert.Null(player.job);
+            Assert.Equal(100 + job.budget - 20 + job.bonus, player.Balance);
+            Assert.Equal(job.budget - 20 + job.bonus, Profile.Instance.jobIncome);
+            RedlandTests.Frames(2);
+            Assert.Null(GameObject.Find("/JobHeader"));
+            Assert.Null(player.car);
+        }
+        finally
+        {
+            GM.Instance.Player.job?.Cancel();
+            GM.Instance.Player.job = null;
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void ATowPlaceOnTheRoadAsksForATowAndTheTowMissionTakesItsCarCustomerAndBudgetUntilGivenUp()
+    {
+        try
+        {
+            I18n.Instance.SetLang(Language.AUS);
+            Profile.time = GM.OneHour * 8;
+            VProp noPlace = new VProp();
+            noPlace.SetString("poi", "");
+            noPlace.SetDouble("cooldownExpiry", 0);
+            TowPlaceManager.Instance.SetTowPlaceProps(noPlace);
+            RedlandTests.SaveProfile("Ruby", 100, "Wanja_SE_4x4", Tutorial);
+            RedlandTests.LoadOnProfileScreen();
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            TowPlace place = GameObject.Find("/Game/Drive/TowPlace").GetComponent<TowPlace>();
+            CarLogic broken = GM.Instance.GetCar(place.brokeDownCar);
+            Assert.True(Vector3.Distance(place.carposition.position, broken.transform.position) < 1f);
+            float budget = TowPlaceManager.Instance.Budget;
+
+            Collider body = new GameObject("body").AddComponent<BoxCollider>();
+            body.transform.SetParent(GM.Instance.Player.car.transform);
+            typeof(TriggerOnSpot).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(place.activatorCollider.GetComponent<TriggerOnSpot>(), new object[] { body });
+            Answer((TowPlaceManager.Instance.IsMechanic ? "dialog.towplace_mechanic.text" : "dialog.towplace.text").i18n(budget));
+            TowMission mission = (TowMission)MissionControl.Instance.Mission;
+            Assert.Equal(place.brokeDownCar, mission.missionCar);
+            Assert.Same(broken, mission.car);
+            Assert.Equal(place.customer.Id, mission.client);
+            Assert.Equal(budget * Mission.payoutFactor, mission.finishMoney);
+            RedlandTests.Frames(30);
+            Assert.True(mission.Accepted);
+
+            GM.Instance.Event(GameEventType.GAME, "hook_attached");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_hooked"));
+            Assert.Null(mission.GetMapPlace());
+
+            MissionButton();
+            RedlandTests.Frames(2);
+            RedlandTests.Frames(2, "UISubmitThird");
+            Answer("dialog.charlie_cancel_misison.text".i18n());
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions[mission.name].lastResult);
+            Assert.Null(GM.Instance.GetCar(place.brokeDownCar));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    static readonly string[] Tutorial = { "ArriveMission", "MotelMission", "FirstRaceMission" };
+
+    static void Done(string mission, int triggers, double lastEnd)
+    {
+        MissionControl.Instance.completedMissions[mission] = new Mission.SaveData(triggers, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED) { lastEnd = lastEnd };
+    }
+
+    /// <summary>The garage's mission button: Charlie offers a mission when none is on, else it shows the one on.</summary>
+    static void MissionButton()
+    {
+        if (GM.Instance.gameController.ActiveMode != GameController.Mode.GARAGE)
+        {
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(2);
+        }
+        GameObject.Find("/Game/Garage/GarageUI/Profile/Button_Mission").GetComponent<Button>().onClick.Invoke();
+    }
+
+    [Fact]
+    public void AfterTheTutorialTheMostFrequentNewMissionComesFirstThenTheLeastTriggeredOneOffCooldown()
+    {
+        try
+        {
+            Load(Tutorial);
+            MissionButton();
+            Assert.Equal("Dealer_Family_Low", MissionControl.Instance.MissionName);
+            MissionControl.Instance.RemoveMission();
+
+            Profile.time = 10 * GM.OneDay;
+            Done("Dealer_Family_Low", 0, Profile.time - GM.OneDay);
+            Done("PetrolMission", 6, 0);
+            Done("Dealer_Worker_Medium", 3, 0);
+            MissionButton();
+            Assert.Equal("Dealer_Worker_Medium", MissionControl.Instance.MissionName);
+            MissionControl.Instance.RemoveMission();
+
+            Done("Dealer_Worker_Medium", 3, Profile.time);
+            Done("PetrolMission", 6, Profile.time);
+            MissionButton();
+            Assert.Null(MissionControl.Instance.Mission);
+            Assert.Equal("", MissionControl.Instance.MissionName);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    /// <summary>Past the tutorial with every other mission on its cooldown: the mission button offers this one.</summary>
+    static Mission Offer(string mission)
+    {
+        foreach (string other in "common.mission.missions".i18n().Split(','))
+            if (other != mission) Done(other, 1, Profile.time);
+        MissionButton();
+        Assert.Equal(mission, MissionControl.Instance.MissionName);
+        return MissionControl.Instance.Mission;
+    }
+
+    static void OfferPetrol()
+    {
+        Load(Tutorial);
+        Offer("PetrolMission");
+        Answer("dialog.petrol_intro.text".i18n());
+        Assert.True(MissionControl.Instance.Mission.Accepted);
+    }
+
+    /// <summary>A race the player finished at Gutta, as the race keeps it: the track is open for missions.</summary>
+    static void RaceResult(string race, int position)
+    {
+        RaceResult result = new RaceResult { trackID = "Gutta", race = race, mode = Race.Mode.RACE, driver = GM.Instance.Player.Name, position = position, finished = true };
+        Profile.Instance.bestResults[result.Key] = result;
+    }
+
+    [Fact]
+    public void PetrolMissionIsWalkedToTheServoAndBackAndPaysItsRewardOnce()
+    {
+        try
+        {
+            OfferPetrol();
+            PetrolMission mission = (PetrolMission)MissionControl.Instance.Mission;
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("left_garage"));
+
+            GM.Instance.Event(GameEventType.GAME, "petrol_purchased", "");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("has_fuel"));
+            Assert.True(mission.waypoints_back.activeSelf);
+            Assert.False(mission.waypoints.activeSelf);
+
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(30);
+            double balance = GM.Instance.Player.Balance;
+            Answer("dialog.petrol_finish.text".i18n());
+            Assert.Equal(balance + 50, GM.Instance.Player.Balance);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["PetrolMission"].lastResult);
+            Assert.Equal("Paid " + I18n.Currency(50), Shown("/MissionInfo/Result"));
+
+            GM.Instance.Event(GameEventType.GAME, "CheckMissionProgress");
+            GM.Instance.Event(GameEventType.GAME, "EnteredToGarage");
+            RedlandTests.Frames(60);
+            Assert.Equal(balance + 50, GM.Instance.Player.Balance);
+            Assert.Equal(1, MissionControl.Instance.completedMissions["PetrolMission"].successes);
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+            Assert.Null(MissionControl.Instance.Mission);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void RaceMissionIsAcceptedWonAtItsTrackAndPaidBackAtTheGarage()
+    {
+        try
+        {
+            Load(Tutorial);
+            RaceResult("Practice", 1);
+            Mission mission = Offer("Racer_Quicky");
+            RedlandTests.Frames(2);
+            Assert.Contains("Gutta", Box.msgText.text);
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.True(mission.Accepted);
+            Assert.Equal("Gutta_RaceLap", mission.GetRaceEvent());
+            Assert.Equal("Gutta", mission.GetMapPlace());
+
+            double balance = GM.Instance.Player.Balance;
+            RaceResult("RaceLap", 1);
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.Equal(1, MissionControl.Instance.raceMissionPoints);
+            Assert.Equal(balance + 500, GM.Instance.Player.Balance);
+            Assert.Equal("Paid " + I18n.Currency(500), Shown("/MissionInfo/Result"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void DealerMissionAsksForACarItsDeliveryPlaceWaitsOnTheRoadAndACarShortOfPartsIsTurnedAway()
+    {
+        try
+        {
+            Load(Tutorial);
+            DealerMission mission = (DealerMission)Offer("Dealer_Family_Low");
+            RedlandTests.Frames(2);
+            Assert.Contains(mission.GetPrize(false), Box.msgText.text);
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.True(mission.Accepted);
+            Assert.Contains(mission.requestedBrand, new[] { "Buthanbang", "Wanja" });
+            Assert.True(mission.finishMoney > 0);
+            Assert.Equal(mission.deliverPoi, mission.GetMapPlace());
+
+            Driver player = GM.Instance.Player;
+            player.AddCar(mission.requestedBrand);
+            player.SetActiveCar(mission.requestedBrand);
+            mission.missionCar = mission.requestedBrand;
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            RedlandTests.Frames(2);
+            DeliveryPlace place = mission.GetComponentInChildren<DeliveryPlace>();
+            Assert.True(place.gameObject.activeSelf);
+            Assert.Equal(place.places.Find(mission.deliverPoi).localPosition, place.transform.position);
+
+            Collider body = new GameObject("body").AddComponent<BoxCollider>();
+            body.transform.SetParent(player.car.transform);
+            typeof(TriggerOnSpot).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(place.GetComponentInChildren<TriggerOnSpot>(), new object[] { body });
+            Answer("dialog.missioncar_delivered_rejected.text".i18n());
+            Assert.True(mission.missingpartProblem);
+            Assert.NotEqual(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_delivered"));
+            Assert.Equal(AIMode.Player, player.AI);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void AMissionEndsSkippedWhenTurnedDownOrGivenUpAndTimedOutWhenLate()
+    {
+        try
+        {
+            Load(Tutorial);
+            RaceResult("Practice", 1);
+            Mission quicky = Offer("Racer_Quicky");
+            RedlandTests.Frames(2);
+            Assert.True(Box.gameObject.activeSelf);
+            RedlandTests.Frames(2, "Menu");
+            Assert.False(quicky.Accepted);
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.Equal("mission.info.skip".i18n(), Shown("/MissionInfo/Result"));
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+            Assert.Null(MissionControl.Instance.Mission);
+
+            Profile.time += 10 * GM.OneDay;
+            Offer("Racer_Quicky");
+            RedlandTests.Frames(2);
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.True(MissionControl.Instance.Mission.Accepted);
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.Result.UNFINISHED, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.True(GameObject.Find("/MissionInfo/Cancel").activeSelf);
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+            Assert.NotNull(MissionControl.Instance.Mission);
+            Profile.time += 3 * GM.OneDay;
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.Result.TIMEOUT, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
+            Assert.Equal("mission.info.timeout".i18n(), Shown("/MissionInfo/Result"));
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+
+            RedlandTests.Leave();
+
+            OfferPetrol();
+            double balance = GM.Instance.Player.Balance;
+            MissionButton();
+            RedlandTests.Frames(2);
+            Assert.True(GameObject.Find("/MissionInfo/Cancel").activeSelf);
+            RedlandTests.Frames(2, "UISubmitThird");
+            Assert.Null(GameObject.Find("/MissionInfo"));
+            Answer("dialog.charlie_cancel_misison.text".i18n());
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["PetrolMission"].lastResult);
+            Assert.Equal(1, MissionControl.Instance.completedMissions["PetrolMission"].skips);
+            Assert.Equal("mission.info.skip".i18n(), Shown("/MissionInfo/Result"));
+            Assert.Equal(balance, GM.Instance.Player.Balance);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+}
