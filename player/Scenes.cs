@@ -17,7 +17,9 @@ public static class Scenes
         switch (scene)
         {
             case "Start": Start(); break;
-            case "Redland": Redland(); break;
+            case "Redland": Redland(); RedlandRaces(GM.Instance.gameController); break;
+            case "Yanagin": Track("Yanagin", "Yanagin"); break;
+            case "Boodja": Track("Boodja", "BulletRun"); break;
         }
     }
 
@@ -321,6 +323,76 @@ public static class Scenes
         helper.data = data;
         return button;
     }
+
+    // ---- Races, parking and treasures (driving modes and races area) ----
+
+    /// <summary>Redland's race and parking places: the drive mode's arrival points and street races, the triggers met
+    /// while driving (the backyard track's gate, the garage door, the parking houses' doors), the parking houses beyond
+    /// the garage and the road block to Yanagin.</summary>
+    static void RedlandRaces(GameController controller)
+    {
+        Drive drive = controller.driveMode;
+        drive.alternativeCarPositions = new[] { Place("Backyard", drive, 995, 50), Place("Yanagin", drive, -2000, 0), Place("Boodja", drive, 0, -2000) };
+        drive.streetRaces = new[] { "streetrace1" };
+        Spot("BackyardGate", drive, 980, 50, GameEventType.GAME, "Race", "Redland");
+        Spot("GarageDoor", drive, 0, 20, GameEventType.GAME, "EnteringParkhouse", "the_garage");
+        foreach ((string id, int places, float x) in new[] { ("small_a", 2, 300f), ("medium_a", 4, 350f), ("large_a", 6, 400f), ("small_b", 2, -300f), ("medium_b", 4, -350f), ("large_b", 6, -400f) })
+        {
+            Parking house = Add<Parking>("Parking_" + id, controller.parkingMode.gameObject);
+            house.id = id;
+            house.transform.position = new Vector3(x, 0f, 200f);
+            house.carPosition = Point("CarPosition", house);
+            house.driveExitPosition = Point("DriveExit", house);
+            house.cameraTransform = Point("Camera", house);
+            house.positions = Enumerable.Range(0, places).Select(i => Point("Place" + i, house)).ToArray();
+            Spot("Door_" + id, drive, x, 190, GameEventType.GAME, "EnteringParkhouse", id);
+            controller.parkingMode.parkings.Add(house);
+        }
+        RoadBlock block = Add<RoadBlock>("YanaginBlock", controller.gameObject);
+        block.trackID = "Yanagin";
+        Add<Transform>("Barrier", block.gameObject);
+    }
+
+    /// <summary>A scene of race tracks (Yanagin, Boodja): the world, the UI and /Game as Redland has them, with only the
+    /// drive and race modes, starting in free drive on the scene's track, and the places the race lobby sends the car to
+    /// when the player leaves a track.</summary>
+    static void Track(string scene, string track)
+    {
+        Redland();
+        GameController controller = GM.Instance.gameController;
+        foreach (Game mode in new Game[] { controller.garageMode, controller.parkingMode, controller.shopMode, controller.homeMode, controller.photoMode })
+            Object.Destroy(mode.gameObject);
+        controller.garageMode = null;
+        controller.parkingMode = null;
+        controller.shopMode = null;
+        controller.homeMode = null;
+        controller.photoMode = null;
+        controller.startMode = GameController.Mode.DRIVE;
+        controller.raceMode.currentTrackID = track;
+        controller.driveMode.alternativeCarPositions = (scene == "Yanagin" ? new[] { "YanaginForest", "MountYanagin" } : new[] { "BulletRun", "DoogaMine", "BoodjaLake400" })
+            .Select((name, i) => Place(name, controller.driveMode, 100f * i, 0f)).ToArray();
+    }
+
+    static Transform Place(string name, Component parent, float x, float z)
+    {
+        Transform place = Point(name, parent);
+        place.position = new Vector3(x, 0f, z);
+        return place;
+    }
+
+    /// <summary>A trigger the car drives into (TriggerOnSpot on the car's "body"), sending the game event given.</summary>
+    static TriggerOnSpot Spot(string name, Component parent, float x, float z, GameEventType type, string command, string data)
+    {
+        TriggerOnSpot spot = Place(name, parent, x, z).gameObject.AddComponent<TriggerOnSpot>();
+        spot.gameObject.AddComponent<BoxCollider>();
+        spot.eventType = type;
+        spot.command = command;
+        spot.data = data;
+        spot.collideWith = "body";
+        return spot;
+    }
+
+    // ---- end of races, parking and treasures ----
 
     static T Mode<T>(string name, GameObject game) where T : Game
     {

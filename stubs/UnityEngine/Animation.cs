@@ -33,6 +33,8 @@ namespace UnityEngine
         RuntimeAnimatorController controller;
         float startTime;
         public RuntimeAnimatorController runtimeAnimatorController { get => controller; set { controller = value; startTime = Time.time; } }
+        // Enabled (a window made from its prefab, an object activated), the animator starts again from its first state.
+        void OnEnable() => startTime = Time.time;
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public float humanScale => 1f;

@@ -9,7 +9,7 @@
 // An AnimationCurve field takes its keys as [time, value] or [time, value, inTangent, outTangent] arrays.
 // A field of an object type takes a path from the prefab's root ("" for the root itself) and is bound to
 // the component of the field's type there; a field of an asset type takes a Resources path. Other fields
-// take their JSON value; a serializable class takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
+// take their JSON value; a serializable class (or game struct) takes an object of its serialized fields. Instantiate copies a hierarchy as Unity does: serialized fields are copied and
 // references inside the copied hierarchy point at the copies. A prefab variant is its base prefab with overrides (BuildFile).
 using System;
 using System.Collections;
@@ -42,6 +42,16 @@ namespace UnityEngine
                 return root;
             }
             finally { PlayerLoop.assetDepth--; }
+        }
+
+        /// <summary>A ScriptableObject asset, `<path>.asset.json`: { "type": "...", "fields": { ... } }, its fields set as a prefab's.</summary>
+        internal static ScriptableObject LoadAsset(string file, Type type)
+        {
+            using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
+            var asset = ScriptableObject.CreateInstance(doc.RootElement.TryGetProperty("type", out var t) ? FindType(t.GetString()) : type);
+            if (doc.RootElement.TryGetProperty("fields", out var fields))
+                foreach (var f in fields.EnumerateObject()) SetMember(asset, f.Name, f.Value.Clone(), null);
+            return asset;
         }
 
         // A prefab variant ({ "variantOf": "<Resources path>", "name": ..., "overrides": [ { "path": "Child", "type": ..., "fields": {...} } ] })
@@ -163,7 +173,7 @@ namespace UnityEngine
         }
 
         static bool IsSerializable(Type type) =>
-            type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly != typeof(object).Assembly;
+            (type.IsClass || type.IsValueType && type.Assembly != typeof(Object).Assembly) && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly != typeof(object).Assembly;
 
         static Object Reference(string path, Type type, GameObject root)
         {
