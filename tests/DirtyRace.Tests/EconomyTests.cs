@@ -483,13 +483,18 @@ public class EconomyTests
             Assert.Equal(balance - 4.99f, GM.Instance.Player.Balance, 3);
 
             Body body = (Body)car.Get("Body", "Root");
+            Stats stats = (Stats)car.Get("Stats", "Root");
             body.Modifier = 0.5f;
+            stats.PriceFactor = 0.5f;
+            GM.Instance.Player.Balance = 100000;
             Click(Services + "Body");
             string price = Screen().Single(t => t.StartsWith("Repair: $"));
             balance = GM.Instance.Player.Balance;
             Click(Services + "Body/BodyPanel/ButtonPlus");
             Assert.Equal(1f, body.Modifier);
             Assert.Equal("Repair: $" + (balance - GM.Instance.Player.Balance).ToString("F2"), price);
+            Assert.True(stats.Restoring);
+            Assert.Equal(1, Profile.Instance.restorationCount);
 
             body.Modifier = 0.5f;
             GM.Instance.Player.Balance = 10;

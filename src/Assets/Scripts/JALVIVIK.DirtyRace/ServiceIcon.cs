@@ -1157,6 +1157,7 @@ namespace JALVIVIK.DirtyRace {
                                         if(IsRestorationRequired(stats))
                                         {
                                             stats.Restoring = true;
+                                            Profile.Instance.restorationCount++;
                                         }
                                     }
                                     GM.Instance.Event(GameEventType.CAR, "body_repair_car", comp.Id.ToString());
