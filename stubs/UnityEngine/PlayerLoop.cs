@@ -58,8 +58,13 @@ namespace UnityEngine
             StepCoroutines(false);
             foreach (var c in live) if (Runs(c)) Send(c, "LateUpdate", null);
             StepCoroutines(true);
-            foreach (var obj in pendingDestroy.ToArray()) if (obj) Destroy(obj);
-            pendingDestroy.Clear();
+            // what is destroyed here may destroy more (OnDisable/OnDestroy): that goes too, in the same frame
+            while (pendingDestroy.Count > 0)
+            {
+                var batch = pendingDestroy.ToArray();
+                pendingDestroy.Clear();
+                foreach (var obj in batch) if (obj) Destroy(obj);
+            }
         }
 
         static IEnumerable<Component> Live() =>

@@ -237,7 +237,7 @@ public class EconomyTests
         {
             Garage(5000, "Walea_75");
             Shop();
-            for (int i = 0; i < 4; i++) RedlandTests.Frames(2, "UIPageNext");
+            for (int i = 0; i < 8 && !Screen().Contains("Walea SL4 engine"); i++) RedlandTests.Frames(2, "UIPageNext");
             Assert.Contains("Walea SL4 engine", Screen());
             AddToCart("E10-100");
             Click("/ShopUI/ShoppingCart/Button_Buy");

@@ -177,7 +177,7 @@ public class MissionTests
     }
 
     [Fact]
-    public void ATowPlaceOnTheRoadAsksForATowAndTheTowMissionTakesItsCarCustomerAndBudgetUntilGivenUp()
+    public void ATowPlaceOnTheRoadAsksForATowTheTowCarHooksItsCarAndTheTowMissionIsGivenUpOrPaidWhenTowedIn()
     {
         try
         {
@@ -190,28 +190,46 @@ public class MissionTests
             RedlandTests.SaveProfile("Ruby", 100, "Wanja_SE_4x4", Tutorial);
             RedlandTests.LoadOnProfileScreen();
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
-            TowPlace place = GameObject.Find("/Game/Drive/TowPlace").GetComponent<TowPlace>();
-            CarLogic broken = GM.Instance.GetCar(place.brokeDownCar);
-            Assert.True(Vector3.Distance(place.carposition.position, broken.transform.position) < 1f);
-            float budget = TowPlaceManager.Instance.Budget;
+            CarLogic towCar = GM.Instance.Player.car;
+            Assert.NotNull(towCar.tow);
 
-            Collider body = new GameObject("body").AddComponent<BoxCollider>();
-            body.transform.SetParent(GM.Instance.Player.car.transform);
-            typeof(TriggerOnSpot).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(place.activatorCollider.GetComponent<TriggerOnSpot>(), new object[] { body });
-            Answer((TowPlaceManager.Instance.IsMechanic ? "dialog.towplace_mechanic.text" : "dialog.towplace.text").i18n(budget));
-            TowMission mission = (TowMission)MissionControl.Instance.Mission;
-            Assert.Equal(place.brokeDownCar, mission.missionCar);
-            Assert.Same(broken, mission.car);
-            Assert.Equal(place.customer.Id, mission.client);
-            Assert.Equal(budget * Mission.payoutFactor, mission.finishMoney);
-            RedlandTests.Frames(30);
-            Assert.True(mission.Accepted);
+            TowMission TakeTowPlace()
+            {
+                TowPlace place = GameObject.Find("/Game/Drive/TowPlace").GetComponent<TowPlace>();
+                CarLogic broken = GM.Instance.GetCar(place.brokeDownCar);
+                Assert.True(Vector3.Distance(place.carposition.position, broken.transform.position) < 1f);
+                float budget = TowPlaceManager.Instance.Budget;
+                VProp notMechanic = new VProp();
+                notMechanic.SetBool("isMechanic", false);
+                TowPlaceManager.Instance.SetTowPlaceProps(notMechanic);
+                Touch(place.activatorCollider.GetComponent<TriggerOnSpot>(), "OnTriggerEnter", Body(towCar));
+                Answer("dialog.towplace.text".i18n(budget));
+                TowMission mission = (TowMission)MissionControl.Instance.Mission;
+                Assert.Equal(place.brokeDownCar, mission.missionCar);
+                Assert.Same(broken, mission.car);
+                Assert.Equal(place.customer.Id, mission.client);
+                Assert.Equal(budget * Mission.payoutFactor, mission.finishMoney);
+                RedlandTests.Frames(30);
+                Assert.True(mission.Accepted);
 
-            GM.Instance.Event(GameEventType.GAME, "hook_attached");
-            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_hooked"));
-            Assert.Null(mission.GetMapPlace());
+                // the tow car backs up to the broken car's front, its tow's trigger meets the car's body, and the player presses Tow
+                towCar.SetPosition(broken.transform.position + broken.transform.forward * 6f, broken.transform.rotation);
+                Touch(towCar.tow, "OnTriggerEnter", Body(broken));
+                RedlandTests.Frames(2, "Tow");
+                RedlandTests.Frames(200);
+                Assert.True(towCar.towing);
+                Assert.Equal(Tow.State.TOWING, towCar.tow.CurrentState);
+                Assert.Same(broken, towCar.tow.othercar);
+                Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_hooked"));
+                Assert.Null(mission.GetMapPlace());
+                return mission;
+            }
 
+            // Tow again unhooks the car: the mission asks for it to be towed in, and is given up
+            TowMission given = TakeTowPlace();
+            string givenCar = given.missionCar;
+            RedlandTests.Frames(2, "Tow");
+            Assert.False(towCar.towing);
             MissionButton();
             RedlandTests.Frames(2);
             RedlandTests.Frames(2, "UISubmitSecondary");
@@ -219,14 +237,35 @@ public class MissionTests
             Assert.Equal("mission.help.tow_car".i18n(), Shown("/UI/Dialogs/SpeechBubble/Message"));
             RedlandTests.Frames(2, "UISubmitThird");
             Answer("dialog.charlie_cancel_misison.text".i18n());
-            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions[mission.name].lastResult);
-            Assert.Null(GM.Instance.GetCar(place.brokeDownCar));
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions[given.name].lastResult);
+            Assert.Null(GM.Instance.GetCar(givenCar));
+            RedlandTests.Frames(2, "UICancel");
+            RedlandTests.Frames(2);
+
+            // a day later another car waits on the road; towed in to the garage, it is paid for
+            Profile.time += GM.OneDay;
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            RedlandTests.Frames(2);
+            TowMission paid = TakeTowPlace();
+            double balance = GM.Instance.Player.Balance;
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(30);
+            Assert.False(towCar.towing);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions[paid.name].lastResult);
+            Assert.Equal(balance + paid.finishMoney, GM.Instance.Player.Balance);
+            Assert.Null(GM.Instance.GetCar(paid.missionCar));
         }
         finally
         {
             RedlandTests.Leave();
         }
     }
+
+    static Collider Body(CarLogic car) => car.GetComponentsInChildren<Collider>().First(c => c.name == "body");
+
+    /// <summary>Calls a trigger's own physics message (OnTriggerEnter, OnTriggerExit) with the collider that touched it, as physics would.</summary>
+    static void Touch(Component trigger, string message, Collider other) =>
+        trigger.GetType().GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(trigger, new object[] { other });
 
     static readonly string[] Tutorial = { "ArriveMission", "MotelMission", "FirstRaceMission" };
 
@@ -371,7 +410,7 @@ public class MissionTests
     }
 
     [Fact]
-    public void DealerMissionAsksForACarItsDeliveryPlaceWaitsOnTheRoadAndACarShortOfPartsIsTurnedAway()
+    public void DealerMissionAsksForACarItsDeliveryPlaceWaitsOnTheRoadTurnsAwayACarShortOfAPartAndTakesAndPaysForTheWholeCar()
     {
         try
         {
@@ -395,14 +434,31 @@ public class MissionTests
             Assert.True(place.gameObject.activeSelf);
             Assert.Equal(place.places.Find(mission.deliverPoi).localPosition, place.transform.position);
 
-            Collider body = new GameObject("body").AddComponent<BoxCollider>();
-            body.transform.SetParent(player.car.transform);
-            typeof(TriggerOnSpot).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(place.GetComponentInChildren<TriggerOnSpot>(), new object[] { body });
+            VComp horn = player.car.Get("Horn");
+            horn.Detach(null, false);
+            VFactory.Instance.DestroyPart(horn, false);
+            player.car.Init();
+            Collider body = Body(player.car);
+            TriggerOnSpot spot = place.GetComponentInChildren<TriggerOnSpot>();
+            Touch(spot, "OnTriggerEnter", body);
             Answer("dialog.missioncar_delivered_rejected.text".i18n());
             Assert.True(mission.missingpartProblem);
             Assert.NotEqual(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_delivered"));
             Assert.Equal(AIMode.Player, player.AI);
+
+            VFactory.Instance.CreatePart("Horn", "Horn", "None").Attach(player.car.Get("Body").serial, "HornMount");
+            player.car.Init();
+            Touch(spot, "OnTriggerExit", body);
+            Touch(spot, "OnTriggerEnter", body);
+            double balance = player.Balance;
+            Answer("dialog.missioncar_delivered_accepted.text".i18n());
+            Assert.False(mission.missingpartProblem);
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("missioncar_delivered"));
+            RedlandTests.Frames(30);
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(balance + mission.finishMoney, player.Balance);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["Dealer_Family_Low"].lastResult);
+            Assert.False(player.HasCar(mission.requestedBrand));
         }
         finally
         {

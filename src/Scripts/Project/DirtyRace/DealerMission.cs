@@ -216,13 +216,13 @@ namespace JALVIVIK.DirtyRace
                         }
                         break;
                     case VComponent.Dashboard:
-                        if (comp.GetMountPoints().Length != 0)
+                        if (comp.GetMountPoints(true).Length != 0)
                         {
                             missingpartProblem = true;
                         }
                         break;
                     case VComponent.ExhaustMidpipe:
-                        if (comp.GetMountPoints().Length != 0)
+                        if (comp.GetMountPoints(true).Length != 0)
                         {
                             missingpartProblem = true;
                         }
