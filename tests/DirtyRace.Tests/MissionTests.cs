@@ -31,6 +31,40 @@ public class MissionTests
     }
 
     [Fact]
+    public void ArriveMissionRidesTheNewPlayerInCharliesTaxiToTheMotelGivesTheStartingCashOfTheGameModeAndOffersTheMotelMission()
+    {
+        try
+        {
+            Load();
+            for (int i = 0; i < 300 && !(RaceManager.Instance.Race is TaxiRace ride && ride.drivers.Count > 0 && ride.drivers[0].AI == AIMode.Taxi); i++) RedlandTests.Frames(1);
+            TaxiRace taxi = Assert.IsType<TaxiRace>(RaceManager.Instance.Race);
+            Driver charlie = taxi.drivers.Single();
+            Assert.Equal(PlayerController.State.PASSENGER, GM.Instance.gameController.player.state);
+            Assert.Equal(GameModes.MEDIUM, Profile.Instance.GameMode);
+
+            // Charlie's car drives into the route's finish spot: physics would tell the spot that its body entered.
+            TriggerOnSpot finish = taxi.GetComponentsInChildren<TriggerOnSpot>().Single(t => t.command == "finish");
+            Collider body = charlie.car.GetComponentsInChildren<Collider>().First(c => c.name == "body");
+            typeof(TriggerOnSpot).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(finish, new object[] { body });
+            Assert.Equal(Mission.TaskState.DONE, MissionControl.Instance.Mission.GetSemaphoreValue("motel_reached"));
+            Answer("dialog.arrive_finish.text".i18n());
+            RedlandTests.Frames(3);
+
+            Assert.Equal(10000, GM.Instance.Player.Balance);
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(PlayerController.State.HOME, GM.Instance.gameController.player.state);
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["ArriveMission"].lastResult);
+            Assert.Equal("MotelMission", MissionControl.Instance.MissionName);
+            Answer("dialog.motel_intro.text".i18n());
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void MotelMissionGoesFromTheMotelThroughSleepToTheGarageAndThenTheFirstRaceIsOffered()
     {
         try
