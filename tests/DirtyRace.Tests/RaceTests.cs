@@ -537,6 +537,9 @@ public class RaceTests
             Laps(1, 20f, player);
             Assert.InRange(player.result.laps.Single(), 59.9f, 60.1f);
             Assert.Equal(500f, player.result.money);
+            RedlandTests.Frames(1);
+            Assert.Equal("2", Shown("/Game/Canvas/TimeLapInfo/Lap")); // the time trial's HUD counts the warm-up's laps
+            Assert.Null(GameObject.Find("/Game/Canvas/TimeLapInfo/LapCount")); // no lap count: a warm-up has no last lap
             Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
         }
         finally

@@ -15,7 +15,7 @@ namespace JALVIVIK.DirtyRace
 		}
 	}
 	
-	public class Practice : Race
+	public class Practice : TimeLap
 	{
         private void Start()
         {
