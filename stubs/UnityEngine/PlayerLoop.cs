@@ -67,12 +67,17 @@ namespace UnityEngine
 
         static bool Runs(Component c) => !c.destroyed && c is Behaviour b && b.isActiveAndEnabled;
 
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
         internal static object Send(object target, string method, object arg)
         {
-            MethodInfo m = null;
-            for (var type = target.GetType(); type != null && m == null; type = type.BaseType)
-                m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length <= 1 && !x.IsGenericMethod);
+            if (!messages.TryGetValue((target.GetType(), method), out MethodInfo m))
+            {
+                for (var type = target.GetType(); type != null && m == null; type = type.BaseType)
+                    m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Length <= 1 && !x.IsGenericMethod);
+                messages[(target.GetType(), method)] = m;
+            }
             if (m == null) return null;
             try
             {

@@ -36,16 +36,19 @@ public class RaceTests
         foreach (Driver driver in drivers) DriveThrough(line, driver);
     }
 
-    /// <summary>Laps of a circuit (checkpoints cp1, cp2, finish), the given seconds apart.</summary>
+    /// <summary>Laps of a circuit (checkpoints cp1, cp2, finish), the given seconds of game time apart.</summary>
     static void Laps(int laps, float seconds, params Driver[] drivers)
     {
         for (int lap = 0; lap < laps; lap++)
             foreach (string checkpoint in new[] { "cp1", "cp2", "finish" })
             {
-                RedlandTests.Frames((int)(seconds * 60));
+                Wait(seconds);
                 Cross(checkpoint, drivers);
             }
     }
+
+    /// <summary>Frames for that much game time at the game's speed (GM.ChangeSpeed): a long race runs at four times the speed.</summary>
+    static void Wait(float seconds) => RedlandTests.Frames(Mathf.RoundToInt(seconds * 60 / Time.timeScale));
 
     /// <summary>A game event sent from within the frame, as the scene's buttons and triggers send it: getting into the car
     /// throws while the avatars have no rig (CarCockPitAnimator), which the player loop logs.</summary>
@@ -161,6 +164,7 @@ public class RaceTests
         try
         {
             Driver player = Arrive();
+            GM.Instance.ChangeSpeed(4f);
             Send(GameEventType.GAME, "Race", "Redland");
             Card("Redland_TimeLap").GetComponent<Button>().onClick.Invoke();
             RedlandTests.Frames(3);
@@ -172,12 +176,12 @@ public class RaceTests
             Submit();
             Assert.Equal(4700, player.Balance);
             Assert.Equal("3", Shown("/Game/Canvas/Countdown/Counter"));
-            RedlandTests.Frames(200);
+            Wait(3.4f);
             Assert.Equal(AIMode.Player, player.AI);
 
             Cross("finish", player);
             Laps(3, 15f, player);
-            RedlandTests.Frames(90);
+            Wait(1.5f);
             Assert.Equal(3, player.result.laps.Count);
             Assert.InRange(player.result.laps[0], 44.9f, 45.1f);
             Assert.Equal(1, player.result.position);
@@ -193,6 +197,7 @@ public class RaceTests
         }
         finally
         {
+            GM.Instance.ChangeSpeed(1f);
             RedlandTests.Leave();
         }
     }
@@ -203,6 +208,7 @@ public class RaceTests
         try
         {
             Driver player = Arrive();
+            GM.Instance.ChangeSpeed(4f);
             RaceManager.Instance.UnlockRace(Race.Mode.RACE, "Redland", "Race");
             Send(GameEventType.GAME, "Race", "Redland");
             Card("Redland_Race").GetComponent<Button>().onClick.Invoke();
@@ -220,7 +226,7 @@ public class RaceTests
             Asked();
             Submit();
             Assert.Equal(4500, player.Balance);
-            RedlandTests.Frames(200);
+            Wait(3.4f);
             foreach (Driver npc in opponents)
             {
                 Assert.Equal(AIMode.Race, npc.AI);
@@ -231,7 +237,7 @@ public class RaceTests
             Cross("finish", race.drivers.ToArray());
             Laps(2, 3f, race.drivers.ToArray());
             Laps(1, 3f, opponents[0], player, opponents[1]);
-            RedlandTests.Frames(90);
+            Wait(1.5f);
             Driver[] ranking = race.GetRaceResult();
             Assert.Equal(new[] { opponents[0], player, opponents[1] }, ranking.Take(3));
             Assert.False(ranking[3].result.finished);
@@ -245,6 +251,7 @@ public class RaceTests
         }
         finally
         {
+            GM.Instance.ChangeSpeed(1f);
             RedlandTests.Leave();
         }
     }
@@ -504,6 +511,7 @@ public class RaceTests
         try
         {
             Driver player = Arrive();
+            GM.Instance.ChangeSpeed(4f);
             RaceManager.Instance.Unlock("Redland", "Race", 1);
             RaceManager.Instance.Unlock("Redland", "TimeLap", 1);
             Send(GameEventType.GAME, "Race", "Redland");
@@ -519,10 +527,10 @@ public class RaceTests
             Assert.Equal(Driver.Skills.AMATEUR, rival.Skill);
             Asked();
             Assert.Equal(rival.Name, Shown("/UI/Dialogs/DialogBox/Speaker"));
-            Submit(200);
+            Submit(50);
             Cross("finish", rival, player);
             Laps(1, 5f, rival, player);
-            RedlandTests.Frames(90);
+            Wait(1.5f);
             Assert.Equal(2, player.result.position);
             Assert.Equal("You lost", Shown("/ChallengeOver/Background/Result"));
             Assert.Equal(4000, player.Balance);
@@ -544,6 +552,7 @@ public class RaceTests
         }
         finally
         {
+            GM.Instance.ChangeSpeed(1f);
             RedlandTests.Leave();
         }
     }
