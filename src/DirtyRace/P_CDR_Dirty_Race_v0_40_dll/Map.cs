@@ -150,7 +150,7 @@ namespace JALVIVIK.DirtyRace
                     CloseMap(true);
                     ParkingManager.Instance.RemoveCar(GM.Instance.Player.car.name);
                     GM.Instance.travelToTrack = "Redland";
-                    GM.Instance.Event(GameEventType.UI, "Race", "", 0f);
+                    GM.Instance.Event(GameEventType.GAME, "Race", "", 0f);
                     break;
                 case "map_focus":
                     FocusManager.Instance.FindFocus(this);
