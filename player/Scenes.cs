@@ -135,9 +135,11 @@ public static class Scenes
             IconButton("Storage", screens.mainIcons, 800, -400, "Show", "NotepadStore") };
         controller.garageMode.GetComponent<Garage>().mainIcons = screens.mainIcons;
 
-        // The notepad: the checklist of what the mechanic checks, and the fix list of the car's parts.
-        Notepad notepad = Add<Notepad>("Notepad", garage);
-        NotepadChecklist checklist = Panel<NotepadChecklist>("Checklist", notepad.gameObject, false);
+        // The notepad: the checklist of what the mechanic checks, and the fix list of the car's parts. It lies on the main
+        // icons' panel and its lists have no canvas group of their own, so that they are on the garage's focus layer (as the
+        // car info the garage shows joins it); the button at the foot of each list takes the focus when the list opens.
+        Notepad notepad = Add<Notepad>("Notepad", screens.mainIcons.gameObject);
+        NotepadChecklist checklist = Widget<NotepadChecklist>("Checklist", notepad.gameObject, false);
         notepad.checkingList = checklist.gameObject;
         var checks = new (string, UnityEngine.Events.UnityAction<bool>)[] { ("hull", checklist.OnHullValueChanged), ("power", checklist.OnPowerValueChanged),
             ("drive", checklist.OnDriveValueChanged), ("electric", checklist.OnElectricValueChanged), ("cooling", checklist.OnCollingValueChanged) };
@@ -151,7 +153,8 @@ public static class Scenes
         }
         Button checkNow = IconButton("Check", checklist, 0, -200);
         checkNow.onClick.AddListener(() => checklist.OnCheck(true));
-        NotepadStatusFixlist fixlist = Panel<NotepadStatusFixlist>("Fixlist", notepad.gameObject, false);
+        checkNow.gameObject.AddComponent<ButtonHelper>().initiallySelected = true;
+        NotepadStatusFixlist fixlist = Widget<NotepadStatusFixlist>("Fixlist", notepad.gameObject, false);
         notepad.problemsList = fixlist.gameObject;
         fixlist.itemTemplate = Widget<Button>("Item", fixlist.gameObject, false).gameObject;
         fixlist.emptyTemplate = Widget<Button>("Empty", fixlist.gameObject, false).gameObject;
@@ -163,7 +166,9 @@ public static class Scenes
         }
         fixlist.totalText = Add<Text>("Total", fixlist.gameObject);
         fixlist.firstRow = Add<RectTransform>("FirstRow", fixlist.gameObject);
-        IconButton("Close", fixlist, 0, -300).onClick.AddListener(() => fixlist.gameObject.SetActive(false));
+        Button close = IconButton("Close", fixlist, 0, -300);
+        close.onClick.AddListener(() => fixlist.gameObject.SetActive(false));
+        close.gameObject.AddComponent<ButtonHelper>().initiallySelected = true;
         notepad.itemList = Add<RectTransform>("Items", notepad.gameObject, false).gameObject;
 
         ServiceIcons services = screens.serviceIcons;

@@ -570,8 +570,6 @@ public class EconomyTests
         }
     }
 
-    const string Notepad = "/Game/Garage/GarageUI/Notepad/";
-
     [Fact]
     public void ThePlayerTakesAPartOffTheCarIntoTheStorageAndPutsItBackOnTheMountItFits()
     {
@@ -582,27 +580,46 @@ public class EconomyTests
             VComp radiator = car.Get("Radiator", "Root"), water = car.Get("Water", "Root");
             ParkingHouse storage = ParkingManager.Instance.GetParkingHouse("garage");
             radiator.Modifier = 0.5f;
-            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
-            GameObject.Find(Notepad + "Fixlist/List/" + radiator.serial).GetComponent<Button>().Select();
+            Move("UIVertical", -1);
+            for (int i = 0; i < 4; i++) Move("UIHorizontal", 1);
             RedlandTests.Frames(2, "UISubmit");
-            Click("/NotepadIteminfo/List/" + water.serial);
+            Assert.Equal("Close", Focused());
+            Move("UIVertical", 1);
+            Assert.Equal(radiator.serial.ToString(), Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal("Fix", Focused());
+            Move("UIVertical", -1);
+            Assert.Equal(water.serial.ToString(), Focused());
+            RedlandTests.Frames(2, "UISubmit");
             Assert.Equal("Coolant", GameObject.Find("/NotepadIteminfo/Title").GetComponent<Text>().text);
             Assert.Null(GameObject.Find("/NotepadIteminfo/RemoveLine"));
-            Click("/NotepadIteminfo/Close");
+            Move("UIVertical", -1);
+            Assert.Equal("Close", Focused());
+            RedlandTests.Frames(2, "UISubmit");
             Assert.Equal("Radiator", GameObject.Find("/NotepadIteminfo/Title").GetComponent<Text>().text);
-            Click("/NotepadIteminfo/RemoveLine/Remove");
+            Move("UIVertical", 1);
+            Move("UIHorizontal", -1);
+            Assert.Equal("Remove", Focused());
+            RedlandTests.Frames(2, "UISubmit");
             Assert.Null(GM.Instance.GetUI("NotepadIteminfo"));
             Assert.Null(car.Get("Radiator", "Root"));
             Assert.DoesNotContain(water, car.parts);
             Assert.Equal(new[] { radiator, water, radiator.GetComponentInChildren<Fan>() }, storage.GetStoreItems());
             Assert.Equal((0, "Walea\n"), (radiator.parentSerial, radiator.StorageBox));
 
-            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
-            GameObject.Find(Notepad + "Fixlist/List/RadiatorMount").GetComponent<Button>().Select();
+            Move("UIVertical", -1);
+            Move("UIVertical", -1);
+            for (int i = 0; i < 3; i++) Move("UIHorizontal", 1);
+            Assert.Equal("Fixlist", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Move("UIVertical", 1);
+            Assert.Equal("RadiatorMount", Focused());
             RedlandTests.Frames(2, "UISubmit");
             Assert.Contains("Parts for the radiator", Screen());
-            Click("/NotepadStore/List/" + radiator.serial);
-            Click("/NotepadIteminfo/InstallLine/Install");
+            Assert.Equal(radiator.serial.ToString(), Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal("Install", Focused());
+            RedlandTests.Frames(2, "UISubmit");
             Assert.Null(GM.Instance.GetUI("NotepadStore"));
             Assert.Same(radiator, car.Get("Radiator", "Root"));
             Assert.Contains(water, car.parts);
@@ -678,7 +695,7 @@ public class EconomyTests
             Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
             Assert.Contains(I18n.Currency(cost), Screen());
             Assert.Contains("Worn out (50%)", Screen());
-            GameObject.Find("/Game/Garage/GarageUI/Notepad/Fixlist/List/" + radiator.serial).GetComponent<Button>().Select();
+            GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Fixlist/List/" + radiator.serial).GetComponent<Button>().Select();
             RedlandTests.Frames(2, "UISubmit");
             Assert.Equal("Worn out (50%)", GameObject.Find("/NotepadIteminfo/Status").GetComponent<Text>().text);
             Assert.Contains(I18n.Currency(cost), Screen());
@@ -692,12 +709,12 @@ public class EconomyTests
             Assert.Null(GM.Instance.GetUI("NotepadIteminfo"));
 
             Click("/Game/Garage/GarageUI/MainIcons/Checklist");
-            GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist/hull").GetComponent<Toggle>().isOn = true;
-            GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist/cooling").GetComponent<Toggle>().isOn = true;
-            Click("/Game/Garage/GarageUI/Notepad/Checklist/Check");
+            GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Checklist/hull").GetComponent<Toggle>().isOn = true;
+            GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Checklist/cooling").GetComponent<Toggle>().isOn = true;
+            Click("/Game/Garage/GarageUI/MainIcons/Notepad/Checklist/Check");
             Assert.Equal("hull,cooling", checks);
-            Assert.Null(GameObject.Find("/Game/Garage/GarageUI/Notepad/Checklist"));
-            Assert.NotNull(GameObject.Find("/Game/Garage/GarageUI/Notepad/Fixlist/List"));
+            Assert.Null(GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Checklist"));
+            Assert.NotNull(GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Fixlist/List"));
         }
         finally
         {
