@@ -112,6 +112,7 @@ public static class Scenes
         dialogs.speechBubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 100f);
 
         Missions(controller);
+        MapOnWall(controller);
         game.SetActive(true);
     }
 
@@ -431,5 +432,13 @@ public static class Scenes
         helper.eventName = "mission_info";
         helper.processUIEvent = true;
         profile.buttonset = profile.buttonset.Append(mission).ToArray();
+    }
+
+    // Map: the map on the garage wall; a click on it (its collider) opens the world map (MapIcon), its sprite lit while the mouse is over it.
+    static void MapOnWall(GameController controller)
+    {
+        MapIcon map = Add<MeshCollider>("MapIcon", controller.garageMode.gameObject).gameObject.AddComponent<MapIcon>();
+        map.eventName = "Map";
+        map.icon = Add<SpriteRenderer>("Icon", map.gameObject);
     }
 }

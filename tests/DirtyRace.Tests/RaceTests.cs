@@ -584,4 +584,45 @@ public class RaceTests
             RedlandTests.Leave();
         }
     }
+
+    [Fact]
+    public void TheMapOnTheGarageWallOpensTheWorldMapWhoseBackyardLeadsToTheLobbyAndWhoseTracksLoadTheirScenes()
+    {
+        try
+        {
+            Arrive();
+            Send(GameEventType.GAME, "Garage");
+            // The engine calls OnMouseDown when the mouse clicks the icon's collider.
+            MapIcon wall = Object.FindObjectOfType<MapIcon>();
+            MethodInfo click = typeof(MapIcon).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            click.Invoke(wall, null);
+            RedlandTests.Frames(3);
+            Transform map = GM.Instance.GetUI("Map").transform;
+            Assert.Equal("Noordu County", Shown("/Map/Noordu/Title"));
+            Assert.True(map.Find("Noordu/GuttaUnknown").gameObject.activeSelf);
+            Assert.False(map.Find("Noordu/Gutta").gameObject.activeSelf);
+            Assert.Equal("Garage", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+            Rewired.Device.SetAxis("UIVertical", -1f);
+            RedlandTests.Frames(2);
+            Submit();
+            Assert.Null(GM.Instance.GetUI("Map"));
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal("Redland", Shown("/RaceLobby/Racemode_header_Redland(Clone)/Data_Name"));
+
+            Press("/RaceLobby/LeaveTrack");
+            Send(GameEventType.GAME, "Garage");
+            Profile.Instance.Discover("BoodjaLake");
+            click.Invoke(wall, null);
+            Press("/Map/Noordu/DoogaTable");
+            Assert.Equal("Dooga County", Shown("/Map/Dooga/Title"));
+            Press("/Map/Dooga/BoodjaLake");
+            RedlandTests.Frames(40);
+            Assert.Equal("Boodja", SceneManager.GetActiveScene().name);
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
 }
