@@ -20,6 +20,7 @@ public static class Scenes
             case "Redland": Redland(); RedlandRaces(GM.Instance.gameController); break;
             case "Yanagin": Track("Yanagin", "Yanagin"); break;
             case "Boodja": Track("Boodja", "BulletRun"); break;
+            case "Gutta": Track("Gutta", "Gutta"); break;
         }
     }
 
@@ -338,7 +339,7 @@ public static class Scenes
     static void RedlandRaces(GameController controller)
     {
         Drive drive = controller.driveMode;
-        drive.alternativeCarPositions = new[] { Place("Backyard", drive, 995, 50), Place("Yanagin", drive, -2000, 0), Place("Boodja", drive, 0, -2000) };
+        drive.alternativeCarPositions = new[] { Place("Backyard", drive, 995, 50), Place("Yanagin", drive, -2000, 0), Place("Boodja", drive, 0, -2000), Place("Gutta", drive, 2000, 0) };
         drive.streetRaces = new[] { "streetrace1" };
         Spot("BackyardGate", drive, 980, 50, GameEventType.GAME, "Race", "Redland");
         Spot("GarageDoor", drive, 0, 20, GameEventType.GAME, "EnteringParkhouse", "the_garage");
@@ -359,9 +360,9 @@ public static class Scenes
         Add<Transform>("Barrier", block.gameObject);
     }
 
-    /// <summary>A scene of race tracks (Yanagin, Boodja): the world, the UI and /Game as Redland has them, with only the
+    /// <summary>A scene of race tracks (Yanagin, Boodja, Gutta): the world, the UI and /Game as Redland has them, with only the
     /// drive and race modes, starting in free drive on the scene's track, and the places the race lobby sends the car to
-    /// when the player leaves a track.</summary>
+    /// when the player leaves a track. Gutta, whose lobby sends the car back to Redland, starts at its race lobby.</summary>
     static void Track(string scene, string track)
     {
         Redland();
@@ -373,9 +374,9 @@ public static class Scenes
         controller.shopMode = null;
         controller.homeMode = null;
         controller.photoMode = null;
-        controller.startMode = GameController.Mode.DRIVE;
+        controller.startMode = scene == "Gutta" ? GameController.Mode.RACE : GameController.Mode.DRIVE;
         controller.raceMode.currentTrackID = track;
-        controller.driveMode.alternativeCarPositions = (scene == "Yanagin" ? new[] { "YanaginForest", "MountYanagin" } : new[] { "BulletRun", "DoogaMine", "BoodjaLake400" })
+        controller.driveMode.alternativeCarPositions = (scene == "Yanagin" ? new[] { "YanaginForest", "MountYanagin" } : scene == "Boodja" ? new[] { "BulletRun", "DoogaMine", "BoodjaLake400" } : new string[0])
             .Select((name, i) => Place(name, controller.driveMode, 100f * i, 0f)).ToArray();
     }
 

@@ -140,15 +140,28 @@ public class MissionTests
             Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("washed"));
             RedlandTests.Frames(30);
 
+            // Gutta opens at its lobby, which the mission skips: its race is added at once and counted down.
             Answer("dialog.firstrace_gorace.text".i18n());
             RedlandTests.Frames(40);
             Assert.Equal("Gutta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Time.timeScale = 1f;
-            GM.Instance.Event(GameEventType.RACE, "Stop");
+            RaceLap race = Assert.IsType<RaceLap>(RaceManager.Instance.Race);
+            Assert.Equal("Mission_RaceLap_FirstRaceMisson", race.name);
+            Assert.Equal(new[] { "joe", "noah", "uwan" }, race.drivers.Where(d => !d.isPlayer).Select(d => d.Id).OrderBy(id => id));
+            GM.Instance.ChangeSpeed(4f);
+            RaceTests.Wait(3.4f);
+            Assert.True(race.Running);
+            Driver player = GM.Instance.Player;
+            RaceTests.Cross("finish", player);
+            RaceTests.Laps(2, 3f, player);
+            RaceTests.Wait(1.5f);
             Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("racedone"));
-            GM.Instance.travelToGameMode = GameController.Mode.GARAGE;
-            GM.Instance.LoadLevel("Redland");
+            Assert.Equal(1, player.result.position);
+            Assert.Equal("RaceOver", GM.Instance.GetCurrentWindowName());
+            GM.Instance.ChangeSpeed(1f);
+            RedlandTests.Frames(2, "UISubmit");
             RedlandTests.Frames(60);
+            Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(3 + 1, player.RacePoints);
 
             Answer("dialog.firstrace_finish_getcar.text".i18n());
             Assert.True(MissionControl.Instance.IsTutorialsCompleted());
@@ -158,6 +171,7 @@ public class MissionTests
         }
         finally
         {
+            GM.Instance.ChangeSpeed(1f);
             RedlandTests.Leave();
         }
     }

@@ -30,14 +30,14 @@ public class RaceTests
             trigger.GetType().GetMethod(message, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(trigger, new object[] { body });
     }
 
-    static void Cross(string checkpoint, params Driver[] drivers)
+    internal static void Cross(string checkpoint, params Driver[] drivers)
     {
         Checkpoint line = Object.FindObjectsOfType<Checkpoint>().First(c => c.Event == checkpoint);
         foreach (Driver driver in drivers) DriveThrough(line, driver);
     }
 
     /// <summary>Laps of a circuit (checkpoints cp1, cp2, finish), the given seconds of game time apart.</summary>
-    static void Laps(int laps, float seconds, params Driver[] drivers)
+    internal static void Laps(int laps, float seconds, params Driver[] drivers)
     {
         for (int lap = 0; lap < laps; lap++)
             foreach (string checkpoint in new[] { "cp1", "cp2", "finish" })
@@ -48,7 +48,7 @@ public class RaceTests
     }
 
     /// <summary>Frames for that much game time at the game's speed (GM.ChangeSpeed): a long race runs at four times the speed.</summary>
-    static void Wait(float seconds) => RedlandTests.Frames(Mathf.RoundToInt(seconds * 60 / Time.timeScale));
+    internal static void Wait(float seconds) => RedlandTests.Frames(Mathf.RoundToInt(seconds * 60 / Time.timeScale));
 
     /// <summary>A game event sent from within the frame, as the scene's buttons and triggers send it: getting into the car
     /// throws while the avatars have no rig (CarCockPitAnimator), which the player loop logs.</summary>
