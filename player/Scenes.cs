@@ -376,7 +376,7 @@ public static class Scenes
         controller.photoMode = null;
         controller.startMode = scene == "Gutta" ? GameController.Mode.RACE : GameController.Mode.DRIVE;
         controller.raceMode.currentTrackID = track;
-        controller.driveMode.alternativeCarPositions = (scene == "Yanagin" ? new[] { "YanaginForest", "MountYanagin" } : scene == "Boodja" ? new[] { "BulletRun", "DoogaMine", "BoodjaLake400" } : new string[0])
+        controller.driveMode.alternativeCarPositions = (scene == "Yanagin" ? new[] { "YanaginForest", "MountYanagin" } : scene == "Boodja" ? new[] { "BulletRun", "DoogaMine", "BoodjaLake400", "BoodjaLake" } : new string[0])
             .Select((name, i) => Place(name, controller.driveMode, 100f * i, 0f)).ToArray();
     }
 

@@ -619,6 +619,8 @@ public class RaceTests
             RedlandTests.Frames(40);
             Assert.Equal("Boodja", SceneManager.GetActiveScene().name);
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Vector3 lake = GM.Instance.gameController.driveMode.alternativeCarPositions.Single(place => place.name == "BoodjaLake").position, car = GM.Instance.Player.car.transform.position;
+            Assert.Equal((lake.x, lake.z), (car.x, car.z)); // the car arrives at the lake
         }
         finally
         {
