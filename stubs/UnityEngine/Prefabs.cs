@@ -105,7 +105,8 @@ namespace UnityEngine
         }
 
         // As Unity deserializes a prefab, a serialized field of the game's scripts is never null: a string is
-        // empty, an array or list has no items, a curve has no keys, a serializable class is a new instance.
+        // empty, an array or list has no items, a curve has no keys, a serializable class is a new instance. An array or
+        // list of what Unity does not serialize (a plain class) is not serialized either: it stays null.
         static void SetDefaults(Component component)
         {
             foreach (var f in SerializedFields(component.GetType()))
@@ -113,12 +114,15 @@ namespace UnityEngine
                 var t = f.FieldType;
                 if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(component) != null || typeof(Object).IsAssignableFrom(t)) continue;
                 if (t == typeof(string)) f.SetValue(component, "");
-                else if (t.IsArray) f.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
-                else if (t == typeof(AnimationCurve) || t == typeof(Gradient) || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                else if (t.IsArray && Serialized(t.GetElementType())) f.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t == typeof(AnimationCurve) || t == typeof(Gradient) || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serialized(t.GetGenericArguments()[0]))
                     || (t.IsClass && t.Assembly != typeof(object).Assembly && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null))
                     f.SetValue(component, Activator.CreateInstance(t));
             }
         }
+
+        static bool Serialized(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+            || t.Assembly == typeof(Object).Assembly || t.IsDefined(typeof(SerializableAttribute), false);
 
         internal static Type FindType(string name) =>
             AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);

@@ -433,7 +433,7 @@ public class MissionTests
         try
         {
             Load(Tutorial);
-            RaceResult("Practice", 1);
+            RaceResult("Mission_RaceLap_FirstRaceMisson", 1); // the first race mission's race opened Gutta
             Mission mission = Offer("Racer_Quicky");
             RedlandTests.Frames(2);
             Assert.Contains("Gutta", Box.msgText.text);
@@ -441,9 +441,43 @@ public class MissionTests
             Assert.True(mission.Accepted);
             Assert.Equal("Gutta_RaceLap", mission.GetRaceEvent());
             Assert.Equal("Gutta", mission.GetMapPlace());
+            Driver player = GM.Instance.Player;
+            player.SetActiveCar("Walea_75");
+            mission.missionCar = player.car.name; // the car the player marks for the mission
+            double balance = player.Balance;
 
-            double balance = GM.Instance.Player.Balance;
-            RaceResult("RaceLap", 1);
+            // The wall map's Gutta goes to the track, whose lobby offers the mission's race.
+            Profile.Instance.Discover("Gutta");
+            typeof(MapIcon).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Object.FindObjectOfType<MapIcon>(), null);
+            RedlandTests.Frames(3);
+            GameObject.Find("/Map/Noordu/Gutta").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(40);
+            Assert.Equal("Gutta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("Gutta", Shown("/RaceLobby/Racemode_header_Gutta(Clone)/Data_Name"));
+            EventCard card = GameObject.Find("/RaceLobby/Cards").GetComponentsInChildren<EventCard>().Single(c => c.mission);
+            Assert.Equal("Gutta Quick Race", card.title.text);
+            card.GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            RaceLap race = Assert.IsType<RaceLap>(RaceManager.Instance.Race);
+            Assert.Equal(((RaceMission)mission).opponents.Select(d => d.Id).OrderBy(id => id), race.drivers.Where(d => !d.isPlayer).Select(d => d.Id).OrderBy(id => id));
+            Assert.Equal(5, race.drivers.Count);
+            GM.Instance.ChangeSpeed(4f);
+            RaceTests.Wait(3.4f);
+            Assert.True(race.Running);
+            RaceTests.Cross("finish", player);
+            RaceTests.Laps(2, 3f, player);
+            RaceTests.Wait(1.5f);
+            Assert.Equal(1, player.result.position);
+            Assert.Equal("RaceOver", GM.Instance.GetCurrentWindowName());
+            GM.Instance.ChangeSpeed(1f);
+            RedlandTests.Frames(2, "UISubmit");
+            RedlandTests.Frames(5);
+            Assert.Equal(Mission.TaskState.DONE, mission.IsMissionComplete());
+            Assert.DoesNotContain(GameObject.Find("/RaceLobby/Cards").GetComponentsInChildren<EventCard>(), c => c.mission);
+            GameObject.Find("/RaceLobby/LeaveTrack").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(60);
+            Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
             MissionButton();
             RedlandTests.Frames(2);
             Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["Racer_Quicky"].lastResult);
@@ -453,6 +487,7 @@ public class MissionTests
         }
         finally
         {
+            GM.Instance.ChangeSpeed(1f);
             RedlandTests.Leave();
         }
     }
