@@ -114,6 +114,7 @@ public static class Scenes
 
         Missions(controller);
         MapOnWall(controller);
+        Stats();
         game.SetActive(true);
     }
 
@@ -446,5 +447,21 @@ public static class Scenes
         MapIcon map = Add<MeshCollider>("MapIcon", controller.garageMode.gameObject).gameObject.AddComponent<MapIcon>();
         map.eventName = "Map";
         map.icon = Add<SpriteRenderer>("Icon", map.gameObject);
+    }
+
+    // Tools: the stat canvas that PlayerController finds by name; the ToggleFPS action shows and hides its FPS panel.
+    static void Stats()
+    {
+        GameObject canvas = new GameObject("StatCanvas");
+        canvas.SetActive(false);
+        StatCanvas stats = canvas.AddComponent<StatCanvas>();
+        stats.fpsPanel = Add<RectTransform>("FPSPanel", canvas);
+        stats.fpsText = Add<Text>("FPS", stats.fpsPanel.gameObject);
+        stats.lpsText = Add<Text>("LPS", stats.fpsPanel.gameObject);
+        stats.debugPanels = Add<RectTransform>("DebugPanels", canvas);
+        stats.serialPanel = Add<RectTransform>("SerialPanel", canvas);
+        stats.focusPanel = Add<RectTransform>("FocusPanel", canvas).gameObject;
+        stats.focusText = Add<Text>("Focus", stats.focusPanel);
+        canvas.SetActive(true);
     }
 }

@@ -119,17 +119,19 @@ namespace UnityEngine
             File.WriteAllLines(FilePath, Values.Select(kv => Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value)));
     }
 
-    public enum KeyCode { None = 0, C = 99, R = 114, V = 118, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, F1 = 282, F2 = 283, F3 = 284, F4 = 285 }
+    public enum KeyCode { None = 0, Space = 32, C = 99, R = 114, V = 118, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, F1 = 282, F2 = 283, F3 = 284, F4 = 285 }
 
-    /// <summary>Unity's keyboard and mouse: no such device here, so nothing is pressed.</summary>
+    /// <summary>Unity's keyboard and mouse: no such device here, so nothing is pressed but the keys a host holds.</summary>
     public static class Input
     {
         public static Vector3 mousePosition => Vector3.zero;
         /// <summary>The text typed this frame: set by the host (the start's `type` lines), read by InputField.</summary>
         public static string inputString { get; set; } = "";
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyDown(string name) => false;
+        /// <summary>The keys pressed this frame: set by a host that plays the keyboard's part (the tools example), which clears them after the frame.</summary>
+        public static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        public static bool GetKey(KeyCode key) => keys.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
+        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode key) && keys.Contains(key);
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetKeyUp(string name) => false;
         public static bool GetMouseButtonDown(int button) => false;

@@ -551,6 +551,7 @@ namespace JALVIVIK.DirtyRace{
             
             if (fpsTimeleft <= 0.0){
                 float _fps = fpsFrames / fpsAccum;
+                fps = _fps;
                 lps = lpsFrames / fpsAccum;
                 
                 if (fpsListIndex >= FPS_MAX_ITEMS){
