@@ -2,6 +2,7 @@
 // Texture2D keeps a real pixel buffer in its format's byte layout; Material keeps its properties by id.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -362,10 +363,40 @@ namespace UnityEngine
         public void Activate() { }
     }
 
-    /// <summary>Screenshots: nothing is rendered, so no file is written.</summary>
+    /// <summary>Screenshots: nothing is rendered, so the file written is a blank (black) PNG picture of the screen's size.</summary>
     public static class ScreenCapture
     {
-        public static void CaptureScreenshot(string filename, int superSize) { }
+        public static void CaptureScreenshot(string filename, int superSize)
+        {
+            int w = Screen.width * Math.Max(1, superSize), h = Screen.height * Math.Max(1, superSize);
+            var pixels = new MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(pixels, System.IO.Compression.CompressionLevel.Fastest, true))
+            {
+                var row = new byte[1 + w * 3];
+                for (int y = 0; y < h; y++) z.Write(row, 0, row.Length);
+            }
+            using var png = File.Create(filename);
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            Chunk(png, "IHDR", BigEndian((uint)w).Concat(BigEndian((uint)h)).Concat(new byte[] { 8, 2, 0, 0, 0 }).ToArray());
+            Chunk(png, "IDAT", pixels.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+        }
+
+        static byte[] BigEndian(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+
+        static void Chunk(Stream png, string type, byte[] data)
+        {
+            byte[] body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            uint crc = 0xffffffff;
+            foreach (byte b in body)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1;
+            }
+            png.Write(BigEndian((uint)data.Length));
+            png.Write(body);
+            png.Write(BigEndian(~crc));
+        }
     }
 }
 
