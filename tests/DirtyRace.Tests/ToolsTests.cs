@@ -286,6 +286,13 @@ public class ToolsTests
             Assert.Equal("Buthanbang_pickup_new", Shown().Name);
             Assert.True(single.highCam.enabled);
             Assert.False(single.lowCam.enabled);
+
+            // The photo transform's preview camera is the camera on its own object, once there is one.
+            AdjustPhotoTransform adjust = single.podium.gameObject.AddComponent<AdjustPhotoTransform>();
+            Assert.False(adjust.GetCamera());
+            Camera preview = adjust.gameObject.AddComponent<Camera>();
+            Assert.True(adjust.GetCamera());
+            Assert.Same(preview, adjust.previewCam);
         }
         finally
         {
