@@ -3,6 +3,7 @@
 // their Awake, OnEnable and Start run as in the game. Parts the game loads by name stay prefabs under src/Resources/.
 using System.Collections.Generic;
 using System.Linq;
+using JALVIVIK.Avatar;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
@@ -114,6 +115,7 @@ public static class Scenes
 
         Missions(controller);
         MapOnWall(controller);
+        Avatars(controller);
         game.SetActive(true);
     }
 
@@ -447,4 +449,66 @@ public static class Scenes
         map.eventName = "Map";
         map.icon = Add<SpriteRenderer>("Icon", map.gameObject);
     }
+    // ---- Avatars (avatars and animation area) ----
+
+    /// <summary>The garage's mechanic, Charlie, who walks over the garage's Nodes to the FixingNodes around the car (MechanicAI)
+    /// and talks when clicked (ActivateAvatar); the player's figure in the garage, the one of the profile's gender (SelectAvatar);
+    /// the supporters standing by the track while a race is on (SupporterAI).</summary>
+    static void Avatars(GameController controller)
+    {
+        GameObject nodes = new GameObject("Nodes"), edges = new GameObject("Edges"), fixing = new GameObject("FixingNodes");
+        var spots = new Dictionary<string, Node>();
+        foreach ((string name, float x, float z, string connection) in new[] { ("Tools", -4f, 3f, null), ("Door", 0f, -7f, null),
+            ("FrontLeft", -3f, 3f, null), ("FrontRight", 3f, 3f, null), ("RearLeft", -3f, -3.5f, null), ("RearRight", 3f, -3.5f, null),
+            ("Motor", 0f, 2.8f, "FrontRight"), ("RRWheel", 1.6f, -1.5f, "RearRight"), ("Trunk", 0f, -3f, "RearLeft") })
+        {
+            Node node = spots[name] = Place(name, (connection == null ? nodes : fixing).transform, x, z).gameObject.AddComponent<Node>();
+            node.connection = connection;
+        }
+        foreach (string edge in new[] { "Tools-FrontLeft", "FrontLeft-FrontRight", "FrontLeft-RearLeft", "FrontRight-RearRight", "RearLeft-RearRight", "RearLeft-Door", "RearRight-Door" })
+        {
+            Edge link = Add<Edge>(edge, edges);
+            (link.first, link.second) = (spots[edge.Split('-')[0]], spots[edge.Split('-')[1]]);
+        }
+        GameObject mechanic = Add<Transform>("Mechanic", controller.garageMode.gameObject).gameObject;
+        GameObject character = Add<Animator>("Character", mechanic).gameObject;
+        GameObject avatar = Add<Transform>("Avatar", mechanic, false).gameObject;
+        avatar.AddComponent<CapsuleCollider>();
+        MechanicAvatar npc = avatar.AddComponent<MechanicAvatar>();
+        npc.character = character;
+        Serialized(npc, "mode", MechanicAvatar.Modes.MECHANIC); // at work by his tools until his first errand
+        MechanicAI ai = avatar.AddComponent<MechanicAI>();
+        (ai.nodes, ai.edges, ai.temp) = (nodes, edges, Add<Transform>("Temp", edges).gameObject);
+        avatar.AddComponent<ActivateAvatar>();
+        avatar.SetActive(true);
+
+        SelectAvatar figure = Add<SelectAvatar>("PlayerFigure", controller.garageMode.gameObject, false);
+        figure.transform.position = new Vector3(-2f, 0f, -5f);
+        figure.maleAvatar = Object.Instantiate(Resources.Load<GameObject>("Avatar/Player/PlayerMale"), figure.transform, false);
+        figure.femaleAvatar = Object.Instantiate(Resources.Load<GameObject>("Avatar/Player/PlayerFemale"), figure.transform, false);
+        figure.gameObject.SetActive(true);
+
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject fan = Add<Transform>("Supporter" + i, controller.raceMode.gameObject).gameObject;
+            fan.transform.position = new Vector3(990f + 2f * i, 0f, 60f);
+            GameObject body = Add<Animator>("Character", fan).gameObject;
+            body.transform.position = fan.transform.position;
+            GameObject supporter = Add<Transform>("Avatar", fan, false).gameObject;
+            SupporterAvatar stand = supporter.AddComponent<SupporterAvatar>();
+            stand.character = body;
+            stand.animType = i % 2 == 0 ? CPAvatar.AnimType.MALE : CPAvatar.AnimType.FEMALE;
+            Serialized(stand, "mode", SupporterAvatar.Modes.SUPPORTER);
+            SupporterAI cheer = supporter.AddComponent<SupporterAI>();
+            cheer.state = i < 2 ? SupporterAI.State.stand : SupporterAI.State.sit;
+            cheer.animType = i == 0 ? SupporterAI.AnimType.random : SupporterAI.AnimType.wawing;
+            supporter.SetActive(true);
+        }
+    }
+
+    /// <summary>A private [SerializeField] the scene sets.</summary>
+    static void Serialized(Component component, string field, object value) =>
+        component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(component, value);
+
+    // ---- end of avatars ----
 }
