@@ -238,4 +238,158 @@ public class AvatarTests
             Leave();
         }
     }
+
+    [Fact]
+    public void SupportersByTheTrackStandOrSitAndCheerOnceTheRaceModeIsOn()
+    {
+        SaveProfile("Racer", 500, "Wanja_SE_4x4", new[] { "ArriveMission", "MotelMission", "FirstRaceMission" });
+        try
+        {
+            LoadOnProfileScreen();
+            SupporterAvatar[] fans = GM.Instance.gameController.raceMode.GetComponentsInChildren<SupporterAvatar>(true);
+            Assert.Equal(4, fans.Length);
+            Assert.All(fans, fan => Assert.False(fan.isActiveAndEnabled)); // no race: nobody by the track
+
+            GM.Instance.Event(GameEventType.GAME, "Race", "Redland"); // to the backyard track
+            Steps(30);
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Assert.All(fans, fan => Assert.True(fan.isActiveAndEnabled));
+            Assert.All(fans, fan => Assert.True(Body(fan).GetBool("Delay")));
+            Assert.Equal(new[] { true, true, false, false }, fans.Select(fan => Body(fan).GetBool("Stand")));
+
+            Steps(8 * 50 + 10); // past the longest delay
+            Assert.All(fans, fan => Assert.False(Body(fan).GetBool("Delay")));
+            Assert.All(fans.Skip(1), fan => Assert.Equal((int)SupporterAI.AnimType.wawing, Body(fan).GetInteger("Type")));
+            Assert.InRange(Body(fans[0]).GetInteger("Type"), 0, 4); // a random cheer
+        }
+        finally
+        {
+            Leave();
+        }
+    }
+
+    [Fact]
+    public void TheProfilesFigureIsShownAndUsedAndTheMechanicTalksWhenClicked()
+    {
+        // a profile whose player picked the female figure on the profile card (saved as RedlandTests.SaveProfile does)
+        Profile profile = Profile.Instance;
+        profile.EnableSave = true;
+        profile.IsProfileExists(3);
+        profile.CreateProfile(3);
+        profile.Name = "Ruby";
+        Profile.gender = Gender.Female;
+        GM.Instance.Player.SetActiveCar("Wanja_SE_4x4");
+        MissionControl.Instance.completedMissions.Clear();
+        foreach (string mission in new[] { "ArriveMission", "MotelMission" }) MissionControl.Instance.completedMissions[mission] = new Mission.SaveData();
+        profile.Save();
+        (Profile.gender, Profile.balance) = (Gender.Male, 0);
+        GM.Instance.Player.RemoveCar("");
+        MissionControl.Instance.completedMissions.Clear();
+        try
+        {
+            LoadOnProfileScreen();
+            Assert.Equal(Gender.Female, Profile.gender);
+            SelectAvatar figure = Object.FindObjectOfType<SelectAvatar>();
+            Assert.True(figure.femaleAvatar.activeSelf);
+            Assert.False(figure.maleAvatar.activeSelf);
+            LocoAvatar shown = figure.femaleAvatar.GetComponentInChildren<LocoAvatar>();
+            Assert.False(shown.isProcessInput); // a figure that stands: no input moves it
+            Assert.Equal(CPAvatar.AnimType.FEMALE, shown.animType);
+
+            DriverAvatar player = GM.Instance.Player.Avatar; // the player's own avatar is the one of her gender too
+            Assert.Equal(CPAvatar.AnimType.FEMALE, player.animType);
+            Assert.Equal("PlayerFemale(Clone)", player.transform.parent.name);
+
+            // the mechanic is clicked (the engine's mouse messages on his collider): he talks
+            ActivateAvatar click = Mechanic().GetComponent<ActivateAvatar>();
+            foreach (string message in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(ActivateAvatar).GetMethod(message, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(click, null);
+            Steps(5);
+            DialogManager dialogs = Object.FindObjectOfType<DialogManager>();
+            Assert.Contains(dialogs.dialogBox.msgText.text + dialogs.speechBubble.messageText.text,
+                new[] { "A customer brought a car in. Want the job?", "No jobs now, finish what you're on first." }); // no job while a mission is on
+
+            Assert.True(click.GetComponent<CapsuleCollider>().enabled);
+            GM.Instance.Event(GameEventType.UI, "carlift_moving_up", "");
+            Assert.False(click.GetComponent<CapsuleCollider>().enabled); // the car lift's way: he cannot be clicked
+            GM.Instance.Event(GameEventType.UI, "carlift_position_down", "");
+            Assert.True(click.GetComponent<CapsuleCollider>().enabled);
+        }
+        finally
+        {
+            Leave();
+            Profile.gender = Gender.Male;
+        }
+    }
+
+    [Fact]
+    public void PathfindingTakesTheShortestWayJoinsTheCarsSpotsAndFindsNoWayToAnUnreachableNode()
+    {
+        GameObject nodes = new GameObject("Nodes"), edges = new GameObject("Edges"), temp = new GameObject("Temp"), fixing = new GameObject("FixingNodes");
+        Node Spot(string name, GameObject parent, float x, float z, string connection = null)
+        {
+            Node node = new GameObject(name).AddComponent<Node>();
+            node.transform.SetParent(parent.transform);
+            node.transform.position = new Vector3(x, 0f, z);
+            node.connection = connection;
+            return node;
+        }
+        Node a = Spot("A", nodes, 0, 0), b = Spot("B", nodes, 0, 10), c = Spot("C", nodes, 3, 5), d = Spot("D", nodes, 10, 5), lone = Spot("Lone", nodes, 20, 20);
+        foreach ((Node first, Node second) in new[] { (a, b), (a, c), (c, b), (a, d), (d, b) })
+        {
+            Edge edge = new GameObject(first.name + second.name).AddComponent<Edge>();
+            edge.transform.SetParent(edges.transform);
+            (edge.first, edge.second) = (first, second);
+        }
+        try
+        {
+            var paths = new Pathfinding(nodes, edges, temp);
+            Assert.False(paths.carConnected); // no car spot joins the garage yet
+            paths.Astar(a, b);
+            Assert.Equal(new[] { a, b }, paths.stack.ToArray()); // straight on, not round C or D
+
+            Spot("Wheel", fixing, 4, 6, "C");
+            Spot("Roof", fixing, 5, 5, "Nowhere");
+            paths.ConnectCar();
+            Assert.True(paths.carConnected);
+            Assert.Single(temp.GetComponentsInChildren<Edge>()); // the wheel joins C; the roof names no node
+            paths.Astar(b, fixing.transform.Find("Wheel").GetComponent<Node>());
+            Assert.Equal(new[] { "B", "C", "Wheel" }, paths.stack.Select(n => n.name));
+
+            paths.Astar(a, lone);
+            Assert.Empty(paths.stack);
+            paths.Astar(a, fixing.transform.Find("Roof").GetComponent<Node>());
+            Assert.Empty(paths.stack);
+        }
+        finally
+        {
+            foreach (GameObject root in new[] { nodes, edges, temp, fixing }) Object.Destroy(root);
+            Steps(1);
+        }
+    }
+
+    [Fact]
+    public void MechanicSentToASpotTheGarageLacksWorksWhereHeStands()
+    {
+        SaveProfile("Owner", 500, "Wanja_SE_4x4", new[] { "ArriveMission", "MotelMission" });
+        try
+        {
+            LoadOnProfileScreen();
+            Object.Destroy(GameObject.Find("FixingNodes/RRWheel")); // the car has no right rear wheel spot
+            MechanicAvatar mechanic = Mechanic();
+            Transform door = GameObject.Find("Nodes/Door").transform;
+            for (int i = 0; i < 1000 && mechanic.Mode != MechanicAvatar.Modes.MECHANIC; i++)
+            {
+                RootMotion(mechanic);
+                Steps(1);
+            }
+            Assert.Equal(door.position, mechanic.character.transform.position); // he stays at the door
+            Steps(2);
+            Assert.Equal((int)MechanicAnimator.AnimType.RRWheel, Body(mechanic).GetInteger("AnimType")); // and works there
+        }
+        finally
+        {
+            Leave();
+        }
+    }
 }
