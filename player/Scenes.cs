@@ -449,6 +449,7 @@ public static class Scenes
         map.eventName = "Map";
         map.icon = Add<SpriteRenderer>("Icon", map.gameObject);
     }
+
     // ---- Avatars (avatars and animation area) ----
 
     /// <summary>The garage's mechanic, Charlie, who walks over the garage's Nodes to the FixingNodes around the car (MechanicAI)
