@@ -3,7 +3,8 @@
 // scene holds (Scenes.cs), and runs the player loop frame by frame. Each line
 // typed on standard input is the input device for one frame: Rewired actions by name, separated by
 // spaces, a button as `UISubmit`, an axis as `UIHorizontal=1`; `type <text>` is text typed on the keyboard
-// (the selected input field takes it). `quit` or the end of input stops it.
+// (the selected input field takes it); `click <object>` is the mouse clicking the object of that name (its collider).
+// `quit` or the end of input stops it.
 // It prints the log, the scene each time one is loaded, and the texts of the active UI Text components whenever they change.
 using System;
 using System.Collections.Concurrent;
@@ -41,6 +42,7 @@ static class Program
             {
                 if (line.Trim() == "quit") break;
                 if (line.StartsWith("type ")) Input.inputString = line.Substring(5);
+                else if (line.StartsWith("click ")) Input.clicked = GameObject.Find(line.Substring(6).Trim());
                 else Press(line);
             }
             else if (lines.IsCompleted) break;

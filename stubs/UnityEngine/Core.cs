@@ -129,6 +129,9 @@ namespace UnityEngine
         public static string inputString { get; set; } = "";
         /// <summary>The keys pressed this frame: set by a host that plays the keyboard's part (the tools example), which clears them after the frame.</summary>
         public static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        /// <summary>The object whose collider the mouse clicks this frame: set by the host (the start's `click` lines); the
+        /// player loop sends its behaviours OnMouseEnter, OnMouseDown and OnMouseUp before Update, then clears it.</summary>
+        public static GameObject clicked;
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode key) && keys.Contains(key);

@@ -53,6 +53,11 @@ namespace UnityEngine
                 foreach (var c in live) if (Runs(c)) Send(c, "FixedUpdate", null);
                 Time.fixedStep = false;
             }
+            GameObject clicked = Input.clicked;
+            Input.clicked = null;
+            if (clicked != null && clicked.activeInHierarchy && clicked.GetComponent<Collider>() != null)
+                foreach (string message in new[] { "OnMouseEnter", "OnMouseDown", "OnMouseUp" })
+                    foreach (var c in clicked.GetComponents<MonoBehaviour>()) if (Runs(c)) Send(c, message, null);
             foreach (var c in live) if (Runs(c)) Send(c, "Update", null);
             RunTimers();
             StepCoroutines(false);
