@@ -48,6 +48,7 @@ static class Program
             Rewired.Device.NextFrame();
             Input.inputString = "";
             PrintScreen(screen);
+            PrintCamera();
             Thread.Sleep((int)(FrameTime * 1000));
         }
     }
@@ -71,5 +72,19 @@ static class Program
             screen[text] = text.text;
             if (!string.IsNullOrEmpty(text.text)) Console.WriteLine("[screen] " + text.name + ": " + text.text);
         }
+    }
+
+    // The camera the screen shows: printed when another camera takes over or it turns (by 15 degrees or more).
+    static string camera;
+
+    static void PrintCamera()
+    {
+        Camera active = JALVIVIK.DirtyRace.CameraManager.Instance.ActiveCamera;
+        if (active == null || !active.gameObject.activeInHierarchy) return;
+        Transform t = active.transform;
+        string shown = active.transform.parent?.name + "/" + active.name + " facing " + Mathf.Round(t.eulerAngles.y / 15f) * 15f % 360f;
+        if (shown == camera) return;
+        camera = shown;
+        Console.WriteLine(FormattableString.Invariant($"[camera] {shown} at ({t.position.x:0.#}, {t.position.y:0.#}, {t.position.z:0.#})"));
     }
 }

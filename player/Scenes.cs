@@ -114,6 +114,7 @@ public static class Scenes
 
         Missions(controller);
         MapOnWall(controller);
+        World(controller);
         game.SetActive(true);
     }
 
@@ -447,4 +448,68 @@ public static class Scenes
         map.eventName = "Map";
         map.icon = Add<SpriteRenderer>("Icon", map.gameObject);
     }
+
+    // ---- Camera, world and home ----
+
+    /// <summary>The cameras' controls (the car's hood, cockpit and chase cameras, the walking player's, the cut scenes' and the
+    /// photo mode's), the sky's light curve and what follows the time of day (a street lamp, a neon sign, dust, a reflection
+    /// probe, a sandstorm), the clocks at the motel, the terrain and the objects shown by game mode and distance, and a
+    /// world sound.</summary>
+    static void World(GameController controller)
+    {
+        GameObject race = controller.cams.GetCameraSet("Race");
+        Add<Camera>("External", race);
+        foreach (Transform camera in race.transform)
+        {
+            CameraControlCar control = camera.gameObject.AddComponent<CameraControlCar>();
+            control.fixedMount = camera.name != "External";
+            control.iteratable = true;
+        }
+        CameraControlAvatar walk = controller.cams.GetCameraSet("Walk").transform.GetChild(0).gameObject.AddComponent<CameraControlAvatar>();
+        (walk.height, walk.followDistance, walk.targetVerticalOffset) = (2f, 4f, Vector3.up * 1.5f);
+        GameObject cutScene = Add<Transform>("Set_CutScene", controller.cams.gameObject).gameObject;
+        Add<Camera>("CutScene", cutScene).gameObject.AddComponent<CutSceneCam>();
+        controller.cams.CameraSets = controller.cams.CameraSets.Append(cutScene).ToArray();
+        controller.photoMode.cameraRotate = controller.cams.GetCameraSet("Photo").transform.GetChild(0).gameObject.AddComponent<CameraRotate>();
+
+        EnviroSky.instance.lightSettings.ambientIntensity = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        GameObject world = new GameObject("World");
+        GameObject lamp = Add<Light>("StreetLamp", world, false).gameObject;
+        lamp.AddComponent<TOD_Light>().lightSource = lamp.GetComponent<Light>();
+        lamp.SetActive(true);
+        GameObject neon = Add<MeshRenderer>("Neon", world, false).gameObject;
+        neon.GetComponent<MeshRenderer>().sharedMaterial = new Material { name = "Neon" };
+        TOD_Emission emission = neon.AddComponent<TOD_Emission>();
+        (emission.dayColor, emission.nightColor) = (Color.black, Color.white);
+        neon.SetActive(true);
+        TOD_Particles dust = Add<TOD_Particles>("Dust", world);
+        dust.materials.Add(new TOD_MaterialProperty { material = new Material(), dayColor = Color.white, nightColor = new Color(0.5f, 0.5f, 0.5f) });
+        Add<ReflectionProbe>("ReflectionProbe", world).gameObject.AddComponent<TOD_ReflectionProbe>();
+        TOD_Sandstorm storm = Add<TOD_Sandstorm>("Sandstorm", world, false);
+        Add<ParticleSystem>("Dust", storm.gameObject);
+        storm.startGradient2 = new Gradient { colorKeys = new[] { new GradientColorKey(Color.black, 0f), new GradientColorKey(Color.yellow, 1f) } };
+        storm.endGradient2 = storm.startGradient2;
+        storm.gameObject.SetActive(true);
+
+        Transform motel = controller.homeMode.homes[0].transform;
+        GameObject clock = Add<Clock>("Clock", motel.gameObject, false).gameObject;
+        foreach (string hand in new[] { "HoursHandle", "MinutesHandle" }) Add<MeshRenderer>(hand, clock);
+        foreach (string digit in new[] { "h1", "h2", "m1", "m2" }) Add<TextMesh>(digit, clock);
+        clock.SetActive(true);
+        Add<Text>("Clock", Add<Canvas>("ClockText", controller.homeMode.gameObject).gameObject.AddComponent<ClockText>().gameObject);
+
+        GameObject content = new GameObject("ContentManager");
+        content.AddComponent<TerrainProfile>();
+        content.AddComponent<ContentManager>();
+        Add<Terrain>("Terrain", world).gameObject.AddComponent<ContentVisibility>();
+        Add<ContentVisibility2>("GarageProps", world).garageMode = true;
+        ContentVisibility2 far = Add<Transform>("FarHouse", world, false).gameObject.AddComponent<ContentVisibility2>();
+        far.transform.position = new Vector3(0f, 0f, 1000f);
+        far.minimumDistance = 500f;
+        far.gameObject.SetActive(true);
+        Add<AudioSource>("Creek", world).maxDistance = 50f;
+        world.transform.Find("Creek").gameObject.AddComponent<EnvAudio>();
+    }
+
+    // ---- end of camera, world and home ----
 }
