@@ -1,4 +1,4 @@
-// Stand-in for Enviro - Sky and Weather's EnviroSky: the sky component, holding the values set on it (time, light curves, audio volumes, focused camera); the sky is not simulated.
+// Stand-in for Enviro - Sky and Weather's EnviroSky: the sky component, holding the values set on it (time, light curves, audio volumes, focused camera); its clock runs (EnviroTime), the sky is not drawn.
 using UnityEngine;
 
 public class EnviroSky : MonoBehaviour
@@ -22,6 +22,15 @@ public class EnviroSky : MonoBehaviour
     public EnviroLightSettings lightSettings = new EnviroLightSettings();
     public EnviroAudio Audio = new EnviroAudio();
     public Camera PlayerCamera;
+
+    // The sky's clock runs while its progress is Simulated: a day per cycle.
+    void Update()
+    {
+        if (GameTime.ProgressTime == EnviroTime.TimeProgressMode.Simulated && GameTime.cycleLengthInMinutes > 0f)
+        {
+            GameTime.Advance(Time.deltaTime * 86400.0 / (GameTime.cycleLengthInMinutes * 60.0));
+        }
+    }
 }
 
 public class EnviroLightSettings

@@ -103,4 +103,66 @@ public class WorldTests
             RedlandTests.Leave();
         }
     }
+
+    /// <summary>The profile's time for the clock's hour (GM.Clock starts the game's days at 8 o'clock).</summary>
+    static double At(float hour) => ((hour - 8f + 24f) % 24f) * GM.OneHour;
+
+    /// <summary>A profile past the tutorial in its car (RedlandTests.SaveProfile) whose game time is that hour of the clock.</summary>
+    static void SaveAt(string name, float hour)
+    {
+        Profile profile = Profile.Instance;
+        profile.EnableSave = true;
+        profile.IsProfileExists(3);
+        profile.CreateProfile(3);
+        profile.Name = name;
+        GM.Instance.Player.SetActiveCar("Wanja_SE_4x4");
+        MissionControl.Instance.completedMissions.Clear();
+        foreach (string mission in new[] { "ArriveMission", "MotelMission", "FirstRaceMission" })
+            MissionControl.Instance.completedMissions[mission] = new Mission.SaveData();
+        Profile.time = At(hour);
+        profile.Save();
+        GM.Instance.Player.RemoveCar("");
+        MissionControl.Instance.completedMissions.Clear();
+    }
+
+    [Fact]
+    public void AtDawnTheClockRunsIntoTheDayAndTheLampsSignsDustProbeAndSandstormFollow()
+    {
+        SaveAt("Dawn", 5.9f);
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            Frames(30);
+            Transform world = GameObject.Find("/World").transform;
+            Light lamp = world.Find("StreetLamp").GetComponent<Light>();
+            Material neon = world.Find("Neon").GetComponent<MeshRenderer>().sharedMaterial;
+            ReflectionProbe probe = world.Find("ReflectionProbe").GetComponent<ReflectionProbe>();
+            Material dust = world.Find("Dust").GetComponent<TOD_Particles>().materials[0].material;
+            ParticleSystem storm = world.Find("Sandstorm/Dust").GetComponent<ParticleSystem>();
+            Assert.Equal(5, (int)GM.Instance.Clock);
+            Assert.Equal(GM.TimeOfDayEnum.NIGHT, GM.Instance.TimeOfDay);
+            Assert.True(lamp.enabled);
+            Assert.Equal(Color.white, neon.GetColor("_EmissionColor"));
+            Assert.Equal(0.75f, probe.intensity);
+            Color nightDust = dust.GetColor("_TintColor");
+            Color nightStorm = storm.main.startColor.colorMax;
+
+            GM.Instance.ChangeSpeed(8f);
+            for (int i = 0; i < 3000 && GM.Instance.Clock < 6.5f; i++) Frames(1);
+            GM.Instance.ChangeSpeed(1f);
+            Frames(130);
+            Assert.Equal(6, (int)GM.Instance.Clock);
+            Assert.Equal(GM.TimeOfDayEnum.DAY, GM.Instance.TimeOfDay);
+            Assert.False(lamp.enabled);
+            Assert.Equal(Color.black, neon.GetColor("_EmissionColor"));
+            Assert.Equal(1f, probe.intensity);
+            Assert.True(dust.GetColor("_TintColor").r > nightDust.r);
+            Assert.True(storm.main.startColor.colorMax.r > nightStorm.r);
+        }
+        finally
+        {
+            GM.Instance.ChangeSpeed(1f);
+            RedlandTests.Leave();
+        }
+    }
 }
