@@ -492,6 +492,10 @@ public static class Scenes
         storm.gameObject.SetActive(true);
 
         Transform motel = controller.homeMode.homes[0].transform;
+        motel.position = new Vector3(150f, 0f, -150f);
+        controller.cams.GetCameraSet("Home").transform.GetChild(0).position = motel.position + new Vector3(0f, 1.6f, -3f);
+        controller.homeMode.homes[0].cameraSleepPosition.localPosition = new Vector3(0f, 1.2f, 1f);
+        controller.homeMode.homes[0].cameraSleepPosition.localRotation = Quaternion.Euler(30f, 90f, 0f);
         GameObject clock = Add<Clock>("Clock", motel.gameObject, false).gameObject;
         foreach (string hand in new[] { "HoursHandle", "MinutesHandle" }) Add<MeshRenderer>(hand, clock);
         foreach (string digit in new[] { "h1", "h2", "m1", "m2" }) Add<TextMesh>(digit, clock);

@@ -165,4 +165,54 @@ public class WorldTests
             RedlandTests.Leave();
         }
     }
+
+    [Fact]
+    public void AtHomeThePlayerSleepsTillMorningOpensTheMenuAndLeavesInHisCar()
+    {
+        SaveAt("Sleeper", 22f);
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            GameController game = GM.Instance.gameController;
+            Home.sleepCounter = 0;
+            GM.Instance.Event(GameEventType.GAME, "HomeMode");
+            Frames(3);
+            Assert.Equal(GameController.Mode.HOME, game.ActiveMode);
+            Assert.Equal("Home", CameraManager.Instance.ActiveCamera.name);
+            GameObject ui = GM.Instance.GetUI("HomeUI");
+            Assert.True(ui.transform.Find("Button_Drive/Image_Drive").GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.False(ui.transform.Find("Button_Drive/Image_Walk").GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.Equal("22:00", GameObject.Find("/Game/HomeMode/ClockText/Clock").GetComponent<UnityEngine.UI.Text>().text);
+
+            Frames(2, "Menu");
+            Assert.Equal("MainMenu", GM.Instance.GetCurrentWindowName());
+            GameObject.Find("/MainMenu/Close").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Frames(2);
+            Assert.Null(GM.Instance.GetCurrentWindowName());
+
+            Assert.Equal("Button_Sleep", FocusManager.Instance.GetFocusedItem().name);
+            Frames(2, "UISubmit");
+            Assert.Equal(1, Home.sleepCounter);
+            Assert.NotNull(GM.Instance.GetUI("ProgressSleep"));
+            Assert.False(ui.activeSelf);
+            for (int i = 0; i < 1200 && !ui.activeSelf; i++) Frames(1);
+            Assert.True(ui.activeSelf);
+            Assert.Null(GM.Instance.GetUI("ProgressSleep"));
+            Assert.Equal(8f, GM.Instance.Clock, 1);
+            Assert.Equal(GM.TimeOfDayEnum.DAY, GM.Instance.TimeOfDay);
+
+            Assert.True(FocusManager.Instance.SetFocus("Button_Drive"));
+            Frames(2, "UISubmit");
+            Assert.Equal(GameController.Mode.DRIVE, game.ActiveMode);
+            Assert.Equal(PlayerController.State.DRIVE, game.player.state);
+            Assert.Null(GM.Instance.GetUI("HomeUI"));
+            Vector3 exit = game.homeMode.homes[0].exitPosition.position, car = GM.Instance.Player.car.transform.position;
+            Assert.True(new Vector2(exit.x - car.x, exit.z - car.z).magnitude < 0.5f);
+        }
+        finally
+        {
+            Home.sleepCounter = 0;
+            RedlandTests.Leave();
+        }
+    }
 }
