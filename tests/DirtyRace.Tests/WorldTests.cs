@@ -1,4 +1,6 @@
+using System.Linq;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using Xunit;
 
@@ -119,6 +121,7 @@ public class WorldTests
         MissionControl.Instance.completedMissions.Clear();
         foreach (string mission in new[] { "ArriveMission", "MotelMission", "FirstRaceMission" })
             MissionControl.Instance.completedMissions[mission] = new Mission.SaveData();
+        Profile.balance = 5000;
         Profile.time = At(hour);
         profile.Save();
         GM.Instance.Player.RemoveCar("");
@@ -212,6 +215,42 @@ public class WorldTests
         finally
         {
             Home.sleepCounter = 0;
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void OnTheBackyardTrackTheMinimapShowsThePlayersCarWhereItDrives()
+    {
+        SaveAt("Racer", 12f);
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            GM.Instance.Event(GameEventType.GAME, "Race", "Redland", 0.01f);
+            Frames(3);
+            GameObject.Find("/RaceLobby/Cards").GetComponentsInChildren<EventCard>(true).First(c => c.name == "Redland_TimeLap").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            GameObject dialog = Object.FindObjectOfType<DialogManager>().dialogBox.gameObject;
+            for (int answer = 0; answer < 2; answer++)
+            {
+                for (int i = 0; i < 1200 && !dialog.activeSelf; i++) Frames(1);
+                Frames(2, "UISubmit");
+                Frames(5);
+            }
+
+            Minimap minimap = Object.FindObjectOfType<Minimap>();
+            Assert.Equal("Minimaps/Redland", minimap.name);
+            CarLogic car = GM.Instance.Player.car;
+            RectTransform icon = (RectTransform)minimap.transform.Find(car.name);
+            Assert.True(icon.gameObject.activeSelf);
+            car.transform.position = new Vector3(1100f, 0f, 50f);
+            Frames(1);
+            Assert.True(icon.anchoredPosition.magnitude < 0.01f);
+            car.transform.position = new Vector3(1250f, 0f, 150f);
+            Frames(1);
+            Assert.True(Vector2.Distance(new Vector2(150f, 100f), icon.anchoredPosition) < 0.01f);
+        }
+        finally
+        {
             RedlandTests.Leave();
         }
     }
