@@ -506,7 +506,8 @@ public static class Scenes
         content.AddComponent<TerrainProfile>();
         content.AddComponent<ContentManager>();
         Add<Terrain>("Terrain", world).gameObject.AddComponent<ContentVisibility>();
-        Add<ContentVisibility2>("GarageProps", world).garageMode = true;
+        ContentVisibility2 garageProps = Add<ContentVisibility2>("GarageProps", world);
+        (garageProps.garageMode, garageProps.driveMode) = (true, false);
         ContentVisibility2 far = Add<Transform>("FarHouse", world, false).gameObject.AddComponent<ContentVisibility2>();
         far.transform.position = new Vector3(0f, 0f, 1000f);
         far.minimumDistance = 500f;

@@ -237,6 +237,8 @@ public class WorldTests
                 Frames(5);
             }
 
+            for (int i = 0; i < 60 && AudioManager.Instance.audioMusic.isPlaying; i++) Frames(1);
+            Assert.False(AudioManager.Instance.audioMusic.isPlaying);
             Minimap minimap = Object.FindObjectOfType<Minimap>();
             Assert.Equal("Minimaps/Redland", minimap.name);
             CarLogic car = GM.Instance.Player.car;
@@ -248,6 +250,80 @@ public class WorldTests
             car.transform.position = new Vector3(1250f, 0f, 150f);
             Frames(1);
             Assert.True(Vector2.Distance(new Vector2(150f, 100f), icon.anchoredPosition) < 0.01f);
+        }
+        finally
+        {
+            RaceManager.Instance.RemoveRace();
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void PhotoModeShowsTheCarThroughThePhotoCameraAndTheDriveEventGoesBack()
+    {
+        SaveAt("Photographer", 12f);
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            GameController game = GM.Instance.gameController;
+            game.SwitchMode(GameController.Mode.PHOTO);
+            Frames(2);
+            Assert.Equal(GameController.Mode.PHOTO, game.ActiveMode);
+            Assert.True(game.photoMode.Active);
+            Assert.Same(game.photoMode.cameraRotate.gameObject, CameraManager.Instance.ActiveCamera.gameObject);
+            Assert.True(CameraManager.Instance.ActiveCamera.gameObject.activeInHierarchy);
+            Assert.Same(GM.Instance.Player.car, CameraManager.Instance.Car);
+
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            Frames(2);
+            Assert.Equal(GameController.Mode.DRIVE, game.ActiveMode);
+            Assert.False(game.photoMode.gameObject.activeSelf);
+            Assert.Equal("Cockpit", CameraManager.Instance.ActiveCamera.name);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheWorldShowsItsContentByModeAndDistanceAndItsSoundsByPlace()
+    {
+        SaveAt("Tourist", 12f);
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            Frames(15);
+            Transform world = GameObject.Find("/World").transform;
+            Terrain terrain = world.Find("Terrain").GetComponent<Terrain>();
+            GameObject garageProps = world.Find("GarageProps").gameObject, farHouse = world.Find("FarHouse").gameObject;
+            AudioSource creek = world.Find("Creek").GetComponent<AudioSource>();
+            Assert.Equal("Cockpit", CameraManager.Instance.ActiveCamera.name);
+            AudioSource music = AudioManager.Instance.audioMusic;
+            for (int i = 0; i < 300 && music.volume < AudioManager.Instance.MenuMusicVolume * 0.5f; i++) Frames(1);
+            Assert.Equal("music.music6", music.clip.name);
+            Assert.True(music.isPlaying);
+            Assert.Equal(AudioManager.Instance.MenuMusicVolume * 0.5f, music.volume);
+            Assert.True(terrain.enabled);
+            Assert.False(garageProps.activeSelf);
+            Assert.False(farHouse.activeSelf);
+            Assert.True(creek.enabled);
+            Assert.Equal(AudioManager.Instance.SFXVolume * 0.5f, creek.volume);
+            Assert.True(creek.GetComponent<AudioLowPassFilter>().enabled);
+
+            GM.Instance.Player.car.SetPosition(new Vector3(0f, 0f, 900f), Quaternion.identity);
+            Frames(15);
+            Assert.True(farHouse.activeSelf);
+            Assert.False(creek.enabled);
+
+            GM.Instance.gameController.SwitchMode(GameController.Mode.GARAGE);
+            Frames(15);
+            Assert.False(terrain.enabled);
+            Assert.True(garageProps.activeSelf);
+            Assert.False(farHouse.activeSelf);
+            Assert.True(creek.enabled);
+            Assert.Equal(AudioManager.Instance.SFXVolume, creek.volume);
+            Assert.False(creek.GetComponent<AudioLowPassFilter>().enabled);
         }
         finally
         {
