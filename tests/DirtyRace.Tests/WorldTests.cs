@@ -202,6 +202,11 @@ public class WorldTests
             Assert.True(ui.activeSelf);
             Assert.Null(GM.Instance.GetUI("ProgressSleep"));
             Assert.Equal(8f, GM.Instance.Clock, 1);
+            Frames(6);
+            Transform wallClock = game.homeMode.homes[0].transform.Find("Clock");
+            Assert.Equal("08", wallClock.Find("h1").GetComponent<TextMesh>().text + wallClock.Find("h2").GetComponent<TextMesh>().text);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(240f, 0f, 0f), wallClock.Find("HoursHandle").localRotation) < 1f);
+            Assert.Equal("08:0", GameObject.Find("/Game/HomeMode/ClockText/Clock").GetComponent<UnityEngine.UI.Text>().text.Substring(0, 4));
             Assert.Equal(GM.TimeOfDayEnum.DAY, GM.Instance.TimeOfDay);
 
             Assert.True(FocusManager.Instance.SetFocus("Button_Drive"));
@@ -250,6 +255,7 @@ public class WorldTests
             car.transform.position = new Vector3(1250f, 0f, 150f);
             Frames(1);
             Assert.True(Vector2.Distance(new Vector2(150f, 100f), icon.anchoredPosition) < 0.01f);
+            Frames(300); // the countdown's events come and the race starts
         }
         finally
         {
@@ -324,6 +330,30 @@ public class WorldTests
             Assert.True(creek.enabled);
             Assert.Equal(AudioManager.Instance.SFXVolume, creek.volume);
             Assert.False(creek.GetComponent<AudioLowPassFilter>().enabled);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void ACameraSetThatNeedsACarOrIsNotInTheSceneIsNotEnteredAndTheCameraStays()
+    {
+        RedlandTests.SaveProfile("Pedestrian", 500, "ArriveMission", "MotelMission", "FirstRaceMission");
+        try
+        {
+            RedlandTests.LoadOnProfileScreen();
+            CameraManager cm = CameraManager.Instance;
+            Camera walk = cm.ActiveCamera;
+            Assert.Equal("Walk", walk.name);
+            Assert.False(cm.Init("Race", CameraManager.CMMode.Drive));
+            Assert.False(cm.Init("Heli", CameraManager.CMMode.Drive, GM.Instance.Player.car));
+            Assert.False(cm.Init("TV", CameraManager.CMMode.Normal));
+            cm.NextCamButtonPressed();
+            Assert.Same(walk, cm.ActiveCamera);
+            Assert.Equal(CameraManager.CMMode.Walk, cm.Cmmode);
+            Assert.True(cm.SetIsActive("Walk"));
         }
         finally
         {
