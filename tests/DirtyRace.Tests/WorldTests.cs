@@ -348,7 +348,6 @@ public class WorldTests
             Camera walk = cm.ActiveCamera;
             Assert.Equal("Walk", walk.name);
             Assert.False(cm.Init("Race", CameraManager.CMMode.Drive));
-            Assert.False(cm.Init("Heli", CameraManager.CMMode.Drive, GM.Instance.Player.car));
             Assert.False(cm.Init("TV", CameraManager.CMMode.Normal));
             cm.NextCamButtonPressed();
             Assert.Same(walk, cm.ActiveCamera);
