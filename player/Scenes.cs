@@ -17,7 +17,7 @@ public static class Scenes
         switch (scene)
         {
             case "Start": Start(); break;
-            case "Redland": Redland(); RedlandRaces(GM.Instance.gameController); break;
+            case "Redland": Redland(); RedlandRaces(GM.Instance.gameController); SurfaceMap("Redland"); break;
             case "Yanagin": Track("Yanagin", "Yanagin"); break;
             case "Boodja": Track("Boodja", "BulletRun"); break;
             case "Gutta": Track("Gutta", "Gutta"); break;
@@ -446,5 +446,12 @@ public static class Scenes
         MapIcon map = Add<MeshCollider>("MapIcon", controller.garageMode.gameObject).gameObject.AddComponent<MapIcon>();
         map.eventName = "Map";
         map.icon = Add<SpriteRenderer>("Icon", map.gameObject);
+    }
+
+    // Surface map: the ground the scene's SurfaceMapLegacy tells the wheels they are on, its data as the scene holds it
+    // (Redland: the town's street past the parking houses, the garage's gravel yard, the dirt road east and the backyard track).
+    static void SurfaceMap(string scene)
+    {
+        GameObject.Find("/SurfaceMap").GetComponent<JALVIVIK.SurfaceMapLegacy.SurfaceMapLegacy>().data = Resources.Load<TextAsset>("SurfaceMap/" + scene);
     }
 }

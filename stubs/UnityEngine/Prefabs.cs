@@ -44,12 +44,19 @@ namespace UnityEngine
             finally { PlayerLoop.assetDepth--; }
         }
 
-        /// <summary>A ScriptableObject asset, `<path>.asset.json`: { "type": "...", "fields": { ... } }, its fields set as a prefab's.</summary>
+        /// <summary>A ScriptableObject asset, `<path>.asset.json`: { "type": "...", "fields": { ... } }, its fields set as a prefab's;
+        /// a field holding its sub-assets takes them as objects of that same form.</summary>
         internal static ScriptableObject LoadAsset(string file, Type type)
         {
             using var doc = JsonDocument.Parse(System.IO.File.ReadAllText(file));
-            var asset = ScriptableObject.CreateInstance(doc.RootElement.TryGetProperty("type", out var t) ? FindType(t.GetString()) : type);
-            if (doc.RootElement.TryGetProperty("fields", out var fields))
+            return Asset(doc.RootElement, type);
+        }
+
+        // An asset's own sub-assets (a material graph's nodes) stand inside its file as assets of the same form.
+        static ScriptableObject Asset(JsonElement e, Type type)
+        {
+            var asset = ScriptableObject.CreateInstance(e.TryGetProperty("type", out var t) ? FindType(t.GetString()) : type);
+            if (e.TryGetProperty("fields", out var fields))
                 foreach (var f in fields.EnumerateObject()) SetMember(asset, f.Name, f.Value.Clone(), null);
             return asset;
         }
@@ -151,6 +158,7 @@ namespace UnityEngine
         static object Convert(JsonElement value, Type type, GameObject root)
         {
             if (value.ValueKind == JsonValueKind.Null) return null;
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && value.ValueKind == JsonValueKind.Object) return Asset(value, type);
             if (typeof(Object).IsAssignableFrom(type)) return Reference(value.GetString(), type, root);
             if (type == typeof(AnimationCurve) && value.ValueKind == JsonValueKind.Array)
                 return new AnimationCurve(value.EnumerateArray().Select(k => k.EnumerateArray().Select(n => n.GetSingle()).ToArray())

@@ -123,6 +123,8 @@ namespace JALVIVIK.Vehicle
         private Frame frame;
 
         private Stats stats;
+        // the dirt, wear and rust the stats gather while the car is driven go onto its painted parts at each tick
+        private VTimer materialsTimer = new VTimer(250);
 
         public float acceleration;
         public float brake;
@@ -633,6 +635,9 @@ namespace JALVIVIK.Vehicle
 
                 SetSurfaceData();
                 GetTireSlip();
+                if (materialsTimer.Tick()) {
+                    UpdateMaterials();
+                }
 
                 AutoShift();
 
