@@ -1,6 +1,8 @@
 using System.Linq;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.MaterialGraph;
+using JALVIVIK.SurfaceMapLegacy;
+using Graph = JALVIVIK.MaterialGraph.Graph;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.UI;
@@ -36,12 +38,13 @@ public class MaterialGraphTests
         RedlandTests.Frames(1);
     }
 
-    /// <summary>The colour of one pixel (x, y) of the texture the body's material shows.</summary>
-    static Color32 Pixel(Body body, int x, int y, int texture = 0)
+    /// <summary>The colour of one pixel (x, y) of the albedo the body's material shows.</summary>
+    static Color32 Pixel(Body body, int x, int y) => Pixel((Texture2D)body.meshRenderer.sharedMaterial.GetTexture(ShaderTexture.main), x, y);
+
+    static Color32 Pixel(Texture2D texture, int x, int y)
     {
-        Texture2D albedo = (Texture2D)body.meshRenderer.sharedMaterial.GetTexture(texture == 0 ? ShaderTexture.main : ShaderTexture.metallicSmoothness);
-        byte[] raw = albedo.GetRawTextureData();
-        int i = (y * albedo.width + x) * 4;
+        byte[] raw = texture.GetRawTextureData();
+        int i = (y * texture.width + x) * 4;
         return new Color32(raw[i], raw[i + 1], raw[i + 2], raw[i + 3]);
     }
 
@@ -78,6 +81,19 @@ public class MaterialGraphTests
             RedlandTests.Frames(2);
             Assert.Equal(Rgb(painted), Pixel(body, 5, 5));
             Assert.Equal(Rgb(body.Stripecolor), Pixel(body, 5, 45));
+
+            Click(Services + "Paint"); // a new colour the player does not pay for is lost
+            Click(Paint + "ButtonBodyColor");
+            for (int i = 0; i < 30; i++)
+            {
+                Rewired.Device.SetAxis("UINext", 1);
+                RedlandTests.Frames(1);
+            }
+            Assert.NotEqual(Rgb(painted), Pixel(body, 5, 5));
+            Click(Paint + "ButtonPay");
+            Click("/Popup/Answer1");
+            RedlandTests.Frames(2);
+            Assert.Equal(Rgb(painted), Pixel(body, 5, 5));
         }
         finally
         {
@@ -126,6 +142,87 @@ public class MaterialGraphTests
         finally
         {
             RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheBodysGraphPaintsTheChosenStripesOverTheColourAndLaysRustAndDirtOverBothDullingTheGloss()
+    {
+        Graph graph = Graph.CreateInstance(Resources.Load<Graph>("MaterialGraph/Body"));
+        try
+        {
+            for (int i = 1; i <= 8; i++) graph.SetStripe("Stripe" + i, Resources.Load<TextAsset>("MaterialGraph/Stripes/Stripe" + i));
+            graph.Init();
+            graph.SetColor("MainColor", Color.blue);
+            graph.SetColor("StripeColor", Color.white);
+            graph.SetInt("Flags", 1 | 4); // the first and the third stripe
+            graph.SetGrayscale("Metallic", 0.2f);
+            graph.SetGrayscale("Smoothness", 0.8f);
+            graph.BuildTextures();
+            graph.FinalizeGraph();
+            Texture2D albedo = graph.GetTexture("Albedo");
+            Assert.Equal(new[] { Rgb(Color.blue), Rgb(Color.white), Rgb(Color.blue), Rgb(Color.white) },
+                new[] { Pixel(albedo, 0, 10), Pixel(albedo, 0, 30), Pixel(albedo, 0, 38), Pixel(albedo, 63, 45) });
+            Assert.Equal(new Color32(51, 0, 0, 204), Pixel(graph.GetTexture("MetallicSmoothness"), 0, 10));
+
+            graph.SetFloat("RustLevel", 1f);
+            graph.BuildTextures();
+            graph.FinalizeGraph();
+            Assert.Equal(Rgb(new Color(0.45f, 0.2f, 0.08f)), Pixel(graph.GetTexture("Albedo"), 0, 30));
+
+            graph.SetColor("DirtColor", Color.red);
+            graph.SetFloat("DirtLevel", 1f);
+            graph.BuildTextures();
+            graph.FinalizeGraph();
+            Assert.Equal(Rgb(Color.red), Pixel(graph.GetTexture("Albedo"), 0, 10));
+            Assert.Equal(new Color32(51, 0, 0, 0), Pixel(graph.GetTexture("MetallicSmoothness"), 0, 10));
+            Assert.Equal(Rgb(Color.white), Pixel(graph.GetTextureSync("AlbedoSimple"), 0, 30)); // the paint shop shows the paint alone
+        }
+        finally
+        {
+            Graph.DestroyInstance(graph);
+        }
+    }
+
+    [Fact]
+    public void TheSurfaceMapSplitsItsTrianglesIntoQuadsAndReadsTheSameGroundBackFromItsBytes()
+    {
+        // a 10 x 10 grid of squares of dirt and sand in turn, two triangles each: more than one node holds, so the tree splits
+        SurfaceType Ground(int x, int z) => (x + z) % 2 == 0 ? SurfaceType.DIRT : SurfaceType.SAND;
+        SurfaceMapNode tree = new SurfaceMapNode();
+        for (int x = 0; x < 10; x++)
+            for (int z = 0; z < 10; z++)
+            {
+                tree.AddTriangle(new Vector3(x, 0, z), new Vector3(x + 1, 0, z), new Vector3(x + 1, 0, z + 1), Ground(x, z), true);
+                tree.AddTriangle(new Vector3(x, 0, z), new Vector3(x + 1, 0, z + 1), new Vector3(x, 0, z + 1), Ground(x, z), true);
+            }
+        tree.InitNode();
+        var bytes = new System.Collections.Generic.List<byte>();
+        void Write(SurfaceMapNode node)
+        {
+            if (node == null) return;
+            bytes.AddRange(node.Serialize());
+            foreach (SurfaceMapNode sub in new[] { node.NW, node.NE, node.SW, node.SE }) Write(sub);
+        }
+        Write(tree);
+
+        SurfaceMapLegacy map = new GameObject("SurfaceMap").AddComponent<SurfaceMapLegacy>();
+        try
+        {
+            map.defaultType = SurfaceType.GRAVEL;
+            Assert.Equal(SurfaceType.GRAVEL, map.GetSurfaceType(new Vector3(2.5f, 0, 2.5f))); // no map yet
+            map.Load(bytes.ToArray());
+            for (int x = 0; x < 10; x++)
+                for (int z = 0; z < 10; z++)
+                {
+                    Vector3 point = new Vector3(x + 0.25f, 3f, z + 0.75f);
+                    Assert.Equal((Ground(x, z), Ground(x, z)), (map.GetSurfaceType(point), tree.GetSurfaceType(point, SurfaceType.GRAVEL)));
+                }
+            Assert.Equal(SurfaceType.GRAVEL, map.GetSurfaceType(new Vector3(20f, 0, 5f)));
+        }
+        finally
+        {
+            Object.Destroy(map.gameObject);
         }
     }
 }
