@@ -18,7 +18,7 @@ public static class Scenes
         switch (scene)
         {
             case "Start": Start(); break;
-            case "Redland": Redland(); RedlandRaces(GM.Instance.gameController); break;
+            case "Redland": Redland(); RedlandRaces(GM.Instance.gameController); SurfaceMap("Redland"); break;
             case "Yanagin": Track("Yanagin", "Yanagin"); break;
             case "Boodja": Track("Boodja", "BulletRun"); break;
             case "Gutta": Track("Gutta", "Gutta"); break;
@@ -599,4 +599,11 @@ public static class Scenes
     }
 
     // ---- end of camera, world and home ----
+
+    // Surface map: the ground the scene's SurfaceMapLegacy tells the wheels they are on, its data as the scene holds it
+    // (Redland: the town's street past the parking houses, the garage's gravel yard, the dirt road east and the backyard track).
+    static void SurfaceMap(string scene)
+    {
+        GameObject.Find("/SurfaceMap").GetComponent<JALVIVIK.SurfaceMapLegacy.SurfaceMapLegacy>().data = Resources.Load<TextAsset>("SurfaceMap/" + scene);
+    }
 }
