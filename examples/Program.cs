@@ -83,6 +83,16 @@ static class Program
         box.SetActive(true);
         Frames(1);
         Console.WriteLine($"TestMouseDelegate: {string.Join(", ", mouse.triggers.Select(e => e.eventID))}; CreateBox: focus on {FocusManager.Instance.GetFocusedItem()?.name}");
+        GameObject mg = Inactive("MGTest"); // the chassis: the body of the loader's car, with the material graph the game ships
+        MGTest mgTest = mg.AddComponent<MGTest>();
+        mgTest.label = mg.AddComponent<Text>();
+        mgTest.chassis = (Body)GM.Instance.Player.car.Get("Body", "Root");
+        mg.SetActive(true);
+        Frames(2);
+        Texture2D albedo = mgTest.chassis.materialGraph.GetTexture("Albedo");
+        byte[] pixel = albedo.GetRawTextureData();
+        // its label would show the bake's time once it sees the graph finished: the graph bakes within the body's Update, which finalizes it there
+        Console.WriteLine($"MGTest: paint {mgTest.chassis.PaintColor}, baked albedo {albedo.width} x {albedo.height}, pixel (0, 0) {(Color)new Color32(pixel[0], pixel[1], pixel[2], pixel[3])}, label '{mgTest.label.text}'");
 
         // Photos: a group of cars on the slots, one car at a time on the podium (space: the other camera, then the next car).
         GroupPhoto group = Add<GroupPhoto>(g => { for (int i = 0; i < g.slots.Length; i++) (g.slots[i] = Child("Slot" + i, g.gameObject)).position = new Vector3(4f * i, 0f, -20f); });
