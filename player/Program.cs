@@ -5,7 +5,8 @@
 // spaces, a button as `UISubmit`, an axis as `UIHorizontal=1`; `type <text>` is text typed on the keyboard
 // (the selected input field takes it); `click <object>` is the mouse clicking the object of that name (its collider).
 // `quit` or the end of input stops it.
-// It prints the log, the scene each time one is loaded, and the texts of the active UI Text components whenever they change.
+// It prints the log, the scene each time one is loaded, the texts of the active UI Text components whenever they change,
+// the camera the screen shows and the needles of the screen's gauges when they turn.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,6 +37,7 @@ static class Program
         };
         Scenes.Start();
         var screen = new Dictionary<Text, string>();
+        var turns = new Dictionary<RectTransform, float>();
         while (Application.isPlaying)
         {
             if (lines.TryTake(out var line))
@@ -51,6 +53,7 @@ static class Program
             Input.inputString = "";
             PrintScreen(screen);
             PrintCamera();
+            PrintTurns(turns);
             Thread.Sleep((int)(FrameTime * 1000));
         }
     }
@@ -88,5 +91,17 @@ static class Program
         if (shown == camera) return;
         camera = shown;
         Console.WriteLine(FormattableString.Invariant($"[camera] {shown} at ({t.position.x:0.#}, {t.position.y:0.#}, {t.position.z:0.#})"));
+    }
+
+    // The screen's needles (a gauge's pointer on a canvas): printed when one turns by 30 degrees or more from where it was.
+    static void PrintTurns(Dictionary<RectTransform, float> turns)
+    {
+        foreach (var needle in UnityEngine.Object.FindObjectsOfType<RectTransform>())
+        {
+            float angle = Mathf.Round(needle.localEulerAngles.z / 30f) * 30f % 360f;
+            if (turns.TryGetValue(needle, out var shown) && shown != angle)
+                Console.WriteLine(FormattableString.Invariant($"[screen] {needle.parent?.name}/{needle.name} turned to {angle} degrees"));
+            turns[needle] = angle;
+        }
     }
 }
