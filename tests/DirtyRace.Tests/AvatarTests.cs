@@ -13,20 +13,7 @@ using static RedlandTests;
 public class AvatarTests
 {
     // Frames of one fixed step each, the given actions held (an axis as "Name=value").
-    static void Steps(int count, params string[] held)
-    {
-        for (int i = 0; i < count; i++)
-        {
-            foreach (string input in held)
-            {
-                string[] axis = input.Split('=');
-                if (axis.Length == 2) Rewired.Device.SetAxis(axis[0], float.Parse(axis[1], System.Globalization.CultureInfo.InvariantCulture));
-                else Rewired.Device.Press(input);
-            }
-            PlayerLoop.Frame(0.02f);
-            Rewired.Device.NextFrame();
-        }
-    }
+    static void Steps(int count, params string[] held) => VehicleTests.Input(count, 0.02f, held);
 
     static Animator Body(LocoAvatar avatar) => avatar.character.GetComponent<Animator>();
 

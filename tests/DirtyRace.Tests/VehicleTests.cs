@@ -21,7 +21,9 @@ public class VehicleTests
     }
 
     // Frames of the player's device, with the buttons pressed and the axes held in each.
-    static void Input(int frames, params string[] held)
+    static void Input(int frames, params string[] held) => Input(frames, 1f / 60f, held);
+
+    internal static void Input(int frames, float frameTime, params string[] held)
     {
         for (int i = 0; i < frames; i++)
         {
@@ -31,7 +33,7 @@ public class VehicleTests
                 if (axis.Length == 2) Rewired.Device.SetAxis(axis[0], float.Parse(axis[1], System.Globalization.CultureInfo.InvariantCulture));
                 else Rewired.Device.Press(input);
             }
-            PlayerLoop.Frame(1f / 60f);
+            PlayerLoop.Frame(frameTime);
             Rewired.Device.NextFrame();
         }
     }
