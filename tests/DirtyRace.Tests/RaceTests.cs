@@ -518,7 +518,7 @@ public class RaceTests
             Card("Redland_Challenge").GetComponent<Button>().onClick.Invoke();
             RedlandTests.Frames(3);
             Assert.Null(RaceManager.Instance.Race);
-            Assert.StartsWith("Your car doesn't fit the rules of this race:", Shown("/UI/Dialogs/SpeechBubble/Message"));
+            Assert.Equal("Your car doesn't fit the rules of this race:\n- Skill: Amateur", Shown("/UI/Dialogs/SpeechBubble/Message"));
             player.Skill = Driver.Skills.AMATEUR;
             Card("Redland_Challenge").GetComponent<Button>().onClick.Invoke();
             RedlandTests.Frames(3);
