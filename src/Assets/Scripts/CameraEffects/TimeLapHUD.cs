@@ -108,6 +108,8 @@ namespace JALVIVIK.DirtyRace
             positionDisplayBottom.gameObject.SetActive(player.result.laps.Count != 0);
             timesLabel.gameObject.SetActive(player.result.laps.Count != 0);
 
+            if (RaceManager.Instance.Race == null)
+                return;
             if (race != RaceManager.Instance.Race)
                 race = (TimeLap)RaceManager.Instance.Race;
 
