@@ -56,6 +56,7 @@ public static class Scenes
             int id = i + 1;
             Button answer = dialogs.dialogBox.actions[i] = Add<Button>("Answer" + id, dialogs.dialogBox.gameObject);
             Add<Text>("Label", answer.gameObject);
+            answer.transform.localPosition = new Vector3(200 * i - 200, -100, 0);
             answer.onClick.AddListener(() => dialogs.dialogBox.OnAction(id));
         }
         dialogs.speechBubble = Add<Image>("SpeechBubble", dialogs.gameObject, false).gameObject.AddComponent<SpeechBubble>();
