@@ -2,6 +2,7 @@ using System.Linq;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -222,6 +223,53 @@ public class MissionTests
             GM.Instance.Player.job = null;
             RedlandTests.Leave();
         }
+    }
+
+    [Fact]
+    public void AJobOfferTurnedDownLeavesNoJobAndAJobGivenBackTakesItsCarAndBudgetAway()
+    {
+        try
+        {
+            Load(Tutorial);
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(2);
+            Driver player = GM.Instance.Player;
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Other("dialog.charlie_job_offer.text".i18n(), "dialog.charlie_job_offer.action_text2".i18n());
+            Assert.Null(player.job);
+            Assert.Equal(100, player.Balance);
+
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Answer("dialog.charlie_job_offer.text".i18n());
+            Job job = player.job;
+            Assert.NotNull(job);
+            GM.Instance.Event(GameEventType.UI, "charlie", "");
+            Other("dialog.charlie_job_unfinished.text".i18n(), "dialog.charlie_job_unfinished.action_text2".i18n());
+            Assert.Null(player.job);
+            Assert.Equal(100, player.Balance);
+            Assert.False(player.HasCar(job.Car.Name));
+            RedlandTests.Frames(2);
+            Assert.Null(GameObject.Find("/JobHeader"));
+        }
+        finally
+        {
+            GM.Instance.Player.job?.Cancel();
+            GM.Instance.Player.job = null;
+            RedlandTests.Leave();
+        }
+    }
+
+    /// <summary>Moves the dialog box's focus to the answer left of it, as the player's UIHorizontal does, and submits it.</summary>
+    static void Other(string expected, string answer)
+    {
+        for (int i = 0; i < 900 && !Box.gameObject.activeSelf; i++) RedlandTests.Frames(1);
+        Assert.Equal(expected, Box.msgText.text);
+        Rewired.Device.SetAxis("UIHorizontal", -1f);
+        RedlandTests.Frames(1);
+        Rewired.Device.SetAxis("UIHorizontal", 0f);
+        RedlandTests.Frames(1);
+        Assert.Equal(answer, EventSystem.current.currentSelectedGameObject.GetComponentInChildren<Text>().text);
+        RedlandTests.Frames(2, "UISubmit");
     }
 
     [Fact]
