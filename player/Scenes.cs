@@ -163,6 +163,7 @@ public static class Scenes
         checkNow.gameObject.AddComponent<ButtonHelper>().initiallySelected = true;
         NotepadStatusFixlist fixlist = Widget<NotepadStatusFixlist>("Fixlist", notepad.gameObject, false);
         notepad.problemsList = fixlist.gameObject;
+        fixlist.transform.localPosition = new Vector3(20, 0, 0); // off the icons' line, so that moving down its rows stays in them
         fixlist.itemTemplate = Widget<Button>("Item", fixlist.gameObject, false).gameObject;
         fixlist.emptyTemplate = Widget<Button>("Empty", fixlist.gameObject, false).gameObject;
         foreach (GameObject row in new[] { fixlist.itemTemplate, fixlist.emptyTemplate })
