@@ -56,6 +56,7 @@ public static class Scenes
             int id = i + 1;
             Button answer = dialogs.dialogBox.actions[i] = Add<Button>("Answer" + id, dialogs.dialogBox.gameObject);
             Add<Text>("Label", answer.gameObject);
+            answer.transform.localPosition = new Vector3(200 * i - 200, -100, 0);
             answer.onClick.AddListener(() => dialogs.dialogBox.OnAction(id));
         }
         dialogs.speechBubble = Add<Image>("SpeechBubble", dialogs.gameObject, false).gameObject.AddComponent<SpeechBubble>();
@@ -162,6 +163,7 @@ public static class Scenes
         checkNow.gameObject.AddComponent<ButtonHelper>().initiallySelected = true;
         NotepadStatusFixlist fixlist = Widget<NotepadStatusFixlist>("Fixlist", notepad.gameObject, false);
         notepad.problemsList = fixlist.gameObject;
+        fixlist.transform.localPosition = new Vector3(20, 0, 0); // off the icons' line, so that moving down its rows stays in them
         fixlist.itemTemplate = Widget<Button>("Item", fixlist.gameObject, false).gameObject;
         fixlist.emptyTemplate = Widget<Button>("Empty", fixlist.gameObject, false).gameObject;
         foreach (GameObject row in new[] { fixlist.itemTemplate, fixlist.emptyTemplate })
