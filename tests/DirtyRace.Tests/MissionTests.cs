@@ -186,6 +186,7 @@ public class MissionTests
             GM.Instance.Event(GameEventType.GAME, "Garage");
             RedlandTests.Frames(2);
             Driver player = GM.Instance.Player;
+            int cars = player.CarList.Count;
             GM.Instance.Event(GameEventType.UI, "charlie", "");
             Answer("dialog.charlie_job_offer.text".i18n());
             Job job = player.job;
@@ -239,6 +240,7 @@ public class MissionTests
             Assert.Null(player.job);
             Assert.Equal(100, player.Balance);
 
+            int cars = player.CarList.Count;
             GM.Instance.Event(GameEventType.UI, "charlie", "");
             Answer("dialog.charlie_job_offer.text".i18n());
             Job job = player.job;
@@ -247,7 +249,7 @@ public class MissionTests
             Other("dialog.charlie_job_unfinished.text".i18n(), "dialog.charlie_job_unfinished.action_text2".i18n());
             Assert.Null(player.job);
             Assert.Equal(100, player.Balance);
-            Assert.False(player.HasCar(job.Car.Name));
+            Assert.Equal(cars, player.CarList.Count);
             RedlandTests.Frames(2);
             Assert.Null(GameObject.Find("/JobHeader"));
         }
