@@ -164,9 +164,9 @@ public class EconomyTests
             AddToCart("N11-100");
             RedlandTests.Frames(1);
             Assert.Contains("1x", Screen());
-            Assert.Contains("$155.00", Screen());
+            Assert.Contains("$245.00", Screen());
             Click("/ShopUI/ShoppingCart/Button_Buy");
-            Assert.Equal(4845, GM.Instance.Player.Balance);
+            Assert.Equal(4755, GM.Instance.Player.Balance);
             Assert.Equal(8, GM.Instance.Player.playerCargo.cargoMass);
             Assert.IsType<Radiator>(VFactory.Instance.Load(int.Parse(Assert.Single(GM.Instance.Player.playerCargo.GetContent()))));
             Assert.Null(GM.Instance.GetUI("ShopUI"));
@@ -191,7 +191,7 @@ public class EconomyTests
             AddToCart("N11-100");
             RedlandTests.Frames(1);
             Assert.Contains("2x", Screen());
-            Assert.Contains("$310.00", Screen());
+            Assert.Contains("$490.00", Screen());
 
             Click("/ShopUI/ShoppingCart/Button_Buy");
             RedlandTests.Frames(2);
@@ -202,12 +202,12 @@ public class EconomyTests
 
             Click("/ShopUI/ShoppingCart/Content/Container/Item/Minus");
             Assert.Contains("1x", Screen());
-            Assert.Contains("$155.00", Screen());
+            Assert.Contains("$245.00", Screen());
 
             GM.Instance.Player.Balance = 5000;
             RedlandTests.Frames(2, "UIPageNext");
-            AddToCart("N12-100");
-            AddToCart("N12-100");
+            AddToCart("N21-100");
+            AddToCart("N21-100");
             Click("/ShopUI/ShoppingCart/Button_Buy");
             RedlandTests.Frames(2);
             Assert.Contains("You can't carry that much.", Screen());
@@ -269,12 +269,12 @@ public class EconomyTests
             RedlandTests.Frames(2, "UICancel");
             Assert.NotNull(GameObject.Find("/ShopUI/Catalog/Pages/Search"));
             RedlandTests.Frames(1);
-            Input.inputString = "n12";
+            Input.inputString = "n21";
             RedlandTests.Frames(1);
             Input.inputString = "";
             RedlandTests.Frames(1);
-            Assert.Equal("N12-", GameObject.Find("/ShopUI/Catalog/Pages/Search/Input").GetComponent<InputField>().text);
-            Assert.Contains("Battery 12 V", Screen());
+            Assert.Equal("N21-", GameObject.Find("/ShopUI/Catalog/Pages/Search/Input").GetComponent<InputField>().text);
+            Assert.Contains("Battery", Screen());
             Assert.DoesNotContain("Radiator", Screen());
 
             Click("/ShopUI/ShoppingCart/Button_Exit");

@@ -193,12 +193,14 @@ public class ToolsTests
     [Fact]
     public void AllCarPhotoShootsEachCarBlueprintAtTheCarPositionAndQuits()
     {
-        // The editor's Assets folder: two car blueprints and the parts' blueprints the photos skip.
+        // The editor's Assets folder: every shipped blueprint (the cars and the shop's assembled products) and parts' blueprints the photos skip.
         string assets = Path.Combine(Application.dataPath, "JALVIVIK");
         string blueprints = Path.Combine(assets, "DirtyRace/Resources/Configs/Blueprints");
         Directory.CreateDirectory(blueprints);
-        foreach (string car in new[] { "Wanja", "Walea_75" })
-            File.Copy(Path.Combine(Resources.Root, "Configs/Blueprints", car + ".txt"), Path.Combine(blueprints, car + ".txt"));
+        string[] shipped = Directory.GetFiles(Path.Combine(Resources.Root, "Configs/Blueprints"), "*.txt");
+        foreach (string file in shipped)
+            File.Copy(file, Path.Combine(blueprints, Path.GetFileName(file)));
+        string[] cars = shipped.Select(Path.GetFileNameWithoutExtension).Where(n => !n.StartsWith("Engine_") && !n.StartsWith("Exhaust") && !n.StartsWith("Wheel_")).OrderBy(n => n).ToArray();
         foreach (string part in new[] { "Engine_XL6.txt", "Wheel_Burnu.txt", "Exhaust_Sport.txt", "Walea.bak" })
             File.WriteAllText(Path.Combine(blueprints, part), "Frame,Root,FrameMount,Frame,Walea");
         string home = Environment.GetEnvironmentVariable("HOME");
@@ -214,7 +216,7 @@ public class ToolsTests
             Time.timeScale = 1f;
             photo.AddComponent<AllCarPhoto>();
             var posed = new System.Collections.Generic.HashSet<string>();
-            for (int i = 0; i < 60 && Application.isPlaying; i++)
+            for (int i = 0; i < 10 * shipped.Length && Application.isPlaying; i++)
             {
                 RedlandTests.Frames(1);
                 foreach (CarLogic car in UnityEngine.Object.FindObjectsOfType<CarLogic>())
@@ -223,9 +225,9 @@ public class ToolsTests
             }
             Assert.False(Application.isPlaying);
             Assert.Equal(QualitySettings.names.Length - 1, QualitySettings.GetQualityLevel());
-            Assert.Equal(new[] { "Walea_75", "Wanja" }, posed.OrderBy(n => n));
+            Assert.Equal(cars, posed.OrderBy(n => n));
             string[] photos = Directory.GetFiles(Path.Combine(desk, "Desktop/Revhead_AllCar")).Select(Path.GetFileName).OrderBy(n => n).ToArray();
-            Assert.Equal(new[] { "Walea_75_.png", "Wanja_.png" }, photos); // name_plate: these blueprints give no plate
+            Assert.Equal(cars.Select(n => n + "_.png"), photos); // name_plate: these blueprints give no plate
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Path.Combine(desk, "Desktop/Revhead_AllCar", photos[0])).Take(4));
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<CarLogic>());
         }
