@@ -158,17 +158,17 @@ public class EconomyTests
             RedlandTests.Frames(2, "UIPageNext");
             Assert.Contains("Generic", Screen());
             RedlandTests.Frames(2, "UIPageNext");
-            Assert.Contains("N11-100", Screen());
-            Assert.Contains("Radiator", Screen());
+            Assert.Contains("N28-100", Screen());
+            Assert.Contains("Water pump", Screen());
 
-            AddToCart("N11-100");
+            AddToCart("N28-100");
             RedlandTests.Frames(1);
             Assert.Contains("1x", Screen());
-            Assert.Contains("$245.00", Screen());
+            Assert.Contains("$88.00", Screen());
             Click("/ShopUI/ShoppingCart/Button_Buy");
-            Assert.Equal(4755, GM.Instance.Player.Balance);
-            Assert.Equal(8, GM.Instance.Player.playerCargo.cargoMass);
-            Assert.IsType<Radiator>(VFactory.Instance.Load(int.Parse(Assert.Single(GM.Instance.Player.playerCargo.GetContent()))));
+            Assert.Equal(4912, GM.Instance.Player.Balance);
+            Assert.Equal(3, GM.Instance.Player.playerCargo.cargoMass);
+            Assert.IsType<WaterPump>(VFactory.Instance.Load(int.Parse(Assert.Single(GM.Instance.Player.playerCargo.GetContent()))));
             Assert.Null(GM.Instance.GetUI("ShopUI"));
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
         }
@@ -183,26 +183,26 @@ public class EconomyTests
     {
         try
         {
-            Garage(200);
+            Garage(100);
             ShoppingCart cart = Shop();
             RedlandTests.Frames(2, "UIPageNext");
             RedlandTests.Frames(2, "UIPageNext");
-            AddToCart("N11-100");
-            AddToCart("N11-100");
+            AddToCart("N28-100");
+            AddToCart("N28-100");
             RedlandTests.Frames(1);
             Assert.Contains("2x", Screen());
-            Assert.Contains("$490.00", Screen());
+            Assert.Contains("$176.00", Screen());
 
             Click("/ShopUI/ShoppingCart/Button_Buy");
             RedlandTests.Frames(2);
             Assert.Contains("Sorry mate, you can't afford all that.", Screen());
-            Assert.Equal(200, GM.Instance.Player.Balance);
+            Assert.Equal(100, GM.Instance.Player.Balance);
             Assert.Equal(0, GM.Instance.Player.playerCargo.cargoMass);
             Assert.Equal(GameController.Mode.SHOP, GM.Instance.gameController.ActiveMode);
 
             Click("/ShopUI/ShoppingCart/Content/Container/Item/Minus");
             Assert.Contains("1x", Screen());
-            Assert.Contains("$245.00", Screen());
+            Assert.Contains("$88.00", Screen());
 
             GM.Instance.Player.Balance = 5000;
             RedlandTests.Frames(2, "UIPageNext");
@@ -275,7 +275,7 @@ public class EconomyTests
             RedlandTests.Frames(1);
             Assert.Equal("N21-", GameObject.Find("/ShopUI/Catalog/Pages/Search/Input").GetComponent<InputField>().text);
             Assert.Contains("Battery", Screen());
-            Assert.DoesNotContain("Radiator", Screen());
+            Assert.DoesNotContain("Water pump", Screen());
 
             Click("/ShopUI/ShoppingCart/Button_Exit");
             RedlandTests.Frames(2);

@@ -76,7 +76,6 @@ namespace JALVIVIK.DirtyRace
 			"None/Battery_66_Racing", "None/Battery_75_Racing", "None/BrakeF", "None/BrakeR", "None/Clutch", "None/DriveBeltL4", "None/DriveBeltL6",
 			"None/DriveBeltV6", "None/DriveBeltV8", "None/Fan", "None/Fusebox", "None/HalfAxle", "None/Horn", "None/OilFilter", "None/Swaybar",
 			"None/Thermostat", "None/WaterPump",
-			"None/Radiator", "None/Sparks",
 			"Walea/AirFilter", "Walea/AntirollF", "Walea/AntirollR", "Walea/BrakeF", "Walea/BrakeF_SE", "Walea/BrakeF_SR", "Walea/BrakeR",
 			"Walea/BrakeR_SE", "Walea/BrakeR_SR", "Walea/CarburetorL", "Walea/CarburetorV", "Walea/DBoxR2", "Walea/DBoxR2S", "Walea/DBoxR2W",
 			"Walea/DBoxR2_LS", "Walea/DBoxR2_LW", "Walea/DBoxR4W", "Walea/Dashboard", "Walea/Clock_Gauge", "Walea/SmallClock_Gauge", "Walea/DriveBelt",
