@@ -54,6 +54,7 @@ static class Program
             PrintScreen(screen);
             PrintCamera();
             PrintTurns(turns);
+            PrintFocus();
             Thread.Sleep((int)(FrameTime * 1000));
         }
     }
@@ -77,6 +78,18 @@ static class Program
             screen[text] = text.text;
             if (!string.IsNullOrEmpty(text.text)) Console.WriteLine("[screen] " + text.name + ": " + text.text);
         }
+    }
+
+    // The selected button or field (what the screen highlights): printed when the selection moves.
+    static string focus;
+
+    static void PrintFocus()
+    {
+        GameObject selected = UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
+        string shown = selected == null ? "-" : selected.transform.parent?.name + "/" + selected.name;
+        if (shown == focus) return;
+        focus = shown;
+        Console.WriteLine("[focus] " + shown);
     }
 
     // The camera the screen shows: printed when another camera takes over or it turns (by 15 degrees or more).

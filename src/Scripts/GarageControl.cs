@@ -1,5 +1,6 @@
 using UnityEngine;
 using Rewired;
+using JALVIVIK.Vehicle;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -16,8 +17,15 @@ namespace JALVIVIK.DirtyRace
         {
         }
 
+        // The ignition key in the garage: the service icons' ignition timing needs the engine idling
         public void ProcessInput()
         {
+            CarLogic car = GM.Instance.Player.car;
+
+            if (car != null && input.GetButtonDown("Ignition"))
+            {
+                car.Ignition = !car.Ignition;
+            }
         }
     }
 

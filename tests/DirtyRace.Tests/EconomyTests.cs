@@ -467,6 +467,9 @@ public class EconomyTests
 
             Ignition ignition = (Ignition)car.Get("Ignition", "Root");
             Assert.False(GameObject.Find(Services + "Spark").GetComponent<Button>().interactable);
+            RedlandTests.Frames(2, "Ignition"); // the key, in the garage: the timing is set with the engine idling
+            for (int i = 0; i < 600 && !GameObject.Find(Services + "Spark").GetComponent<Button>().interactable; i++) RedlandTests.Frames(1);
+            Assert.True(GameObject.Find(Services + "Spark").GetComponent<Button>().interactable);
             Click(Services + "Spark");
             Click(Services + "Spark/SparkPanel/ButtonPlus");
             Assert.Equal(1.1f, ignition.Timing, 3);
