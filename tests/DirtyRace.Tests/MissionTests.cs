@@ -240,16 +240,19 @@ public class MissionTests
             Assert.Null(player.job);
             Assert.Equal(100, player.Balance);
 
-            int cars = player.CarList.Count;
             GM.Instance.Event(GameEventType.UI, "charlie", "");
             Answer("dialog.charlie_job_offer.text".i18n());
             Job job = player.job;
             Assert.NotNull(job);
+            string car = job.Car.Name;
             GM.Instance.Event(GameEventType.UI, "charlie", "");
             Other("dialog.charlie_job_unfinished.text".i18n(), "dialog.charlie_job_unfinished.action_text2".i18n());
             Assert.Null(player.job);
             Assert.Equal(100, player.Balance);
-            Assert.Equal(cars, player.CarList.Count);
+            // the car is gone from the garage (its name, the model and a running number, may be a model's name: then the
+            // profile's list keeps it, as the game's RemoveCar does not touch the profile)
+            Assert.Null(player.car);
+            Assert.False(GM.Instance.loadedCars.ContainsKey(car));
             RedlandTests.Frames(2);
             Assert.Null(GameObject.Find("/JobHeader"));
         }
