@@ -132,15 +132,20 @@ public static class Scenes
         screens.profile.buttonset = new[] { IconButton("ProgressCard", screens.profile, -300, 400, "Show", "ProgressCard") };
         screens.profile.missionBadge = Add<Image>("MissionBadge", screens.profile.gameObject);
         Widget<DriverCashHUD>("Cash", screens.profile.gameObject).balance = Widget<Text>("Balance", screens.profile.gameObject);
-        screens.mechanicButtons = Panel<GarageMechanicButtons>("MechanicButtons", garage, false);
-        screens.mechanicButtons.subButton = Add<SelectorButton>("SubButton", screens.mechanicButtons.gameObject);
+        screens.mechanicButtons = MechanicButtons(garage);
         screens.mainIcons = Panel<MainIcons>("MainIcons", garage);
         screens.serviceIcons = Panel<ServiceIcons>("ServiceIcons", garage, false);
-        screens.mainIcons.buttonset = new[] { IconButton("Newspaper", screens.mainIcons, -200, -400, "Show", "Newspaper"),
-            IconButton("Service", screens.mainIcons, 0, -400), IconButton("Carinfo", screens.mainIcons, 200, -400, "Show", "Carinfo"),
+        Garage garageMode = controller.garageMode.GetComponent<Garage>();
+        screens.mainIcons.buttonset = new[] { IconButton("MainIcon_Newspaper", screens.mainIcons, -200, -400, "Show", "Newspaper"),
+            IconButton("MainIcon_Repair", screens.mainIcons, 0, -400, "switch_to_service", click: garageMode.RepairView),
+            IconButton("Button_Car", screens.mainIcons, 200, -400, "Show", "Carinfo"),
             IconButton("Checklist", screens.mainIcons, 400, -400, "Notepad", "Checklist"), IconButton("Fixlist", screens.mainIcons, 600, -400, "Notepad", "Problems"),
-            IconButton("Storage", screens.mainIcons, 800, -400, "Show", "NotepadStore") };
-        controller.garageMode.GetComponent<Garage>().mainIcons = screens.mainIcons;
+            IconButton("MainIcon_Storage", screens.mainIcons, 800, -400, "Show", "NotepadStore"),
+            IconButton("MainIcon_Parking", screens.mainIcons, 1000, -400, "Parking", type: GameEventType.GAME),
+            IconButton("MainIcon_Map", screens.mainIcons, 1200, -400, "Show", "Map"), IconButton("MainIcon_Walk", screens.mainIcons, 1400, -400, "walk"),
+            IconButton("MainIcon_ExitGarage", screens.mainIcons, 1600, -400, "Drive", type: GameEventType.GAME),
+            IconButton("MainIcon_Menu", screens.mainIcons, 1800, -400, "Show", "MainMenu") };
+        (garageMode.mainIcons, garageMode.serviceIcons, garageMode.mechanicButtons) = (screens.mainIcons, screens.serviceIcons, screens.mechanicButtons);
 
         // The notepad: the checklist of what the mechanic checks, and the fix list of the car's parts. It lies on the main
         // icons' panel and its lists have no canvas group of their own, so that they are on the garage's focus layer (as the
@@ -160,7 +165,7 @@ public static class Scenes
         }
         Button checkNow = IconButton("Check", checklist, 0, -200);
         checkNow.onClick.AddListener(() => checklist.OnCheck(true));
-        checkNow.gameObject.AddComponent<ButtonHelper>().initiallySelected = true;
+        checkNow.GetComponent<ButtonHelper>().initiallySelected = true;
         NotepadStatusFixlist fixlist = Widget<NotepadStatusFixlist>("Fixlist", notepad.gameObject, false);
         notepad.problemsList = fixlist.gameObject;
         fixlist.transform.localPosition = new Vector3(20, 0, 0); // off the icons' line, so that moving down its rows stays in them
@@ -176,13 +181,13 @@ public static class Scenes
         fixlist.firstRow = Add<RectTransform>("FirstRow", fixlist.gameObject);
         Button close = IconButton("Close", fixlist, 0, -300);
         close.onClick.AddListener(() => fixlist.gameObject.SetActive(false));
-        close.gameObject.AddComponent<ButtonHelper>().initiallySelected = true;
+        close.GetComponent<ButtonHelper>().initiallySelected = true;
         notepad.itemList = Add<RectTransform>("Items", notepad.gameObject, false).gameObject;
 
         ServiceIcons services = screens.serviceIcons;
         services.backgroundLayer = Add<Image>("Background", services.gameObject, false).gameObject;
-        services.backButton = IconButton("Back", services, -600, -400);
-        services.carliftButton = IconButton("CarLift", services, 600, -400, "carlift_switch");
+        services.backButton = IconButton("ServiceIconBack", services, -600, -400, "show_mainicons");
+        services.carliftButton = IconButton("ServiceIconLift", services, 600, -400, "carlift_switch");
         CarLift lift = Add<CarLift>("CarLift", controller.garageMode.gameObject);
         (lift.carliftSFX, lift.carliftLockSFX) = (lift.gameObject.AddComponent<AudioSource>(), lift.gameObject.AddComponent<AudioSource>());
         Add<Transform>("ForkInner", Add<Transform>("CarLiftInner", lift.gameObject).gameObject);
@@ -242,10 +247,9 @@ public static class Scenes
             At(Widget<Button>("Button" + panel.name.Replace("PaintPanel", "Color").Replace("Panel", ""), paint.panel), x += 100, 100).onClick.AddListener(() => panel.SetActive(!panel.activeSelf));
         At(Widget<Button>("ButtonPay", paint.panel), 300, 100).onClick.AddListener(paint.OnClick);
 
-        services.buttonset = services.transform.Find("Buttons").GetComponentsInChildren<Button>();
-        Button service = screens.mainIcons.buttonset[1];
-        service.onClick.AddListener(() => { screens.mainIcons.gameObject.SetActive(false); services.gameObject.SetActive(true); fuel.GetComponent<Button>().Select(); });
-        services.backButton.onClick.AddListener(() => { services.gameObject.SetActive(false); screens.mainIcons.gameObject.SetActive(true); service.Select(); });
+        IconButton("ServiceIconNewspaper", services.transform.Find("Buttons"), 400, -300, "Show", "Newspaper");
+        IconButton("ServiceIconStorage", services.transform.Find("Buttons"), 500, -300, "Show", "NotepadStore");
+        services.buttonset = services.transform.Find("Buttons").GetComponentsInChildren<Button>().Prepend(services.backButton).Append(services.carliftButton).ToArray();
         services.liftDownSet = new[] { fuel, water, wash, hammer, paint }.Select(service => service.GetComponent<Button>()).ToArray();
         services.liftUpSet = new Button[0];
         (services.oilSet, services.sparkSet, services.chargeSet, services.airSet) =
@@ -281,7 +285,7 @@ public static class Scenes
     static ServiceIcon Service<TPanel>(ServiceIcons services, ServiceIcon.ServiceType type, float step, params string[] steps) where TPanel : Component
     {
         Transform buttons = services.transform.Find("Buttons");
-        Button icon = IconButton(type.ToString(), buttons, -500 + 100 * buttons.childCount, -300);
+        Button icon = IconButton("ServiceIcon" + (type == ServiceIcon.ServiceType.Body ? "Hammer" : type.ToString()), buttons, -500 + 100 * buttons.childCount, -300);
         ServiceIcon service = icon.gameObject.AddComponent<ServiceIcon>();
         service.serviceType = type;
         service.stepValue = step;
@@ -290,6 +294,9 @@ public static class Scenes
         service.panel.GetComponent<CanvasGroup>().ignoreParentGroups = true;
         service.slider = Widget<Slider>("Slider", service.panel);
         service.priceText = Widget<Text>("Price", service.panel);
+        Button close = Widget<Button>("ButtonClose", service.panel); // Cancel: the panel closes as its icon closes it
+        close.onClick.AddListener(service.OnClick);
+        close.gameObject.AddComponent<ButtonHelper>().keyCode = UIKeyCodes.UICancel;
         foreach (string name in steps)
             Widget<Button>(name, service.panel).onClick.AddListener(name == "ButtonPlus" ? service.OnIncrement : name == "ButtonMinus" ? service.OnDecrement : service.OnChange);
         return service;
@@ -323,18 +330,37 @@ public static class Scenes
         return widget;
     }
 
-    /// <summary>A garage button: its icon first (the service icons colour child 0), its label, and the game event it raises.</summary>
-    static Button IconButton(string name, Component parent, float x, float y, string eventName = null, string data = "")
+    /// <summary>A garage button: its icon first (the service icons colour child 0), its label, what its click does in the scene,
+    /// and the game event it raises; a mission enables, disables and flashes it by its name (ButtonHelper).</summary>
+    static Button IconButton(string name, Component parent, float x, float y, string eventName = "", string data = "",
+        GameEventType type = GameEventType.UI, UnityEngine.Events.UnityAction click = null)
     {
         Button button = Widget<Button>(name, parent.gameObject);
         ((RectTransform)button.transform).anchoredPosition = new Vector2(x, y);
         button.image = Add<Image>("Icon", button.gameObject);
-        Add<LocalizedText>("Label", button.gameObject).Key = "garage.mainicons." + name.ToLowerInvariant();
-        if (eventName == null) return button;
+        Add<LocalizedText>("Label", button.gameObject).Key = "garage.mainicons." + name.Substring(name.IndexOf('_') + 1).Replace("ServiceIcon", "").ToLowerInvariant();
+        if (click != null) button.onClick.AddListener(click);
         ButtonHelper helper = button.gameObject.AddComponent<ButtonHelper>();
-        helper.eventName = eventName;
-        helper.data = data;
+        (helper.eventType, helper.eventName, helper.data, helper.processUIEvent) = (type, eventName, data, true);
         return button;
+    }
+
+    /// <summary>The repair view's buttons: the root part's name between its prev/next keycaps, and the sub button that steps
+    /// through the part and its mounts (left, right) and opens the one shown, with its condition.</summary>
+    static GarageMechanicButtons MechanicButtons(GameObject garage)
+    {
+        GarageMechanicButtons buttons = Panel<GarageMechanicButtons>("MechanicButtons", garage, false);
+        buttons.rootLabel = At(Widget<Text>("RootLabel", buttons.gameObject), 0, -200);
+        (buttons.anchorPrev, buttons.anchorNext) = (At(Widget<RectTransform>("AnchorPrev", buttons.gameObject), -200, -200), At(Widget<RectTransform>("AnchorNext", buttons.gameObject), 200, -200));
+        SelectorButton sub = buttons.subButton = At(Widget<SelectorButton>("MechanicButtonSub", buttons.gameObject), 0, -300);
+        Serialized(sub, "displayedValue", Add<LocalizedText>("Value", sub.gameObject));
+        Serialized(sub, "minus", Widget<Button>("Minus", sub.gameObject));
+        Serialized(sub, "plus", Widget<Button>("Plus", sub.gameObject));
+        (sub.minusEventType, sub.minusEvent, sub.plusEventType, sub.plusEvent) = (GameEventType.UI, "mechanic_select_sub", GameEventType.UI, "mechanic_select_sub");
+        (sub.submitEventType, sub.submitEvent) = (GameEventType.UI, "mechanic_open_sub");
+        buttons.conditionBadge = Widget<Image>("ConditionBadge", sub.gameObject);
+        buttons.conditionLabel = Widget<Text>("Condition", buttons.conditionBadge.gameObject);
+        return buttons;
     }
 
     // ---- Races, parking and treasures (driving modes and races area) ----

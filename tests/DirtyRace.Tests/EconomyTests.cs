@@ -51,7 +51,7 @@ public class EconomyTests
         GM.Instance.Newspaper.Randomize();
         GM.Instance.Newspaper.activePage = 0;
         Move("UIVertical", -1);
-        Assert.Equal("Newspaper", Focused());
+        Assert.Equal("MainIcon_Newspaper", Focused());
         RedlandTests.Frames(2, "UISubmit");
         Assert.NotNull(GM.Instance.GetUI("Newspaper"));
     }
@@ -335,7 +335,7 @@ public class EconomyTests
             double balance = GM.Instance.Player.Balance, price = GM.Instance.Player.car.SellPrice;
             Move("UIHorizontal", 1);
             Move("UIHorizontal", 1);
-            Assert.Equal("Carinfo", Focused());
+            Assert.Equal("Button_Car", Focused());
             RedlandTests.Frames(2, "UISubmit");
             Assert.Contains("Walea", Screen());
             RedlandTests.Frames(2, "UISubmit");
@@ -385,7 +385,7 @@ public class EconomyTests
             Assert.Null(GM.Instance.GetUI("Dialog_Newspaper_Parts"));
 
             RedlandTests.Frames(2, "UICancel");
-            Click("/Game/Garage/GarageUI/MainIcons/Storage");
+            Click("/Game/Garage/GarageUI/MainIcons/MainIcon_Storage");
             Assert.NotNull(GameObject.Find("/NotepadStore/List/" + battery.serial));
         }
         finally
@@ -397,16 +397,16 @@ public class EconomyTests
 
     const string Services = "/Game/Garage/GarageUI/ServiceIcons/Buttons/";
 
-    /// <summary>The player drives into Charlie's garage (its door's event) with his car and opens the service icons.</summary>
+    /// <summary>The player drives into Charlie's garage (its door's event) with his car and opens the repair view with its service icons.</summary>
     static CarLogic ServiceIcons(double balance)
     {
         Garage(balance, "Walea_75");
         GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "the_garage");
         Move("UIVertical", -1);
         Move("UIHorizontal", 1);
-        Assert.Equal("Service", Focused());
+        Assert.Equal("MainIcon_Repair", Focused());
         RedlandTests.Frames(2, "UISubmit");
-        Assert.NotNull(GameObject.Find(Services + "Oil"));
+        Assert.NotNull(GameObject.Find(Services + "ServiceIconOil"));
         return GM.Instance.Player.car;
     }
 
@@ -420,9 +420,11 @@ public class EconomyTests
             Motor motor = (Motor)car.Get("Motor", "Root");
             oil.Modifier = 0.4f;
             oil.Amount = motor.maxOilAmount / 2f;
-            Assert.Equal("Fuel", Focused());
-            Move("UIHorizontal", 1);
-            Assert.Equal("Oil", Focused());
+            Assert.Equal("MechanicButtonSub", Focused());
+            Move("UIVertical", -1);
+            Assert.Equal("ServiceIconHammer", Focused());
+            for (int i = 0; i < 3; i++) Move("UIHorizontal", -1); // past the wash and the water (the ignition waits for the engine)
+            Assert.Equal("ServiceIconOil", Focused());
             RedlandTests.Frames(2, "UISubmit");
             Assert.Contains("Oil change: $" + (Profile.normalOilPrice * motor.maxOilAmount).ToString("F2"), Screen());
             Assert.Equal("ButtonChange", Focused());
@@ -446,43 +448,43 @@ public class EconomyTests
             Fuel fuel = (Fuel)car.Get("Fuel", "Root");
             fuel.Amount = fuel.maxAmount - 10f;
             ParkingManager.Instance.AddFuel("garage", 8f);
-            Click(Services + "Fuel");
-            Click(Services + "Fuel/FuelPanel/ButtonPlus");
+            Click(Services + "ServiceIconFuel");
+            Click(Services + "ServiceIconFuel/FuelPanel/ButtonPlus");
             Assert.Equal(fuel.maxAmount - 5f, fuel.Amount, 3);
             Assert.Equal(3f, ParkingManager.Instance.GetFuel("garage"), 3);
             Assert.Equal(1000, GM.Instance.Player.Balance);
 
             Water water = (Water)car.Get("Water", "Root");
             water.Amount = water.maxAmount / 4f;
-            Click(Services + "Water");
-            Click(Services + "Water/WaterPanel/ButtonPlus");
+            Click(Services + "ServiceIconWater");
+            Click(Services + "ServiceIconWater/WaterPanel/ButtonPlus");
             Assert.Equal(water.maxAmount, water.Amount);
             Assert.Equal(1000 - water.price * 0.75f, GM.Instance.Player.Balance, 3);
 
             Battery battery = (Battery)car.Get("Battery", "Root");
             battery.ChargeLevel = 0.5f;
-            Click(Services + "Battery");
-            Click(Services + "Battery/BatteryPanel/ButtonPlus");
+            Click(Services + "ServiceIconBattery");
+            Click(Services + "ServiceIconBattery/BatteryPanel/ButtonPlus");
             Assert.Equal(0.6f, battery.ChargeLevel, 3);
 
             Ignition ignition = (Ignition)car.Get("Ignition", "Root");
-            Assert.False(GameObject.Find(Services + "Spark").GetComponent<Button>().interactable);
+            Assert.False(GameObject.Find(Services + "ServiceIconSpark").GetComponent<Button>().interactable);
             RedlandTests.Frames(2, "Ignition"); // the key, in the garage: the timing is set with the engine idling
-            for (int i = 0; i < 600 && !GameObject.Find(Services + "Spark").GetComponent<Button>().interactable; i++) RedlandTests.Frames(1);
-            Assert.True(GameObject.Find(Services + "Spark").GetComponent<Button>().interactable);
-            Click(Services + "Spark");
-            Click(Services + "Spark/SparkPanel/ButtonPlus");
+            for (int i = 0; i < 600 && !GameObject.Find(Services + "ServiceIconSpark").GetComponent<Button>().interactable; i++) RedlandTests.Frames(1);
+            Assert.True(GameObject.Find(Services + "ServiceIconSpark").GetComponent<Button>().interactable);
+            Click(Services + "ServiceIconSpark");
+            Click(Services + "ServiceIconSpark/SparkPanel/ButtonPlus");
             Assert.Equal(1.1f, ignition.Timing, 3);
 
             Tire[] tires = car.parts.OfType<Tire>().ToArray();
             float pressure = tires[0].DefaultPressure;
-            Click(Services + "Air");
-            Click(Services + "Air/AirPanel/ButtonMinus");
+            Click(Services + "ServiceIconAir");
+            Click(Services + "ServiceIconAir/AirPanel/ButtonMinus");
             Assert.All(tires, tire => Assert.Equal(pressure - 0.025f, tire.DefaultPressure, 3));
 
             double balance = GM.Instance.Player.Balance;
-            Click(Services + "Wash");
-            Click(Services + "Wash/WashPanel/WashButtonPay");
+            Click(Services + "ServiceIconWash");
+            Click(Services + "ServiceIconWash/WashPanel/WashButtonPay");
             Assert.Equal(balance - 4.99f, GM.Instance.Player.Balance, 3);
 
             Body body = (Body)car.Get("Body", "Root");
@@ -490,10 +492,10 @@ public class EconomyTests
             body.Modifier = 0.5f;
             stats.PriceFactor = 0.5f;
             GM.Instance.Player.Balance = 100000;
-            Click(Services + "Body");
+            Click(Services + "ServiceIconHammer");
             string price = Screen().Single(t => t.StartsWith("Repair: $"));
             balance = GM.Instance.Player.Balance;
-            Click(Services + "Body/BodyPanel/ButtonPlus");
+            Click(Services + "ServiceIconHammer/BodyPanel/ButtonPlus");
             Assert.Equal(1f, body.Modifier);
             Assert.Equal("Repair: $" + (balance - GM.Instance.Player.Balance).ToString("F2"), price);
             Assert.True(stats.Restoring);
@@ -501,18 +503,18 @@ public class EconomyTests
 
             body.Modifier = 0.5f;
             GM.Instance.Player.Balance = 10;
-            Click(Services + "Body/BodyPanel/ButtonPlus");
+            Click(Services + "ServiceIconHammer/BodyPanel/ButtonPlus");
             Assert.Equal(0.5f, body.Modifier);
             Assert.Equal(10, GM.Instance.Player.Balance);
 
-            Click("/Game/Garage/GarageUI/ServiceIcons/CarLift");
-            Assert.False(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
+            Click("/Game/Garage/GarageUI/ServiceIcons/ServiceIconLift");
+            Assert.False(GameObject.Find(Services + "ServiceIconFuel").GetComponent<Button>().interactable);
             RedlandTests.Frames(120);
-            Assert.True(GameObject.Find("/Game/Garage/GarageUI/ServiceIcons/Back").GetComponent<Button>().interactable);
-            Assert.False(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
-            Click("/Game/Garage/GarageUI/ServiceIcons/CarLift");
+            Assert.True(GameObject.Find("/Game/Garage/GarageUI/ServiceIcons/ServiceIconBack").GetComponent<Button>().interactable);
+            Assert.False(GameObject.Find(Services + "ServiceIconFuel").GetComponent<Button>().interactable);
+            Click("/Game/Garage/GarageUI/ServiceIcons/ServiceIconLift");
             RedlandTests.Frames(120);
-            Assert.True(GameObject.Find(Services + "Fuel").GetComponent<Button>().interactable);
+            Assert.True(GameObject.Find(Services + "ServiceIconFuel").GetComponent<Button>().interactable);
         }
         finally
         {
@@ -523,14 +525,14 @@ public class EconomyTests
     [Fact]
     public void ThePaintShopShowsItsColoursStripesAndRimsOnTheCarAndKeepsThemOnlyWhenPaidFor()
     {
-        const string Paint = Services + "Paint/PaintPanel/";
+        const string Paint = Services + "ServiceIconPaint/PaintPanel/";
         try
         {
             CarLogic car = ServiceIcons(1000);
             Body body = (Body)car.Get("Body", "Root");
             Rim rim = (Rim)car.Get("Rim", "SuspensionMountFL");
             Color.RGBToHSV(body.PaintColor, out float hue, out _, out _);
-            Click(Services + "Paint");
+            Click(Services + "ServiceIconPaint");
             Assert.Contains("Paint job: $250.00", Screen());
             Click(Paint + "ButtonBodyColor");
             for (int i = 0; i < 30; i++)
@@ -554,11 +556,11 @@ public class EconomyTests
             Assert.Contains("Pay $450.00 for the new paint or lose it?", Screen());
             Click("/Popup/Answer2");
             Assert.Equal(550, GM.Instance.Player.Balance, 3);
-            Assert.False(GameObject.Find(Services + "Paint/PaintPanel"));
+            Assert.False(GameObject.Find(Services + "ServiceIconPaint/PaintPanel"));
             Assert.Equal((painted, 5, new Color(0.6117647f, 0f, 0f)), (body.PaintColor, body.Stripetype, rim.PaintColor));
 
             GM.Instance.Player.Balance = 100;
-            Click(Services + "Paint");
+            Click(Services + "ServiceIconPaint");
             Click(Paint + "ButtonStripes");
             GameObject.Find(Paint + "StripesPanel/StripeA").GetComponent<Toggle>().isOn = false;
             Assert.Equal(4, body.Stripetype);
@@ -656,7 +658,7 @@ public class EconomyTests
             VComp sparks = Stored("Sparks", "", 0f), starter = Stored("Starter", boxes[1], 1f);
             double balance = 100 + battery.SellPrice;
 
-            Click("/Game/Garage/GarageUI/MainIcons/Storage");
+            Click("/Game/Garage/GarageUI/MainIcons/MainIcon_Storage");
             Assert.Null(GameObject.Find("/NotepadStore/List/" + sparks.serial));
             Click("/NotepadStore/List/" + battery.serial);
             Assert.Equal(I18n.Currency(battery.SellPrice, true), GameObject.Find("/NotepadIteminfo/SellUI/Price").GetComponent<Text>().text);

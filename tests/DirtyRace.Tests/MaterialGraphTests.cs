@@ -11,7 +11,7 @@ using Xunit;
 public class MaterialGraphTests
 {
     const string Services = "/Game/Garage/GarageUI/ServiceIcons/Buttons/";
-    const string Paint = Services + "Paint/PaintPanel/";
+    const string Paint = Services + "ServiceIconPaint/PaintPanel/";
 
     /// <summary>The player drives his car into Charlie's garage (its door's event) and opens the service icons.</summary>
     static Body ServiceIcons(double balance)
@@ -59,10 +59,10 @@ public class MaterialGraphTests
             body.Dirt = 0.8f; // a car driven a while
             RedlandTests.Frames(1);
             Assert.NotEqual(Rgb(body.PaintColor), Pixel(body, 5, 5));
-            Click(Services + "Wash");
-            Click(Services + "Wash/WashPanel/WashButtonPay");
+            Click(Services + "ServiceIconWash");
+            Click(Services + "ServiceIconWash/WashPanel/WashButtonPay");
             Assert.Equal(Rgb(body.PaintColor), Pixel(body, 5, 5));
-            Click(Services + "Paint");
+            Click(Services + "ServiceIconPaint");
             Click(Paint + "ButtonBodyColor");
             for (int i = 0; i < 30; i++)
             {
@@ -82,7 +82,7 @@ public class MaterialGraphTests
             Assert.Equal(Rgb(painted), Pixel(body, 5, 5));
             Assert.Equal(Rgb(body.Stripecolor), Pixel(body, 5, 45));
 
-            Click(Services + "Paint"); // a new colour the player does not pay for is lost
+            Click(Services + "ServiceIconPaint"); // a new colour the player does not pay for is lost
             Click(Paint + "ButtonBodyColor");
             for (int i = 0; i < 30; i++)
             {

@@ -5,6 +5,8 @@ namespace JALVIVIK.DirtyRace{
     public class Garage : Game
     {
         public MainIcons mainIcons;
+        public ServiceIcons serviceIcons;
+        public GarageMechanicButtons mechanicButtons;
 
         // The garage's storage: its parts are kept under the garage, and the notepad store lists them.
         public override bool InitGame(){
@@ -29,7 +31,24 @@ namespace JALVIVIK.DirtyRace{
         void ProcessUIEvent(string eventName, string data){
             switch (eventName){
                 case "show_mainicons":
+                    serviceIcons.gameObject.SetActive(false);
+                    mechanicButtons.gameObject.SetActive(false);
+                    if (player.car != null){
+                        player.car.EditMode = CarLogic.MechanicMode.Normal;
+                    }
                     mainIcons.gameObject.SetActive(true);
+                    break;
+                case "switch_to_service":
+                    RepairView();
+                    break;
+                // Walking out: the car stays in the garage.
+                case "walk":
+                    if (player.car != null){
+                        ParkingManager.Instance.MoveCar(player.car.name, "garage");
+                        player.RemoveCar("");
+                        Profile.Instance.Save();
+                    }
+                    gameCtrl.SwitchMode(GameController.Mode.DRIVE);
                     break;
                 case "Show":
                     if (data == "NotepadStore"){
@@ -71,6 +90,20 @@ namespace JALVIVIK.DirtyRace{
                     Saved();
                     break;
             }
+        }
+
+        // The repair view (MainIcon_Repair): the car opened up, the mechanic's buttons over the service icons.
+        public void RepairView(){
+            if (!mainIcons.gameObject.activeSelf){
+                return;
+            }
+            mainIcons.gameObject.SetActive(false);
+            serviceIcons.gameObject.SetActive(true);
+            if (player.car != null){
+                player.car.EditMode = CarLogic.MechanicMode.Editing;
+                mechanicButtons.gameObject.SetActive(true);
+            }
+            FocusManager.Instance.FindFocus(player.car != null ? (IFocusHandler)mechanicButtons : serviceIcons);
         }
 
         ParkingHouse Storage {

@@ -76,14 +76,19 @@ namespace JALVIVIK.DirtyRace {
 			return true;
 		}
 
-		// Focuses the active object of that name on the active layer.
+		// Focuses the active object of that name on the active layer; one on a layer under a window takes the focus when
+		// that layer is on top again.
 		public bool SetFocus(string name) {
-			if (ActiveLayer == null)
-				return false;
-			foreach (IFocusHandler handler in ActiveLayer.focusHandlers) {
-				foreach (Transform t in handler.GetTransform().GetComponentsInChildren<Transform>()) {
-					if (t.name == name && SetFocus(t.gameObject))
+			for (int i = layers.Count - 1; i >= 0; i--) {
+				foreach (IFocusHandler handler in layers[i].focusHandlers) {
+					foreach (Transform t in handler.GetTransform().GetComponentsInChildren<Transform>()) {
+						if (t.name != name || !t.gameObject.activeInHierarchy)
+							continue;
+						if (layers[i] == ActiveLayer)
+							return SetFocus(t.gameObject);
+						layers[i].lastFocus = t.gameObject;
 						return true;
+					}
 				}
 			}
 			return false;
@@ -126,8 +131,13 @@ namespace JALVIVIK.DirtyRace {
 				FindFocus(focusHandler, false);
 		}
 
+		// The player moves: a focus that is gone, or a button that can no longer be used, is found anew.
 		public void UIMovementDetected() {
-			FindFocusIfNeeded();
+			Selectable focused = GetFocusedItem() != null ? GetFocusedItem().GetComponent<Selectable>() : null;
+			if (focused != null && !focused.IsInteractable())
+				FindFocus(null, false);
+			else
+				FindFocusIfNeeded();
 		}
 
 		public void Cleanup() {

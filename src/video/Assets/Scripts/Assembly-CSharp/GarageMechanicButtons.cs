@@ -1,4 +1,5 @@
 using System;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,6 +16,96 @@ namespace JALVIVIK.DirtyRace
             this.canvasGroup = base.transform.GetComponent<CanvasGroup>();
             FocusManager.Instance.AppendCanvasGroupToActiveLayer(this, base.gameObject);
             this.UpdateUI();
+            GM.OnUIEvent += this.ProcessUIEvent;
+            this.SelectRoot(this.rootIndex);
+        }
+
+        private void OnDisable()
+        {
+            GM.OnUIEvent -= this.ProcessUIEvent;
+        }
+
+        // The repair view: UIPagePrev / UIPageNext step through the car's root parts (the frame's mounts), left and right (the sub
+        // button's minus and plus) through the selected part and its mounts; the sub button opens the part's item info, or for an
+        // empty mount the storage's parts for it.
+        private void ProcessUIEvent(string eventName, string data)
+        {
+            if (eventName == "UIKeyCode" && FocusManager.Instance.IsIFocusHandlerOnActiveLayer(this))
+            {
+                if (data == UIKeyCodes.UIPageNext.GetString())
+                {
+                    this.SelectRoot(this.rootIndex + 1);
+                }
+                else if (data == UIKeyCodes.UIPagePrev.GetString())
+                {
+                    this.SelectRoot(this.rootIndex - 1);
+                }
+            }
+            else if (eventName == "mechanic_select_sub")
+            {
+                this.SelectSub(this.subButton.Value);
+            }
+            else if (eventName == "mechanic_open_sub" && GM.lastMechanicSub != null)
+            {
+                VComp part = this.PartOn(GM.lastMechanicSub);
+                if (part != null && part.Id != VComponent.None)
+                {
+                    GM.Instance.ShowItem(part.serial);
+                    return;
+                }
+                GM.installParent = GM.lastMechanicSub.parent.GetComponent<VComp>().serial;
+                GM.installMountPoint = GM.lastMechanicSub.name;
+                GM.Instance.ShowItem(0);
+            }
+            else if (eventName == "ComponentRemoved" || eventName == "ComponentInstalled")
+            {
+                this.ShowSub();
+            }
+        }
+
+        private void SelectRoot(int index)
+        {
+            CarLogic car = GM.Instance.Player.car;
+            VComp frame = car == null ? null : car.Get("Frame", "Root");
+            GameObject[] mounts = frame == null ? new GameObject[0] : frame.GetMountPoints(false);
+            this.rootCount = mounts.Length;
+            if (this.rootCount == 0)
+            {
+                return;
+            }
+            this.rootIndex = (index % this.rootCount + this.rootCount) % this.rootCount;
+            GM.lastMechanicRoot = mounts[this.rootIndex].transform;
+            VComp part = this.PartOn(GM.lastMechanicRoot);
+            this.rootLabel.text = part == null || part.Id == VComponent.None ? GM.lastMechanicRoot.name : GM.Instance.GetVCompData("name", part);
+            this.subButton.Min = 0;
+            this.subButton.Max = part == null ? 0 : part.GetMountPoints(false).Length;
+            this.subButton.Value = 0;
+            GM.Instance.Event(GameEventType.UI, "mechanic_root_changed", GM.lastMechanicRoot.name);
+            this.SelectSub(0);
+        }
+
+        // Sub 0 is the root part itself, the others its mounts.
+        private void SelectSub(int index)
+        {
+            VComp part = this.PartOn(GM.lastMechanicRoot);
+            GM.lastMechanicSub = index == 0 || part == null ? GM.lastMechanicRoot : part.GetMountPoints(false)[index - 1].transform;
+            this.ShowSub();
+            GM.Instance.Event(GameEventType.UI, "mechanic_sub_changed", GM.lastMechanicSub.name);
+        }
+
+        private void ShowSub()
+        {
+            VComp part = this.PartOn(GM.lastMechanicSub);
+            bool empty = part == null || part.Id == VComponent.None;
+            this.subButton.DisplayedValue = empty ? GM.lastMechanicSub.name : GM.Instance.GetVCompData("name", part);
+            float condition = empty ? 0f : part.Modifier;
+            this.SetConditionBadge(Color.Lerp(Color.red, Color.green, condition), condition * 100f);
+        }
+
+        // The part a mount holds: its first child.
+        private VComp PartOn(Transform mount)
+        {
+            return mount.childCount == 0 ? null : mount.GetChild(0).GetComponent<VComp>();
         }
 
         private void Update()
