@@ -21,13 +21,16 @@ public class MissionTests
         RedlandTests.Frames(2, "UISubmit");
     }
 
-    static void Load(params string[] missionsDone)
+    static void Load(params string[] missionsDone) => Load(null, missionsDone);
+
+    /// <summary>The same, with the player's car of that model.</summary>
+    static void Load(string car, string[] missionsDone)
     {
         I18n.Instance.SetLang(Language.AUS);
         Profile.time = GM.OneHour * 8;
         MissionControl.Instance.LastMissionTime = 0;
         MissionControl.Instance.raceMissionPoints = 0;
-        RedlandTests.SaveProfile("Ruby", 100, missionsDone);
+        RedlandTests.SaveProfile("Ruby", 100, car, missionsDone);
         RedlandTests.LoadOnProfileScreen();
     }
 
@@ -182,7 +185,7 @@ public class MissionTests
     {
         try
         {
-            Load(Tutorial);
+            Load("Wanja_SE_4x4", Tutorial);
             GM.Instance.Event(GameEventType.GAME, "Garage");
             RedlandTests.Frames(2);
             Driver player = GM.Instance.Player;
@@ -216,7 +219,7 @@ public class MissionTests
             Assert.Equal(job.budget - 20 + job.bonus, Profile.Instance.jobIncome);
             RedlandTests.Frames(2);
             Assert.Null(GameObject.Find("/JobHeader"));
-            Assert.Null(player.car);
+            Assert.Equal("Wanja_SE_4x4", player.car.Name);
         }
         finally
         {
@@ -231,7 +234,7 @@ public class MissionTests
     {
         try
         {
-            Load(Tutorial);
+            Load("Wanja_SE_4x4", Tutorial);
             GM.Instance.Event(GameEventType.GAME, "Garage");
             RedlandTests.Frames(2);
             Driver player = GM.Instance.Player;
@@ -249,9 +252,9 @@ public class MissionTests
             Other("dialog.charlie_job_unfinished.text".i18n(), "dialog.charlie_job_unfinished.action_text2".i18n());
             Assert.Null(player.job);
             Assert.Equal(100, player.Balance);
-            // the car is gone from the garage (its name, the model and a running number, may be a model's name: then the
-            // profile's list keeps it, as the game's RemoveCar does not touch the profile)
-            Assert.Null(player.car);
+            // the player's own car is back and the job's car is gone from the garage (its name, the model and a running number,
+            // may be a model's name: then the profile's list keeps it, as the game's RemoveCar does not touch the profile)
+            Assert.Equal("Wanja_SE_4x4", player.car.Name);
             Assert.False(GM.Instance.loadedCars.ContainsKey(car));
             RedlandTests.Frames(2);
             Assert.Null(GameObject.Find("/JobHeader"));

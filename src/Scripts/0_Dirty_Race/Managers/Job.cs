@@ -365,6 +365,7 @@ namespace JALVIVIK.DirtyRace
 			double rewardedBalance = player.Balance;
 
 			player.DeleteCar("");
+			player.SetActiveCar(playerCar, false, car.transform.position, car.transform.rotation, true);
 			player.SetBalance(playerBalance);
 			GM.Instance.Event(GameEventType.CAR, "Changed");
 			this.RemoveHeader();
@@ -391,6 +392,8 @@ namespace JALVIVIK.DirtyRace
 
 			player.RemoveCar(car.Name);
 			GM.Instance.RemoveCar(car.Name);
+			player.SetActiveCar(playerCar, false, car.transform.position, car.transform.rotation, true);
+			GM.Instance.Event(GameEventType.CAR, "Changed");
 			player.SetBalance(playerBalance);
 			this.RemoveHeader();
 		}
