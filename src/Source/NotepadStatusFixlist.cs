@@ -35,15 +35,21 @@ namespace JALVIVIK.DirtyRace
 
             Clear();
 
-            // The car's state: each part that needs fixing, each empty mount point, and what fixing costs.
+            // The car's state: each part that needs fixing, each empty mount point of the frame (where OnSelectItem installs),
+            // and what fixing costs.
             container = GM.Instance.CreateUIObject("List", gameObject);
             float total = 0f;
+            VComp frame_root = GM.Instance.Player.car.Get("Frame", "Root");
             foreach (VComp comp in GM.Instance.Player.car.parts)
             {
                 if (comp.RepairCost > 0f)
                 {
                     AddRow(comp);
                     total += comp.RepairCost;
+                }
+                if (comp != frame_root)
+                {
+                    continue;
                 }
                 foreach (GameObject mount in comp.GetMountPoints(true))
                 {

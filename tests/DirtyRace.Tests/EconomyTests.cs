@@ -636,6 +636,25 @@ public class EconomyTests
     }
 
     [Fact]
+    public void TheFixListHasARowForEachEmptyMountOfTheFrameWhereItsRowsInstallAndNoneForThoseOfOtherParts()
+    {
+        try
+        {
+            Garage(1000, "Walea_75");
+            CarLogic car = GM.Instance.Player.car;
+            foreach (VComp part in new[] { car.Get("Battery", "Root"), car.Get("OilFilter", "Root") })
+                GM.Instance.Event(GameEventType.UI, "remove_component", part.serial + ",");
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            Assert.NotNull(GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Fixlist/List/BatteryMount"));
+            Assert.Null(GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Fixlist/List/OilFilterMount"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void TheStorageSellsAPartAndItsBoxPagesSellEmptyOrDeleteWhatTheyHold()
     {
         try
