@@ -438,6 +438,32 @@ public class EconomyTests
     }
 
     [Fact]
+    public void AGameStartedInTheGarageShowsTheGaragesMessages()
+    {
+        try
+        {
+            I18n.Instance.SetLang(Language.AUS);
+            RedlandTests.SaveProfile("Ruby", 100, "ArriveMission", "MotelMission");
+            RedlandTests.LoadOnProfileScreen();
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Move("UIVertical", -1);
+            Move("UIHorizontal", 1);
+            RedlandTests.Frames(2, "UISubmit");
+            Move("UIHorizontal", 1);
+            Assert.Equal("Oil", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal("ButtonChange", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            RedlandTests.Frames(2, "UISubmit");
+            Until("The oil is fine.");
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void EachGarageServiceChangesItsPartsAsItsPanelSaysAndChargesWhatItCosts()
     {
         try

@@ -12,6 +12,12 @@ namespace JALVIVIK.DirtyRace{
             return base.InitGame();
         }
 
+        // The game's messages (GM.Message) show in the box the drive mode sets, which stays for the other modes: a game may start here.
+        public override void StartGame(){
+            base.StartGame();
+            GM.Instance.SetMessageBox("MessageBoxDrive");
+        }
+
         void OnEnable(){
             GM.OnUIEvent += ProcessUIEvent;
             NotepadStore.onGetItems += GetStoreItems;
