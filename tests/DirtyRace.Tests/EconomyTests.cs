@@ -440,6 +440,32 @@ public class EconomyTests
     }
 
     [Fact]
+    public void AGameStartedInTheGarageShowsTheGaragesMessages()
+    {
+        try
+        {
+            I18n.Instance.SetLang(Language.AUS);
+            RedlandTests.SaveProfile("Ruby", 100, "ArriveMission", "MotelMission");
+            RedlandTests.LoadOnProfileScreen();
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Move("UIVertical", -1);
+            Move("UIHorizontal", 1);
+            RedlandTests.Frames(2, "UISubmit");
+            Move("UIHorizontal", 1);
+            Assert.Equal("Oil", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal("ButtonChange", Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            RedlandTests.Frames(2, "UISubmit");
+            Until("The oil is fine.");
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void EachGarageServiceChangesItsPartsAsItsPanelSaysAndChargesWhatItCosts()
     {
         try
@@ -630,6 +656,25 @@ public class EconomyTests
             Assert.Contains(water, car.parts);
             Assert.Equal(car.Get("Frame").serial, radiator.parentSerial);
             Assert.Empty(storage.GetStoreItems());
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
+    public void TheFixListHasARowForEachEmptyMountOfTheFrameWhereItsRowsInstallAndNoneForThoseOfOtherParts()
+    {
+        try
+        {
+            Garage(1000, "Walea_75");
+            CarLogic car = GM.Instance.Player.car;
+            foreach (VComp part in new[] { car.Get("Battery", "Root"), car.Get("OilFilter", "Root") })
+                GM.Instance.Event(GameEventType.UI, "remove_component", part.serial + ",");
+            Click("/Game/Garage/GarageUI/MainIcons/Fixlist");
+            Assert.NotNull(GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Fixlist/List/BatteryMount"));
+            Assert.Null(GameObject.Find("/Game/Garage/GarageUI/MainIcons/Notepad/Fixlist/List/OilFilterMount"));
         }
         finally
         {
