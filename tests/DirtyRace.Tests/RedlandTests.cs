@@ -139,6 +139,35 @@ public class RedlandTests
     }
 
     [Fact]
+    public void PageKeysTurnTheProfileSlotsAndTheOptionsPages()
+    {
+        SaveProfile("Kai", 500, "ArriveMission", "MotelMission");
+        try
+        {
+            GM.Instance.ShowWindow("GameProfile");
+            Frames(1);
+            Frames(1, "UIPageNext");
+            Assert.Equal(1, Profile.Instance.Index);
+            GM.Instance.HideWindow("GameProfile");
+            GM.Instance.DestroyUI("PlayerInfo");
+            Frames(1);
+            LoadOnProfileScreen();
+            Frames(3, "Menu");
+            Click("/MainMenu/Options");
+            Options options = Object.FindObjectOfType<Options>();
+            Frames(2, "UIPageNext");
+            Frames(2, "UIPageNext");
+            Assert.True(options.tabs[2].gameObject.activeSelf);
+            Frames(2, "UIPagePrev");
+            Assert.True(options.tabs[1].gameObject.activeSelf);
+        }
+        finally
+        {
+            Leave();
+        }
+    }
+
+    [Fact]
     public void GameEventsSwitchTheModeAndThePlayerFollows()
     {
         SaveProfile("Zara", 0, "ArriveMission", "MotelMission", "FirstRaceMission");
