@@ -168,6 +168,32 @@ public class RedlandTests
     }
 
     [Fact]
+    public void AboutAndHelpTakeTheKeysTheirHintsName()
+    {
+        SaveProfile("Kai", 500, "ArriveMission", "MotelMission");
+        try
+        {
+            LoadOnProfileScreen();
+            Frames(3, "Menu");
+            Click("/MainMenu/About");
+            Frames(2, "UISubmitSecondary");
+            Assert.Equal("Legal", GM.Instance.GetCurrentWindowName());
+            Frames(2, "Menu");
+            foreach (string window in new[] { "About", "Help" })
+            {
+                Frames(3, "Menu");
+                Click("/MainMenu/" + window);
+                Frames(2, "UICancel");
+                Assert.Null(GM.Instance.GetCurrentWindowName());
+            }
+        }
+        finally
+        {
+            Leave();
+        }
+    }
+
+    [Fact]
     public void GameEventsSwitchTheModeAndThePlayerFollows()
     {
         SaveProfile("Zara", 0, "ArriveMission", "MotelMission", "FirstRaceMission");
