@@ -261,6 +261,34 @@ public class CoreTests
     }
 
     [Fact]
+    public void KeysTheCodeNamesShowTheirTextsInEnglishAndGerman()
+    {
+        GameObject player = new GameObject("Player");
+        player.AddComponent<PlayerController>();
+        try
+        {
+            foreach (Language lang in new[] { Language.AUS, Language.GER })
+            {
+                I18n.Instance.SetLang(lang);
+                GM.Instance.Event(GameEventType.UI, "Show", "Options");
+                Text[] texts = Object.FindObjectOfType<Options>().GetComponentsInChildren<Text>();
+                Assert.Contains(texts, t => t.name == "Text_Key");
+                Assert.DoesNotContain(texts, t => t.text.StartsWith("options."));
+                GM.Instance.Event(GameEventType.UI, "close");
+                PlayerLoop.Frame(0f);
+                foreach (string key in new[] { "message.nobalance", "common.store.dlcrequired", "race.Imalona.name", "vcomp.name.Turbo" })
+                    Assert.NotEqual(key, key.i18n());
+                Assert.NotEqual("drivers.ethan.address", new Person(PersonType.NPC, "ethan").Address);
+            }
+        }
+        finally
+        {
+            Object.DestroyImmediate(player);
+            I18n.Instance.SetLang(Language.AUS);
+        }
+    }
+
+    [Fact]
     public void PopupAsksThroughGmAndItsAnswersComeBackAsUiEvents()
     {
         string answer = null;
