@@ -30,7 +30,7 @@ public class EconomyTests
     }
 
     /// <summary>Lets the game run until the screen shows the text (what is said before it has its time).</summary>
-    static void Until(string text)
+    internal static void Until(string text)
     {
         for (int i = 0; i < 1200 && !Screen().Contains(text); i++) RedlandTests.Frames(1);
         Assert.Contains(text, Screen());
@@ -58,9 +58,9 @@ public class EconomyTests
 
     static string[] Screen() => Object.FindObjectsOfType<Text>().Select(t => t.text).Where(t => t != "").ToArray();
 
-    static string Focused() => EventSystem.current.currentSelectedGameObject?.name;
+    internal static string Focused() => EventSystem.current.currentSelectedGameObject?.name;
 
-    static void Move(string axis, float value)
+    internal static void Move(string axis, float value)
     {
         Rewired.Device.SetAxis(axis, value);
         RedlandTests.Frames(1);
@@ -440,24 +440,36 @@ public class EconomyTests
     }
 
     [Fact]
-    public void AGameStartedInTheGarageShowsTheGaragesMessages()
+    public void TheGaragesIconsOpenTheMapAndTheMainMenuAndLeaveForTheParkingHouseTheRoadAndOnFoot()
     {
+        const string Icons = "/Game/Garage/GarageUI/MainIcons/";
         try
         {
-            I18n.Instance.SetLang(Language.AUS);
-            RedlandTests.SaveProfile("Ruby", 100, "ArriveMission", "MotelMission");
-            RedlandTests.LoadOnProfileScreen();
-            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
-            Move("UIVertical", -1);
-            Move("UIHorizontal", 1);
-            RedlandTests.Frames(2, "UISubmit");
-            Move("UIHorizontal", 1);
-            Assert.Equal("Oil", Focused());
-            RedlandTests.Frames(2, "UISubmit");
-            Assert.Equal("ButtonChange", Focused());
-            RedlandTests.Frames(2, "UISubmit");
-            RedlandTests.Frames(2, "UISubmit");
-            Until("The oil is fine.");
+            Garage(100, "Walea_75");
+            GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "the_garage");
+            Click(Icons + "MainIcon_Map");
+            Assert.NotNull(GM.Instance.GetUI("Map"));
+            GM.Instance.Event(GameEventType.UI, "Hide", "Map");
+            Click(Icons + "MainIcon_Menu");
+            Assert.Equal("MainMenu", GM.Instance.GetCurrentWindowName());
+            GM.Instance.HideWindow();
+            RedlandTests.Frames(2);
+
+            Click(Icons + "MainIcon_Parking");
+            Assert.Equal(GameController.Mode.PARKING, GM.Instance.gameController.ActiveMode);
+            Click("/ParkingUI/MainIcons/Button_Drive");
+            Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
+            foreach (string icon in new[] { "MainIcon_ExitGarage", "MainIcon_Walk" })
+            {
+                GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "the_garage");
+                RedlandTests.Frames(2);
+                Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+                Click(Icons + icon);
+                Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+                Assert.Equal(icon == "MainIcon_Walk" ? PlayerController.State.WALK : PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
+            }
+            Assert.Null(GM.Instance.Player.car);
+            Assert.Contains(ParkingManager.Instance.GetParkingHouse("garage").places, place => place.car == "Walea_75");
         }
         finally
         {

@@ -21,6 +21,14 @@ public class MissionTests
         RedlandTests.Frames(2, "UISubmit");
     }
 
+    /// <summary>Lets the game run until Charlie's speech bubble says that line (what he says before it has its time).</summary>
+    static void Said(string dialog)
+    {
+        string text = ("dialog." + dialog + ".text").i18n();
+        for (int i = 0; i < 900 && Shown("/UI/Dialogs/SpeechBubble/Message") != text; i++) RedlandTests.Frames(1);
+        Assert.Equal(text, Shown("/UI/Dialogs/SpeechBubble/Message"));
+    }
+
     static void Load(params string[] missionsDone) => Load(null, missionsDone);
 
     /// <summary>The same, with the player's car of that model.</summary>
@@ -132,16 +140,52 @@ public class MissionTests
             RedlandTests.Frames(30);
             Assert.Equal("dialog.firstrace_mechanicmode.text".i18n(), Shown("/UI/Dialogs/SpeechBubble/Message"));
 
-            VComp filter = car.Get("OilFilter", "Root");
-            filter.Modifier = 1f;
-            GM.Instance.Event(GameEventType.UI, "install_component", filter.serial.ToString());
+            // The repair view, as the player goes through it: the lift up, the engine among the root parts (UIPageNext), the oil
+            // filter among its mounts (right), off; a new one from the newspaper on the empty mount; the lift down.
+            Assert.Equal("MainIcon_Repair", EconomyTests.Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Equal("ServiceIconLift", EconomyTests.Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            RedlandTests.Frames(150);
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("raiselift"));
+            for (int i = 0; i < 40 && GM.lastMechanicRoot.name != "MotorMount"; i++) RedlandTests.Frames(2, "UIPageNext");
+            Said("firstrace_findoilfilter");
+            EconomyTests.Move("UIVertical", 1); // the lift, disabled once up, gives the focus up
+            EconomyTests.Move("UIVertical", -1);
+            for (int i = 0; i < 20 && GM.lastMechanicSub.name != "OilFilterMount"; i++) EconomyTests.Move("UIHorizontal", 1);
+            Said("firstrace_removefilter");
+            Assert.Equal("10%", Shown("/Game/Garage/GarageUI/MechanicButtons/MechanicButtonSub/ConditionBadge/Condition"));
+            RedlandTests.Frames(2, "UISubmit");
+            RedlandTests.Frames(2, "UISubmit");
+            Assert.Null(car.Get("OilFilter", "Root"));
+            Assert.Equal("ServiceIconNewspaper", EconomyTests.Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            for (int i = 0; i < 3; i++) RedlandTests.Frames(2, "UIPageNext");
+            GM.Instance.GetUI("Newspaper").GetComponentsInChildren<AdvertTemplate>(true).First(a => a.id == mission.requiredParts[0]).GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(1);
+            GameObject.Find("/Dialog_Newspaper_Parts/Btn_Buy").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(2, "UICancel");
+            Assert.Equal("MechanicButtonSub", EconomyTests.Focused());
+            for (int i = 0; i < 3; i++) RedlandTests.Frames(2, "UISubmit"); // the storage's parts for the mount, the new filter, Install
             Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("filterchanged"));
-            GM.Instance.Event(GameEventType.UI, "carlift_position_down");
-            RedlandTests.Frames(30);
-            GM.Instance.Event(GameEventType.CAR, "full_oil_car", "5.0");
-            GM.Instance.Event(GameEventType.CAR, "add_water_car", "5.0");
-            GM.Instance.Event(GameEventType.CAR, "wash_car");
-            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("washed"));
+            EconomyTests.Move("UIVertical", -1);
+            Assert.Equal("ServiceIconLift", EconomyTests.Focused());
+            RedlandTests.Frames(2, "UISubmit");
+            RedlandTests.Frames(150);
+
+            // The service through its panels, each closed with Cancel; the garage's message shows in this game started in the garage.
+            Assert.Equal("ServiceIconOil", EconomyTests.Focused());
+            for (int i = 0; i < 3; i++) RedlandTests.Frames(2, "UISubmit"); // the oil panel, Change, Change again
+            EconomyTests.Until("The oil is fine.");
+            foreach (string service in new[] { "ServiceIconWater", "ServiceIconWash" })
+            {
+                RedlandTests.Frames(2, "UICancel");
+                RedlandTests.Frames(2);
+                Assert.Equal(service, EconomyTests.Focused());
+                RedlandTests.Frames(2, "UISubmit");
+                RedlandTests.Frames(2, "UISubmit");
+            }
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("waterfilled"));
             RedlandTests.Frames(30);
 
             // Gutta opens at its lobby, which the mission skips: its race is added at once and counted down.
