@@ -234,6 +234,15 @@ public class RaceTests
                 Assert.True(npc.car.acceleration > 0f);
             }
 
+            // A stuck car reset with its front past the centerline's corner P3 (1000, 100), another car beside that spot:
+            // it stands in its lane at the corner and races on.
+            opponents[0].car.SetPosition(new Vector3(1000f, 0f, 112f), Quaternion.Euler(0f, 180f, 0f));
+            opponents[1].car.SetPosition(new Vector3(1000f, 0f, 96f), Quaternion.Euler(0f, 180f, 0f));
+            opponents[0].AI = AIMode.Reset;
+            RedlandTests.Frames(2);
+            Assert.Equal(AIMode.Race, opponents[0].AI);
+            Assert.Equal(new Vector2(1000f, 97.1f), new Vector2(opponents[0].car.transform.position.x, opponents[0].car.transform.position.z));
+
             Cross("finish", race.drivers.ToArray());
             Laps(2, 3f, race.drivers.ToArray());
             Laps(1, 3f, opponents[0], player, opponents[1]);

@@ -40,7 +40,8 @@ public class RedlandTests
         Assert.Equal("Redland", SceneManager.GetActiveScene().name);
     }
 
-    /// <summary>Leaves Redland for an empty scene and deletes the profile of slot 3: the next test starts as the game does.</summary>
+    /// <summary>Leaves Redland for an empty scene and deletes the profile of slot 3: the next test starts as the game does.
+    /// The game events still waiting are dropped (a mission's dialog asked for a second later would come up in the next test).</summary>
     internal static void Leave()
     {
         Application.isPlaying = true;
@@ -59,6 +60,7 @@ public class RedlandTests
         GM.Instance.Play();
         if (Profile.Instance.IsProfileExists(3)) Profile.Instance.Delete(3);
         Profile.Instance.saveManager.SetGlobalInt("selectedIndex", 1);
+        ((System.Collections.IList)typeof(GM).GetField("eventList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GM.Instance)).Clear();
     }
 
     internal static void Frames(int count, string press = null)

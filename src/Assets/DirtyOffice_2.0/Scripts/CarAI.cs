@@ -711,7 +711,8 @@ namespace JALVIVIK.Vehicle
 				bool flag2 = false;
 				Vector3 b2 = (this.driver.nextMidPoint + b - vector).normalized * this.car.length;
 				position -= b2 / 2f;
-				while (!flag2)
+				// a car whose front is past a corner of the midline stands on its next midpoint: no direction to step back in
+				while (!flag2 && b2 != Vector3.zero)
 				{
 					flag2 = true;
 					foreach (Driver driver2 in this.race.drivers)
