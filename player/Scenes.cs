@@ -79,7 +79,7 @@ public static class Scenes
         controller.cams.CameraSets = new[] { "Garage", "Race", "Walk", "Parking", "Photo", "Shop", "Home" }.Select(set =>
         {
             GameObject cameras = Add<Transform>("Set_" + set, controller.cams.gameObject).gameObject;
-            foreach (string name in set == "Race" ? new[] { "Hood", "Cockpit" } : new[] { set }) Add<Camera>(name, cameras);
+            foreach (string name in set == "Race" ? new[] { "Hood", "Cockpit" } : set == "Parking" ? new[] { "ParkingLot" } : new[] { set }) Add<Camera>(name, cameras).tag = "MainCamera";
             return cameras;
         }).ToArray();
         controller.player = Add<PlayerController>("Player", game);

@@ -293,6 +293,7 @@ public class RaceTests
             Send(GameEventType.GAME, "Parking");
             Assert.Equal(GameController.Mode.PARKING, GM.Instance.gameController.ActiveMode);
             RedlandTests.Frames(2, "UIPageNext");
+            Assert.Equal(car, GM.Instance.GetUI("Carinfo").GetComponent<NotepadCarInfo>().Car.name);
             Press("/ParkingUI/MainIcons/Button_Drive");
             Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
             Assert.Equal(car, player.car.name);

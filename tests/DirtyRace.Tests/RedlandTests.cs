@@ -180,7 +180,8 @@ public class RedlandTests
             Click("/MainMenu/About");
             Frames(2, "UISubmitSecondary");
             Assert.Equal("Legal", GM.Instance.GetCurrentWindowName());
-            Frames(2, "Menu");
+            Frames(2, "UICancel");
+            Assert.Null(GM.Instance.GetCurrentWindowName());
             foreach (string window in new[] { "About", "Help" })
             {
                 Frames(3, "Menu");

@@ -376,7 +376,7 @@ namespace JALVIVIK.DirtyRace
 
 			if( carInfo != null )
 			{
-				GM.Instance.HideWindow("NotepadCarInfo");
+				GM.Instance.HideWindow("Carinfo");
 				carInfo = null;
 				mainIcons.carInfo = null;
 				mainIcons.UpdateNavigation();
@@ -392,7 +392,7 @@ namespace JALVIVIK.DirtyRace
 			selectedCarIndex = GetIndexForCarname( car.name );
 
 			// create NotepadCarInfo
-			GameObject notepadObj = GM.Instance.CreateUI( "NotepadCarInfo" );
+			GameObject notepadObj = GM.Instance.CreateUI( "Carinfo" );
 			carInfo = notepadObj.GetComponent<NotepadCarInfo>();
 			if( carInfo != null )
 			{
