@@ -351,7 +351,7 @@ public static class Scenes
     {
         GarageMechanicButtons buttons = Panel<GarageMechanicButtons>("MechanicButtons", garage, false);
         buttons.rootLabel = At(Widget<Text>("RootLabel", buttons.gameObject), 0, -200);
-        (buttons.anchorPrev, buttons.anchorNext) = (At(Widget<RectTransform>("AnchorPrev", buttons.gameObject), -200, -200), At(Widget<RectTransform>("AnchorNext", buttons.gameObject), 200, -200));
+        (buttons.anchorPrev, buttons.anchorNext) = (At(Add<RectTransform>("AnchorPrev", buttons.gameObject), -200, -200), At(Add<RectTransform>("AnchorNext", buttons.gameObject), 200, -200));
         SelectorButton sub = buttons.subButton = At(Widget<SelectorButton>("MechanicButtonSub", buttons.gameObject), 0, -300);
         Serialized(sub, "displayedValue", Add<LocalizedText>("Value", sub.gameObject));
         Serialized(sub, "minus", Widget<Button>("Minus", sub.gameObject));
