@@ -44,6 +44,7 @@ namespace JALVIVIK.DirtyRace
 
             if (IsMissionComplete() == Mission.TaskState.DONE)
             {
+                Profile.Instance.EnableSave = true;
                 Finish(false);
             }
             else
