@@ -183,6 +183,7 @@ namespace JALVIVIK.Vehicle
             brightness = 0f;
             consumption = 0f;
 
+            averagedModifier = otherHeadlight != null ? (modifier + otherHeadlight.modifier) / 2 : modifier;
             float damage = !car.Driver.isPlayer && headlightOptim ? averagedModifier : modifier;
 
             if (car.lightSwitch && fusebox != null && fusebox.HeadLightFuse && damage > maxRepairDamage + 0.1f)

@@ -165,6 +165,8 @@ namespace JALVIVIK.Vehicle
 				brightness = 0f;
 				brakeBrightness = 0f;
 				float num = 0f;
+				TailLight otherTailLight = (isLeft ? rightTailLight : leftTailLight);
+				averagedModifier = (((Object)(object)otherTailLight != (Object)null) ? ((modifier + otherTailLight.modifier) / 2f) : modifier);
 				float num2 = ((!car.Driver.isPlayer) ? averagedModifier : modifier);
 				if (car.lightSwitch && (Object)(object)fusebox != (Object)null && fusebox.TailLightFuse && num2 > maxRepairDamage + 0.1f)
 				{
