@@ -823,9 +823,9 @@ namespace JALVIVIK.DirtyRace
 					pos.x -= rtrans.sizeDelta.x * itemsPerRowBox;
 					pos.y -= rtrans.sizeDelta.y;
 					count = 0;
-					if (++col == maxNumberOfLinesBox - 1)
+					if (++col == maxNumberOfLinesBox)
 					{
-						return;
+						break;
 					}
 				}
 			}
