@@ -219,7 +219,7 @@ namespace JALVIVIK.Vehicle
 
                 return desiredAngle;
             }
-            return 0;
+            return (hub != null && hub.wheel != null) ? hub.wheel.steerAngle : 0;
         }
 
         public override string GetDetailedInfo(string str)
