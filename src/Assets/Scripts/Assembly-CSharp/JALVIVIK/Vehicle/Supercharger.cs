@@ -197,7 +197,7 @@ namespace JALVIVIK.Vehicle
                     }
                 }
 
-                if (carb == null && motor == null)
+                if (carb == null || motor == null)
                 {
                     inited = false;
                 }
@@ -206,6 +206,7 @@ namespace JALVIVIK.Vehicle
                 maxLoad = loadCurve.Evaluate(1);
                 Reset();
 
+                FindMaxCfm();
                 soundRatio = Mathf.Lerp(0.5f, 1, maxCfm / 1500); //1.0 = GT30 boost
             }
 
