@@ -380,7 +380,10 @@ namespace JALVIVIK.Vehicle
 
         private void Update()
         {
-            this.UpdateSuspension();
+            if (this.wheel != null)
+            {
+                this.UpdateSuspension();
+            }
         }
 
         private void FixedUpdate()
@@ -436,7 +439,7 @@ namespace JALVIVIK.Vehicle
             if (this.grounded)
             {
                 float force = this.hit.force;
-                if (((this.tire != null) && (!this.bump && (base.car.speed > 20f))) && (force > this.bumpLimit))
+                if (((this.tire != null) && (this.bumpSFX != null) && (!this.bump && (base.car.speed > 20f))) && (force > this.bumpLimit))
                 {
                     if (this.bumpLowPassFilter != null)
                     {
