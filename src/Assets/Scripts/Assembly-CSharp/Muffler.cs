@@ -24,7 +24,7 @@ namespace JALVIVIK.Vehicle
 		{
 			base.Init();
 			timer = new VTimer(2000);
-			isLeft = base.mountPoint.EndsWith("L");
+			isLeft = base.mountPoint != null && base.mountPoint.EndsWith("L");
 			Transform transform = VFactory.FindChild(base.transform, "3D");
 			if (transform != null && base.mountPoint != null)
 			{
