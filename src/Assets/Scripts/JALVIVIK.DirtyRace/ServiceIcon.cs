@@ -775,6 +775,10 @@ namespace JALVIVIK.DirtyRace {
 					break;
 				case ServiceType.Paint:
                     paintFullPrice = 0;
+                    if (body == null)
+                    {
+                        break;
+                    }
 
                     float modifier = 1f;
                     modifier = carStats.PriceFactor;
