@@ -126,7 +126,7 @@ namespace JALVIVIK.DirtyRace
 				break;
 			case "Next":
 
-				if (player.result.finished) {
+				if (player.result.finished && race != null) {
 					Unlock (trackID, race.name, player.result.position);
 				}
 				if (GM.Instance.Player.car != null && defCarPosition != null)
