@@ -70,7 +70,7 @@ namespace JALVIVIK.DirtyRace {
         public bool FilterChanged()
         {
             OilFilter f = (OilFilter)player.car.Get("OilFilter", "Root");
-            return ((f != null) && (f.Modifier >= 0.99f));
+            return ((f != null) && (f.Modifier > 0.95f));
         }
 
         bool HasFilter()
@@ -232,7 +232,7 @@ namespace JALVIVIK.DirtyRace {
                         {
                             if (component.Id == VComponent.OilFilter)
                             {
-                                if (component.Modifier == 1f)
+                                if (component.Modifier > 0.95f)
                                 {
                                     mission.SetSemaphoreValue("filterchanged", Mission.TaskState.DONE);
                                     mission.Dialog("firstrace_lowerlift", true, 0, "charlie");
