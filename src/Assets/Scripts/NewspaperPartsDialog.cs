@@ -58,13 +58,14 @@ namespace JALVIVIK.DirtyRace
 
                 activePage = value;
 
+                if(activePage == datasheets.childCount)
+                {
+                    activePage = datasheets.childCount - 1;
+                }
+
                 if(activePage < 0)
                 {
                     activePage = 0;
-                }
-                else if(activePage == datasheets.childCount)
-                {
-                    activePage = datasheets.childCount - 1;
                 }
                 
                 if(datasheets != null && datasheets.transform.childCount > activePage)
