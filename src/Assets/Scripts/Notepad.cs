@@ -63,6 +63,7 @@ namespace JALVIVIK.DirtyRace
         {
             checkingList.SetActive(false);
             problemsList.SetActive(false);
+            itemList.SetActive(false);
         }
 
         private void ShowCheckingList()
