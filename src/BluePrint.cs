@@ -51,8 +51,13 @@ namespace JALVIVIK.Vehicle{
 						continue;
 
 					if (l.StartsWith("template,")){
-						path = VFactory.blueprintsPath + l.Split(new char[] { ',' })[1].Trim(' ');
+						path = VFactory.blueprintsPath + l.Split(new char[] { ',' })[1].Trim();
 						bp = Resources.Load<TextAsset>(path);
+						if (bp == null){
+							bp = VFactory.loadExternalTextAsset(path);
+							if (bp == null)
+								return false;
+						}
 						template = bp.text;
 					} else{
 						string[] split = l.Split(new char[] { ',' });
