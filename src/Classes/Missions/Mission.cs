@@ -821,7 +821,6 @@ public abstract class Mission : MonoBehaviour
 
 	public virtual string GetTemplateKey()
 	{
-		tempSave = null;
 		return name;
 	}
 
