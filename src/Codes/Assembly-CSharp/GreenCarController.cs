@@ -67,6 +67,7 @@ public class GreenCarController : MonoBehaviour
         
         if (Input.GetKey(KeyCode.DownArrow))
     	{
+    	    wc3.motorTorque = 0;
     	    wc4.motorTorque = 0;
             wc3.brakeTorque = power;
             wc4.brakeTorque = power;
