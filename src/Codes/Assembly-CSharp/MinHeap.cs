@@ -27,7 +27,7 @@ public class MinHeap<T> where T : System.IComparable, new()
 
     public void Remove(T element)
     {
-        int index = heap.IndexOf(element);
+        int index = heap.IndexOf(element, 1);
         if (index != -1)
         {
             heap.RemoveAt(index);
@@ -59,7 +59,7 @@ public class MinHeap<T> where T : System.IComparable, new()
             if (heap[index].CompareTo(heap[i]) > 0)
             {
                 Swap(index, i);
-                RecalcPopped(index);
+                RecalcPopped(i);
             }
         }
     }
