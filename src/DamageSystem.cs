@@ -89,6 +89,7 @@ namespace JALVIVIK.Vehicle{
 				}
 
 				thread = new Thread(OnMeshForceThread);
+				threadRunning = true;
 				thread.Start();
 			}
 		}
