@@ -62,7 +62,9 @@ namespace JALVIVIK.Vehicle {
 					inited = false;
 				}
 				// init frame with current defaults
-				UpdateFrame(car.newFrame);
+				if(car.newFrame != null) {
+					UpdateFrame(car.newFrame);
+				}
 			}
 		}
 
