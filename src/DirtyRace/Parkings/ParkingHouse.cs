@@ -96,7 +96,7 @@ namespace JALVIVIK.DirtyRace
                 string _id = prop.GetString("id", "");
                 
                 price = prop.GetFloat("price", price);
-                available = prop.GetBool("available", available);
+                Available = prop.GetBool("available", available);
                 petrolInCan = prop.GetFloat("petrolInCan", petrolInCan);
                 canVolume = prop.GetFloat("canVolume", canVolume);
                 storage = prop.GetString("storage", storage);
