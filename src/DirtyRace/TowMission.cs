@@ -394,8 +394,19 @@ namespace JALVIVIK.DirtyRace
             CarLogic car = null;
             string carname = "";
 
-            carname = Job.cars[UnityEngine.Random.Range(0, Job.cars.Length)];
-            while (GM.Instance.Player.HasCar(carname))
+            List<string> unowned = new List<string>();
+            foreach (string jobCar in Job.cars)
+            {
+                if (!GM.Instance.Player.HasCar(jobCar))
+                {
+                    unowned.Add(jobCar);
+                }
+            }
+            if (unowned.Count > 0)
+            {
+                carname = unowned[UnityEngine.Random.Range(0, unowned.Count)];
+            }
+            else
             {
                 carname = Job.cars[UnityEngine.Random.Range(0, Job.cars.Length)];
             }
