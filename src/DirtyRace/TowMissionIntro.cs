@@ -29,6 +29,11 @@ namespace JALVIVIK.DirtyRace
                     }
                     towMission.carValue = towMission.car.SellPrice;
                 }
+                else
+                {
+                    mission.Finish(true);
+                    return false;
+                }
                 towMission.missionCar = towMission.car.Name;
 
                 towNPC.AddCar(towMission.car, null, null);
