@@ -49,7 +49,7 @@ namespace JALVIVIK.DirtyRace
 
         private void UpdateCard()
         {
-            if (GM.Instance.Player == null || GM.Instance.Player.car == null) return;
+            if (GM.Instance.Player == null) return;
             CarLogic car = GM.Instance.Player.car;
 
             if (car != null)
