@@ -44,7 +44,10 @@ namespace JALVIVIK.AvatarExtensions.Driving
 
         private void OnEnable() {
             if (eventSender != null)
+            {
+                eventSender.OnAnimatorIKMessage -= HandleOnAnimatorIKMessage;
                 eventSender.OnAnimatorIKMessage += HandleOnAnimatorIKMessage;
+            }
         }
 
 
