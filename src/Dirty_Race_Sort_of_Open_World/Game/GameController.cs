@@ -409,7 +409,9 @@ namespace JALVIVIK.DirtyRace{
                             
                             if (isTaxi){
                                 CM.Init("Race", CameraManager.CMMode.Drive, GM.Instance.Player.taxi);
-                                GM.Instance.Player.car.DashCanvas = false;
+                                if (GM.Instance.Player.car != null){
+                                    GM.Instance.Player.car.DashCanvas = false;
+                                }
                             } else {
                                 CM.Init("Race", CameraManager.CMMode.Drive, GM.Instance.Player.car);
                                 GM.Instance.Player.car.DashCanvas = true;
@@ -575,6 +577,8 @@ namespace JALVIVIK.DirtyRace{
             float value = 0f;
             int denom = 0;
             float rough = 0f;
+            int maxIndex = -1;
+            int minIndex = -1;
             
             for (int i = 0; i < FPS_MAX_ITEMS; i++){
                 value = fpsList[i];
@@ -583,12 +587,19 @@ namespace JALVIVIK.DirtyRace{
                     denom += 1;
                     if (value >= max){
                         max = value;
-                        fpsList[i] = 0f;
+                        maxIndex = i;
                     } else if (value <= min){
                         min = value;
-                        fpsList[i] = 0f;
+                        minIndex = i;
                     }
                 }
+            }
+            
+            if (maxIndex >= 0){
+                fpsList[maxIndex] = 0f;
+            }
+            if (minIndex >= 0){
+                fpsList[minIndex] = 0f;
             }
             
             if (min == max){
