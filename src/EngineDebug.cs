@@ -324,7 +324,7 @@ public class EngineDebug : MonoBehaviour
         textPowerValue.text = string.Format("{0:F0}%", frame.powerMotor * 100f);
         textDamageValue.text = string.Format("{0:F0}%", (1f - motor.Modifier) * 100f);
 
-        SetPosition(ref rpmDataSet, 0, Mathf.FloorToInt(frame.rpmMotor), totalDataSet, 2);
+        SetPosition(ref rpmDataSet, 0, Mathf.FloorToInt(frame.rpmMotor), totalDataSet, 2, System.Convert.ToInt32(motor.MaxRPM / 50));
     }
 
     private void SetFillColor(Slider slider, Color color)
@@ -457,7 +457,7 @@ public class EngineDebug : MonoBehaviour
                 switch (rpmPositionMode)
                 {
                     case PositionMode.SINGLE:
-                        dataSet[row, step] = (value >= rpm && value < rpm + sample) ? frame.torqueMotor : 0;
+                        dataSet[row, step] = (frame != null && value >= rpm && value < rpm + sample) ? frame.torqueMotor : 0;
                         break;
                     case PositionMode.FILL:
                         dataSet[row, step] = value >= rpm ? 1 : 0;
