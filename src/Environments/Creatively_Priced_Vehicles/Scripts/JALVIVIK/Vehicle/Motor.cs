@@ -963,7 +963,7 @@ namespace JALVIVIK.Vehicle {
                 if(maxOriginalNetTorque > 0 && netTorque >= maxOriginalNetTorque) {
                     //wear from engine limiting power
                     float damage = netTorque / maxOriginalNetTorque * brandDamageFactor;                    
-                    damage *= (1f - oil.Quality + 0.2f);
+                    damage *= (1f - (oil != null ? oil.Quality : 0f) + 0.2f);
                     modifier -= damage * Time.fixedDeltaTime * 0.0005f;
                     temperature += damage * Time.fixedDeltaTime * 100f;                    
                     if (temperature > MAX_TEMP) {
@@ -1180,7 +1180,7 @@ namespace JALVIVIK.Vehicle {
                     float rpmEffect = 1f + (nrpm / maxRPM) * 1f;
                     float coolantTempEffect = 1f + (1f - Mathf.Clamp01(temperature / OPTIMAL_TEMP) * 1f);
                     float engineWearEffect = 1f + (1f - wearFactor);
-                    float oilQualityEffect = 1f + (1f - oil.Quality) * 10f;
+                    float oilQualityEffect = 1f + (1f - (oil != null ? oil.Quality : 0f)) * 10f;
                     float totalHeatGenerated = nrpm * 
                         engineWearEffect *
                         oilQualityEffect * 
@@ -1190,7 +1190,7 @@ namespace JALVIVIK.Vehicle {
                     temperature += totalHeatGenerated * time;
                     float heatTransferFactor = 1f;
                     temperature = Mathf.Lerp(temperature, exhaustTemperature, time * heatTransferFactor);
-                    if (water != null && water.Amount > 0 && oil.Amount > 0) {
+                    if (water != null && water.Amount > 0 && oil != null && oil.Amount > 0) {
                         float waterPassFactor = 1f + nrpm / maxRPM * 2f;
                         float heatWaterFactor = (temperature * waterPassFactor + oil.temperature * oil.Amount + water.temperature * water.Amount) /
                             (oil.Amount + water.Amount + waterPassFactor);
