@@ -136,7 +136,7 @@ namespace JALVIVIK.AvatarExtensions.Driving.IKAnimation.GoalManagement
 			}
 			set
 			{
-				if (haltProgress && !value && AutoProgressQueue && !waitForTransition && Queue.Count == 0)
+				if (haltProgress && !value && AutoProgressQueue && !waitForTransition)
 				{
 					ProgressQueue();
 				}
