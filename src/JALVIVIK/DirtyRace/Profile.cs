@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using System.Collections.Generic;
@@ -52,10 +53,10 @@ namespace JALVIVIK.DirtyRace
 				raceResult.driver = array[num++];
 				raceResult.race = array[num++];
 				raceResult.mode = array[num++].ToEnum<Race.Mode>();
-				raceResult.date = Convert.ToSingle(array[num++]);
-				raceResult.time = Convert.ToSingle(array[num++]);
+				raceResult.date = Convert.ToSingle(array[num++], CultureInfo.InvariantCulture);
+				raceResult.time = Convert.ToSingle(array[num++], CultureInfo.InvariantCulture);
 				raceResult.position = Convert.ToInt32(array[num++]);
-				raceResult.money = Convert.ToSingle(array[num++]);
+				raceResult.money = Convert.ToSingle(array[num++], CultureInfo.InvariantCulture);
 				raceResult.carName = array[num++];
 				raceResult.otherCar = array[num++];
 				raceResult.otherDriver = array[num++];
@@ -89,10 +90,10 @@ namespace JALVIVIK.DirtyRace
 				raceResult.race = "Challenge";
 			}
 			raceResult.mode = list[num++].ToEnum<Race.Mode>();
-			raceResult.date = Convert.ToSingle(list[num++]);
-			raceResult.time = Convert.ToSingle(list[num++]);
+			raceResult.date = Convert.ToSingle(list[num++], CultureInfo.InvariantCulture);
+			raceResult.time = Convert.ToSingle(list[num++], CultureInfo.InvariantCulture);
 			raceResult.position = Convert.ToInt32(list[num++]);
-			raceResult.money = Convert.ToSingle(list[num++]);
+			raceResult.money = Convert.ToSingle(list[num++], CultureInfo.InvariantCulture);
 			raceResult.carName = list[num++];
 			raceResult.otherCar = list[num++];
 			raceResult.otherDriver = list[num++];
