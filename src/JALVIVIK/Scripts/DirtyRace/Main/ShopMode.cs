@@ -66,7 +66,10 @@ namespace JALVIVIK.DirtyRace
                 CarLogic player = this.player.car;
                 if (player != null)
                 {
-                    player.SetPosition(shops[activeShop].exitCarPosition.position, shops[activeShop].exitCarPosition.rotation, 0.0f);
+                    if (activeShop >= 0)
+                    {
+                        player.SetPosition(shops[activeShop].exitCarPosition.position, shops[activeShop].exitCarPosition.rotation, 0.0f);
+                    }
                     GM.Instance.Player.AI = AIMode.Player;
                 }
             }
@@ -74,7 +77,7 @@ namespace JALVIVIK.DirtyRace
             {
                 Destroy(sellerObj);
             }
-            if (shops[activeShop].interior != null)
+            if (activeShop >= 0 && shops[activeShop].interior != null)
             {
                 shops[activeShop].interior.SetActive(false);
             }
