@@ -68,7 +68,7 @@ namespace JALVIVIK.MaterialGraph
             if (format == TextureFormat.RGB24)
             {
                 byte r, g, b;
-                for (int i = 0; i < graph.textureSize * graph.textureSize; i += 2)
+                for (int i = 0; i < graph.textureSize * graph.textureSize && i * 3 + 5 < textureData.Length; i += 2)
                 {
                     r = textureData[i * 3];
                     g = textureData[i * 3 + 1];
