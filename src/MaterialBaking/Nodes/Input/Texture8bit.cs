@@ -53,6 +53,9 @@ namespace JALVIVIK.MaterialGraph
 
         public override void Process()
         {
+            if (textureData == null)
+                return;
+
             System.Buffer.BlockCopy(textureData, 0, texture.bytes, 0, graph.textureSize * graph.textureSize);
         }
 
