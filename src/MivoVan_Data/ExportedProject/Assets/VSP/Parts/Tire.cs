@@ -459,15 +459,15 @@ namespace JALVIVIK.Vehicle
 
 		private void InitByType()
 		{
-			if (sideFrictionCurve.keys.Length < 3 || forwardFrictionCurve.keys.Length < 3)
-			{
-				return;
-			}
-
 			if (defSideCurveStiffness == 0 || defFrontCurveStiffness == 0)
 			{
 				defFrontCurveStiffness = 1;
 				defSideCurveStiffness = 1;
+			}
+
+			if (sideFrictionCurve.keys.Length < 3 || forwardFrictionCurve.keys.Length < 3)
+			{
+				return;
 			}
 
 			var keysF = forwardFrictionCurve.keys;
@@ -1215,7 +1215,7 @@ namespace JALVIVIK.Vehicle
 			if (this.car.AiMode == AIMode.Race)
 				sidefriction_value *= 1.13f;
 
-			UpdateGrip(actualForwardSlip, actualSideSlipWithDirection, actualForce);
+			UpdateGrip(actualForwardSlip, actualSideSlip, actualForce);
 
 			// Gripvalue based on surface + temperature
 			forwardfriction_value *= this.surfaceGrip;
@@ -1519,6 +1519,11 @@ namespace JALVIVIK.Vehicle
 						sfx = grassSFX;
 						sfxSlip = grassSlipSFX;
 						break;
+				}
+
+				if (sfx == null || sfxSlip == null)
+				{
+					return;
 				}
 
 				lowPassFilter = sfx.gameObject.GetComponent<AudioLowPassFilter>();
