@@ -59,7 +59,7 @@ namespace JALVIVIK.DirtyRace
             {
                 if(entry.Key == null)
                 {
-                    return;
+                    continue;
                 }
 
                 Vector3 p = entry.Key.gameObject.transform.position;
