@@ -63,8 +63,8 @@ namespace JALVIVIK.Vehicle
 			if(!inited) {
 				return;
 			}
-			if((switchOnTemp < water.temperature && consumption == 0)
-				|| (switchOffTemp < water.temperature && consumption > 0 && fusebox != null && fusebox.FanFuse)) {
+			if(((switchOnTemp < water.temperature && consumption == 0)
+				|| (switchOffTemp < water.temperature && consumption > 0)) && fusebox != null && fusebox.FanFuse) {
 				if(generator != null) {
 					consumption = requiredAmper * generator.ActualConsumptionRatio;
 					coolingFactor = modifier * coolingEffect * generator.ActualConsumptionRatio;
