@@ -49,7 +49,7 @@ namespace JALVIVIK.Vehicle
 			i += FanFuse ? 1 : 0;
 			i += DashFuse ? 1 : 0;
 
-			return i > 0 ? 7 / i : 0;
+			return i > 0 ? i / 7 : 0;
 		}
 
 		public override void SetProp (VProp newProp)
