@@ -263,7 +263,7 @@ namespace JALVIVIK.DirtyRace
 				if (missionList.Length > 0) {
 					missionList += ",";
 				}
-				string missionData = string.Format('{'+@"0};{1};{2};{3};{4};{5};{6}", saveData.successes, saveData.fails, saveData.skips, saveData.timeouts, saveData.lastBegin, saveData.lastEnd, (int) saveData.lastResult);
+				string missionData = string.Format(System.Globalization.CultureInfo.InvariantCulture, '{'+@"0};{1};{2};{3};{4};{5};{6}", saveData.successes, saveData.fails, saveData.skips, saveData.timeouts, saveData.lastBegin, saveData.lastEnd, (int) saveData.lastResult);
 				missionList += string.Format("{0}:{1}", missionID, missionData);
 			}
 			saveManager.SetString("completedMissions", missionList);

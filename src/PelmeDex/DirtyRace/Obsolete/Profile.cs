@@ -487,7 +487,7 @@ namespace JALVIVIK.DirtyRace
                     {
                         compml = compml + ",";
                     }
-                    string data = String.Format("{0};{1};{2};{3};{4};{5};{6}",
+                    string data = String.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}",
                                 m.successes, m.fails, m.skips, m.timeouts,
                                 m.lastBegin, m.lastEnd, (int)m.lastResult);
                     compml = compml + string.Format("{0}:{1}", key, data);
