@@ -154,7 +154,7 @@ namespace JALVIVIK.DirtyRace
             }
             else
             {
-                if (carName == string.Empty || carName == this.car.name)
+                if (carName == string.Empty || (this.car != null && carName == this.car.name))
                 {
                     GetInCar(sitPosition);
                     return;
@@ -261,7 +261,7 @@ namespace JALVIVIK.DirtyRace
                 return;
             }
 
-            CarCockPitAnimator anim = this.taxi == null ? this.car.GetComponent<CarCockPitAnimator>():this.taxi.GetComponent<CarCockPitAnimator>();
+            CarCockPitAnimator anim = this.taxi == null ? this.car.GetComponent<CarCockPitAnimator>():this.taxi.passengerCockpitAnimator;
             if( GM.Instance.gameController.ActiveMode != GameController.Mode.DRIVE)
             {
                 VisibleAvatar = false;
@@ -543,7 +543,7 @@ namespace JALVIVIK.DirtyRace
                 return CarList.Contains(carName);
             }
 
-            if (car != null && car.name == this.name)
+            if (car != null && car.name == carName)
             {
                 return true;
             }
@@ -636,7 +636,7 @@ namespace JALVIVIK.DirtyRace
 
         public void RemoveCar(string carName = "")
         {
-            if (this.car == null)
+            if (this.car == null && carName.Length == 0)
             {
                 return;
             }
@@ -645,7 +645,7 @@ namespace JALVIVIK.DirtyRace
                 carName = this.car.name;
             }
             GM.Instance.RemoveCar(carName, isPlayer);
-            if (this.car.name == carName)
+            if (this.car != null && this.car.name == carName)
             {
                 this.car = null;
             }
