@@ -261,6 +261,18 @@ namespace JALVIVIK.DirtyRace
         }
       }
 
+      if (lobbyBlockedByMission)
+      {
+        foreach (var card in cards)
+        {
+          if (!card.mission)
+          {
+            card.blocked = true;
+            card.UpdateCard();
+          }
+        }
+      }
+
       // sort cards
       cards.Sort(new EventCardComparer());
 
