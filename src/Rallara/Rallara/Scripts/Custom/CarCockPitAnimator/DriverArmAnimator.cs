@@ -140,7 +140,10 @@ namespace JALVIVIK.DirtyRace
 
         ~DriverArmAnimator()
         {
-            steeringWheel.OnSteeringModeChanged -= HandleSteeringModeChange;
+            if (steeringWheel != null)
+            {
+                steeringWheel.OnSteeringModeChanged -= HandleSteeringModeChange;
+            }
         }
 
         public void Init(SteeringWheelAnimator steeringWheel)
@@ -156,6 +159,15 @@ namespace JALVIVIK.DirtyRace
 
             if (drive)
             {
+                if (SteeringMode == SteeringModes.TwoHanded)
+                {
+                    SteeringHandPosition = SteeringHandPositions.Steer;
+                }
+                else if (SteeringMode == SteeringModes.PalmSteering)
+                {
+                    SteeringHandPosition = SteeringHandPositions.Palm;
+                }
+
                 if (Shifting)
                 {
                     OffHandPosition = OffHandPositions.Shift;
@@ -170,7 +182,7 @@ namespace JALVIVIK.DirtyRace
                     return;
                 }
 
-                if (Honking)
+                if (Honking && steeringWheel != null)
                 {
                     OffHandPosition = OffHandPositions.Horn;
                     offhandTimer.Reset(0);
