@@ -344,6 +344,11 @@ namespace JALVIVIK.DirtyRace
             {
                 race = (SpeedLap) RaceManager.Instance.Race;
             }
+
+            if (race == null)
+            {
+                return;
+            }
             
             goldSpeed.text = string.Format("common.carinfo.kmh".i18n(race.speedLimit1st.ToString()));
             silverSpeed.text = string.Format("common.carinfo.kmh".i18n(race.speedLimit2nd.ToString()));
