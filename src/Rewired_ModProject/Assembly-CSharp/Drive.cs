@@ -63,7 +63,7 @@ namespace JALVIVIK.DirtyRace
                     {
                         currentMapPlace = MissionControl.Instance.Mission.GetMapPlace();
                     }
-                    bool allowed = false;
+                    bool allowed = System.Array.TrueForAll(streetRaces, r => RaceManager.Instance.GetStartingPlaceOfStreetRace(r) == currentMapPlace);
                     while (!allowed)
                     {
                         int id = UnityEngine.Random.Range(0, streetRaces.Length);
