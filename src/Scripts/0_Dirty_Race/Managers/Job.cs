@@ -38,6 +38,7 @@ namespace JALVIVIK.DirtyRace
 			npcmode = UnityEngine.Random.Range(0,3) < 1;
 
 			player = GM.Instance.Player;
+			playerBalance = player.Balance;
 
 			if (player.car != null)
 				playerCar = player.car.Name;
