@@ -117,7 +117,7 @@ namespace JALVIVIK.DirtyRace {
 				this.controllerA.SetActive(true);
 				this.controllerB.SetActive(false);
 				this.controllerC.SetActive(false);
-				this.player.controller.autoAcceleration = false;
+				controller.autoAcceleration = false;
 				this.useAxis = false;
 				break;
 			case "TouchB":
