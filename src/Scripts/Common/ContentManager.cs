@@ -123,7 +123,7 @@ namespace JALVIVIK.DirtyRace
 
         public void ProcessGameEvent(string eventName, string data)
         {
-            if (eventName == "GameModeChanged")
+            if (eventName == "GameModeChanged" || eventName == "QualityChanged")
             {
                 GameController.Mode gameMode = GM.Instance.gameController.ActiveMode;
                 QualityType quality = (QualityType)QualitySettings.GetQualityLevel();
@@ -137,7 +137,7 @@ namespace JALVIVIK.DirtyRace
                     one.Set(gameMode, quality);
                 }
             }
-            else if (eventName == "QualityChanged")
+            if (eventName == "QualityChanged")
             {
                 UpdateTerrainSettings();
             }
