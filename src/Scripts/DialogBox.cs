@@ -77,6 +77,10 @@ namespace JALVIVIK.DirtyRace
             {
                 data = d.Split(',');
             }
+            else
+            {
+                data = new string[0];
+            }
 
             for (int i = 0; i < data.Length; i++)
             {
@@ -271,6 +275,8 @@ namespace JALVIVIK.DirtyRace
             {
                 actions[i].gameObject.SetActive(false);
             }
+
+            Array.Clear(actionDialogs, 0, actionDialogs.Length);
 
             int actionCount = (data.Length - 2) / 2;
             int c = actionCount - 1;
