@@ -89,6 +89,10 @@ namespace JALVIVIK.DirtyRace
 			{
 				this.carList = new List<string>(carListText.Split(new char[] { ',' }));
 			}
+			else
+			{
+				this.carList = new List<string>();
+			}
 			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
 			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
 			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
@@ -103,13 +107,17 @@ namespace JALVIVIK.DirtyRace
 			{
 				this.raceList = resultsText.Split(new char[] { ',' });
 			}
+			else
+			{
+				this.raceList = null;
+			}
 			this.bestResults.Clear();
 			if (this.raceList != null)
 			{
 				foreach (string race in this.raceList)
 				{
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + race, null);
-					if (byteArray.Length != 0)
+					if (byteArray != null && byteArray.Length != 0)
 					{
 						VProp prop = new VProp();
 						prop.Deserialize(byteArray);
@@ -374,6 +382,10 @@ namespace JALVIVIK.DirtyRace
 			{
 				this.carList = new List<string>(carListText.Split(new char[] { ',' }));
 			}
+			else
+			{
+				this.carList = new List<string>();
+			}
 			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
 
 			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
@@ -400,7 +412,7 @@ namespace JALVIVIK.DirtyRace
 				foreach (string race in this.raceList)
 				{
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + race, null);
-					if (byteArray.Length != 0)
+					if (byteArray != null && byteArray.Length != 0)
 					{
 						VProp prop = new VProp();
 						prop.Deserialize(byteArray);
