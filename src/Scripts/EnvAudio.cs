@@ -18,6 +18,7 @@ namespace JALVIVIK.DirtyRace
         {
             sfx = GetComponent<AudioSource>();
             lowPassFilter = gameObject.AddComponent<AudioLowPassFilter>();
+            lowPassFilter.enabled = false;
         }
 
         void OnEnable()
