@@ -135,6 +135,8 @@ namespace JALVIVIK.DirtyRace
                 Treasure treasure = null;
                 while (treasure == null)
                 {
+                    if (!HasEligibleTreasure(selection, epicFlag))
+                        break;
                     bool epic = false;
                     int n = 0;
                     int idx = UnityEngine.Random.Range(0, sum);
@@ -173,6 +175,9 @@ namespace JALVIVIK.DirtyRace
                         }
                     }
                 }
+
+                if (treasure == null)
+                    break;
 
                 var len = treasure.items.Length;
                 for (i = 0; i < len; i++)
@@ -344,6 +349,24 @@ namespace JALVIVIK.DirtyRace
 					Profile.Instance.Save();
 				}
 			}
+		}
+
+		private bool HasEligibleTreasure(HashSet<string> selection, bool epicFlag)
+		{
+			for (int k = 0; k < treasures.Length; k++)
+			{
+				var t = treasures[k];
+				if (t.chance <= 0 || t.treasure == null)
+					continue;
+				if (t.epic && epicFlag)
+					continue;
+				if (selection.Contains(t.treasure.name))
+					continue;
+				if (t.treasure.items == null || t.treasure.items.Length == 0)
+					continue;
+				return true;
+			}
+			return false;
 		}
 
 		void SetProp(VProp newProp)
