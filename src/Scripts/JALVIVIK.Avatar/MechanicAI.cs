@@ -99,6 +99,10 @@ namespace JALVIVIK.Avatar {
 
             if(!underCommand) {
                 if(que.Count > 0) {
+                    if(que.Peek().ToString() == "Go_to" && !pathfinder.carConnected) {
+                        return;
+                    }
+
                     currentCommand = que.Dequeue().ToString();
                     Ai();
                 }
