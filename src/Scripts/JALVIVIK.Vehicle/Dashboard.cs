@@ -228,6 +228,9 @@ namespace JALVIVIK.Vehicle
 
         void ShowDashboardHUD()
         {
+            if (hud != null)
+                Destroy(hud, 0f);
+
             hud = Instantiate(Resources.Load<GameObject>(uiPrefabs + "Dashboard"));
             if (hud == null)
                 return;
