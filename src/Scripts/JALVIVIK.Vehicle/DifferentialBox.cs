@@ -429,9 +429,9 @@ namespace JALVIVIK.Vehicle
                 gearPosR = gearPos;
 
             if (o != null)
-                o.ApplyTorque(tqOutL, bqOutL, ic * (tqOutL / tqIn));
+                o.ApplyTorque(tqOutL, bqOutL, ic * (tqIn != 0f ? tqOutL / tqIn : 0.5f));
             if (a != null)
-                a.ApplyTorque(tqOutR, bqOutR, ic * (tqOutR / tqIn));
+                a.ApplyTorque(tqOutR, bqOutR, ic * (tqIn != 0f ? tqOutR / tqIn : 0.5f));
         }
 
         public bool IsConnected(HalfAxle axle)
