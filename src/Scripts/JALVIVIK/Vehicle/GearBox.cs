@@ -158,6 +158,8 @@ namespace JALVIVIK.Vehicle
         public override void Reset(VProp newProp = null)
         {
             this.gear = (int)Gears.N;
+            this.shiftGear = (int)Gears.N;
+            this.ratio = gearRatios[(int)Gears.N];
             this.rpm = 0.0f;
             this.torque = 0.0f;
             this.shiftingTime = 0.0f;
@@ -283,7 +285,7 @@ namespace JALVIVIK.Vehicle
             if (inited)
             {
                 if (shifter != null && gearsRot != null)
-                    shifter.transform.localRotation = gearsRot[gear];
+                    shifter.transform.localRotation = gearsRot[Mathf.Min(gear, gearsRot.Length - 1)];
             }
 
             if (shiftSFX == null || wrongShiftSFX == null)
