@@ -7,10 +7,10 @@ namespace JALVIVIK.DirtyRace {
     public class EventCardComparer : IComparer<EventCard> {
         public int Compare(EventCard a, EventCard b) {
             if (a.order == b.order) {
-                if (a.practice) {
+                if (a.practice && !b.practice) {
                     return -1;
                 }
-                else if (b.practice) {
+                else if (b.practice && !a.practice) {
                     return 1;
                 }
             }
