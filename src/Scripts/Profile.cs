@@ -201,9 +201,9 @@ namespace JALVIVIK.DirtyRace
 									bool skirt = c_brand == "Camira" || c_brand == "Buthanbang" || c_brand == "Narnoo";
 									string muffler_to_add = "";
 									if(skirt)
-										muffler_to_add = prop.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt";
+										muffler_to_add = c_prop.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt";
 									else
-										muffler_to_add = prop.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear";
+										muffler_to_add = c_prop.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear";
 									
 									Muffler tempmuffler = (Muffler)VFactory.Instance.CreatePart("Muffler", muffler_to_add, c_brand);
 									tempmuffler.parentSerial = 0;
@@ -441,7 +441,7 @@ namespace JALVIVIK.DirtyRace
 			keyboardSensitivity = saveManager.GetFloat(id + ".steering_sensitivity", 0);
 			keyboardGamma = saveManager.GetFloat(id + ".steering_gamma", 0);
 			joystickSensitivity = saveManager.GetFloat(id + ".joystick_steering_sensitivity", keyboardSensitivity);
-			joystickGamma = saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardSensitivity);
+			joystickGamma = saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
 
@@ -473,7 +473,7 @@ namespace JALVIVIK.DirtyRace
 				foreach (string file in raceList)
 				{
 					byte[] noodle = saveManager.GetByteArray(id + "." + file, null);
-					if (noodle.Length == 0)
+					if (noodle == null || noodle.Length == 0)
 						continue;
 
 					VProp prop = new VProp();
