@@ -182,6 +182,7 @@ namespace JALVIVIK.DirtyRace
             VComp.Condition condGeneric = VComp.Condition.NEW;
             VComp.Condition condSafety = VComp.Condition.NEW;
             var requiredParts = new List<VComponent>(partsForValidate);
+            requiredParts.Add(VComponent.AirFilter);
             // go through parts
             foreach (VComp comp in requestCar.parts)
             {
