@@ -127,10 +127,10 @@ namespace JALVIVIK.SurfaceMapLegacy
             Vector3 min = this.bounds.min;
             Vector3 center = this.bounds.center;
 
-            Bounds NWbounds = new Bounds(( min + center ) / 2, this.bounds.extents);
+            Bounds NWbounds = new Bounds(new Vector3(( min.x + center.x ) / 2, 0, ( min.z + center.z ) / 2), this.bounds.extents);
             Bounds NEbounds = new Bounds(new Vector3(( max.x + center.x ) / 2, 0, ( min.z + center.z ) / 2), this.bounds.extents);
             Bounds SWbounds = new Bounds(new Vector3(( min.x + center.x ) / 2, 0, ( max.z + center.z ) / 2), this.bounds.extents);
-            Bounds SEbounds = new Bounds(( max + center ) / 2, this.bounds.extents);
+            Bounds SEbounds = new Bounds(new Vector3(( max.x + center.x ) / 2, 0, ( max.z + center.z ) / 2), this.bounds.extents);
 
 
             this.NW = new SurfaceMapNode( this.currentDepth + 1, NWbounds );
