@@ -1111,7 +1111,10 @@ namespace JALVIVIK.DirtyRace
             PlayerController.CollectControllers();
             OnActiveControllerValueChanged(0);
 
-            autoShifter.isOn = GM.Instance.Player.AutoShifter;
+            if (GM.Instance.Player != null)
+            {
+                autoShifter.isOn = GM.Instance.Player.AutoShifter;
+            }
             hShiftMode.isOn = Profile.UseHShift;
         }
 
