@@ -349,7 +349,7 @@ namespace JALVIVIK.Vehicle
 					break;
 				case HookPosition.NONE:
 					hookedCarTarget = null;
-					break;
+					return hookCanBeAttached;
 				}
 				Vector3 tmpPos = car.rearHookingSpot.InverseTransformPoint(hookedCarTarget.position);
 				tmpPos.x = 0;
