@@ -368,6 +368,8 @@ namespace JALVIVIK.Vehicle
 						break;
 				}
 
+				if(sfx == null) return;
+
 				lowPassFilter = sfx.gameObject.GetComponent<AudioLowPassFilter>();
 
 				sfx.Play();
