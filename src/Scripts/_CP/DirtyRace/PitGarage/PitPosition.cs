@@ -29,7 +29,7 @@ namespace JALVIVIK.DirtyRace
 
         void SetPosition()
         {
-            transform.position = positions[raceNumberIndex].localPosition;
+            transform.position = positions[raceNumberIndex].position;
         }
     }
 }
