@@ -73,7 +73,7 @@ namespace JALVIVIK.DirtyRace
 				if (value != cmmode)
 				{
 					cmmode = value;
-					if (cmmode != CMMode.Drive || cmmode != CMMode.Free || cmmode != CMMode.CutScene)
+					if (cmmode != CMMode.Drive && cmmode != CMMode.Free && cmmode != CMMode.CutScene)
 					{
 						Car = null;
 					}
@@ -342,7 +342,7 @@ namespace JALVIVIK.DirtyRace
 				Car.DashCanvas = false;
 			}
 			Car = newCar;
-			if (cmmode == CMMode.Drive)
+			if (cmmode == CMMode.Drive && car != null)
 			{
 				SetCarCameraTransform();
 				if (activeCamera.name.Contains("Cockpit") && car.hasInterior)
