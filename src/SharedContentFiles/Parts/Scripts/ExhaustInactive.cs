@@ -62,7 +62,7 @@ namespace JALVIVIK.Vehicle
                 ignition = (Ignition)car.Get("Ignition", "Root");
                 if (ignition == null || motor == null) inited = false;
             }
-            backfire.randomSeed = (uint)UnityEngine.Random.Range(0, 5000);
+            if (backfire != null) backfire.randomSeed = (uint)UnityEngine.Random.Range(0, 5000);
             ResetEmission();
         }
         /// <summary>
