@@ -180,7 +180,7 @@ namespace JALVIVIK.Vehicle
                     if (t1 != null && t2 != null && motor != null)
                     {
                         bool v = false;
-                        if ((stagePipe != null && motor.distribution == Motor.Distributions.L4) || motor.distribution == Motor.Distributions.L6) v = true;
+                        if (stagePipe != null && (motor.distribution == Motor.Distributions.L4 || motor.distribution == Motor.Distributions.L6)) v = true;
                         if (v)
                         {
                             turboType = TurboType.STAGED;
