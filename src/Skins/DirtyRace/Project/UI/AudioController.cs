@@ -126,11 +126,13 @@ namespace JALVIVIK.DirtyRace
             if (eventName == "Ready")
             {
                 musicContinues = false;
+                raisingVolume = false;
                 zeroingVolume = true;
             }
             else if (eventName == "Stop")
             {
                 musicContinues = true;
+                zeroingVolume = false;
                 audiomanager.StartMusic(activeScene, false);
                 raisingVolume = true;
             }
