@@ -68,6 +68,7 @@ namespace JALVIVIK.DirtyRace
                 }
                 else
                 {
+                    body = null;
                     pCargo = (JALVIVIK.Vehicle.Cargo)JALVIVIK.Vehicle.VFactory.FindComponentDown("Cargo", player.Avatar.transform);
                     if (pCargo == null)
                     {
