@@ -693,6 +693,10 @@ namespace JALVIVIK.DirtyRace
                 if (driver.Balance < cash)
                 {
                     GM.Instance.Message("message.refuel_nomoney");
+                    if (exitafteraction)
+                    {
+                        driver.AI = AIMode.Player;
+                    }
                     return;
                 }
                 Fuel fuel = (Fuel)driver.car.Get("Fuel", "Root");
@@ -761,6 +765,8 @@ namespace JALVIVIK.DirtyRace
                 if (fuel.Amount == 0 && cargo.cargoMassCapacity - cargo.cargoMass < fuel.maxAmount)
                 {
                     GM.Instance.Message("message.refuel_weightlimit");
+                    driver.AI = AIMode.Player;
+                    return;
                 }
 
                 if (driver.Balance <= pricePerLiter * fuel.maxAmount)
