@@ -14,7 +14,7 @@ public class TerrainTools : MonoBehaviour
 
             if (bounds.Contains(xz))
             {
-                float height = t.SampleHeight(pos);
+                float height = t.SampleHeight(pos) + t.transform.position.y;
                 Vector3 projection = new Vector3(pos.x, height, pos.z);
 
                 return projection;
@@ -34,7 +34,7 @@ public class TerrainTools : MonoBehaviour
 
             if (bounds.Contains(new Vector3(pos.x, 0f, pos.z)))
             {
-                return t.SampleHeight(pos);
+                return t.SampleHeight(pos) + t.transform.position.y;
 
             }
         }

@@ -353,8 +353,8 @@ namespace UnityEngine
         public int treeMaximumFullLODCount { get; set; } = 50;
 
         public static Terrain[] activeTerrains => FindObjectsOfType<Terrain>();
-        // The ground is flat at the terrain's own height.
-        public float SampleHeight(Vector3 worldPosition) => transform.position.y;
+        // The ground is flat at the terrain's own height: the height above the terrain, as Unity gives it, is zero.
+        public float SampleHeight(Vector3 worldPosition) => 0f;
     }
 
     public class Display

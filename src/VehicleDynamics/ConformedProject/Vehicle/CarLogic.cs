@@ -2064,7 +2064,7 @@ namespace JALVIVIK.Vehicle
 
                 if (bounds.Contains(new Vector3(pos.x, 0, pos.z)))
                 {
-                    return activeTerrain.SampleHeight (pos);
+                    return activeTerrain.SampleHeight (pos) + activeTerrain.transform.position.y;
                 }
             }
             return pos.y;

@@ -1409,7 +1409,7 @@ namespace JALVIVIK.Vehicle
 				var terrainBounds = new Bounds(terrainPos, terrainSize);
 				if (terrainBounds.Contains(new Vector3(pos.x, 0.0f, pos.z)))
 				{
-					float y = t.SampleHeight(pos);
+					float y = t.SampleHeight(pos) + t.transform.position.y;
 					return new Vector3(pos.x, y, pos.z);
 				}
 			}
