@@ -160,6 +160,7 @@ namespace JALVIVIK.Vehicle
                 if (!parts.ContainsKey(result)) {
                     break;
                 }
+                result = 0;
             }
 
             if (result == 0) {
