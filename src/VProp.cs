@@ -243,7 +243,7 @@ namespace JALVIVIK.Vehicle{
 			Type t = obj.GetType();
 			if (t == typeof(string)){
 				string str = (string)obj;
-				if (str.Length < 256)
+				if (Encoding.UTF8.GetByteCount(str) < 256)
 					return BinaryTypes.String;
 				return BinaryTypes.LongString;
 			}
@@ -330,7 +330,7 @@ namespace JALVIVIK.Vehicle{
 					}
 				}
 			} catch (Exception){
-
+				success = false;
 			}
 			return success;
 		}
