@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -910,7 +911,7 @@ namespace JALVIVIK.Vehicle
                             }
                         }
 
-                        if (brake < 0.1f && clutchPlate.autoClutchOn && currentGear > 2) {
+                        if (brake > 0.1f && clutchPlate.autoClutchOn && currentGear > 2) {
                             shiftDownAllowed = true;
                             Gear = currentGear - 1;
                             autoshiftTime = autoshiftCountDown;
@@ -941,9 +942,19 @@ namespace JALVIVIK.Vehicle
 
         public void Event(UpdateCommand command, float value, float delay = 0f, VComponent component = VComponent.All, SubSystem subsystem = SubSystem.None)
         {
+            if (delay > 0f) {
+                StartCoroutine(DelayedEvent(command, value, delay, component, subsystem));
+                return;
+            }
             if (OnUpdateEvent != null) {
                 OnUpdateEvent(id, command, value, component, subsystem);
             }
+        }
+
+        private IEnumerator DelayedEvent(UpdateCommand command, float value, float delay, VComponent component, SubSystem subsystem)
+        {
+            yield return new WaitForSeconds(delay);
+            Event(command, value, 0f, component, subsystem);
         }
 
         public void AddCollision(SubSystem subs, VComponent comp, float mod)
@@ -1839,6 +1850,7 @@ namespace JALVIVIK.Vehicle
                 radiator = (Radiator)Get("Radiator");
 
                 suspensions = new List<Suspension>();
+                maxBrakePower = 0f;
                 brakes = new List<Brake>();
                 tires = new List<Tire>();
                 rearTires = new List<Tire>();
@@ -1927,6 +1939,7 @@ namespace JALVIVIK.Vehicle
                 SetWeight(true);
 
                 float ddrag = 0f;
+                maxAvailableCFM = 0f;
                 parts.Sort(new VCompComparer(false, false));
                 foreach (VComp t in parts) {
                     t.Init();
