@@ -17,8 +17,14 @@ namespace JALVIVIK.Vehicle
             base.Init();
             if (this.inited)
             {
-                this.fuelLevelLogic.Init(this);
-                this.waterTempLogic.Init(this);
+                if (this.hasFuelLevelLogic)
+                {
+                    this.fuelLevelLogic.Init(this);
+                }
+                if (this.hasWaterTempLogic)
+                {
+                    this.waterTempLogic.Init(this);
+                }
             }
         }
 
