@@ -1066,7 +1066,7 @@ namespace JALVIVIK.DirtyRace
     {
       var p = new Vector3[4];
       rt.GetWorldCorners(p);
-      return (p[0].x + p[1].x) / 2;
+      return (p[0].x + p[2].x) / 2;
     }
   }
 }

@@ -308,7 +308,7 @@ namespace JALVIVIK.DirtyRace
         {
             Vector3[] array = new Vector3[4];
             rt.GetWorldCorners(array);
-            return (array[0].x + array[1].x) / 2f;
+            return (array[0].x + array[2].x) / 2f;
         }
 
         public GarageProfile profile;
