@@ -497,4 +497,28 @@ public class CoreTests
             GM.OnRaceEvent -= handler;
         }
     }
+
+    [Fact]
+    public void CompletedMissionsAreReadBackWhenTheProfileWasSavedWithACommaAsTheDecimalMark()
+    {
+        Profile profile = Profile.Instance;
+        profile.EnableSave = true;
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Assert.False(profile.IsProfileExists(3));
+            profile.CreateProfile(3);
+            profile.Name = "Kai";
+            MissionControl.Instance.completedMissions["MotelMission"] = new Mission.SaveData(1, 0, 0, 0, 1.5f, 2.5f, Mission.Result.COMPLETED);
+            profile.Save();
+            profile.LoadProfile(3);
+            Assert.Equal(2.5, MissionControl.Instance.completedMissions["MotelMission"].lastEnd);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+            profile.Delete(3);
+        }
+    }
 }
