@@ -342,4 +342,42 @@ public class VehicleTests
             CleanUp();
         }
     }
+
+    [Fact]
+    public void AFuseboxWithABurntFuseIsWornAndCostsARepair()
+    {
+        CarLogic car = PlayerCar("Wanja");
+        try
+        {
+            Fusebox fusebox = (Fusebox)car.Get("Fusebox");
+            fusebox.Modifier = 1f;
+            fusebox.FanFuse = false;
+            Assert.True(fusebox.Modifier < 1f);
+            Assert.True(fusebox.RepairCost > 0f);
+        }
+        finally
+        {
+            CleanUp();
+        }
+    }
+
+    [Fact]
+    public void ASuspensionTakenOffTheCarUpdatesWithoutItsWheel()
+    {
+        CarLogic car = PlayerCar("Wanja");
+        Transform box = new GameObject("StorageBox").transform;
+        try
+        {
+            Suspension suspension = (Suspension)car.Get("Suspension");
+            Assert.True(suspension.Detach(box));
+            Assert.Null(suspension.wheel);
+            typeof(Suspension).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(suspension, null);
+            VFactory.Instance.DestroyPart(suspension);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(box.gameObject);
+            CleanUp();
+        }
+    }
 }
