@@ -55,4 +55,17 @@ public class VehiclePropTests
         Assert.Equal(Color.blue, VProp.GetColorFromString("0x0000FF"));
         Assert.Equal(Color.white, VProp.GetColorFromString("red"));
     }
+
+    [Fact]
+    public void AStringOfFewLettersButManyBytesSurvivesSerializeAndDeserialize()
+    {
+        var prop = new VProp();
+        prop.SetString("notes", new string('\u00e4', 200));
+        prop.SetInt("gear", 3);
+
+        var copy = new VProp();
+        Assert.True(copy.Deserialize(prop.Serialize()));
+        Assert.Equal(new string('\u00e4', 200), copy.GetString("notes"));
+        Assert.Equal(3, copy.GetInt("gear"));
+    }
 }

@@ -380,4 +380,21 @@ public class VehicleTests
             CleanUp();
         }
     }
+
+    [Fact]
+    public void ACarInitedAgainKeepsItsBrakePower()
+    {
+        CarLogic car = PlayerCar("Walea");
+        try
+        {
+            float brakePower = car.MaxBrakePower;
+            Assert.True(brakePower > 0f);
+            car.Inited = true;
+            Assert.Equal(brakePower, car.MaxBrakePower);
+        }
+        finally
+        {
+            CleanUp();
+        }
+    }
 }
