@@ -844,4 +844,38 @@ public class EconomyTests
             RedlandTests.Leave();
         }
     }
+
+    [Fact]
+    public void ThePetrolStationRefusesWhatThePlayerCannotPayOrCarryAndGivesTheControlsBack()
+    {
+        try
+        {
+            Garage(3, "Walea_75");
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            RedlandTests.Frames(2);
+            Driver player = GM.Instance.Player;
+            PlayerController.StartBuyingPetrol("Tony", 2f);
+            GM.Instance.Event(GameEventType.UI, "refuel_5");
+            Assert.Equal(3, player.Balance);
+            Assert.Equal(AIMode.Player, player.AI);
+            RedlandTests.Leave();
+
+            Garage(2000);
+            GM.Instance.Event(GameEventType.GAME, "Drive");
+            RedlandTests.Frames(2);
+            player = GM.Instance.Player;
+            player.petrolCan.Amount = 0;
+            player.playerCargo.cargoMass = 28;
+            PlayerController.StartBuyingPetrol("Tony", 2f);
+            GM.Instance.Event(GameEventType.UI, "refuel_can");
+            Assert.Equal(2000, player.Balance);
+            Assert.Equal(0, player.petrolCan.Amount);
+            Assert.Equal(28, player.playerCargo.cargoMass);
+            Assert.Equal(AIMode.Player, player.AI);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
 }
