@@ -707,4 +707,23 @@ public class MissionTests
             RedlandTests.Leave();
         }
     }
+
+    [Fact]
+    public void AJobThatFindsNoTaskForItsCarGivesTheCarBackAndLeavesThePlayersMoney()
+    {
+        try
+        {
+            Load("Wanja_SE_4x4", Tutorial);
+            GM.Instance.Event(GameEventType.GAME, "Garage");
+            RedlandTests.Frames(2);
+            // job_accept cancels the job it made when none of Charlie's jobs fits its car
+            new Job(GM.Instance.gameController.garageMode.carPosition).Cancel();
+            Assert.Equal(100, GM.Instance.Player.Balance);
+            Assert.Equal("Wanja_SE_4x4", GM.Instance.Player.car.Name);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
 }
