@@ -27,6 +27,20 @@ public class ToolTests
     }
 
     [Fact]
+    public void MinHeapStillPopsSmallestFirstAfterRemovingTheTop()
+    {
+        var heap = new MinHeap<Item>();
+        var top = new Item { key = 1 };
+        heap.Add(top);
+        foreach (var k in new[] { 4, 2, 5, 6, 3, 7 }) heap.Add(new Item { key = k });
+        heap.Remove(top);
+
+        var order = new List<int>();
+        while (heap.Count > 0) order.Add(heap.Pop().key);
+        Assert.Equal(new[] { 2, 3, 4, 5, 6, 7 }, order);
+    }
+
+    [Fact]
     public void LapIndicesSortByLapTime()
     {
         var times = new List<float> { 62.5f, 58.25f, 60f };
