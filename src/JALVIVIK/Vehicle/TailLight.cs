@@ -71,41 +71,41 @@ namespace JALVIVIK.Vehicle
 				generator = (Generator)car.Get("Generator", "Root");
 				fusebox = (Fusebox)car.Get("Fusebox", "Root");
 				battery = (Battery)car.Get("Battery", "Root");
-				if (isLeft && (Object)(object)rightTailLight == (Object)null)
+				if (isLeft && rightTailLight == null)
 				{
 					if (lightType == LightType.Normal)
 					{
-						if ((Object)(object)VFactory.FindChild(((Component)car).transform, "TailLightMountR") != (Object)null)
+						if (VFactory.FindChild(car.transform, "TailLightMountR") != null)
 						{
 							rightTailLight = (TailLight)car.Get("TailLight", "TailLightMountR");
 						}
 					}
-					else if ((Object)(object)VFactory.FindChild(((Component)car).transform, "SupplementaryTailLightMountR") != (Object)null)
+					else if (VFactory.FindChild(car.transform, "SupplementaryTailLightMountR") != null)
 					{
 						rightTailLight = (TailLight)car.Get("TailLight", "SupplementaryTailLightMountR");
 					}
 				}
-				else if ((Object)(object)leftTailLight == (Object)null)
+				else if (leftTailLight == null)
 				{
 					if (lightType == LightType.Normal)
 					{
-						if ((Object)(object)VFactory.FindChild(((Component)car).transform, "TailLightMountL") != (Object)null)
+						if (VFactory.FindChild(car.transform, "TailLightMountL") != null)
 						{
 							leftTailLight = (TailLight)car.Get("TailLight", "TailLightMountL");
 						}
 					}
-					else if ((Object)(object)VFactory.FindChild(((Component)car).transform, "SupplementaryTailLightMountL") != (Object)null)
+					else if (VFactory.FindChild(car.transform, "SupplementaryTailLightMountL") != null)
 					{
 						leftTailLight = (TailLight)car.Get("TailLight", "SupplementaryTailLightMountL");
 					}
 				}
 			}
-			if (!((Object)redGlass == (Object)null) && Application.isPlaying)
+			if (!(redGlass == null) && Application.isPlaying)
 			{
 				((Renderer)redGlass).material.SetColor("_EmissionColor", Color.clear);
 				currentEmission = 0f;
 			}
-			if ((Object)lightsource != (Object)null)
+			if (lightsource != null)
 			{
 				if (defRange == 0f)
 				{
@@ -116,7 +116,7 @@ namespace JALVIVIK.Vehicle
 			}
 			damageFlashing = 1f;
 			damageFlashFactor = 1f - (1f - maxRepairDamage) / 2f;
-			if ((Object)lightsource == (Object)null || (Object)redGlass == (Object)null || ((Object)(object)generator == (Object)null && (Object)(object)battery == (Object)null))
+			if (lightsource == null || redGlass == null || (generator == null && battery == null))
 			{
 				inited = false;
 			}
@@ -129,20 +129,20 @@ namespace JALVIVIK.Vehicle
 			{
 				if (isLeft)
 				{
-					if ((Object)(object)rightTailLight != (Object)null)
+					if (rightTailLight != null)
 					{
 						averagedModifier = (modifier + rightTailLight.modifier) / 2f;
 					}
-					((Component)lightsource).transform.localPosition = new Vector3(0f, ((Component)lightsource).transform.localPosition.y, ((Component)lightsource).transform.localPosition.z);
+					lightsource.transform.localPosition = new Vector3(0f, lightsource.transform.localPosition.y, lightsource.transform.localPosition.z);
 					lightsource.range = defRange * 0.6f;
 				}
 				else
 				{
-					if ((Object)(object)leftTailLight != (Object)null)
+					if (leftTailLight != null)
 					{
 						averagedModifier = (modifier + leftTailLight.modifier) / 2f;
 					}
-					((Component)lightsource).gameObject.SetActive(false);
+					lightsource.gameObject.SetActive(false);
 				}
 			}
 		}
@@ -152,7 +152,7 @@ namespace JALVIVIK.Vehicle
 			if (!inited || car.Driver == null)
 			{
 				consumption = 0f;
-				if ((Object)(object)lightsource != (Object)null && lightsource.intensity > 0f)
+				if (lightsource != null && lightsource.intensity > 0f)
 				{
 					lightsource.intensity = 0f;
 				}
@@ -166,9 +166,9 @@ namespace JALVIVIK.Vehicle
 				brakeBrightness = 0f;
 				float num = 0f;
 				TailLight otherTailLight = (isLeft ? rightTailLight : leftTailLight);
-				averagedModifier = (((Object)(object)otherTailLight != (Object)null) ? ((modifier + otherTailLight.modifier) / 2f) : modifier);
+				averagedModifier = ((otherTailLight != null) ? ((modifier + otherTailLight.modifier) / 2f) : modifier);
 				float num2 = ((!car.Driver.isPlayer) ? averagedModifier : modifier);
-				if (car.lightSwitch && (Object)(object)fusebox != (Object)null && fusebox.TailLightFuse && num2 > maxRepairDamage + 0.1f)
+				if (car.lightSwitch && fusebox != null && fusebox.TailLightFuse && num2 > maxRepairDamage + 0.1f)
 				{
 					requiredAmper += tailLightAmper;
 					num = CalculateBulbConsumption(tailLightAmper);
@@ -184,7 +184,7 @@ namespace JALVIVIK.Vehicle
 					tailColor.b = brightnessColor * 0.2f;
 					tailBrakeColor = tailColor;
 				}
-				if (car.brakeLightSwitch && (Object)(object)fusebox != (Object)null && fusebox.BrakeLightFuse && num2 > maxRepairDamage + 0.1f)
+				if (car.brakeLightSwitch && fusebox != null && fusebox.BrakeLightFuse && num2 > maxRepairDamage + 0.1f)
 				{
 					requiredAmper += brakeLightAmper;
 					num = CalculateBulbConsumption(brakeLightAmper);
@@ -214,7 +214,7 @@ namespace JALVIVIK.Vehicle
 			{
 				((Renderer)redGlass).material.SetColor("_EmissionColor", tailBrakeColor);
 				float num = lightIntensity * 1.5f * (roundedEmission / maxEmissionValue);
-				if ((Object)(object)EnviroSky.instance != (Object)null && EnviroSky.instance.GameTime != null)
+				if (EnviroSky.instance != null && EnviroSky.instance.GameTime != null)
 				{
 					num *= 1f - (EnviroSky.instance.GameTime.solarTime - 0.2f) * 1.25f;
 				}
@@ -228,11 +228,11 @@ namespace JALVIVIK.Vehicle
 
 		private float CalculateBulbConsumption(float amper)
 		{
-			if ((Object)(object)generator != (Object)null)
+			if (generator != null)
 			{
 				return amper * generator.ActualConsumptionRatio;
 			}
-			if ((Object)(object)battery != (Object)null)
+			if (battery != null)
 			{
 				return amper * battery.ActualConsumptionRatio;
 			}
@@ -242,7 +242,7 @@ namespace JALVIVIK.Vehicle
 		public override string GetDetailedInfo(string str)
 		{
 			string result = str;
-			if (((Object)this).name.Contains("_HD"))
+			if (name.Contains("_HD"))
 			{
 				result = GetLabelForDetailedInfo("info.TailLight_protector");
 			}

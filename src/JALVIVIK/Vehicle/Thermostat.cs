@@ -41,7 +41,7 @@ namespace JALVIVIK.Vehicle
 			{
 				water = (Water)car.Get("Water", "Root");
 				motor = (Motor)car.Get("Motor", "Root");
-				if ((Object)(object)water == (Object)null || (Object)(object)motor == (Object)null)
+				if (water == null || motor == null)
 				{
 					inited = false;
 				}
