@@ -343,7 +343,7 @@ namespace JALVIVIK.Vehicle
 
 		private void GetTires()
 		{
-			string[] array = new string[]
+			string[] mountGuids = new string[]
 			{
 				"SuspensionMountFL",
 				"SuspensionMountFR",
@@ -351,10 +351,10 @@ namespace JALVIVIK.Vehicle
 				"SuspensionMountRR"
 			};
 			this.tires = new List<Tire>();
-			string[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			string[] guids = mountGuids;
+			for (int i = 0; i < guids.Length; i++)
 			{
-				string guid = array2[i];
+				string guid = guids[i];
 				if (this.car == null)
 				{
 					break;
@@ -371,7 +371,7 @@ namespace JALVIVIK.Vehicle
 		{
 			if (this.waypointList != null && this.waypointList.Count > 0)
 			{
-				foreach (AIWaypoint current in this.waypointList)
+				foreach (AIWaypoint waypoint in this.waypointList)
 				{
 				}
 			}
@@ -390,28 +390,28 @@ namespace JALVIVIK.Vehicle
 			this.waypointList.Clear();
 			if (wpList != null)
 			{
-				foreach (Transform transform in wpList.transform)
+				foreach (Transform child in wpList.transform)
 				{
-					AIWaypoint component = transform.gameObject.GetComponent<AIWaypoint>();
-					if (component != null && this.waypointList != null)
+					AIWaypoint childWaypoint = child.gameObject.GetComponent<AIWaypoint>();
+					if (childWaypoint != null && this.waypointList != null)
 					{
-						component.index = this.waypointList.Count;
-						this.waypointList.Add(component);
+						childWaypoint.index = this.waypointList.Count;
+						this.waypointList.Add(childWaypoint);
 					}
 				}
 				for (int i = 0; i < this.waypointList.Count; i++)
 				{
-					AIWaypoint aIWaypoint = this.waypointList[i];
-					int num = (this.race.trackType == TrackType.CIRCUIT) ? this.waypointList.Count : (this.waypointList.Count - i);
+					AIWaypoint waypoint = this.waypointList[i];
+					int searchCount = (this.race.trackType == TrackType.CIRCUIT) ? this.waypointList.Count : (this.waypointList.Count - i);
 					float distanceFromMidline = 0f;
-					aIWaypoint.positionOnTrack = this.GetPositionOnTrack(aIWaypoint.transform.position, ref distanceFromMidline);
-					aIWaypoint.distanceFromMidline = distanceFromMidline;
-					for (int j = 0; j < num; j++)
+					waypoint.positionOnTrack = this.GetPositionOnTrack(waypoint.transform.position, ref distanceFromMidline);
+					waypoint.distanceFromMidline = distanceFromMidline;
+					for (int j = 0; j < searchCount; j++)
 					{
-						AIWaypoint aIWaypoint2 = this.waypointList[(j + i) % this.waypointList.Count];
-						if (aIWaypoint2 != null && aIWaypoint2.speed > -1f && aIWaypoint2 != aIWaypoint)
+						AIWaypoint candidate = this.waypointList[(j + i) % this.waypointList.Count];
+						if (candidate != null && candidate.speed > -1f && candidate != waypoint)
 						{
-							aIWaypoint.nextBrakepoint = aIWaypoint2;
+							waypoint.nextBrakepoint = candidate;
 							break;
 						}
 					}
@@ -425,42 +425,42 @@ namespace JALVIVIK.Vehicle
 			if (this.car != null && this.car.Driver.Midline != null && this.car.Driver.Midline.Length != 0)
 			{
 				Midpoint[] midline = this.car.Driver.Midline;
-				float num = 3.40282347E+38f;
-				int num2 = -1;
-				int num3 = midline.Length;
-				Vector3 position2 = midline[0].position;
-				for (int i = 0; i < num3 - 1; i++)
+				float nearestSqrDistance = 3.40282347E+38f;
+				int nearestIndex = -1;
+				int midpointCount = midline.Length;
+				Vector3 segmentStart = midline[0].position;
+				for (int i = 0; i < midpointCount - 1; i++)
 				{
-					Vector3 position3 = midline[i + 1].position;
-					float num4 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
-					if (num4 < num)
+					Vector3 segmentEnd = midline[i + 1].position;
+					float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
+					if (sqrDistance < nearestSqrDistance)
 					{
-						num = num4;
-						num2 = i;
+						nearestSqrDistance = sqrDistance;
+						nearestIndex = i;
 					}
-					position2 = position3;
+					segmentStart = segmentEnd;
 				}
 				if (this.driver.trackType == TrackType.CIRCUIT)
 				{
-					position2 = midline[num3 - 1].position;
-					Vector3 position3 = midline[0].position;
-					float num5 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
-					if (num5 < num)
+					segmentStart = midline[midpointCount - 1].position;
+					Vector3 segmentEnd = midline[0].position;
+					float closingSqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
+					if (closingSqrDistance < nearestSqrDistance)
 					{
-						num = num5;
-						num2 = num3 - 1;
+						nearestSqrDistance = closingSqrDistance;
+						nearestIndex = midpointCount - 1;
 					}
 				}
-				Vector3 vector = Vector3.zero;
-				Vector3 position4 = midline[num2].position;
-				int num6 = (num2 == num3 - 1) ? 0 : (num2 + 1);
-				Vector3 position5 = midline[num6].position;
-				position4.y = 0f;
-				position5.y = 0f;
+				Vector3 midlinePoint = Vector3.zero;
+				Vector3 nearestStart = midline[nearestIndex].position;
+				int nextIndex = (nearestIndex == midpointCount - 1) ? 0 : (nearestIndex + 1);
+				Vector3 nearestEnd = midline[nextIndex].position;
+				nearestStart.y = 0f;
+				nearestEnd.y = 0f;
 				position.y = 0f;
-				CarLogic.getMidlinePosition(position4, position5, position, ref vector);
-				distanceFromMidline = Vector2.Distance(new Vector2(vector.x, vector.z), new Vector2(position.x, position.z)) * Mathf.Sign((position5.x - position4.x) * (position.z - position4.z) - (position5.z - position4.z) * (position.x - position4.x));
-				return midline[num2].distance + Vector3.Distance(position4, vector);
+				CarLogic.getMidlinePosition(nearestStart, nearestEnd, position, ref midlinePoint);
+				distanceFromMidline = Vector2.Distance(new Vector2(midlinePoint.x, midlinePoint.z), new Vector2(position.x, position.z)) * Mathf.Sign((nearestEnd.x - nearestStart.x) * (position.z - nearestStart.z) - (nearestEnd.z - nearestStart.z) * (position.x - nearestStart.x));
+				return midline[nearestIndex].distance + Vector3.Distance(nearestStart, midlinePoint);
 			}
 			return 0f;
 		}
@@ -472,8 +472,8 @@ namespace JALVIVIK.Vehicle
 			{
 				for (int i = 0; i < this.waypointList.Count; i++)
 				{
-					AIWaypoint aIWaypoint = this.waypointList[i];
-					this.targetPointList.Add(TerrainTools.GetGroundPosition(aIWaypoint.transform.position));
+					AIWaypoint waypoint = this.waypointList[i];
+					this.targetPointList.Add(TerrainTools.GetGroundPosition(waypoint.transform.position));
 				}
 				this.activeWaypoint = ((this.waypointList.Count > 0) ? this.waypointList[0] : null);
 			}
@@ -599,9 +599,9 @@ namespace JALVIVIK.Vehicle
 			if (this.tires != null)
 			{
 				this.actualTireStiffness = 0f;
-				foreach (Tire current in this.tires)
+				foreach (Tire tire in this.tires)
 				{
-					this.actualTireStiffness += current.WheelC.sidewaysFriction.stiffness;
+					this.actualTireStiffness += tire.WheelC.sidewaysFriction.stiffness;
 				}
 				this.actualTireStiffness /= (float)this.tires.Count;
 			}
@@ -613,9 +613,9 @@ namespace JALVIVIK.Vehicle
 				this.driver.rightCurve = this.activeWaypoint.rightCurve;
 				this.driver.noOvertake = this.activeWaypoint.noOvertake;
 				this.activeWPPos = this.activeWaypoint.transform.position;
-				int num = (this.activeWaypoint.index >= this.waypointList.Count) ? 0 : (this.activeWaypoint.index - 1);
-				num = ((num < 0) ? 0 : num);
-				this.prevWPPos = this.waypointList[num].transform.position;
+				int previousIndex = (this.activeWaypoint.index >= this.waypointList.Count) ? 0 : (this.activeWaypoint.index - 1);
+				previousIndex = ((previousIndex < 0) ? 0 : previousIndex);
+				this.prevWPPos = this.waypointList[previousIndex].transform.position;
 			}
 			this.driver.overtakeLeft = false;
 			this.driver.overtakeRight = false;
@@ -648,8 +648,8 @@ namespace JALVIVIK.Vehicle
 			this.SetSpeed();
 			if (this.speed < 5f && this.car.acceleration > 0f || this.car.IsUpside || (!this.car.IsGrounded && this.speed < 5f))
 			{
-				AIMode aIMode = this.mode;
-				if (aIMode != AIMode.Stop && aIMode != AIMode.Reset && aIMode != AIMode.Finish && this.stuckCount++ > this.resetStuckCount)
+				AIMode currentMode = this.mode;
+				if (currentMode != AIMode.Stop && currentMode != AIMode.Reset && currentMode != AIMode.Finish && this.stuckCount++ > this.resetStuckCount)
 				{
 					this.stuckCount = 0;
 					this.Mode = AIMode.Reset;
@@ -659,13 +659,13 @@ namespace JALVIVIK.Vehicle
 
 		public float GetMidDistanceFrom(float objectPositionOnTrack)
 		{
-			float num = this.driver.positionOnTrack;
-			float num2 = objectPositionOnTrack - num;
-			if (num2 < -this.carLength)
+			float ownPositionOnTrack = this.driver.positionOnTrack;
+			float distanceAhead = objectPositionOnTrack - ownPositionOnTrack;
+			if (distanceAhead < -this.carLength)
 			{
-				num2 = this.maxPositionOnTrack + num2;
+				distanceAhead = this.maxPositionOnTrack + distanceAhead;
 			}
-			return num2;
+			return distanceAhead;
 		}
 
 		private void ResetCar()
@@ -680,24 +680,24 @@ namespace JALVIVIK.Vehicle
 			}
 			if (this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0)
 			{
-				bool flag = true;
-				float num = 3.40282347E+38f;
+				bool resetIsSafe = true;
+				float nearestDistanceBehind = 3.40282347E+38f;
 				for (int i = 0; i < this.race.drivers.Count; i++)
 				{
-					Driver driver = this.race.drivers[i];
-					if (driver != null && driver.car != null && driver != this.driver)
+					Driver otherDriver = this.race.drivers[i];
+					if (otherDriver != null && otherDriver.car != null && otherDriver != this.driver)
 					{
-						float num2 = -this.GetMidDistanceFrom(driver.positionOnTrack);
-						float num3 = (driver.car.Driver.isPlayer ? 250f : 150f) * resetDistanceFactor;
-						num3 *= (this.driver.isPlayer ? 0.3f : 1f);
-						if (num2 > -this.carLength && num2 < num3 && driver.car.speed > 20f)
+						float distanceBehind = -this.GetMidDistanceFrom(otherDriver.positionOnTrack);
+						float safeDistance = (otherDriver.car.Driver.isPlayer ? 250f : 150f) * resetDistanceFactor;
+						safeDistance *= (this.driver.isPlayer ? 0.3f : 1f);
+						if (distanceBehind > -this.carLength && distanceBehind < safeDistance && otherDriver.car.speed > 20f)
 						{
-							num = ((num2 < num) ? num2 : num);
-							flag = false;
+							nearestDistanceBehind = ((distanceBehind < nearestDistanceBehind) ? distanceBehind : nearestDistanceBehind);
+							resetIsSafe = false;
 						}
 					}
 				}
-				if (!flag)
+				if (!resetIsSafe)
 				{
 					if (!this.driver.isPlayer)
 					{
@@ -705,24 +705,24 @@ namespace JALVIVIK.Vehicle
 					}
 					return;
 				}
-				Vector3 b = this.driver.overtakeNormal * (this.laneWidth - this.carWidth * 1f);
-				Vector3 vector = this.driver.positionOnMidline + b;
-				Vector3 position = vector;
-				bool flag2 = false;
-				Vector3 b2 = (this.driver.nextMidPoint + b - vector).normalized * this.car.length;
-				position -= b2 / 2f;
+				Vector3 laneOffset = this.driver.overtakeNormal * (this.laneWidth - this.carWidth * 1f);
+				Vector3 lanePosition = this.driver.positionOnMidline + laneOffset;
+				Vector3 position = lanePosition;
+				bool spotIsFree = false;
+				Vector3 stepBack = (this.driver.nextMidPoint + laneOffset - lanePosition).normalized * this.car.length;
+				position -= stepBack / 2f;
 				// a car whose front is past a corner of the midline stands on its next midpoint: no direction to step back in
-				while (!flag2 && b2 != Vector3.zero)
+				while (!spotIsFree && stepBack != Vector3.zero)
 				{
-					flag2 = true;
-					foreach (Driver driver2 in this.race.drivers)
+					spotIsFree = true;
+					foreach (Driver otherDriver in this.race.drivers)
 					{
-						if (driver2 != this.driver && driver2 != null && driver2.car != null)
+						if (otherDriver != this.driver && otherDriver != null && otherDriver.car != null)
 						{
-							if ((driver2.car.transform.position - position).magnitude < this.carLength * 1.5f)
+							if ((otherDriver.car.transform.position - position).magnitude < this.carLength * 1.5f)
 							{
-								position -= b2;
-								flag2 = false;
+								position -= stepBack;
+								spotIsFree = false;
 								break;
 							}
 						}
@@ -794,7 +794,7 @@ namespace JALVIVIK.Vehicle
 			{
 				return;
 			}
-			int num = this.activeWaypoint.index;
+			int targetIndex = this.activeWaypoint.index;
 			Vector3 pos = this.carPosition.pos;
 			this.targetWPPos = this.targetPointPos;
 			if (this.emergency)
@@ -806,14 +806,14 @@ namespace JALVIVIK.Vehicle
 			this.driver.noOvertake = this.activeWaypoint.noOvertake;
 			if (this.lastTargetIndex < 0)
 			{
-				this.lastTargetIndex = num;
+				this.lastTargetIndex = targetIndex;
 			}
-			AIWaypoint aIWaypoint = this.waypointList[this.lastTargetIndex];
+			AIWaypoint lastTargetWaypoint = this.waypointList[this.lastTargetIndex];
 			if (this.activeWaypoint.lookAhead != -1f)
 			{
 				this.distanceToMovingWP = Mathf.Max(this.activeWaypoint.lookAhead, 5f);
 			}
-			else if (this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || aIWaypoint.leftCurve || aIWaypoint.rightCurve)
+			else if (this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || lastTargetWaypoint.leftCurve || lastTargetWaypoint.rightCurve)
 			{
 				this.distanceToMovingWP = Mathf.Lerp(10f, 25f, this.speed / 200f);
 			}
@@ -829,30 +829,30 @@ namespace JALVIVIK.Vehicle
 					this.freeLaneWidth = (((this.driver.rightCurve && this.driver.overtakeRight) || (this.driver.leftCurve && this.driver.overtakeLeft)) ? this.laneWidth : (this.laneWidth * 0.55f));
 				}
 			}
-			float num2 = Vector2.Distance(new Vector2(this.prevTargetPoint.x, this.prevTargetPoint.z), new Vector2(pos.x, pos.z));
-			if (this.forceCalcMovingWP || this.distanceToMovingWP > num2)
+			float distanceFromPrevTarget = Vector2.Distance(new Vector2(this.prevTargetPoint.x, this.prevTargetPoint.z), new Vector2(pos.x, pos.z));
+			if (this.forceCalcMovingWP || this.distanceToMovingWP > distanceFromPrevTarget)
 			{
 				while (true)
 				{
-					this.targetWPPos = this.targetPointList[num];
+					this.targetWPPos = this.targetPointList[targetIndex];
 					if (Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP)
 					{
-						this.lastTargetIndex = num;
+						this.lastTargetIndex = targetIndex;
 						this.forceCalcMovingWP = false;
-						Vector3 b = this.targetWPPos - pos;
-						b.y = 0f;
-						this.targetWPPos = pos + b.normalized * this.distanceToMovingWP;
+						Vector3 toTarget = this.targetWPPos - pos;
+						toTarget.y = 0f;
+						this.targetWPPos = pos + toTarget.normalized * this.distanceToMovingWP;
 						this.SetTargetPos(this.targetWPPos, 5f);
 						return;
 					}
-					num++;
-					if (num == this.targetPointList.Count)
+					targetIndex++;
+					if (targetIndex == this.targetPointList.Count)
 					{
 						if (this.race.trackType == TrackType.STAGE)
 						{
 							break;
 						}
-						num = 0;
+						targetIndex = 0;
 					}
 				}
 			}
@@ -872,12 +872,12 @@ namespace JALVIVIK.Vehicle
 			{
 				return;
 			}
-			float num = 3.40282347E+38f;
+			float nearestDistFW = 3.40282347E+38f;
 			this.opponentToCloseFW = false;
 			this.opponentToCloseSW = false;
 			this.opponentOnSideDist = 3.40282347E+38f;
 			this.opponentOnSideDistSign = 3.40282347E+38f;
-			Driver driver = this.opponentFW;
+			Driver previousOpponentFW = this.opponentFW;
 			this.opponentFW = null;
 			this.opponentOnSide = null;
 			this.opponentDistFW = 0f;
@@ -889,65 +889,65 @@ namespace JALVIVIK.Vehicle
 			{
 				if (this.race.drivers[i] != this.driver && this.race.drivers[i] != null)
 				{
-					Driver driver2 = this.race.drivers[i];
-					if (!(driver2.car == null) && driver2 != this.driver)
+					Driver otherDriver = this.race.drivers[i];
+					if (!(otherDriver.car == null) && otherDriver != this.driver)
 					{
-						CarLogic carLogic = driver2.car;
-						float length = carLogic.length;
-						float width = carLogic.width;
-						float sideDistance = this.GetSideDistance(carLogic, this.driver.car, false);
-						float num2 = this.GetMidDistanceFrom(driver2.positionOnTrack);
-						float num3 = Mathf.Abs(sideDistance);
-						float num4 = this.carWidth * 1.5f;
-						float num5 = length;
-						float num6 = (this.carWidth + width) / 2f;
-						float num7 = num6 + 0.5f;
-						float num8 = carLogic.speed;
-						if ((driver2.opponentToOvertake != this.driver && !driver2.isPlayer) || !(num2 < 0f))
+						CarLogic otherCar = otherDriver.car;
+						float length = otherCar.length;
+						float width = otherCar.width;
+						float sideDistance = this.GetSideDistance(otherCar, this.driver.car, false);
+						float distanceAhead = this.GetMidDistanceFrom(otherDriver.positionOnTrack);
+						float absSideDistance = Mathf.Abs(sideDistance);
+						float sideRange = this.carWidth * 1.5f;
+						float tooCloseDistance = length;
+						float touchingSideDistance = (this.carWidth + width) / 2f;
+						float sameLaneSideDistance = touchingSideDistance + 0.5f;
+						float otherSpeed = otherCar.speed;
+						if ((otherDriver.opponentToOvertake != this.driver && !otherDriver.isPlayer) || !(distanceAhead < 0f))
 						{
-							if (num2 < 100f && this.lookForwardDistance < num2 && num8 < this.minRequiredSpeed && num8 < this.speed - 25f)
+							if (distanceAhead < 100f && this.lookForwardDistance < distanceAhead && otherSpeed < this.minRequiredSpeed && otherSpeed < this.speed - 25f)
 							{
-								this.lookForwardDistance = num2 + 10f;
+								this.lookForwardDistance = distanceAhead + 10f;
 							}
-							if (num2 > -this.carLength && num2 < this.lookForwardDistance)
+							if (distanceAhead > -this.carLength && distanceAhead < this.lookForwardDistance)
 							{
-								if (num3 < num4 || driver2 == this.opponentToOvertake)
+								if (absSideDistance < sideRange || otherDriver == this.opponentToOvertake)
 								{
-									if (num3 < num7)
+									if (absSideDistance < sameLaneSideDistance)
 									{
-										if (num2 > -this.carLength && num2 < num)
+										if (distanceAhead > -this.carLength && distanceAhead < nearestDistFW)
 										{
-											this.opponentFW = driver2;
-											num = num2;
-											this.opponentDistFW = num2;
-											this.opponentDistSW = num3;
+											this.opponentFW = otherDriver;
+											nearestDistFW = distanceAhead;
+											this.opponentDistFW = distanceAhead;
+											this.opponentDistSW = absSideDistance;
 											this.opponentDistSWSign = sideDistance;
-											float requiredBrakingDistance = this.GetRequiredBrakingDistance(this.speed, num8);
-											this.freeDistance = (driver2.car.transform.position - base.transform.position).magnitude;
-											if (requiredBrakingDistance >= this.freeDistance && driver2.Speed < this.minRequiredSpeed && num3 < num6)
+											float requiredBrakingDistance = this.GetRequiredBrakingDistance(this.speed, otherSpeed);
+											this.freeDistance = (otherDriver.car.transform.position - base.transform.position).magnitude;
+											if (requiredBrakingDistance >= this.freeDistance && otherDriver.Speed < this.minRequiredSpeed && absSideDistance < touchingSideDistance)
 											{
 												this.emergency = true;
 											}
-											if (num2 < num5 && num3 < num6)
+											if (distanceAhead < tooCloseDistance && absSideDistance < touchingSideDistance)
 											{
 												this.emergency = false;
 												this.opponentToCloseFW = true;
-												float num9 = 0.5f;
-												if (sideDistance < -num9)
+												float centerTolerance = 0.5f;
+												if (sideDistance < -centerTolerance)
 												{
 													this.driver.blockedLeft = true;
 													this.driver.blockedRight = false;
 												}
-												else if (sideDistance > num9)
+												else if (sideDistance > centerTolerance)
 												{
 													this.driver.blockedLeft = false;
 													this.driver.blockedRight = true;
 												}
 												else
 												{
-													float num10 = this.laneWidth - driver2.distanceFromMidline;
-													float num11 = this.laneWidth + driver2.distanceFromMidline;
-													if (num10 > num11)
+													float roomLeft = this.laneWidth - otherDriver.distanceFromMidline;
+													float roomRight = this.laneWidth + otherDriver.distanceFromMidline;
+													if (roomLeft > roomRight)
 													{
 														this.driver.blockedLeft = false;
 														this.driver.blockedRight = true;
@@ -961,37 +961,37 @@ namespace JALVIVIK.Vehicle
 											}
 										}
 									}
-									else if (num3 < this.opponentOnSideDist)
+									else if (absSideDistance < this.opponentOnSideDist)
 									{
-										float num12 = 0.5f;
-										if (sideDistance < -num12)
+										float centerTolerance = 0.5f;
+										if (sideDistance < -centerTolerance)
 										{
 											this.driver.blockedLeft = true;
 											this.driver.blockedRight = false;
 										}
-										else if (sideDistance > num12)
+										else if (sideDistance > centerTolerance)
 										{
 											this.driver.blockedLeft = false;
 											this.driver.blockedRight = true;
 										}
 										else
 										{
-											float num13 = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
-											float num14 = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
-											if (num13 < width + this.carWidth)
+											float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
+											float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
+											if (roomLeft < width + this.carWidth)
 											{
 												this.driver.blockedLeft = true;
 											}
-											if (num14 < width + this.carWidth)
+											if (roomRight < width + this.carWidth)
 											{
 												this.driver.blockedRight = true;
 											}
 										}
-										this.opponentOnSide = driver2;
-										this.opponentOnSideDist = num3;
+										this.opponentOnSide = otherDriver;
+										this.opponentOnSideDist = absSideDistance;
 										this.opponentOnSideDistSign = sideDistance;
-										this.opponentOnSideFWDist = num2;
-										if (num2 < num5 && num2 > -this.carLength)
+										this.opponentOnSideFWDist = distanceAhead;
+										if (distanceAhead < tooCloseDistance && distanceAhead > -this.carLength)
 										{
 											this.opponentToCloseSW = true;
 											if (this.opponentOnSideDistSign < 0f)
@@ -1010,7 +1010,7 @@ namespace JALVIVIK.Vehicle
 					}
 				}
 			}
-			if (this.opponentOnSide != null && this.opponentOnSide == driver)
+			if (this.opponentOnSide != null && this.opponentOnSide == previousOpponentFW)
 			{
 				this.opponentFW = this.opponentOnSide;
 			}
@@ -1018,14 +1018,14 @@ namespace JALVIVIK.Vehicle
 
 		private float GetSideDistance(CarLogic front, CarLogic rear, bool useAbs = true)
 		{
-			Transform transform = front.transform;
-			Vector3 vector = rear.transform.InverseTransformPoint(transform.position);
-			float num = Mathf.Cos(Mathf.Atan2(vector.z, vector.x)) * vector.magnitude;
+			Transform frontTransform = front.transform;
+			Vector3 frontLocal = rear.transform.InverseTransformPoint(frontTransform.position);
+			float sideDistance = Mathf.Cos(Mathf.Atan2(frontLocal.z, frontLocal.x)) * frontLocal.magnitude;
 			if (!useAbs)
 			{
-				return num;
+				return sideDistance;
 			}
-			return Mathf.Abs(num);
+			return Mathf.Abs(sideDistance);
 		}
 
 		private bool VectorIntersection(Vector2 v0, Vector2 v1, Vector2 v2, Vector2 v3)
@@ -1034,18 +1034,18 @@ namespace JALVIVIK.Vehicle
 			{
 				return false;
 			}
-			float num = v1.x - v0.x;
-			float num2 = v1.y - v0.y;
-			float num3 = v3.x - v2.x;
-			float num4 = v3.y - v2.y;
-			float num5 = num4 * num - num3 * num2;
-			if (num5 == 0f)
+			float firstDx = v1.x - v0.x;
+			float firstDy = v1.y - v0.y;
+			float secondDx = v3.x - v2.x;
+			float secondDy = v3.y - v2.y;
+			float denominator = secondDy * firstDx - secondDx * firstDy;
+			if (denominator == 0f)
 			{
 				return false;
 			}
-			float num6 = (num3 * (v0.y - v2.y) - num4 * (v0.x - v2.x)) / num5;
-			float num7 = (num * (v0.y - v2.y) - num2 * (v0.x - v2.x)) / num5;
-			return 0f <= num6 && 0f <= num7;
+			float firstFraction = (secondDx * (v0.y - v2.y) - secondDy * (v0.x - v2.x)) / denominator;
+			float secondFraction = (firstDx * (v0.y - v2.y) - firstDy * (v0.x - v2.x)) / denominator;
+			return 0f <= firstFraction && 0f <= secondFraction;
 		}
 
 		private void OvertakeDecision()
@@ -1075,37 +1075,37 @@ namespace JALVIVIK.Vehicle
 				this.lastForcedSide = 0;
 				return;
 			}
-			bool flag = this.lastForcedSide < 0;
-			bool flag2 = this.lastForcedSide > 0;
-			float num = 1f;
+			bool canGoLeft = this.lastForcedSide < 0;
+			bool canGoRight = this.lastForcedSide > 0;
+			float speedMargin = 1f;
 			this.overtakeInProgress = true;
 			this.overtakeWait = false;
-			float num2 = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
-			float num3 = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
+			float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
+			float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
 			if (this.driver.rightCurve || this.opponentToOvertake.rightCurve)
 			{
-				num2 -= this.carWidth;
+				roomLeft -= this.carWidth;
 			}
 			else if (this.driver.leftCurve || this.opponentToOvertake.leftCurve)
 			{
-				num3 -= this.carWidth;
+				roomRight -= this.carWidth;
 			}
 			if (!this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver)
 			{
-				flag = (num2 > this.opponentCar.width && ((!this.driver.rightCurve || (num2 > this.carWidth && this.opponentCar.speed < this.car.speed - num)) && !this.driver.blockedLeft && ((!this.opponentToOvertake.rightCurve || (num2 > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft) && (this.opponentDistFW > 0f || this.opponentDistSWSign > 0f)));
-				flag2 = (num3 > this.opponentCar.width && ((!this.driver.leftCurve || (this.driver.leftCurve && num3 > this.carWidth && this.opponentCar.speed < this.car.speed - num)) && !this.driver.blockedRight && ((!this.opponentToOvertake.leftCurve || (num3 > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight) && (this.opponentDistFW > 0f || this.opponentDistSWSign < 0f)));
-				this.driver.canOvertakeLeft = flag;
-				this.driver.canOvertakeRight = flag2;
+				canGoLeft = (roomLeft > this.opponentCar.width && ((!this.driver.rightCurve || (roomLeft > this.carWidth && this.opponentCar.speed < this.car.speed - speedMargin)) && !this.driver.blockedLeft && ((!this.opponentToOvertake.rightCurve || (roomLeft > this.opponentCar.width && this.opponentCar.speed < this.car.speed - speedMargin && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft) && (this.opponentDistFW > 0f || this.opponentDistSWSign > 0f)));
+				canGoRight = (roomRight > this.opponentCar.width && ((!this.driver.leftCurve || (this.driver.leftCurve && roomRight > this.carWidth && this.opponentCar.speed < this.car.speed - speedMargin)) && !this.driver.blockedRight && ((!this.opponentToOvertake.leftCurve || (roomRight > this.opponentCar.width && this.opponentCar.speed < this.car.speed - speedMargin && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight) && (this.opponentDistFW > 0f || this.opponentDistSWSign < 0f)));
+				this.driver.canOvertakeLeft = canGoLeft;
+				this.driver.canOvertakeRight = canGoRight;
 			}
-			if (this.emergency && !flag && !flag2)
+			if (this.emergency && !canGoLeft && !canGoRight)
 			{
-				flag = (this.lastForcedSide <= 0 && !this.driver.blockedLeft);
-				flag2 = (this.lastForcedSide >= 0 && !this.driver.blockedRight);
+				canGoLeft = (this.lastForcedSide <= 0 && !this.driver.blockedLeft);
+				canGoRight = (this.lastForcedSide >= 0 && !this.driver.blockedRight);
 			}
-			if (this.opponentToCloseFW && !flag && !flag2)
+			if (this.opponentToCloseFW && !canGoLeft && !canGoRight)
 			{
-				flag = this.driver.blockedRight;
-				flag2 = this.driver.blockedLeft;
+				canGoLeft = this.driver.blockedRight;
+				canGoRight = this.driver.blockedLeft;
 				if (this.opponentToOvertake.AI == AIMode.Player)
 				{
 					this.car.hornSwitch = true;
@@ -1115,10 +1115,10 @@ namespace JALVIVIK.Vehicle
 			{
 				this.car.hornSwitch = false;
 			}
-			if (flag && flag2)
+			if (canGoLeft && canGoRight)
 			{
-				float num4 = 0.5f;
-				if ((this.lastForcedSide == 1 && this.opponentDistSWSign > num4) || (this.opponentDistSWSign > 0f && this.lastForcedSide == 0) || (this.opponentDistSWSign > -num4 && this.lastForcedSide == -1))
+				float centerTolerance = 0.5f;
+				if ((this.lastForcedSide == 1 && this.opponentDistSWSign > centerTolerance) || (this.opponentDistSWSign > 0f && this.lastForcedSide == 0) || (this.opponentDistSWSign > -centerTolerance && this.lastForcedSide == -1))
 				{
 					this.driver.overtakeLeft = true;
 					this.driver.overtakeRight = false;
@@ -1132,15 +1132,15 @@ namespace JALVIVIK.Vehicle
 			}
 			else
 			{
-				this.driver.overtakeLeft = flag;
-				this.driver.overtakeRight = flag2;
+				this.driver.overtakeLeft = canGoLeft;
+				this.driver.overtakeRight = canGoRight;
 				this.lastForcedSide = 0;
-				if (flag)
+				if (canGoLeft)
 				{
 					this.lastForcedSide = -1;
 					return;
 				}
-				if (flag2)
+				if (canGoRight)
 				{
 					this.lastForcedSide = 1;
 					return;
@@ -1150,120 +1150,120 @@ namespace JALVIVIK.Vehicle
 
 		private void Overtaking()
 		{
-			float speed = this.opponentCar.speed;
-			float width = this.opponentCar.width;
-			float length = this.opponentCar.length;
-			bool flag = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.opponentToOvertake.leftCurve || this.opponentToOvertake.rightCurve;
-			float num = (width + this.carWidth) / 2f;
-			float num3 = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
-			float num4 = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
+			float opponentSpeed = this.opponentCar.speed;
+			float opponentWidth = this.opponentCar.width;
+			float opponentLength = this.opponentCar.length;
+			bool inCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.opponentToOvertake.leftCurve || this.opponentToOvertake.rightCurve;
+			float touchingSideDistance = (opponentWidth + this.carWidth) / 2f;
+			float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
+			float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
 			bool flag2 = (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f) || (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline < 0f);
-			bool flag3 = (this.opponentDistSWSign > 0f && this.driver.overtakeLeft) || (this.opponentDistSWSign < 0f && this.driver.overtakeRight);
-			float num5 = this.carWidth + 1f;
-			int num6 = (!this.driver.overtakeLeft && !this.driver.overtakeRight) ? 0 : (this.driver.overtakeLeft ? -1 : 1);
-			float num7 = this.laneWidth - this.opponentToOvertake.distanceFromMidline * (float)(-num6);
-			if (!flag3)
+			bool onOvertakeSide = (this.opponentDistSWSign > 0f && this.driver.overtakeLeft) || (this.opponentDistSWSign < 0f && this.driver.overtakeRight);
+			float requiredRoom = this.carWidth + 1f;
+			int overtakeSide = (!this.driver.overtakeLeft && !this.driver.overtakeRight) ? 0 : (this.driver.overtakeLeft ? -1 : 1);
+			float roomOnOvertakeSide = this.laneWidth - this.opponentToOvertake.distanceFromMidline * (float)(-overtakeSide);
+			if (!onOvertakeSide)
 			{
-				num5 += this.opponentDistSW + 1f;
+				requiredRoom += this.opponentDistSW + 1f;
 			}
-			if (this.emergency || this.opponentToCloseFW || speed < this.minRequiredSpeed || speed < this.speed - this.minSpeedDifference)
+			if (this.emergency || this.opponentToCloseFW || opponentSpeed < this.minRequiredSpeed || opponentSpeed < this.speed - this.minSpeedDifference)
 			{
 				this.safeOvertakeDistance *= 3f;
-				num5 += 2f;
+				requiredRoom += 2f;
 			}
 			if (this.emergency || this.opponentToCloseFW)
 			{
-				bool flag4 = this.driver.canOvertakeLeft ? this.driver.canOvertakeLeft : (!this.driver.blockedLeft);
-				bool flag5 = this.driver.canOvertakeRight ? this.driver.canOvertakeRight : (!this.driver.blockedRight);
-				if (speed < this.speed - 25f || this.opponentDistFW < length / 2f || (this.opponentDistFW - length < 1f && speed < this.minRequiredSpeed))
+				bool goLeft = this.driver.canOvertakeLeft ? this.driver.canOvertakeLeft : (!this.driver.blockedLeft);
+				bool goRight = this.driver.canOvertakeRight ? this.driver.canOvertakeRight : (!this.driver.blockedRight);
+				if (opponentSpeed < this.speed - 25f || this.opponentDistFW < opponentLength / 2f || (this.opponentDistFW - opponentLength < 1f && opponentSpeed < this.minRequiredSpeed))
 				{
 					this.overtakeWait = false;
-					if (!(flag4 || flag5) || (flag4 && flag5))
+					if (!(goLeft || goRight) || (goLeft && goRight))
 					{
-						flag5 = this.opponentDistSWSign < 0f;
-						flag4 = !flag5;
+						goRight = this.opponentDistSWSign < 0f;
+						goLeft = !goRight;
 					}
-					this.driver.overtakeLeft = flag4;
-					this.driver.overtakeRight = flag5;
+					this.driver.overtakeLeft = goLeft;
+					this.driver.overtakeRight = goRight;
 				}
 				else
 				{
 					this.overtakeWait = true;
 				}
 			}
-			else if (this.mode == AIMode.Finish && this.race.trackType == TrackType.CIRCUIT && speed > this.minRequiredSpeed)
+			else if (this.mode == AIMode.Finish && this.race.trackType == TrackType.CIRCUIT && opponentSpeed > this.minRequiredSpeed)
 			{
 				this.overtakeWait = true;
 			}
-			else if (num6 == 0)
+			else if (overtakeSide == 0)
 			{
 				this.overtakeWait = true;
 			}
-			else if (this.opponentDistSW < num && ((this.driver.overtakeRight && this.driver.distanceFromMidline < -this.laneWidth) || (this.driver.overtakeLeft && this.driver.distanceFromMidline > this.laneWidth)))
+			else if (this.opponentDistSW < touchingSideDistance && ((this.driver.overtakeRight && this.driver.distanceFromMidline < -this.laneWidth) || (this.driver.overtakeLeft && this.driver.distanceFromMidline > this.laneWidth)))
 			{
 				this.overtakeWait = true;
 			}
-			else if (this.opponentDistFW > this.safeOvertakeDistance || num7 < num5)
+			else if (this.opponentDistFW > this.safeOvertakeDistance || roomOnOvertakeSide < requiredRoom)
 			{
 				this.overtakeWait = true;
 			}
-			else if (this.opponentToOvertake.noOvertake && ((speed > this.targetSpeed - this.minSpeedDifference && this.speed > speed + 15f) || flag))
+			else if (this.opponentToOvertake.noOvertake && ((opponentSpeed > this.targetSpeed - this.minSpeedDifference && this.speed > opponentSpeed + 15f) || inCurve))
 			{
 				this.overtakeWait = true;
 			}
-			else if (this.opponentDistFW < this.safeOvertakeDistance && this.opponentCar.speed > this.targetSpeed - 10f && ((this.activeWaypoint.leftCurve && this.driver.overtakeRight && (this.driver.blockedRight || this.opponentToOvertake.blockedRight || this.driver.distanceFromMidline > this.opponentToOvertake.distanceFromMidline || num4 < 6f)) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft && (this.driver.blockedLeft || this.opponentToOvertake.blockedLeft || this.driver.distanceFromMidline < this.opponentToOvertake.distanceFromMidline || num3 < 6f))))
+			else if (this.opponentDistFW < this.safeOvertakeDistance && this.opponentCar.speed > this.targetSpeed - 10f && ((this.activeWaypoint.leftCurve && this.driver.overtakeRight && (this.driver.blockedRight || this.opponentToOvertake.blockedRight || this.driver.distanceFromMidline > this.opponentToOvertake.distanceFromMidline || roomRight < 6f)) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft && (this.driver.blockedLeft || this.opponentToOvertake.blockedLeft || this.driver.distanceFromMidline < this.opponentToOvertake.distanceFromMidline || roomLeft < 6f))))
 			{
 				this.overtakeWait = true;
 			}
-			else if (flag && this.opponentToOvertake.IsOvertaking)
+			else if (inCurve && this.opponentToOvertake.IsOvertaking)
 			{
 				this.overtakeWait = true;
 			}
-			else if (flag2 && this.opponentDistFW > this.minOvertakeDistance && this.opponentDistSW < num && this.speed - speed < this.minSpeedDifference)
+			else if (flag2 && this.opponentDistFW > this.minOvertakeDistance && this.opponentDistSW < touchingSideDistance && this.speed - opponentSpeed < this.minSpeedDifference)
 			{
 				this.overtakeWait = true;
 			}
 			if (!this.overtakeWait)
 			{
 				this.followMode = false;
-				Vector3 vector = Vector3.zero;
-				float num8 = (num5 + 1f) * (float)num6;
-				float num9 = (this.opponentDistFW < length) ? this.carLength : (flag3 ? this.opponentDistFW : (this.opponentDistFW - length / 2f));
-				float num10 = 5f;
+				Vector3 overtakeTarget = Vector3.zero;
+				float sideOffset = (requiredRoom + 1f) * (float)overtakeSide;
+				float forwardOffset = (this.opponentDistFW < opponentLength) ? this.carLength : (onOvertakeSide ? this.opponentDistFW : (this.opponentDistFW - opponentLength / 2f));
+				float targetLerpSpeed = 5f;
 				if (this.opponentToCloseFW)
 				{
-					if (this.opponentDistFW > length)
+					if (this.opponentDistFW > opponentLength)
 					{
-						num9 = this.opponentDistFW - length + this.car.length / 2f;
+						forwardOffset = this.opponentDistFW - opponentLength + this.car.length / 2f;
 					}
-					num10 = 6f;
+					targetLerpSpeed = 6f;
 				}
 				else if ((this.activeWaypoint.leftCurve && this.driver.overtakeRight) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft))
 				{
-					num9 *= 1.5f;
-					num10 = 1f;
+					forwardOffset *= 1.5f;
+					targetLerpSpeed = 1f;
 				}
 				else if (this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve)
 				{
-					num9 *= 1.4f;
-					num10 = 1f;
+					forwardOffset *= 1.4f;
+					targetLerpSpeed = 1f;
 				}
 				if (this.emergency)
 				{
-					num8 *= 1.8f;
-					num10 = 6f;
+					sideOffset *= 1.8f;
+					targetLerpSpeed = 6f;
 				}
 				Vector3 position = base.transform.position;
 				position.y = 0f;
-				vector = position + base.transform.forward * num9 + base.transform.right * num8;
-				this.SetTargetPos(vector, num10);
+				overtakeTarget = position + base.transform.forward * forwardOffset + base.transform.right * sideOffset;
+				this.SetTargetPos(overtakeTarget, targetLerpSpeed);
 				return;
 			}
 			this.lastForcedSide = 0;
-			float num11 = (this.safeOvertakeDistance - this.minOvertakeDistance) / 2f;
-			if (this.opponentDistFW - length < num11 || this.speed > speed * 1.5f || this.opponentToCloseFW || this.followMode)
+			float matchSpeedDistance = (this.safeOvertakeDistance - this.minOvertakeDistance) / 2f;
+			if (this.opponentDistFW - opponentLength < matchSpeedDistance || this.speed > opponentSpeed * 1.5f || this.opponentToCloseFW || this.followMode)
 			{
-				this.MatchingSpeed(this.opponentToOvertake, this.opponentDistFW - length, -5f);
+				this.MatchingSpeed(this.opponentToOvertake, this.opponentDistFW - opponentLength, -5f);
 			}
 		}
 
@@ -1297,32 +1297,32 @@ namespace JALVIVIK.Vehicle
 
 		private void SteerCar()
 		{
-			Vector3 vector = base.transform.InverseTransformPoint(this.targetPointPos);
-			float num = Mathf.Asin(vector.x / vector.magnitude) * 57.29578f;
-			num /= this.steering.maxAngle;
-			float num2 = 0f;
+			Vector3 localTarget = base.transform.InverseTransformPoint(this.targetPointPos);
+			float targetSteer = Mathf.Asin(localTarget.x / localTarget.magnitude) * 57.29578f;
+			targetSteer /= this.steering.maxAngle;
+			float steerCorrection = 0f;
 			if (this.opponentToCloseSW)
 			{
 				if (this.driver.blockedLeft)
 				{
-					num2 += 0.06f;
+					steerCorrection += 0.06f;
 				}
 				else if (this.driver.blockedRight)
 				{
-					num2 -= 0.06f;
+					steerCorrection -= 0.06f;
 				}
-				if ((this.driver.rightCurve && num2 < 0f) || (this.driver.leftCurve && num2 > 0f))
+				if ((this.driver.rightCurve && steerCorrection < 0f) || (this.driver.leftCurve && steerCorrection > 0f))
 				{
-					num2 *= 0.3f;
+					steerCorrection *= 0.3f;
 				}
 			}
-			if (num2 == 0f)
+			if (steerCorrection == 0f)
 			{
-				float num3 = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
-				if (this.freeLaneWidth < num3)
+				float minFreeLane = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
+				if (this.freeLaneWidth < minFreeLane)
 				{
-					float num4 = Mathf.Sign(this.driver.distanceFromMidline);
-					num2 += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / num3) * num4;
+					float sideSign = Mathf.Sign(this.driver.distanceFromMidline);
+					steerCorrection += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / minFreeLane) * sideSign;
 				}
 				this.sideDistFromWP = 0f;
 				if (this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos))
@@ -1330,11 +1330,11 @@ namespace JALVIVIK.Vehicle
 					this.sideDistFromWP = Vector3.Distance(base.transform.position, this.wpLinePos) * Mathf.Sign((this.prevWPPos.x - this.activeWPPos.x) * (base.transform.position.z - this.activeWPPos.z) - (this.prevWPPos.z - this.activeWPPos.z) * (base.transform.position.x - this.activeWPPos.x));
 					if (Mathf.Abs(this.sideDistFromWP) > 0.2f)
 					{
-						num2 += Mathf.Clamp(this.sideDistFromWP * -0.02f, -0.1f, 0.1f);
+						steerCorrection += Mathf.Clamp(this.sideDistFromWP * -0.02f, -0.1f, 0.1f);
 					}
 				}
 			}
-			this.steering.SteerAngle = num + num2;
+			this.steering.SteerAngle = targetSteer + steerCorrection;
 		}
 
 		private void CalculateDesiredSpeed()
@@ -1344,10 +1344,10 @@ namespace JALVIVIK.Vehicle
 			{
 				return;
 			}
-			float num = 0f;
+			float speedCap = 0f;
 			if (this.emergency && this.opponentToOvertake != null)
 			{
-				num = Mathf.Max((float)this.opponentToOvertake.car.speed - 10f, this.minRequiredSpeed / 2f);
+				speedCap = Mathf.Max((float)this.opponentToOvertake.car.speed - 10f, this.minRequiredSpeed / 2f);
 			}
 			else if (this.mode == AIMode.Finish)
 			{
@@ -1356,35 +1356,35 @@ namespace JALVIVIK.Vehicle
 					this.desiredSpeed = 0f;
 					return;
 				}
-				num = Mathf.Clamp(this.wpSpeed * 0.5f, 0f, 80f);
+				speedCap = Mathf.Clamp(this.wpSpeed * 0.5f, 0f, 80f);
 			}
-			AIWaypoint aIWaypoint = this.activeWaypoint;
+			AIWaypoint waypoint = this.activeWaypoint;
 			this.brakingDistance = 0f;
 			this.freeDistance = 0f;
-			if (aIWaypoint != null)
+			if (waypoint != null)
 			{
-				if (this.race.trackType == TrackType.STAGE && (aIWaypoint.brake == 1f || (this.nextBrakepoint != null && this.nextBrakepoint.brake == 1f)) && this.mode != AIMode.Finish)
+				if (this.race.trackType == TrackType.STAGE && (waypoint.brake == 1f || (this.nextBrakepoint != null && this.nextBrakepoint.brake == 1f)) && this.mode != AIMode.Finish)
 				{
 					this.wpSpeed = 600f;
 				}
 				else
 				{
-					this.wpSpeed = ((aIWaypoint.speed < 0f) ? 600f : aIWaypoint.speed);
-					AIWaypoint aIWaypoint2 = this.waypointList[this.lastTargetIndex];
-					if (this.mode == AIMode.Taxi || aIWaypoint.leftCurve || aIWaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || aIWaypoint2.leftCurve || aIWaypoint2.rightCurve)
+					this.wpSpeed = ((waypoint.speed < 0f) ? 600f : waypoint.speed);
+					AIWaypoint lastTargetWaypoint = this.waypointList[this.lastTargetIndex];
+					if (this.mode == AIMode.Taxi || waypoint.leftCurve || waypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || lastTargetWaypoint.leftCurve || lastTargetWaypoint.rightCurve)
 					{
-						this.wpSpeed = aIWaypoint.recordedSpeed;
+						this.wpSpeed = waypoint.recordedSpeed;
 					}
 					if (this.nextBrakepoint != null)
 					{
-						float num2 = Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed);
-						if (num2 <= this.speed)
+						float brakepointSpeed = Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed);
+						if (brakepointSpeed <= this.speed)
 						{
 							this.brakingDistance = this.GetRequiredBrakingDistance(this.speed, this.nextBrakepoint.speed);
 							this.freeDistance = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack);
 							if (this.freeDistance <= this.brakingDistance)
 							{
-								this.wpSpeed = num2;
+								this.wpSpeed = brakepointSpeed;
 							}
 						}
 					}
@@ -1398,9 +1398,9 @@ namespace JALVIVIK.Vehicle
 			{
 				this.desiredSpeed = Mathf.Clamp(this.wpSpeed, this.minRequiredSpeed, 600f);
 			}
-			if (num > 0f && this.desiredSpeed > num)
+			if (speedCap > 0f && this.desiredSpeed > speedCap)
 			{
-				this.desiredSpeed = num;
+				this.desiredSpeed = speedCap;
 			}
 		}
 
@@ -1419,17 +1419,17 @@ namespace JALVIVIK.Vehicle
 			{
 				return 100f;
 			}
-			float num = this.car.SurfaceFriction;
-			num *= this.npcSkill;
-			num *= 1200f / this.car.Mass;
-			num *= this.car.frontGrip;
+			float grip = this.car.SurfaceFriction;
+			grip *= this.npcSkill;
+			grip *= 1200f / this.car.Mass;
+			grip *= this.car.frontGrip;
 			if (this.overtakeInProgress && !this.overtakeWait)
 			{
-				num *= 1.2f;
+				grip *= 1.2f;
 			}
-			float num2 = (currentSpeed - newSpeed) * 0.1f;
-			float num3 = num2 * num2;
-			return Mathf.Lerp(num3 * 2f, num3, num);
+			float speedDrop = (currentSpeed - newSpeed) * 0.1f;
+			float speedDropSquared = speedDrop * speedDrop;
+			return Mathf.Lerp(speedDropSquared * 2f, speedDropSquared, grip);
 		}
 
 		private void SetSpeed()
@@ -1444,23 +1444,23 @@ namespace JALVIVIK.Vehicle
 				}
 				else
 				{
-					float num = 0.1f;
-					float num2 = 0.8f;
-					float num3 = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
+					float minAcceleration = 0.1f;
+					float maxAcceleration = 0.8f;
+					float accelerationStep = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
 					if (this.desiredSpeed > this.speed)
 					{
-						this.car.acceleration += num3 * 0.02f;
-						if (this.car.acceleration > num2)
+						this.car.acceleration += accelerationStep * 0.02f;
+						if (this.car.acceleration > maxAcceleration)
 						{
-							this.car.acceleration = num2;
+							this.car.acceleration = maxAcceleration;
 						}
 					}
 					else if (this.desiredSpeed < this.speed)
 					{
-						this.car.acceleration -= num3;
-						if (this.car.acceleration < num)
+						this.car.acceleration -= accelerationStep;
+						if (this.car.acceleration < minAcceleration)
 						{
-							this.car.acceleration = num;
+							this.car.acceleration = minAcceleration;
 						}
 					}
 					this.car.brake = this.activeWaypoint.brake;
@@ -1478,55 +1478,55 @@ namespace JALVIVIK.Vehicle
 				return;
 			}
 			float surfaceFriction = this.car.SurfaceFriction;
-			float num4 = this.isFrontWheelDrive ? 0.1f : 0.05f;
-			float num5 = this.isFrontWheelDrive ? 0.2f : 0.13f;
-			float num6 = this.isFrontWheelDrive ? (this.car.frontGrip * surfaceFriction) : (this.car.rearGrip * surfaceFriction);
-			bool flag = this.car.Surface == SurfaceType.ROAD || this.car.Surface == SurfaceType.RACETARMAC;
-			float num7 = (this.speed > 1f) ? this.speed : 1f;
-			float num8 = flag ? (0.3f * (120f / num7)) : (0.3f * (200f / num7));
+			float frontSlideLimit = this.isFrontWheelDrive ? 0.1f : 0.05f;
+			float rearSlideLimit = this.isFrontWheelDrive ? 0.2f : 0.13f;
+			float drivenGrip = this.isFrontWheelDrive ? (this.car.frontGrip * surfaceFriction) : (this.car.rearGrip * surfaceFriction);
+			bool onTarmac = this.car.Surface == SurfaceType.ROAD || this.car.Surface == SurfaceType.RACETARMAC;
+			float nonZeroSpeed = (this.speed > 1f) ? this.speed : 1f;
+			float steerLimit = onTarmac ? (0.3f * (120f / nonZeroSpeed)) : (0.3f * (200f / nonZeroSpeed));
 			if (this.race.trackType != TrackType.STAGE || (this.car.TireType != Tire.TireType.drag && this.car.Surface != SurfaceType.SALTLAKE))
 			{
 				if (this.isFrontWheelDrive)
 				{
-					if (!flag)
+					if (!onTarmac)
 					{
-						num4 = 0.65f;
-						num5 = 0.55f;
+						frontSlideLimit = 0.65f;
+						rearSlideLimit = 0.55f;
 					}
 					else if (this.car.Surface == SurfaceType.RACETARMAC)
 					{
-						num4 = 0.1f;
-						num5 = 0.18f;
+						frontSlideLimit = 0.1f;
+						rearSlideLimit = 0.18f;
 					}
 				}
 				else if (this.car.Surface == SurfaceType.RACETARMAC)
 				{
-					num4 = 0.1f;
-					num5 = 0.11f;
+					frontSlideLimit = 0.1f;
+					rearSlideLimit = 0.11f;
 				}
 				else if (this.car.Surface != SurfaceType.ROAD)
 				{
-					num4 = 0.28f;
-					num5 = 0.2f;
+					frontSlideLimit = 0.28f;
+					rearSlideLimit = 0.2f;
 				}
 			}
 			else
 			{
-				num4 = 1f;
-				num5 = 1f;
+				frontSlideLimit = 1f;
+				rearSlideLimit = 1f;
 				this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
 			}
-			num4 *= this.car.frontGrip * surfaceFriction;
-			num5 *= this.car.rearGrip * surfaceFriction;
-			float num9 = Mathf.Abs(this.car.SteerAngle);
+			frontSlideLimit *= this.car.frontGrip * surfaceFriction;
+			rearSlideLimit *= this.car.rearGrip * surfaceFriction;
+			float absSteer = Mathf.Abs(this.car.SteerAngle);
 			this.slide = 0f;
-			if (this.car.rearSideSlide > num5)
+			if (this.car.rearSideSlide > rearSlideLimit)
 			{
-				this.slide = Mathf.Clamp01(num5 / this.car.rearSideSlide);
+				this.slide = Mathf.Clamp01(rearSlideLimit / this.car.rearSideSlide);
 			}
-			if (this.car.frontSideSlide > num4)
+			if (this.car.frontSideSlide > frontSlideLimit)
 			{
-				this.slide = Mathf.Clamp01((this.slide + num4 / this.car.frontSideSlide) / 2f);
+				this.slide = Mathf.Clamp01((this.slide + frontSlideLimit / this.car.frontSideSlide) / 2f);
 			}
 			this.targetSpeed = ((this.mode != AIMode.Taxi) ? Mathf.Max(this.minRequiredSpeed, this.desiredSpeed) : this.desiredSpeed);
 			if (this.opponentToCloseFW && this.overtakeInProgress && this.overtakeWait)
@@ -1537,38 +1537,38 @@ namespace JALVIVIK.Vehicle
 			else if (this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting)
 			{
 				this.car.brake = 0f;
-				if (this.car.speed > this.minRequiredSpeed && (num9 > num8 || (this.slide > 0f && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve)) || this.sideDistFromWP > 4f))))
+				if (this.car.speed > this.minRequiredSpeed && (absSteer > steerLimit || (this.slide > 0f && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve)) || this.sideDistFromWP > 4f))))
 				{
-					float num11 = 1f;
+					float throttleFactor = 1f;
 					if (!this.isFrontWheelDrive)
 					{
-						num11 = Mathf.Lerp(1f, 0.8f, num9);
+						throttleFactor = Mathf.Lerp(1f, 0.8f, absSteer);
 					}
-					num11 *= num6;
-					num11 *= this.npcSkill;
+					throttleFactor *= drivenGrip;
+					throttleFactor *= this.npcSkill;
 					if ((this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f))
 					{
 						if (this.isFrontWheelDrive)
 						{
-							num11 *= Mathf.Lerp(1f, 0.85f, this.slide);
+							throttleFactor *= Mathf.Lerp(1f, 0.85f, this.slide);
 						}
 						else
 						{
-							num11 *= Mathf.Lerp(1f, 0.45f, this.slide);
+							throttleFactor *= Mathf.Lerp(1f, 0.45f, this.slide);
 						}
 					}
 					if (this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE)
 					{
-						num11 *= Mathf.Lerp(1f, 0.5f, this.sideDistFromWP / 3f);
+						throttleFactor *= Mathf.Lerp(1f, 0.5f, this.sideDistFromWP / 3f);
 					}
 					if (this.mode == AIMode.Taxi)
 					{
-						float num12 = (this.activeWaypoint.recordedSpeed - this.car.speed) / this.activeWaypoint.recordedSpeed;
-						this.car.acceleration = Mathf.Lerp(this.car.acceleration, 1f, num12 * fixedDeltaTime);
+						float recordedSpeedRatio = (this.activeWaypoint.recordedSpeed - this.car.speed) / this.activeWaypoint.recordedSpeed;
+						this.car.acceleration = Mathf.Lerp(this.car.acceleration, 1f, recordedSpeedRatio * fixedDeltaTime);
 					}
 					else
 					{
-						this.car.acceleration = this.acceleration * num11;
+						this.car.acceleration = this.acceleration * throttleFactor;
 					}
 					if (this.car.acceleration < 0.1f)
 					{
@@ -1577,8 +1577,8 @@ namespace JALVIVIK.Vehicle
 				}
 				else
 				{
-					float num13 = 1f;
-					if (num9 < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceType.SALTLAKE)))
+					float throttleCutRate = 1f;
+					if (absSteer < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceType.SALTLAKE)))
 					{
 						if (this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.slide > 0.15f)
 						{
@@ -1593,8 +1593,8 @@ namespace JALVIVIK.Vehicle
 						}
 						else if (this.mode == AIMode.Taxi && this.activeWaypoint.recordedSpeed != 0f)
 						{
-							float num14 = (this.activeWaypoint.recordedSpeed - this.car.speed) / this.activeWaypoint.recordedSpeed;
-							this.car.acceleration = Mathf.Lerp(this.car.acceleration, 1f, num14 * fixedDeltaTime);
+							float recordedSpeedRatio = (this.activeWaypoint.recordedSpeed - this.car.speed) / this.activeWaypoint.recordedSpeed;
+							this.car.acceleration = Mathf.Lerp(this.car.acceleration, 1f, recordedSpeedRatio * fixedDeltaTime);
 						}
 						else
 						{
@@ -1603,18 +1603,18 @@ namespace JALVIVIK.Vehicle
 					}
 					else
 					{
-						num13 = Mathf.Lerp(1f, 50f, this.slide);
+						throttleCutRate = Mathf.Lerp(1f, 50f, this.slide);
 						if (this.overtakeInProgress && this.overtakeWait)
 						{
-							num13 *= 1.2f;
+							throttleCutRate *= 1.2f;
 						}
-						if (!flag)
+						if (!onTarmac)
 						{
-							num13 *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
+							throttleCutRate *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
 						}
 						if (this.slide > 0.1f || this.driver.leftCurve || this.driver.rightCurve)
 						{
-							this.car.acceleration = Mathf.Lerp(1f, 0.1f, this.speed / this.targetSpeed * num13 * fixedDeltaTime * 2f);
+							this.car.acceleration = Mathf.Lerp(1f, 0.1f, this.speed / this.targetSpeed * throttleCutRate * fixedDeltaTime * 2f);
 						}
 						else
 						{
@@ -1629,28 +1629,28 @@ namespace JALVIVIK.Vehicle
 			}
 			else if (this.speed > this.targetSpeed && this.speed > 0f)
 			{
-				float num15 = Mathf.Min(this.freeDistance / ((this.brakingDistance == 0f) ? 1f : this.brakingDistance), 1f);
-				float num16 = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
-				float num17 = this.speed / num16;
-				if (num16 + 5f > this.speed && num15 > 0.9f)
+				float freeDistanceRatio = Mathf.Min(this.freeDistance / ((this.brakingDistance == 0f) ? 1f : this.brakingDistance), 1f);
+				float safeTargetSpeed = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
+				float overspeedRatio = this.speed / safeTargetSpeed;
+				if (safeTargetSpeed + 5f > this.speed && freeDistanceRatio > 0.9f)
 				{
-					this.car.acceleration = Mathf.Lerp(this.car.acceleration, 0f, num17 * fixedDeltaTime);
+					this.car.acceleration = Mathf.Lerp(this.car.acceleration, 0f, overspeedRatio * fixedDeltaTime);
 					this.car.brake = 0f;
 				}
 				else
 				{
 					this.car.acceleration = 0f;
 					this.car.brake = this.brake;
-					if (num9 > 0.15f || this.driver.leftCurve || this.driver.rightCurve || this.slide > 0.2f)
+					if (absSteer > 0.15f || this.driver.leftCurve || this.driver.rightCurve || this.slide > 0.2f)
 					{
-						if (this.speed > num16)
+						if (this.speed > safeTargetSpeed)
 						{
-							this.car.brake = Mathf.Lerp(this.brake, 0.8f, surfaceFriction * (1f - this.slide) * num17);
+							this.car.brake = Mathf.Lerp(this.brake, 0.8f, surfaceFriction * (1f - this.slide) * overspeedRatio);
 						}
 					}
 					else
 					{
-						this.car.brake = Mathf.Lerp(this.brake, 1f, surfaceFriction * (1f - this.slide) * num17 * (1f - num15));
+						this.car.brake = Mathf.Lerp(this.brake, 1f, surfaceFriction * (1f - this.slide) * overspeedRatio * (1f - freeDistanceRatio));
 					}
 				}
 				if (this.car.brake > this.activeWaypoint.recordedBrake && this.targetSpeed < this.speed && this.activeWaypoint.recordedBrake > 0f)
@@ -1663,9 +1663,9 @@ namespace JALVIVIK.Vehicle
 			{
 				this.car.brake = 0f;
 			}
-			else if (num9 > 0.1f)
+			else if (absSteer > 0.1f)
 			{
-				this.car.brake *= Mathf.Lerp(1f, 1f - num9, fixedDeltaTime);
+				this.car.brake *= Mathf.Lerp(1f, 1f - absSteer, fixedDeltaTime);
 			}
 			this.acceleration = this.car.acceleration;
 			this.brake = this.car.brake + this.car.handbrake;
@@ -1674,152 +1674,152 @@ namespace JALVIVIK.Vehicle
 
 		private float ActiveWaypointMidlineDistance()
 		{
-			float num = 3.40282347E+38f;
-			int num2 = -1;
+			float nearestSqrDistance = 3.40282347E+38f;
+			int nearestIndex = -1;
 			Vector3 position = this.activeWaypoint.transform.position;
 			for (int i = 0; i < this.driver.Midline.Length - 1; i++)
 			{
-				Vector3 position2 = this.driver.Midline[i].position;
-				Vector3 position3 = this.driver.Midline[i + 1].position;
-				float num3 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
-				if (num3 < num)
+				Vector3 segmentStart = this.driver.Midline[i].position;
+				Vector3 segmentEnd = this.driver.Midline[i + 1].position;
+				float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
+				if (sqrDistance < nearestSqrDistance)
 				{
-					num = num3;
-					num2 = i;
+					nearestSqrDistance = sqrDistance;
+					nearestIndex = i;
 				}
 			}
 			if (this.driver.trackType == TrackType.CIRCUIT)
 			{
-				Vector3 position4 = this.driver.Midline[this.driver.Midline.Length - 1].position;
-				Vector3 position5 = this.driver.Midline[0].position;
-				float num4 = this.dist3(position4.x, position4.z, position5.x, position5.z, position.x, position.z);
-				if (num4 < num)
+				Vector3 closingStart = this.driver.Midline[this.driver.Midline.Length - 1].position;
+				Vector3 closingEnd = this.driver.Midline[0].position;
+				float closingSqrDistance = this.dist3(closingStart.x, closingStart.z, closingEnd.x, closingEnd.z, position.x, position.z);
+				if (closingSqrDistance < nearestSqrDistance)
 				{
-					num = num4;
-					num2 = this.driver.Midline.Length - 1;
+					nearestSqrDistance = closingSqrDistance;
+					nearestIndex = this.driver.Midline.Length - 1;
 				}
 			}
-			Vector3 vector = Vector3.zero;
-			Vector3 position6 = this.driver.Midline[num2].position;
-			int num5 = (num2 == this.driver.Midline.Length - 1) ? 0 : (num2 + 1);
-			Vector3 position7 = this.driver.Midline[num5].position;
-			position6.y = 0f;
-			position7.y = 0f;
+			Vector3 midlinePoint = Vector3.zero;
+			Vector3 nearestStart = this.driver.Midline[nearestIndex].position;
+			int nextIndex = (nearestIndex == this.driver.Midline.Length - 1) ? 0 : (nearestIndex + 1);
+			Vector3 nearestEnd = this.driver.Midline[nextIndex].position;
+			nearestStart.y = 0f;
+			nearestEnd.y = 0f;
 			position.y = 0f;
-			CarLogic.getMidlinePosition(position6, position7, position, ref vector);
-			return Vector2.Distance(new Vector2(vector.x, vector.z), new Vector2(position.x, position.z)) * Mathf.Sign((position7.x - position6.x) * (position.z - position6.z) - (position7.z - position6.z) * (position.x - position6.x));
+			CarLogic.getMidlinePosition(nearestStart, nearestEnd, position, ref midlinePoint);
+			return Vector2.Distance(new Vector2(midlinePoint.x, midlinePoint.z), new Vector2(position.x, position.z)) * Mathf.Sign((nearestEnd.x - nearestStart.x) * (position.z - nearestStart.z) - (nearestEnd.z - nearestStart.z) * (position.x - nearestStart.x));
 		}
 
 		private float GetSignedAngle(Quaternion q1, Quaternion q2)
 		{
-			Vector3 vector = q1 * Vector3.forward;
-			Vector3 vector2 = q2 * Vector3.forward;
-			float y = Mathf.Atan2(vector.x, vector.z) * 57.29578f;
-			float y2 = Mathf.Atan2(vector2.x, vector2.z) * 57.29578f;
-			return Mathf.DeltaAngle(y, y2);
+			Vector3 forward1 = q1 * Vector3.forward;
+			Vector3 forward2 = q2 * Vector3.forward;
+			float heading1 = Mathf.Atan2(forward1.x, forward1.z) * 57.29578f;
+			float heading2 = Mathf.Atan2(forward2.x, forward2.z) * 57.29578f;
+			return Mathf.DeltaAngle(heading1, heading2);
 		}
 
 		private void FindCarPositionOnTargetLine(Vector3 pos, ref CarAI.CarPosition carPosition)
 		{
-			int num = this.targetPointList.Count - 1;
-			float num2 = 3.40282347E+38f;
-			int num3 = -1;
-			Vector3 vector = this.targetPointList[0];
-			for (int i = 0; i < num; i++)
+			int lastIndex = this.targetPointList.Count - 1;
+			float nearestSqrDistance = 3.40282347E+38f;
+			int nearestIndex = -1;
+			Vector3 segmentStart = this.targetPointList[0];
+			for (int i = 0; i < lastIndex; i++)
 			{
-				Vector3 vector2 = this.targetPointList[i + 1];
-				float num4 = this.dist3(vector.x, vector.z, vector2.x, vector2.z, pos.x, pos.z);
-				vector = vector2;
-				if (num4 < num2)
+				Vector3 segmentEnd = this.targetPointList[i + 1];
+				float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, pos.x, pos.z);
+				segmentStart = segmentEnd;
+				if (sqrDistance < nearestSqrDistance)
 				{
-					num2 = num4;
-					num3 = i;
+					nearestSqrDistance = sqrDistance;
+					nearestIndex = i;
 				}
 			}
 			if (this.race == null || this.race.trackType == TrackType.CIRCUIT)
 			{
-				vector = this.targetPointList[num];
-				Vector3 vector3 = this.targetPointList[0];
-				float num5 = this.dist3(vector.x, vector.z, vector3.x, vector3.z, pos.x, pos.z);
-				if (num5 < num2)
+				segmentStart = this.targetPointList[lastIndex];
+				Vector3 firstPoint = this.targetPointList[0];
+				float closingSqrDistance = this.dist3(segmentStart.x, segmentStart.z, firstPoint.x, firstPoint.z, pos.x, pos.z);
+				if (closingSqrDistance < nearestSqrDistance)
 				{
-					num2 = num5;
-					num3 = num;
+					nearestSqrDistance = closingSqrDistance;
+					nearestIndex = lastIndex;
 				}
 			}
 			Vector3 position = Vector3.zero;
-			Vector3 l = this.targetPointList[num3];
-			Vector3 l2 = (num3 == num) ? this.targetPointList[0] : this.targetPointList[num3 + 1];
-			this.getTargetLinePosition(l, l2, pos, ref position);
+			Vector3 nearestStart = this.targetPointList[nearestIndex];
+			Vector3 nearestEnd = (nearestIndex == lastIndex) ? this.targetPointList[0] : this.targetPointList[nearestIndex + 1];
+			this.getTargetLinePosition(nearestStart, nearestEnd, pos, ref position);
 			carPosition.pos = position;
-			carPosition.nearestTargetLineIndex = num3;
+			carPosition.nearestTargetLineIndex = nearestIndex;
 		}
 
 		private bool getTargetLinePosition(Vector3 l1, Vector3 l2, Vector3 p0, ref Vector3 p)
 		{
 			bool result = false;
-			float num = p0.x + (l1.z - l2.z);
-			float num2 = p0.z - (l1.x - l2.x);
-			float num3 = l2.x - l1.x;
-			float num4 = l2.z - l1.z;
-			float num5 = num - p0.x;
-			float num6 = (num2 - p0.z) * num3 - num5 * num4;
-			if (num6 == 0f)
+			float perpX = p0.x + (l1.z - l2.z);
+			float perpZ = p0.z - (l1.x - l2.x);
+			float lineDx = l2.x - l1.x;
+			float lineDz = l2.z - l1.z;
+			float perpDx = perpX - p0.x;
+			float denominator = (perpZ - p0.z) * lineDx - perpDx * lineDz;
+			if (denominator == 0f)
 			{
 				p = l1;
 				return result;
 			}
-			float num7 = ((num - p0.x) * (l1.z - p0.z) - (num2 - p0.z) * (l1.x - p0.x)) / num6;
-			if (num7 < 0f)
+			float lineFraction = ((perpX - p0.x) * (l1.z - p0.z) - (perpZ - p0.z) * (l1.x - p0.x)) / denominator;
+			if (lineFraction < 0f)
 			{
 				p = l1;
 			}
-			else if (num7 > 1f)
+			else if (lineFraction > 1f)
 			{
 				p = l2;
 			}
 			else
 			{
 				result = true;
-				p.x = l1.x + (l2.x - l1.x) * num7;
-				p.z = l1.z + (l2.z - l1.z) * num7;
+				p.x = l1.x + (l2.x - l1.x) * lineFraction;
+				p.z = l1.z + (l2.z - l1.z) * lineFraction;
 			}
 			return result;
 		}
 
 		private float dist3(float x1, float y1, float x2, float y2, float x, float y)
 		{
-			float num = x - x1;
-			float num2 = y - y1;
-			float num3 = x2 - x1;
-			float num4 = y2 - y1;
-			float num5 = num * num3 + num2 * num4;
-			float num6 = num3 * num3 + num4 * num4;
-			float num7 = -1f;
-			if (num6 != 0f)
+			float toPointX = x - x1;
+			float toPointY = y - y1;
+			float segmentDx = x2 - x1;
+			float segmentDy = y2 - y1;
+			float dot = toPointX * segmentDx + toPointY * segmentDy;
+			float segmentLengthSquared = segmentDx * segmentDx + segmentDy * segmentDy;
+			float fraction = -1f;
+			if (segmentLengthSquared != 0f)
 			{
-				num7 = num5 / num6;
+				fraction = dot / segmentLengthSquared;
 			}
-			float num8;
-			float num9;
-			if (num7 < 0f)
+			float closestX;
+			float closestY;
+			if (fraction < 0f)
 			{
-				num8 = x1;
-				num9 = y1;
+				closestX = x1;
+				closestY = y1;
 			}
-			else if (num7 > 1f)
+			else if (fraction > 1f)
 			{
-				num8 = x2;
-				num9 = y2;
+				closestX = x2;
+				closestY = y2;
 			}
 			else
 			{
-				num8 = x1 + num7 * num3;
-				num9 = y1 + num7 * num4;
+				closestX = x1 + fraction * segmentDx;
+				closestY = y1 + fraction * segmentDy;
 			}
-			float num10 = x - num8;
-			float num11 = y - num9;
-			return num10 * num10 + num11 * num11;
+			float dx = x - closestX;
+			float dy = y - closestY;
+			return dx * dx + dy * dy;
 		}
 
 		public void ProcessGameEvent(string eventName, string data)
@@ -1863,13 +1863,13 @@ namespace JALVIVIK.Vehicle
 			}
 			if (this.car.tires != null && this.car.tires.Count != 0)
 			{
-				foreach (Tire current in this.car.tires)
+				foreach (Tire tire in this.car.tires)
 				{
-					if (current.Modifier < 0.7f)
+					if (tire.Modifier < 0.7f)
 					{
-						current.Modifier = 0.7f;
+						tire.Modifier = 0.7f;
 					}
-					current.Refill(-1f);
+					tire.Refill(-1f);
 				}
 			}
 			if (fullupdate)
@@ -1904,11 +1904,11 @@ namespace JALVIVIK.Vehicle
 				}
 				if (this.car.brakes != null && this.car.brakes.Count != 0)
 				{
-					foreach (Brake current2 in this.car.brakes)
+					foreach (Brake wheelBrake in this.car.brakes)
 					{
-						if (current2.Modifier < 0.8f)
+						if (wheelBrake.Modifier < 0.8f)
 						{
-							current2.Modifier = 0.9f;
+							wheelBrake.Modifier = 0.9f;
 						}
 					}
 				}
@@ -1926,31 +1926,31 @@ namespace JALVIVIK.Vehicle
 				this.car.Gear = 1;
 				if (!this.car.Driver.isPlayer)
 				{
-					foreach (VComp current in this.car.parts)
+					foreach (VComp part in this.car.parts)
 					{
-						if (current.Modifier < 0.7f)
+						if (part.Modifier < 0.7f)
 						{
-							current.Modifier = ((current.subsystem == SubSystem.Electric || current.subsystem == SubSystem.Hull || current.subsystem == SubSystem.Cooling) ? 0.88f : 0.8f);
+							part.Modifier = ((part.subsystem == SubSystem.Electric || part.subsystem == SubSystem.Hull || part.subsystem == SubSystem.Cooling) ? 0.88f : 0.8f);
 						}
-						if (current.Id == VComponent.Motor)
+						if (part.Id == VComponent.Motor)
 						{
-							((Motor)current).temperature = 85f;
+							((Motor)part).temperature = 85f;
 						}
-						else if (current.Id == VComponent.Water)
+						else if (part.Id == VComponent.Water)
 						{
-							Water water = (Water)current;
+							Water water = (Water)part;
 							water.Amount = water.maxAmount;
 							water.temperature = 85f;
 						}
-						else if (current.Id == VComponent.Oil)
+						else if (part.Id == VComponent.Oil)
 						{
-							Oil oil = (Oil)current;
+							Oil oil = (Oil)part;
 							oil.Amount = oil.MaxAmount;
 							oil.temperature = 85f;
 						}
-						else if (current.Id == VComponent.Radiator)
+						else if (part.Id == VComponent.Radiator)
 						{
-							((Radiator)current).temperature = 85f;
+							((Radiator)part).temperature = 85f;
 						}
 					}
 				}
