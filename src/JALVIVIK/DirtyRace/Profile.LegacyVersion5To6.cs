@@ -10,94 +10,94 @@ namespace JALVIVIK.DirtyRace
 	{
 		private Dictionary<string, string> PropsFromString(string props)
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			string[] array = props.Split('\n');
-			string[] array2 = array;
-			foreach (string text in array2)
+			Dictionary<string, string> keyValues = new Dictionary<string, string>();
+			string[] lines = props.Split('\n');
+			string[] propLines = lines;
+			foreach (string line in propLines)
 			{
-				if (text.Length == 0 || text.StartsWith("//") || text.StartsWith(";"))
+				if (line.Length == 0 || line.StartsWith("//") || line.StartsWith(";"))
 				{
 					continue;
 				}
-				string[] array3 = text.Split('=');
-				string text2 = "";
-				string text3 = "";
-				if (array3.Length != 0)
+				string[] keyAndValue = line.Split('=');
+				string propKey = "";
+				string propValue = "";
+				if (keyAndValue.Length != 0)
 				{
-					if (array3.Length > 1)
+					if (keyAndValue.Length > 1)
 					{
-						text2 = array3[0].Trim();
-						text3 = array3[1].Trim();
+						propKey = keyAndValue[0].Trim();
+						propValue = keyAndValue[1].Trim();
 					}
-					if (dictionary.ContainsKey(text2))
+					if (keyValues.ContainsKey(propKey))
 					{
-						dictionary[text2] = text3;
+						keyValues[propKey] = propValue;
 					}
-					else if (text2.Length > 0)
+					else if (propKey.Length > 0)
 					{
-						dictionary.Add(text2, text3);
+						keyValues.Add(propKey, propValue);
 					}
 				}
 			}
-			return dictionary;
+			return keyValues;
 		}
 
 		public void ConvertRaceResults(string data, string key)
 		{
-			string[] array = data.Split(',');
-			if (array.Length == 12)
+			string[] fields = data.Split(',');
+			if (fields.Length == 12)
 			{
 				RaceResult raceResult = new RaceResult();
-				int num = 0;
-				raceResult.trackID = array[num++];
-				raceResult.driver = array[num++];
-				raceResult.race = array[num++];
-				raceResult.mode = array[num++].ToEnum<Race.Mode>();
-				raceResult.date = Convert.ToSingle(array[num++], CultureInfo.InvariantCulture);
-				raceResult.time = Convert.ToSingle(array[num++], CultureInfo.InvariantCulture);
-				raceResult.position = Convert.ToInt32(array[num++]);
-				raceResult.money = Convert.ToSingle(array[num++], CultureInfo.InvariantCulture);
-				raceResult.carName = array[num++];
-				raceResult.otherCar = array[num++];
-				raceResult.otherDriver = array[num++];
-				raceResult.numberOfLaps = Convert.ToInt32(array[num++]);
+				int fieldIndex = 0;
+				raceResult.trackID = fields[fieldIndex++];
+				raceResult.driver = fields[fieldIndex++];
+				raceResult.race = fields[fieldIndex++];
+				raceResult.mode = fields[fieldIndex++].ToEnum<Race.Mode>();
+				raceResult.date = Convert.ToSingle(fields[fieldIndex++], CultureInfo.InvariantCulture);
+				raceResult.time = Convert.ToSingle(fields[fieldIndex++], CultureInfo.InvariantCulture);
+				raceResult.position = Convert.ToInt32(fields[fieldIndex++]);
+				raceResult.money = Convert.ToSingle(fields[fieldIndex++], CultureInfo.InvariantCulture);
+				raceResult.carName = fields[fieldIndex++];
+				raceResult.otherCar = fields[fieldIndex++];
+				raceResult.otherDriver = fields[fieldIndex++];
+				raceResult.numberOfLaps = Convert.ToInt32(fields[fieldIndex++]);
 				bestResults.Add(raceResult.Key, raceResult);
 				saveManager.SetByteArray(key, raceResult.GetProp().Serialize());
 			}
-			else if (array.Length == 11)
+			else if (fields.Length == 11)
 			{
-				ConvertOldRaceResults(array, key);
+				ConvertOldRaceResults(fields, key);
 			}
 		}
 
-		public void ConvertOldRaceResults(string[] list, string key)
+		public void ConvertOldRaceResults(string[] fields, string key)
 		{
 			RaceResult raceResult = new RaceResult();
-			int num = 0;
-			raceResult.trackID = list[num++];
-			raceResult.driver = list[num++];
+			int fieldIndex = 0;
+			raceResult.trackID = fields[fieldIndex++];
+			raceResult.driver = fields[fieldIndex++];
 			raceResult.race = "";
-			if (list[num] == "TIME")
+			if (fields[fieldIndex] == "TIME")
 			{
 				raceResult.race = "TimeLap";
 			}
-			else if (list[num] == "RACE")
+			else if (fields[fieldIndex] == "RACE")
 			{
 				raceResult.race = "RaceLap";
 			}
-			else if (list[num] == "CHALLENGE")
+			else if (fields[fieldIndex] == "CHALLENGE")
 			{
 				raceResult.race = "Challenge";
 			}
-			raceResult.mode = list[num++].ToEnum<Race.Mode>();
-			raceResult.date = Convert.ToSingle(list[num++], CultureInfo.InvariantCulture);
-			raceResult.time = Convert.ToSingle(list[num++], CultureInfo.InvariantCulture);
-			raceResult.position = Convert.ToInt32(list[num++]);
-			raceResult.money = Convert.ToSingle(list[num++], CultureInfo.InvariantCulture);
-			raceResult.carName = list[num++];
-			raceResult.otherCar = list[num++];
-			raceResult.otherDriver = list[num++];
-			raceResult.numberOfLaps = Convert.ToInt32(list[num++]);
+			raceResult.mode = fields[fieldIndex++].ToEnum<Race.Mode>();
+			raceResult.date = Convert.ToSingle(fields[fieldIndex++], CultureInfo.InvariantCulture);
+			raceResult.time = Convert.ToSingle(fields[fieldIndex++], CultureInfo.InvariantCulture);
+			raceResult.position = Convert.ToInt32(fields[fieldIndex++]);
+			raceResult.money = Convert.ToSingle(fields[fieldIndex++], CultureInfo.InvariantCulture);
+			raceResult.carName = fields[fieldIndex++];
+			raceResult.otherCar = fields[fieldIndex++];
+			raceResult.otherDriver = fields[fieldIndex++];
+			raceResult.numberOfLaps = Convert.ToInt32(fields[fieldIndex++]);
 			bestResults.Add(raceResult.Key, raceResult);
 			saveManager.SetByteArray(key, raceResult.GetProp().Serialize());
 		}
@@ -128,28 +128,28 @@ namespace JALVIVIK.DirtyRace
 			playerPetrolCanSerial = saveManager.GetInt(id + ".playerPetrolCanSerial");
 			lastMode = saveManager.GetString(id + ".lastMode");
 			friends.Clear();
-			string @string = saveManager.GetString(id + ".friends");
-			if (!string.IsNullOrEmpty(@string))
+			string friendsValue = saveManager.GetString(id + ".friends");
+			if (!string.IsNullOrEmpty(friendsValue))
 			{
-				friends = new List<string>(@string.Split(','));
+				friends = new List<string>(friendsValue.Split(','));
 			}
 			beatenUpRacers.Clear();
-			string string2 = saveManager.GetString(id + ".beatenUpRacers");
-			if (!string.IsNullOrEmpty(string2))
+			string beatenUpRacersValue = saveManager.GetString(id + ".beatenUpRacers");
+			if (!string.IsNullOrEmpty(beatenUpRacersValue))
 			{
-				beatenUpRacers = new List<string>(string2.Split(','));
+				beatenUpRacers = new List<string>(beatenUpRacersValue.Split(','));
 			}
 			prizeCars.Clear();
-			string string3 = saveManager.GetString(id + ".prizeCars");
-			if (!string.IsNullOrEmpty(string3))
+			string prizeCarsValue = saveManager.GetString(id + ".prizeCars");
+			if (!string.IsNullOrEmpty(prizeCarsValue))
 			{
-				prizeCars = new List<string>(string3.Split(','));
+				prizeCars = new List<string>(prizeCarsValue.Split(','));
 			}
 			places.Clear();
-			string string4 = saveManager.GetString(id + ".places");
-			if (!string.IsNullOrEmpty(string4))
+			string placesValue = saveManager.GetString(id + ".places");
+			if (!string.IsNullOrEmpty(placesValue))
 			{
-				places = new List<string>(string4.Split(','));
+				places = new List<string>(placesValue.Split(','));
 			}
 			PlayerController.KeymapSettings = saveManager.GetString(id + ".keymaps");
 			VisualQualitySettings.currentQualityLevel = saveManager.GetInt(id + ".currentQualityLevel");
@@ -167,10 +167,10 @@ namespace JALVIVIK.DirtyRace
 			joystickGamma = saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
-			string string5 = saveManager.GetString(id + ".carlist");
-			if (string5 != null && string5.Length > 0)
+			string carListValue = saveManager.GetString(id + ".carlist");
+			if (carListValue != null && carListValue.Length > 0)
 			{
-				carList = new List<string>(string5.Split(','));
+				carList = new List<string>(carListValue.Split(','));
 			}
 			ActiveCar = saveManager.GetString(id + ".activecar");
 			MissionControl.Instance.MissionName = saveManager.GetString(id + ".missionName");
@@ -181,21 +181,21 @@ namespace JALVIVIK.DirtyRace
 			VFactory.Instance.SerialCounter = saveManager.GetInt(id + ".serialCounter");
 			VFactory.Instance.Version = saveManager.GetInt(id + ".factoryVersion");
 			garageCounter = saveManager.GetInt(id + ".garageCounter");
-			string string6 = saveManager.GetString(id + ".results");
-			if (string6 != null && string6.Length > 0)
+			string resultsValue = saveManager.GetString(id + ".results");
+			if (resultsValue != null && resultsValue.Length > 0)
 			{
-				raceList = string6.Split(',');
+				raceList = resultsValue.Split(',');
 			}
 			bestResults.Clear();
 			if (raceList == null)
 			{
 				return;
 			}
-			string[] array = raceList;
-			string[] array2 = array;
-			foreach (string text in array2)
+			string[] raceKeys = raceList;
+			string[] raceKeysToLoad = raceKeys;
+			foreach (string raceKey in raceKeysToLoad)
 			{
-				byte[] byteArray = saveManager.GetByteArray(id + "." + text);
+				byte[] byteArray = saveManager.GetByteArray(id + "." + raceKey);
 				if (byteArray != null && byteArray.Length != 0)
 				{
 					VProp vProp = new VProp();
@@ -209,38 +209,38 @@ namespace JALVIVIK.DirtyRace
 
 		private void UpdateVersion5(string id)
 		{
-			string text = saveManager.GetString(id + ".carlist");
-			if (string.IsNullOrEmpty(text))
+			string carListValue = saveManager.GetString(id + ".carlist");
+			if (string.IsNullOrEmpty(carListValue))
 			{
 				return;
 			}
-			string[] array = text.Split(',');
-			string[] array2 = array;
-			foreach (string text2 in array2)
+			string[] carSerials = carListValue.Split(',');
+			string[] carSerialsToUpdate = carSerials;
+			foreach (string carSerial in carSerialsToUpdate)
 			{
-				string text3 = $"{id}.{text2}";
-				string text4 = saveManager.GetString(text3);
-				if (string.IsNullOrEmpty(text4))
+				string carKey = $"{id}.{carSerial}";
+				string partListValue = saveManager.GetString(carKey);
+				if (string.IsNullOrEmpty(partListValue))
 				{
 					continue;
 				}
-				string[] array3 = text4.Split(',');
-				if (array3.Length == 0)
+				string[] partSerials = partListValue.Split(',');
+				if (partSerials.Length == 0)
 				{
 					continue;
 				}
-				int num = 0;
-				string text5 = "";
-				bool flag = false;
-				string[] array4 = array3;
-				foreach (string text6 in array4)
+				int bodySerial = 0;
+				string steeringBrand = "";
+				bool hasSteeringWheel = false;
+				string[] partSerialsToCheck = partSerials;
+				foreach (string partSerial in partSerialsToCheck)
 				{
-					if (text6 == array3[0])
+					if (partSerial == partSerials[0])
 					{
 						continue;
 					}
-					string text7 = $"{id}.{text6}";
-					byte[] byteArray = saveManager.GetByteArray(text7);
+					string partKey = $"{id}.{partSerial}";
+					byte[] byteArray = saveManager.GetByteArray(partKey);
 					if (byteArray == null || byteArray.Length == 0)
 					{
 						break;
@@ -249,29 +249,29 @@ namespace JALVIVIK.DirtyRace
 					vProp.Deserialize(byteArray);
 					if (vProp.GetString("id") == "Steering")
 					{
-						text5 = vProp.GetString("brand");
+						steeringBrand = vProp.GetString("brand");
 					}
 					else if (vProp.GetString("id") == "Body")
 					{
-						num = int.Parse(text6);
+						bodySerial = int.Parse(partSerial);
 					}
 					else if (vProp.GetString("id") == "SteeringWheel")
 					{
-						flag = true;
+						hasSteeringWheel = true;
 					}
 				}
-				if (flag || text5.Length == 0 || num == 0)
+				if (hasSteeringWheel || steeringBrand.Length == 0 || bodySerial == 0)
 				{
 					continue;
 				}
-				SteeringWheel steeringWheel = (SteeringWheel)VFactory.Instance.CreatePart("SteeringWheel", "SteeringWheel", text5);
+				SteeringWheel steeringWheel = (SteeringWheel)VFactory.Instance.CreatePart("SteeringWheel", "SteeringWheel", steeringBrand);
 				if (!(steeringWheel == null))
 				{
-					steeringWheel.parentSerial = num;
+					steeringWheel.parentSerial = bodySerial;
 					VProp prop = steeringWheel.GetProp();
 					saveManager.SetByteArray($"{id}.{steeringWheel.serial.ToString()}", prop.Serialize());
-					text4 = $"{text4},{steeringWheel.serial.ToString()}";
-					saveManager.SetString(text3, text4);
+					partListValue = $"{partListValue},{steeringWheel.serial.ToString()}";
+					saveManager.SetString(carKey, partListValue);
 					UnityEngine.Object.Destroy(steeringWheel.gameObject);
 				}
 			}
@@ -303,28 +303,28 @@ namespace JALVIVIK.DirtyRace
 			playerPetrolCanSerial = saveManager.GetInt(id + ".playerPetrolCanSerial");
 			lastMode = saveManager.GetString(id + ".lastMode");
 			friends.Clear();
-			string @string = saveManager.GetString(id + ".friends");
-			if (!string.IsNullOrEmpty(@string))
+			string friendsValue = saveManager.GetString(id + ".friends");
+			if (!string.IsNullOrEmpty(friendsValue))
 			{
-				friends = new List<string>(@string.Split(','));
+				friends = new List<string>(friendsValue.Split(','));
 			}
 			beatenUpRacers.Clear();
-			string string2 = saveManager.GetString(id + ".beatenUpRacers");
-			if (!string.IsNullOrEmpty(string2))
+			string beatenUpRacersValue = saveManager.GetString(id + ".beatenUpRacers");
+			if (!string.IsNullOrEmpty(beatenUpRacersValue))
 			{
-				beatenUpRacers = new List<string>(string2.Split(','));
+				beatenUpRacers = new List<string>(beatenUpRacersValue.Split(','));
 			}
 			prizeCars.Clear();
-			string string3 = saveManager.GetString(id + ".prizeCars");
-			if (!string.IsNullOrEmpty(string3))
+			string prizeCarsValue = saveManager.GetString(id + ".prizeCars");
+			if (!string.IsNullOrEmpty(prizeCarsValue))
 			{
-				prizeCars = new List<string>(string3.Split(','));
+				prizeCars = new List<string>(prizeCarsValue.Split(','));
 			}
 			places.Clear();
-			string string4 = saveManager.GetString(id + ".places");
-			if (!string.IsNullOrEmpty(string4))
+			string placesValue = saveManager.GetString(id + ".places");
+			if (!string.IsNullOrEmpty(placesValue))
 			{
-				places = new List<string>(string4.Split(','));
+				places = new List<string>(placesValue.Split(','));
 			}
 			PlayerController.KeymapSettings = saveManager.GetString(id + ".keymaps");
 			VisualQualitySettings.currentQualityLevel = saveManager.GetInt(id + ".currentQualityLevel");
@@ -342,10 +342,10 @@ namespace JALVIVIK.DirtyRace
 			joystickGamma = saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
-			string string5 = saveManager.GetString(id + ".carlist");
-			if (string5 != null && string5.Length > 0)
+			string carListValue = saveManager.GetString(id + ".carlist");
+			if (carListValue != null && carListValue.Length > 0)
 			{
-				carList = new List<string>(string5.Split(','));
+				carList = new List<string>(carListValue.Split(','));
 			}
 			ActiveCar = saveManager.GetString(id + ".activecar");
 			MissionControl.Instance.MissionName = saveManager.GetString(id + ".missionName");
@@ -356,21 +356,21 @@ namespace JALVIVIK.DirtyRace
 			VFactory.Instance.SerialCounter = saveManager.GetInt(id + ".serialCounter");
 			VFactory.Instance.Version = saveManager.GetInt(id + ".factoryVersion");
 			garageCounter = saveManager.GetInt(id + ".garageCounter");
-			string string6 = saveManager.GetString(id + ".results");
-			if (string6 != null && string6.Length > 0)
+			string resultsValue = saveManager.GetString(id + ".results");
+			if (resultsValue != null && resultsValue.Length > 0)
 			{
-				raceList = string6.Split(',');
+				raceList = resultsValue.Split(',');
 			}
 			bestResults.Clear();
 			if (raceList == null)
 			{
 				return;
 			}
-			string[] array = raceList;
-			string[] array2 = array;
-			foreach (string text in array2)
+			string[] raceKeys = raceList;
+			string[] raceKeysToLoad = raceKeys;
+			foreach (string raceKey in raceKeysToLoad)
 			{
-				byte[] byteArray = saveManager.GetByteArray(id + "." + text);
+				byte[] byteArray = saveManager.GetByteArray(id + "." + raceKey);
 				if (byteArray != null && byteArray.Length != 0)
 				{
 					VProp vProp = new VProp();
