@@ -285,15 +285,15 @@ namespace JALVIVIK.Vehicle
                         this.wheel.suspensionDistance = this.isFront ? (0.2f) : (0f);
                         base.inited = false;
                     }
-                    Transform transform2 = VFactory.FindChild(base.car.transform, "SuspensionTarget" + this.wheeltype);
-                    if (transform2 != null)
+                    Transform suspensionTarget = VFactory.FindChild(base.car.transform, "SuspensionTarget" + this.wheeltype);
+                    if (suspensionTarget != null)
                     {
-                        this.targetPointTop = transform2;
+                        this.targetPointTop = suspensionTarget;
                         this.targetTopY = this.targetPointTop.position.y;
-                        Transform transform3 = VFactory.FindChild(base.transform, "Spring");
-                        if (transform3 != null)
+                        Transform springTransform = VFactory.FindChild(base.transform, "Spring");
+                        if (springTransform != null)
                         {
-                            this.springObj = transform3.gameObject;
+                            this.springObj = springTransform.gameObject;
                             if (!this.initialPositionSaved)
                             {
                                 this.initialSpringPosition = this.springObj.transform.localPosition;
@@ -316,7 +316,7 @@ namespace JALVIVIK.Vehicle
                                 this.initialTopRotation = this.topObj.transform.localRotation;
                                 this.initialTopScale = this.topObj.transform.localScale;
                             }
-                            this.topObj.transform.position = transform2.position;
+                            this.topObj.transform.position = suspensionTarget.position;
                             if (this.springObj != null)
                             {
                                 this.springDiscTop = VFactory.FindChild(this.topObj.transform, "SpringPivot");
@@ -357,9 +357,9 @@ namespace JALVIVIK.Vehicle
                     {
                         base.inited = false;
                     }
-                    float num = this.isLeft ? this.toeIn : -this.toeIn;
-                    float num2 = this.isLeft ? -this.camber : this.camber;
-                    base.gameObject.transform.localRotation = Quaternion.Euler(0f, num, num2);
+                    float toeAngle = this.isLeft ? this.toeIn : -this.toeIn;
+                    float camberAngle = this.isLeft ? -this.camber : this.camber;
+                    base.gameObject.transform.localRotation = Quaternion.Euler(0f, toeAngle, camberAngle);
                     this.initialPositionSaved = true;
                     if ((this.springOriginalLength == (0f)) && Application.isPlaying)
                     {
@@ -392,24 +392,24 @@ namespace JALVIVIK.Vehicle
             {
                 if (this.grounded && (this.IsWearAllowed && (base.car.speed > 0f)))
                 {
-                    float num = Mathf.Abs((float) (this.prevTravelRatio - this.travelRatio)) * (0.0001f);
-                    if ((this.modifier > base.maxDamage) && (num > 1E-06f))
+                    float travelChange = Mathf.Abs((float) (this.prevTravelRatio - this.travelRatio)) * (0.0001f);
+                    if ((this.modifier > base.maxDamage) && (travelChange > 1E-06f))
                     {
                         if (this.travelRatio < 0.001f)
                         {
-                            num *= 5f;
+                            travelChange *= 5f;
                         }
-                        float num2 = num * this.damageFactor * VFactory.damageFactor;
-                        this.modifier -= num2;
+                        float wearAmount = travelChange * this.damageFactor * VFactory.damageFactor;
+                        this.modifier -= wearAmount;
                     }
                 }
                 if (this.isFront)
                 {
-                    float num4 = this.isLeft ? this.toeIn : -this.toeIn;
-                    float num5 = this.isLeft ? -this.camber : this.camber;
-                    float num6 = this.isLeft ? base.car.leftSteerAngle : base.car.rightSteerAngle;
-                    num5 += this.caster * -num6;
-                    base.gameObject.transform.localRotation = Quaternion.Euler(0f, num4, num5);
+                    float toeAngle = this.isLeft ? this.toeIn : -this.toeIn;
+                    float camberAngle = this.isLeft ? -this.camber : this.camber;
+                    float wheelSteerAngle = this.isLeft ? base.car.leftSteerAngle : base.car.rightSteerAngle;
+                    camberAngle += this.caster * -wheelSteerAngle;
+                    base.gameObject.transform.localRotation = Quaternion.Euler(0f, toeAngle, camberAngle);
                 }
                 this.SetSuspension();
             }
@@ -445,9 +445,9 @@ namespace JALVIVIK.Vehicle
                     {
                         this.bumpLowPassFilter.enabled = base.car.cockpitCam;
                     }
-                    float num2 = base.car.cockpitCam ? this.bumpDampeningFactor : 1f;
+                    float bumpDampening = base.car.cockpitCam ? this.bumpDampeningFactor : 1f;
                     this.bump = true;
-                    this.bumpSFX.volume = ((0.1f + (0.9f * Mathf.Clamp01((force - this.bumpLimit) / (0.35f * this.bumpLimit)))) * (this.bumpSfxOwnVolume * VComp.sfxVolume)) * num2 * this.opponentSFXDampeningVolume;
+                    this.bumpSFX.volume = ((0.1f + (0.9f * Mathf.Clamp01((force - this.bumpLimit) / (0.35f * this.bumpLimit)))) * (this.bumpSfxOwnVolume * VComp.sfxVolume)) * bumpDampening * this.opponentSFXDampeningVolume;
                     this.bumpSFX.pitch = 0.8f + ((base.car.speed / base.car.TopSpeed) / 2f);
                     this.bumpSFX.PlayOneShot(this.bumpSFX.clip);
                 }
@@ -468,9 +468,9 @@ namespace JALVIVIK.Vehicle
                         {
                             this.creakLowPassFilter.enabled = base.car.cockpitCam;
                         }
-                        float num3 = base.car.cockpitCam ? this.creakDampeningFactor : 1f;
+                        float creakDampening = base.car.cockpitCam ? this.creakDampeningFactor : 1f;
                         this.creakSFX.pitch = 0.75f + (0.5f * UnityEngine.Random.value);
-                        float volumeScale = ((VComp.sfxVolume * this.creakSfxOwnVolume) * Mathf.Clamp((float) (1.05f - this.modifier), (float) 0f, (float) 0.25f)) * num3 * this.opponentSFXDampeningVolume;
+                        float volumeScale = ((VComp.sfxVolume * this.creakSfxOwnVolume) * Mathf.Clamp((float) (1.05f - this.modifier), (float) 0f, (float) 0.25f)) * creakDampening * this.opponentSFXDampeningVolume;
                         this.creakSFX.PlayOneShot(this.creaksfxClip, volumeScale);
                     }
                 }
@@ -508,9 +508,9 @@ namespace JALVIVIK.Vehicle
                 else if (((this.topObj != null) && (this.topObjMeshFilter != null)) && ((this.bottomObjMeshFilter != null) && (this.targetPointTop != null)))
                 {
                     Vector3 position = this.targetPointTop.position;
-                    float num4 = this.topObjMeshFilter.sharedMesh.bounds.size.z;
-                    float num5 = this.bottomObjMeshFilter.sharedMesh.bounds.size.z;
-                    position.y -= num4 + (num5 * 1.5f);
+                    float topObjLength = this.topObjMeshFilter.sharedMesh.bounds.size.z;
+                    float bottomObjLength = this.bottomObjMeshFilter.sharedMesh.bounds.size.z;
+                    position.y -= topObjLength + (bottomObjLength * 1.5f);
                     this.bottomObj.transform.position = position;
                     if (this.targetPointTop != null)
                     {
@@ -521,9 +521,9 @@ namespace JALVIVIK.Vehicle
             }
             if (((this.springDiscTop != null) && (this.springDiscBottom != null)) && (this.springObj != null))
             {
-                float num6 = (this.springDiscBottom.position - this.springDiscTop.position).magnitude;
+                float springLength = (this.springDiscBottom.position - this.springDiscTop.position).magnitude;
                 this.springObj.transform.position = this.springDiscTop.position;
-                this.springObj.transform.localScale = new UnityEngine.Vector3(this.springObj.transform.localScale.x, this.springObj.transform.localScale.y, (float) (num6 / this.springOriginalLength));
+                this.springObj.transform.localScale = new UnityEngine.Vector3(this.springObj.transform.localScale.x, this.springObj.transform.localScale.y, (float) (springLength / this.springOriginalLength));
                 this.springObj.transform.LookAt(this.springDiscBottom);
             }
         }
@@ -571,26 +571,26 @@ namespace JALVIVIK.Vehicle
 
         private float CalculateWheelRadius()
         {
-            float num = 0f;
+            float wheelRadius = 0f;
             if (this.tire != null)
             {
-                num = this.tire.radius;
+                wheelRadius = this.tire.radius;
             }
             else if (this.rim != null)
             {
-                num = this.rim.radius;
+                wheelRadius = this.rim.radius;
             }
             else if (this.hub != null)
             {
-                num = this.hub.radius;
+                wheelRadius = this.hub.radius;
             }
             else
             {
-                num = 0.05f;
+                wheelRadius = 0.05f;
             }
-            if (num <= 0f)
+            if (wheelRadius <= 0f)
             {
-                num = 0.05f;
+                wheelRadius = 0.05f;
             }
             if (this.tire == null)
             {
@@ -613,7 +613,7 @@ namespace JALVIVIK.Vehicle
                 }
                 this.wheel.forwardFriction = forwardFriction;
             }
-            this.defWheelRadius = num;
+            this.defWheelRadius = wheelRadius;
             return this.defWheelRadius;
         }
 
@@ -660,18 +660,18 @@ namespace JALVIVIK.Vehicle
         {
             if (this.wheel != null)
             {
-                float num = (this.tire != null) ? this.tire.radius : (0.15f);
+                float tireRadius = (this.tire != null) ? this.tire.radius : (0.15f);
                 this.travel = (float) (this.travelDistance * this.targetPosition);
-                float num2 = this.travelDistance - this.travel;
-                float num3 = num + this.travel;
-                float num4 = 0f;
+                float remainingTravel = this.travelDistance - this.travel;
+                float wheelCenterHeight = tireRadius + this.travel;
+                float tireWallHeight = 0f;
                 if (this.tire != null)
                 {
-                    num4 = (this.tire.width * this.tire.wallHeightRatio) / (100000f);
+                    tireWallHeight = (this.tire.width * this.tire.wallHeightRatio) / (100000f);
                 }
-                float num5 = ((this.defForceAppPointDistance + num2) + num4) + (0.01f);
-                this.comRealHeight = (num3 + base.car.CenterOfMass.y) - base.transform.parent.localPosition.y;
-                this.forceAppPointDistance = num5;
+                float rawForceAppPointDistance = ((this.defForceAppPointDistance + remainingTravel) + tireWallHeight) + (0.01f);
+                this.comRealHeight = (wheelCenterHeight + base.car.CenterOfMass.y) - base.transform.parent.localPosition.y;
+                this.forceAppPointDistance = rawForceAppPointDistance;
                 if (this.supsensionOther != null)
                 {
                     float power = 0f;
@@ -684,15 +684,15 @@ namespace JALVIVIK.Vehicle
                     {
                         power = this.antirollR.Power;
                     }
-                    float b = num5 + ((num3 - num5) / 2f);
+                    float b = rawForceAppPointDistance + ((wheelCenterHeight - rawForceAppPointDistance) / 2f);
                     this.forceAppPointDistance = Mathf.Lerp(b, this.comRealHeight, power / AntiRollBar.MaxAntirollValue);
                 }
                 this.spring = this.defSpring;
                 this.wheel.forceAppPointDistance = this.forceAppPointDistance;
-                float num7 = 80000f;
-                if (!this.isFront && ((base.car.tow != null) && (this.spring < num7)))
+                float towMinSpring = 80000f;
+                if (!this.isFront && ((base.car.tow != null) && (this.spring < towMinSpring)))
                 {
-                    this.spring = num7;
+                    this.spring = towMinSpring;
                 }
                 this.SetSuspension();
             }
@@ -704,12 +704,12 @@ namespace JALVIVIK.Vehicle
             {
                 return 0f;
             }
-            float num = this.targetTopY - this.hubMount.transform.position.y;
+            float height = this.targetTopY - this.hubMount.transform.position.y;
             if (this.wheel != null)
             {
-                num += this.wheel.radius;
+                height += this.wheel.radius;
             }
-            return num;
+            return height;
         }
 
         protected override void InternalCommand(VComp.InternalCommandType command)
