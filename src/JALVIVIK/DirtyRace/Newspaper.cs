@@ -21,17 +21,17 @@ namespace JALVIVIK.DirtyRace
 
 		public void ParseDLC(bool forceRandomize = false)
 		{
-			bool flag = false;
-			foreach (string text in DLCManager.Instance.GetNewspaperConfigs())
+			bool parsedNewConfig = false;
+			foreach (string dlcConfigPath in DLCManager.Instance.GetNewspaperConfigs())
 			{
-				if (!this.parsedDLCs.Contains(text))
+				if (!this.parsedDLCs.Contains(dlcConfigPath))
 				{
-					this.parsedDLCs.Add(text);
-					this.ParseConfig(Path.GetFileName(text), false);
-					flag = true;
+					this.parsedDLCs.Add(dlcConfigPath);
+					this.ParseConfig(Path.GetFileName(dlcConfigPath), false);
+					parsedNewConfig = true;
 				}
 			}
-			if (forceRandomize && flag)
+			if (forceRandomize && parsedNewConfig)
 			{
 				this.Randomize();
 			}
@@ -57,40 +57,40 @@ namespace JALVIVIK.DirtyRace
 			{
 				return false;
 			}
-			string text = string.Format("common.includes.{0}", configFile);
-			if (I18n.Instance.ContainsKey(text))
+			string includesKey = string.Format("common.includes.{0}", configFile);
+			if (I18n.Instance.ContainsKey(includesKey))
 			{
-				string[] array = I18n.Instance.Get(text).Split(',', StringSplitOptions.None);
-				foreach (string configFile2 in array)
+				string[] includedConfigs = I18n.Instance.Get(includesKey).Split(',', StringSplitOptions.None);
+				foreach (string includedConfig in includedConfigs)
 				{
-					if (configFile2.Length > 0)
+					if (includedConfig.Length > 0)
 					{
-						this.ParseConfig(configFile2.Trim(), false);
+						this.ParseConfig(includedConfig.Trim(), false);
 					}
 				}
 			}
 			Dictionary<string, string> cfg = new Dictionary<string, string>();
 			IniParser.Parse(ref cfg, this.dataPath + configFile, configFile, false);
-			string[] array3 = I18n.Instance.Keys(configFile);
-			int num = array3.Length;
-			int num2 = this.ads.Count;
-			foreach (string text2 in array3)
+			string[] adKeys = I18n.Instance.Keys(configFile);
+			int adKeyCount = adKeys.Length;
+			int adCountBefore = this.ads.Count;
+			foreach (string adKey in adKeys)
 			{
-				string keyPrefix = configFile + "." + text2;
+				string keyPrefix = configFile + "." + adKey;
 				try
 				{
 					Ad ad = new Ad();
 					ad.id = keyPrefix;
-					string text3 = this.Get(ref cfg, keyPrefix, "blueprint");
-					if (!string.IsNullOrEmpty(text3))
+					string cfgValue = this.Get(ref cfg, keyPrefix, "blueprint");
+					if (!string.IsNullOrEmpty(cfgValue))
 					{
-						string[] blueprints = text3.Split(',', StringSplitOptions.None);
+						string[] blueprints = cfgValue.Split(',', StringSplitOptions.None);
 						ad.blueprints = blueprints;
 					}
-					text3 = this.Get(ref cfg, keyPrefix, "items");
-					if (!string.IsNullOrEmpty(text3))
+					cfgValue = this.Get(ref cfg, keyPrefix, "items");
+					if (!string.IsNullOrEmpty(cfgValue))
 					{
-						string[] items = text3.Split(',', StringSplitOptions.None);
+						string[] items = cfgValue.Split(',', StringSplitOptions.None);
 						ad.items = items;
 					}
 					if (ad.items.Length == 0 && ad.blueprints.Length == 0)
@@ -111,10 +111,10 @@ namespace JALVIVIK.DirtyRace
 					ad.price = float.Parse(this.Get(ref cfg, keyPrefix, "price"), CultureInfo.InvariantCulture);
 					ad.status = Ad.Status.Available;
 					ad.modifier = 1f;
-					text3 = this.Get(ref cfg, keyPrefix, "modifier");
-					if (!string.IsNullOrEmpty(text3))
+					cfgValue = this.Get(ref cfg, keyPrefix, "modifier");
+					if (!string.IsNullOrEmpty(cfgValue))
 					{
-						ad.modifier = float.Parse(text3, CultureInfo.InvariantCulture);
+						ad.modifier = float.Parse(cfgValue, CultureInfo.InvariantCulture);
 					}
 					this.ads.Add(ad);
 				}
@@ -122,7 +122,7 @@ namespace JALVIVIK.DirtyRace
 				{
 				}
 			}
-			return this.ads.Count - num2 == num;
+			return this.ads.Count - adCountBefore == adKeyCount;
 		}
 
 		public Ad Get(JALVIVIK.Vehicle.VComp comp, float modifier = 1f)
@@ -131,9 +131,9 @@ namespace JALVIVIK.DirtyRace
 			{
 				if (ad.modifier >= modifier)
 				{
-					foreach (string text in ad.items)
+					foreach (string itemName in ad.items)
 					{
-						if (comp.name == text && comp.Brand.ToString() == ad.brand)
+						if (comp.name == itemName && comp.Brand.ToString() == ad.brand)
 						{
 							return ad;
 						}
@@ -173,17 +173,17 @@ namespace JALVIVIK.DirtyRace
 			{
 				numberOfAds = this.ads.Count;
 			}
-			List<Ad> list = new List<Ad>();
-			if (list.Count < numberOfAds)
+			List<Ad> selectedAds = new List<Ad>();
+			if (selectedAds.Count < numberOfAds)
 			{
 				foreach (Ad ad in this.ads)
 				{
 					if (category == Ad.Category.Any || category == ad.category)
 					{
-						if (!list.Contains(ad) && this.IsValidToUse(ad))
+						if (!selectedAds.Contains(ad) && this.IsValidToUse(ad))
 						{
-							list.Add(ad);
-							if (list.Count == numberOfAds)
+							selectedAds.Add(ad);
+							if (selectedAds.Count == numberOfAds)
 							{
 								break;
 							}
@@ -191,7 +191,7 @@ namespace JALVIVIK.DirtyRace
 					}
 				}
 			}
-			return list.ToArray();
+			return selectedAds.ToArray();
 		}
 
 		public bool IsValidToUse(Ad a)
@@ -202,16 +202,16 @@ namespace JALVIVIK.DirtyRace
 			}
 			byte[] byteArray = Profile.Instance.saveManager.GetByteArray("towPlaceToFind", null);
 			JALVIVIK.Vehicle.VProp config = new JALVIVIK.Vehicle.VProp();
-			string text = "";
+			string towCarName = "";
 			if (config.Deserialize(byteArray))
 			{
-				text = config.GetString("car", text);
+				towCarName = config.GetString("car", towCarName);
 			}
-			string text2 = "";
+			string missionCarName = "";
 			Mission mission = MissionControl.Instance.Mission;
 			if (mission != null)
 			{
-				text2 = mission.missionCar;
+				missionCarName = mission.missionCar;
 			}
 			if (a.category == Ad.Category.Newcar || a.category == Ad.Category.Usedcar)
 			{
@@ -222,8 +222,8 @@ namespace JALVIVIK.DirtyRace
 				string[] items = a.items;
 				for (int i = 0; i < items.Length; i++)
 				{
-					string a2 = items[i];
-					if ((GM.Instance.Player.HasCar(a2) || a2 == text2 || a2 == text) && a.status != Ad.Status.Sold)
+					string itemName = items[i];
+					if ((GM.Instance.Player.HasCar(itemName) || itemName == missionCarName || itemName == towCarName) && a.status != Ad.Status.Sold)
 					{
 						a.status = Ad.Status.NotAvailable;
 						return false;
@@ -240,38 +240,38 @@ namespace JALVIVIK.DirtyRace
 			this.content.Clear();
 			this.content["cover"] = this.nextIssue + 1;
 			this.content["news_left_bottom"] = UnityEngine.Random.Range(0, 2);
-			List<int> list = new List<int>();
-			List<int> list2 = new List<int>();
+			List<int> dlcNewsIndices = new List<int>();
+			List<int> regularNewsIndices = new List<int>();
 			if (!DLCManager.Instance.IsPurchased("turbo"))
 			{
-				list.Add(0);
+				dlcNewsIndices.Add(0);
 			}
 			if (!DLCManager.Instance.IsPurchased("convertible"))
 			{
-				list.Add(1);
+				dlcNewsIndices.Add(1);
 			}
 			if (!DLCManager.Instance.IsPurchased("vision"))
 			{
-				list.Add(2);
+				dlcNewsIndices.Add(2);
 			}
 			for (int i = 0; i < 5; i++)
 			{
-				list2.Add(i);
+				regularNewsIndices.Add(i);
 			}
-			bool flag = list.Count != 0;
+			bool canShowDlcNews = dlcNewsIndices.Count != 0;
 			for (int j = 0; j < 2; j++)
 			{
-				if (flag && UnityEngine.Random.Range(0, 10) <= 3)
+				if (canShowDlcNews && UnityEngine.Random.Range(0, 10) <= 3)
 				{
-					int index = UnityEngine.Random.Range(0, list.Count);
-					this.content[string.Format("news_left_top_{0}", j)] = list[index];
-					flag = false;
+					int index = UnityEngine.Random.Range(0, dlcNewsIndices.Count);
+					this.content[string.Format("news_left_top_{0}", j)] = dlcNewsIndices[index];
+					canShowDlcNews = false;
 				}
 				else
 				{
-					int index2 = UnityEngine.Random.Range(0, list2.Count);
-					this.content[string.Format("news_left_top_{0}", j)] = list2[index2] + 100;
-					list2.RemoveAt(index2);
+					int index2 = UnityEngine.Random.Range(0, regularNewsIndices.Count);
+					this.content[string.Format("news_left_top_{0}", j)] = regularNewsIndices[index2] + 100;
+					regularNewsIndices.RemoveAt(index2);
 				}
 			}
 			int k = this.nextIssue;
@@ -284,12 +284,12 @@ namespace JALVIVIK.DirtyRace
 			{
 				return;
 			}
-			List<Ad> list3 = new List<Ad>();
+			List<Ad> shuffledAds = new List<Ad>();
 			foreach (int index3 in randomNumber)
 			{
-				list3.Add(this.ads[index3]);
+				shuffledAds.Add(this.ads[index3]);
 			}
-			foreach (Ad ad in list3)
+			foreach (Ad ad in shuffledAds)
 			{
 				ad.favorite = false;
 				ad.inNewspaper = false;
@@ -310,36 +310,36 @@ namespace JALVIVIK.DirtyRace
 					ad.counter = 0;
 				}
 			}
-			this.ads = list3;
-			List<string> list4 = new List<string>();
+			this.ads = shuffledAds;
+			List<string> requiredAdIds = new List<string>();
 			if (GM.Instance != null && GM.Instance.Player != null)
 			{
 				Job job = GM.Instance.Player.job;
 				if (job != null)
 				{
-					list4.AddRange(job.requiredAds);
+					requiredAdIds.AddRange(job.requiredAds);
 				}
 			}
 			Mission mission = MissionControl.Instance.Mission;
 			if (mission != null)
 			{
-				list4.AddRange(mission.requiredCars);
-				list4.AddRange(mission.requiredParts);
+				requiredAdIds.AddRange(mission.requiredCars);
+				requiredAdIds.AddRange(mission.requiredParts);
 			}
-			foreach (string text in list4)
+			foreach (string requiredAdId in requiredAdIds)
 			{
-				Ad ad2 = this.Get(text);
-				if (ad2 != null)
+				Ad requiredAd = this.Get(requiredAdId);
+				if (requiredAd != null)
 				{
-					int num = list3.IndexOf(ad2);
-					if (num != -1)
+					int requiredAdIndex = shuffledAds.IndexOf(requiredAd);
+					if (requiredAdIndex != -1)
 					{
-						list3.RemoveAt(num);
-						list3.Insert(0, ad2);
+						shuffledAds.RemoveAt(requiredAdIndex);
+						shuffledAds.Insert(0, requiredAd);
 					}
 				}
 			}
-			this.ads = list3;
+			this.ads = shuffledAds;
 		}
 
 		public int[] GetRandomNumber(int min, int max, int numberOfItems)
@@ -352,19 +352,19 @@ namespace JALVIVIK.DirtyRace
 			{
 				return null;
 			}
-			int[] array = new int[numberOfItems];
-			List<int> list = new List<int>();
+			int[] randomNumbers = new int[numberOfItems];
+			List<int> remainingNumbers = new List<int>();
 			for (int i = 0; i < numberOfItems; i++)
 			{
-				list.Add(min + i);
+				remainingNumbers.Add(min + i);
 			}
 			for (int j = 0; j < numberOfItems; j++)
 			{
-				int num = list[UnityEngine.Random.Range(0, list.Count)];
-				array[j] = num;
-				list.Remove(num);
+				int pickedNumber = remainingNumbers[UnityEngine.Random.Range(0, remainingNumbers.Count)];
+				randomNumbers[j] = pickedNumber;
+				remainingNumbers.Remove(pickedNumber);
 			}
-			return array;
+			return randomNumbers;
 		}
 
 		public void BuyItem(string id)
@@ -419,7 +419,7 @@ namespace JALVIVIK.DirtyRace
 			{
 				return;
 			}
-			int num = 0;
+			int attempts = 0;
 			for (;;)
 			{
 				Ad ad = this.ads[UnityEngine.Random.Range(0, this.ads.Count)];
@@ -435,7 +435,7 @@ namespace JALVIVIK.DirtyRace
 							this.expiredItems++;
 							return;
 						}
-						if (num++ == 500)
+						if (attempts++ == 500)
 						{
 							return;
 						}
@@ -446,15 +446,15 @@ namespace JALVIVIK.DirtyRace
 
 		public void ModifyCar(JALVIVIK.Vehicle.CarLogic car)
 		{
-			bool flag = false;
+			bool isWreck = false;
 			if (car.name.ToLower(CultureInfo.InvariantCulture).IndexOf("wreck") >= 0)
 			{
-				flag = true;
+				isWreck = true;
 			}
 			foreach (JALVIVIK.Vehicle.VComp vcomp in car.parts)
 			{
-				float num = UnityEngine.Random.Range(0f, 1f);
-				float num2 = 0.25f;
+				float damageRoll = UnityEngine.Random.Range(0f, 1f);
+				float damageChance = 0.25f;
 				if (vcomp.Id == JALVIVIK.Vehicle.VComponent.Stats)
 				{
 					continue;
@@ -485,29 +485,29 @@ namespace JALVIVIK.DirtyRace
 					continue;
 				}
 				float modifier = vcomp.Modifier;
-				if (flag)
+				if (isWreck)
 				{
 					if (vcomp.Id == JALVIVIK.Vehicle.VComponent.Motor || vcomp.Id == JALVIVIK.Vehicle.VComponent.Supercharger)
 					{
-						num2 = 0.3f;
+						damageChance = 0.3f;
 					}
 					else
 					{
-						num2 = 0.1f;
+						damageChance = 0.1f;
 					}
-					if (num < num2)
+					if (damageRoll < damageChance)
 					{
 						vcomp.Modifier = UnityEngine.Random.Range(0.1f, vcomp.maxDamage);
 					}
-					else if (num < 0.4f)
+					else if (damageRoll < 0.4f)
 					{
-						vcomp.Modifier = Mathf.Clamp(modifier - num / 2f, vcomp.maxDamage + 0.08f, 1f);
+						vcomp.Modifier = Mathf.Clamp(modifier - damageRoll / 2f, vcomp.maxDamage + 0.08f, 1f);
 					}
 				}
-				else if (num < num2 && vcomp.Id != JALVIVIK.Vehicle.VComponent.Suspension && vcomp.Id != JALVIVIK.Vehicle.VComponent.Tire && vcomp.Id != JALVIVIK.Vehicle.VComponent.SwayBar && vcomp.Id != JALVIVIK.Vehicle.VComponent.AntiRollBar)
+				else if (damageRoll < damageChance && vcomp.Id != JALVIVIK.Vehicle.VComponent.Suspension && vcomp.Id != JALVIVIK.Vehicle.VComponent.Tire && vcomp.Id != JALVIVIK.Vehicle.VComponent.SwayBar && vcomp.Id != JALVIVIK.Vehicle.VComponent.AntiRollBar)
 				{
-					float num3 = UnityEngine.Random.Range(0f, 0.1f);
-					vcomp.Modifier = Mathf.Max(modifier - num3, vcomp.maxRepairDamage + 0.05f);
+					float wearAmount = UnityEngine.Random.Range(0f, 0.1f);
+					vcomp.Modifier = Mathf.Max(modifier - wearAmount, vcomp.maxRepairDamage + 0.05f);
 					if (vcomp.Modifier > modifier)
 					{
 						vcomp.Modifier = modifier;
@@ -524,10 +524,10 @@ namespace JALVIVIK.DirtyRace
 
 		private string Get(ref Dictionary<string, string> dict, string keyPrefix, string keyPostfix)
 		{
-			string text = string.Format("{0}.{1}", keyPrefix, keyPostfix);
-			if (dict.ContainsKey(text))
+			string key = string.Format("{0}.{1}", keyPrefix, keyPostfix);
+			if (dict.ContainsKey(key))
 			{
-				return dict[text].Trim();
+				return dict[key].Trim();
 			}
 			return "";
 		}
