@@ -61,8 +61,8 @@ namespace JALVIVIK.Vehicle
 		{
 			get
 			{
-				float num = Mathf.Clamp(this.Modifier, this.maxDamage, 1f);
-				return Mathf.Lerp(0f, this.price, (num - this.maxDamage) / (1f - this.maxDamage));
+				float clampedModifier = Mathf.Clamp(this.Modifier, this.maxDamage, 1f);
+				return Mathf.Lerp(0f, this.price, (clampedModifier - this.maxDamage) / (1f - this.maxDamage));
 			}
 		}
 
@@ -70,16 +70,16 @@ namespace JALVIVIK.Vehicle
 		{
 			get
 			{
-				float num = 0f;
+				float totalValue = 0f;
 				foreach (VComp vcomp in this.Parts)
 				{
-					float num2 = (vcomp.parentSerial == 0) ? 0.9f : 1f;
+					float priceFactor = (vcomp.parentSerial == 0) ? 0.9f : 1f;
 					if (vcomp.Modifier >= vcomp.maxRepairDamage || (vcomp.Id != VComponent.AirFilter && vcomp.Id != VComponent.OilFilter && vcomp.Id != VComponent.Sparks && vcomp.Id != VComponent.DriveBelt))
 					{
-						num += vcomp.CurrentPrice * num2;
+						totalValue += vcomp.CurrentPrice * priceFactor;
 					}
 				}
-				return num * 0.9f;
+				return totalValue * 0.9f;
 			}
 		}
 
@@ -87,12 +87,12 @@ namespace JALVIVIK.Vehicle
 		{
 			get
 			{
-				float num = 0f;
+				float priceSum = 0f;
 				foreach (VComp vcomp in this.Parts)
 				{
-					num += vcomp.CurrentPrice;
+					priceSum += vcomp.CurrentPrice;
 				}
-				return num;
+				return priceSum;
 			}
 		}
 
@@ -204,12 +204,12 @@ namespace JALVIVIK.Vehicle
 		{
 			get
 			{
-				List<VComp> list = new List<VComp>();
-				foreach (VComp item in base.GetComponentsInChildren<VComp>(true))
+				List<VComp> childParts = new List<VComp>();
+				foreach (VComp childPart in base.GetComponentsInChildren<VComp>(true))
 				{
-					list.Add(item);
+					childParts.Add(childPart);
 				}
-				return list.ToArray();
+				return childParts.ToArray();
 			}
 		}
 
@@ -268,10 +268,10 @@ namespace JALVIVIK.Vehicle
 						outline.OutlineColor = Color.green;
 						return;
 					}
-					Outline component = this.parent3D.gameObject.GetComponent<Outline>();
-					if (component != null)
+					Outline existingOutline = this.parent3D.gameObject.GetComponent<Outline>();
+					if (existingOutline != null)
 					{
-						UnityEngine.Object.Destroy(component);
+						UnityEngine.Object.Destroy(existingOutline);
 					}
 				}
 			}
@@ -281,20 +281,20 @@ namespace JALVIVIK.Vehicle
 		{
 			get
 			{
-				float num = 0f;
+				float cost = 0f;
 				if (this.Modifier < 0.995f)
 				{
-					float num2 = (this.Modifier >= this.maxRepairDamage) ? (this.price * (1f - this.Modifier)) : this.price;
+					float damagedValue = (this.Modifier >= this.maxRepairDamage) ? (this.price * (1f - this.Modifier)) : this.price;
 					if (this.Id == VComponent.Motor)
 					{
-						num = num2 * 0.6f;
+						cost = damagedValue * 0.6f;
 					}
 					else
 					{
-						num = num2 * 0.5f;
+						cost = damagedValue * 0.5f;
 					}
 				}
-				return num;
+				return cost;
 			}
 		}
 
@@ -386,12 +386,12 @@ namespace JALVIVIK.Vehicle
 				return true;
 			}
 			this.defaultLayer = LayerMask.NameToLayer("Component");
-			IEnumerator enumerator = base.transform.GetEnumerator();
+			IEnumerator childEnumerator = base.transform.GetEnumerator();
 			{
-				while (enumerator.MoveNext())
+				while (childEnumerator.MoveNext())
 				{
-					object obj = enumerator.Current;
-					Transform transform = (Transform)obj;
+					object child = childEnumerator.Current;
+					Transform transform = (Transform)child;
 					if (transform.name.Trim() == "3D")
 					{
 						this.parent3D = transform;
@@ -408,21 +408,21 @@ namespace JALVIVIK.Vehicle
 			return false;
 		}
 
-		public void SetLogic(bool flag)
+		public void SetLogic(bool logicEnabled)
 		{
-			this.inited = flag;
+			this.inited = logicEnabled;
 		}
 
 		private void MoveToLayer(Transform root, int layer)
 		{
 			root.gameObject.layer = layer;
-			IEnumerator enumerator = root.GetEnumerator();
+			IEnumerator childEnumerator = root.GetEnumerator();
 			{
-				while (enumerator.MoveNext())
+				while (childEnumerator.MoveNext())
 				{
-					object obj = enumerator.Current;
-					Transform root2 = (Transform)obj;
-					this.MoveToLayer(root2, layer);
+					object child = childEnumerator.Current;
+					Transform childTransform = (Transform)child;
+					this.MoveToLayer(childTransform, layer);
 				}
 			}
 		}
@@ -497,29 +497,29 @@ namespace JALVIVIK.Vehicle
 				this.parentSerial = part.serial;
 				if (transform.parent != null)
 				{
-					VComp component2 = transform.parent.GetComponent<VComp>();
-					if (component2 != null)
+					VComp parentPart = transform.parent.GetComponent<VComp>();
+					if (parentPart != null)
 					{
-						this.parentSerial = component2.serial;
+						this.parentSerial = parentPart.serial;
 					}
 				}
 				this.mountRoot = part.MountRoot;
 				if (this.isAbsolute)
 				{
-					Transform transform2 = VFactory.FindChild(base.transform, "3D");
-					if (transform2 != null)
+					Transform offsetChild = VFactory.FindChild(base.transform, "3D");
+					if (offsetChild != null)
 					{
-						transform2.localPosition = -transform.localPosition;
+						offsetChild.localPosition = -transform.localPosition;
 					}
-					transform2 = VFactory.FindChild(base.transform, "colliders");
-					if (transform2 != null)
+					offsetChild = VFactory.FindChild(base.transform, "colliders");
+					if (offsetChild != null)
 					{
-						transform2.localPosition = -transform.localPosition;
+						offsetChild.localPosition = -transform.localPosition;
 					}
-					transform2 = VFactory.FindChild(base.transform, "SFX");
-					if (transform2 != null)
+					offsetChild = VFactory.FindChild(base.transform, "SFX");
+					if (offsetChild != null)
 					{
-						transform2.localPosition = -transform.localPosition;
+						offsetChild.localPosition = -transform.localPosition;
 					}
 				}
 				return true;
@@ -793,12 +793,12 @@ namespace JALVIVIK.Vehicle
 
 		public VComp GetChild(string childType)
 		{
-			foreach (object obj in base.transform)
+			foreach (object child in base.transform)
 			{
-				VComp component = (VComp)((Transform)obj).GetComponent(childType);
-				if (component != null)
+				VComp childPart = (VComp)((Transform)child).GetComponent(childType);
+				if (childPart != null)
 				{
-					return component;
+					return childPart;
 				}
 			}
 			return null;
@@ -806,16 +806,16 @@ namespace JALVIVIK.Vehicle
 
 		private Transform GetChild(Transform tr, string childType)
 		{
-			IEnumerator enumerator = tr.GetEnumerator();
+			IEnumerator childEnumerator = tr.GetEnumerator();
 			{
-				while (enumerator.MoveNext())
+				while (childEnumerator.MoveNext())
 				{
-					object obj = enumerator.Current;
-					Transform transform = (Transform)obj;
-					VComp component = (VComp)transform.GetComponent(childType);
-					if (component != null)
+					object child = childEnumerator.Current;
+					Transform transform = (Transform)child;
+					VComp childPart = (VComp)transform.GetComponent(childType);
+					if (childPart != null)
 					{
-						return component.transform;
+						return childPart.transform;
 					}
 					return this.GetChild(transform, childType);
 				}
@@ -850,15 +850,15 @@ namespace JALVIVIK.Vehicle
 				case UpdateCommand.Damage:
 					if (this.receiveDamage)
 					{
-						float num = value * this.damageFactor * VFactory.damageFactor * UnityEngine.Random.Range(0.7f, 1f);
-						if (this.visualDamage && this.Modifier > 0.99f && num > -0.01f)
+						float damage = value * this.damageFactor * VFactory.damageFactor * UnityEngine.Random.Range(0.7f, 1f);
+						if (this.visualDamage && this.Modifier > 0.99f && damage > -0.01f)
 						{
-							num = -0.01f;
+							damage = -0.01f;
 						}
-						this.modifier += num;
-						if (num < 0f)
+						this.modifier += damage;
+						if (damage < 0f)
 						{
-							this.OnDamageSFX(num);
+							this.OnDamageSFX(damage);
 						}
 					}
 					break;
@@ -928,9 +928,9 @@ namespace JALVIVIK.Vehicle
 		{
 		}
 
-		public void OnOpponentSFXDampeningChanged(bool flag)
+		public void OnOpponentSFXDampeningChanged(bool dampened)
 		{
-			this.opponentSFXDampeningVolume = (flag ? 0.5f : 1f);
+			this.opponentSFXDampeningVolume = (dampened ? 0.5f : 1f);
 		}
 
 		public virtual void OnHeadLightShadowChanged()
@@ -1078,10 +1078,10 @@ namespace JALVIVIK.Vehicle
 
 		public GameObject[] GetMountPoints(bool onlyEmpty = false)
 		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (object obj in base.transform)
+			List<GameObject> mountPoints = new List<GameObject>();
+			foreach (object child in base.transform)
 			{
-				Transform transform = (Transform)obj;
+				Transform transform = (Transform)child;
 				if (transform.name.Contains("Mount"))
 				{
 					if (onlyEmpty)
@@ -1092,10 +1092,10 @@ namespace JALVIVIK.Vehicle
 							continue;
 						}
 					}
-					list.Add(transform.gameObject);
+					mountPoints.Add(transform.gameObject);
 				}
 			}
-			return list.ToArray();
+			return mountPoints.ToArray();
 		}
 
 		public bool HasMountPoint(string mpname)
@@ -1116,12 +1116,12 @@ namespace JALVIVIK.Vehicle
 
 		public void InitEmptyVComp()
 		{
-			IEnumerator enumerator = base.transform.GetEnumerator();
+			IEnumerator childEnumerator = base.transform.GetEnumerator();
 			{
-				while (enumerator.MoveNext())
+				while (childEnumerator.MoveNext())
 				{
-					object obj = enumerator.Current;
-					Transform transform = (Transform)obj;
+					object child = childEnumerator.Current;
+					Transform transform = (Transform)child;
 					if (transform.name.Contains("Mount"))
 					{
 						VComp[] componentsInChildren = transform.gameObject.GetComponentsInChildren<VComp>(true);
@@ -1190,17 +1190,17 @@ namespace JALVIVIK.Vehicle
 			{
 				return "";
 			}
-			int num = 0;
-			int num2 = this.damages.Count;
+			int startIndex = 0;
+			int damageCount = this.damages.Count;
 			if (this.damages.Count > 200)
 			{
-				num2 = 200;
-				num = this.damages.Count - num2;
+				damageCount = 200;
+				startIndex = this.damages.Count - damageCount;
 			}
-			List<float> range = this.damages.GetRange(num, num2);
-			byte[] array = new byte[range.Count * 4];
-			Buffer.BlockCopy(range.ToArray(), 0, array, 0, array.Length);
-			return Convert.ToBase64String(array).Replace('=', ';');
+			List<float> range = this.damages.GetRange(startIndex, damageCount);
+			byte[] bytes = new byte[range.Count * 4];
+			Buffer.BlockCopy(range.ToArray(), 0, bytes, 0, bytes.Length);
+			return Convert.ToBase64String(bytes).Replace('=', ';');
 		}
 
 		private void DeserializeDamages(string base64string)
@@ -1210,85 +1210,85 @@ namespace JALVIVIK.Vehicle
 			{
 				return;
 			}
-			byte[] array = Convert.FromBase64String(base64string.Replace(';', '='));
-			float[] array2 = new float[array.Length / 4];
-			Buffer.BlockCopy(array, 0, array2, 0, array.Length);
-			this.damages.AddRange(array2);
+			byte[] bytes = Convert.FromBase64String(base64string.Replace(';', '='));
+			float[] damageValues = new float[bytes.Length / 4];
+			Buffer.BlockCopy(bytes, 0, damageValues, 0, bytes.Length);
+			this.damages.AddRange(damageValues);
 		}
 
 		private string GetMountPositionString()
 		{
-			string result;
+			string mountPointName;
 			switch (this.mountPosition)
 			{
 			case VComp.MountPosition.Center:
-				result = "Mount";
+				mountPointName = "Mount";
 				break;
 			case VComp.MountPosition.Left:
-				result = "MountL";
+				mountPointName = "MountL";
 				break;
 			case VComp.MountPosition.Right:
 			case VComp.MountPosition.Rear:
-				result = "MountR";
+				mountPointName = "MountR";
 				break;
 			case VComp.MountPosition.Front:
-				result = "MountF";
+				mountPointName = "MountF";
 				break;
 			case VComp.MountPosition.FrontLeft:
-				result = "MountFL";
+				mountPointName = "MountFL";
 				break;
 			case VComp.MountPosition.FrontRight:
-				result = "MountFR";
+				mountPointName = "MountFR";
 				break;
 			case VComp.MountPosition.RearLeft:
-				result = "MountRL";
+				mountPointName = "MountRL";
 				break;
 			case VComp.MountPosition.RearRight:
-				result = "MountRR";
+				mountPointName = "MountRR";
 				break;
 			case VComp.MountPosition.SmallInstrument:
-				result = "SmallInstrumentMount";
+				mountPointName = "SmallInstrumentMount";
 				break;
 			case VComp.MountPosition.LargeInstrument:
-				result = "LargeInstrumentMount";
+				mountPointName = "LargeInstrumentMount";
 				break;
 			case VComp.MountPosition.Hood:
-				result = "HoodMount";
+				mountPointName = "HoodMount";
 				break;
 			case VComp.MountPosition.Roof:
-				result = "RoofMount";
+				mountPointName = "RoofMount";
 				break;
 			case VComp.MountPosition.RearSupplementaryL:
-				result = "SupplementaryTailLightMountL";
+				mountPointName = "SupplementaryTailLightMountL";
 				break;
 			case VComp.MountPosition.RearSupplementaryR:
-				result = "SupplementaryTailLightMountR";
+				mountPointName = "SupplementaryTailLightMountR";
 				break;
 			default:
-				result = "<invalid_mount>";
+				mountPointName = "<invalid_mount>";
 				break;
 			}
-			return result;
+			return mountPointName;
 		}
 
 		public bool IsMissingAnyPart(bool includeChildren = true)
 		{
-			IEnumerator enumerator = base.transform.GetEnumerator();
+			IEnumerator childEnumerator = base.transform.GetEnumerator();
 			{
-				while (enumerator.MoveNext())
+				while (childEnumerator.MoveNext())
 				{
-					object obj = enumerator.Current;
-					Transform transform = (Transform)obj;
+					object child = childEnumerator.Current;
+					Transform transform = (Transform)child;
 					if (transform.name.Contains("Mount"))
 					{
-						foreach (object obj2 in transform.transform)
+						foreach (object mountedChild in transform.transform)
 						{
-							VComp component = ((Transform)obj2).gameObject.GetComponent<VComp>();
-							if (component == null || component.serial == 0)
+							VComp mountedPart = ((Transform)mountedChild).gameObject.GetComponent<VComp>();
+							if (mountedPart == null || mountedPart.serial == 0)
 							{
 								return true;
 							}
-							if (includeChildren && component.IsMissingAnyPart(true))
+							if (includeChildren && mountedPart.IsMissingAnyPart(true))
 							{
 								return true;
 							}
@@ -1306,24 +1306,24 @@ namespace JALVIVIK.Vehicle
 
 		public VComp.Condition GetCondition()
 		{
-			float num = (1f - this.maxDamage) / 5f;
-			int num2 = 0;
+			float conditionStep = (1f - this.maxDamage) / 5f;
+			int conditionLevel = 0;
 			if (this.Modifier >= this.maxDamage)
 			{
-				num2 = (int)((this.Modifier - this.maxDamage) / num) + 1;
+				conditionLevel = (int)((this.Modifier - this.maxDamage) / conditionStep) + 1;
 			}
-			return (VComp.Condition)Mathf.Min(num2, 5);
+			return (VComp.Condition)Mathf.Min(conditionLevel, 5);
 		}
 
 		public VComp.Condition CalculateCondition(float modiferValue)
 		{
-			float num = (1f - this.maxDamage) / 5f;
-			int num2 = 0;
+			float conditionStep = (1f - this.maxDamage) / 5f;
+			int conditionLevel = 0;
 			if (modiferValue >= this.maxDamage)
 			{
-				num2 = (int)((modiferValue - this.maxDamage) / num) + 1;
+				conditionLevel = (int)((modiferValue - this.maxDamage) / conditionStep) + 1;
 			}
-			return (VComp.Condition)Mathf.Min(num2, 5);
+			return (VComp.Condition)Mathf.Min(conditionLevel, 5);
 		}
 
 		public static string prefabLocation = "Prefabs/Cars/Components/";
