@@ -82,14 +82,14 @@ namespace JALVIVIK.DirtyRace {
             if (!inited) {
                 return;
             }
-            float num = Time.time - lastChange;
-            if (num < fadeTime) {
-                float t = num / fadeTime;
+            float elapsed = Time.time - lastChange;
+            if (elapsed < fadeTime) {
+                float t = elapsed / fadeTime;
                 background.color = Color.Lerp(clearColor, bgColor, t);
                 speakerText.color = Color.Lerp(clearColor, speakerColor, t);
                 messageText.color = Color.Lerp(clearColor, messageColor, t);
-            } else if (num > timeInSec - fadeTime || activeSplit >= splits.Count) {
-                float t2 = (timeInSec - num) / fadeTime;
+            } else if (elapsed > timeInSec - fadeTime || activeSplit >= splits.Count) {
+                float t2 = (timeInSec - elapsed) / fadeTime;
                 background.color = Color.Lerp(clearColor, bgColor, t2);
                 speakerText.color = Color.Lerp(clearColor, speakerColor, t2);
                 messageText.color = Color.Lerp(clearColor, messageColor, t2);
@@ -97,7 +97,7 @@ namespace JALVIVIK.DirtyRace {
                 background.color = bgColor;
                 speakerText.color = speakerColor;
                 messageText.color = messageColor;
-                if (activeSplit < splits.Count && num > splits[activeSplit].timeInSec) {
+                if (activeSplit < splits.Count && elapsed > splits[activeSplit].timeInSec) {
                     activeSplit++;
                     if (activeSplit < splits.Count) {
                         messageText.text = splits[activeSplit].text;
@@ -168,33 +168,33 @@ namespace JALVIVIK.DirtyRace {
         private void SplitMessage(string text, bool quickMode) {
             splits.Clear();
             activeSplit = 0;
-            bool flag = false;
-            int num = 1;
-            while (!flag) {
+            bool allPartsFit = false;
+            int partCount = 1;
+            while (!allPartsFit) {
                 splits.Clear();
-                string[] array = Split(text, text.Length / num + 5);
-                flag = true;
-                string[] array2 = array;
-                foreach (string text2 in array2) {
-                    messageText.text = text2;
+                string[] parts = Split(text, text.Length / partCount + 5);
+                allPartsFit = true;
+                string[] partsToCheck = parts;
+                foreach (string part in partsToCheck) {
+                    messageText.text = part;
                     if (messageText.preferredHeight > messageText.rectTransform.rect.size.y) {
-                        flag = false;
+                        allPartsFit = false;
                         break;
                     }
                 }
-                if (flag) {
-                    float num2 = 0f;
-                    string[] array3 = array;
-                    foreach (string text3 in array3) {
-                        Message item = default(Message);
-                        item.quickMode = quickMode;
-                        item.text = text3;
-                        item.timeInSec = num2 + CalcMessageTime(item.text, item.quickMode);
-                        num2 = item.timeInSec;
-                        splits.Add(item);
+                if (allPartsFit) {
+                    float endTime = 0f;
+                    string[] partsToAdd = parts;
+                    foreach (string partText in partsToAdd) {
+                        Message message = default(Message);
+                        message.quickMode = quickMode;
+                        message.text = partText;
+                        message.timeInSec = endTime + CalcMessageTime(message.text, message.quickMode);
+                        endTime = message.timeInSec;
+                        splits.Add(message);
                     }
                 }
-                num++;
+                partCount++;
             }
             if (splits.Count > 0) {
                 messageText.text = splits[0].text;
@@ -203,44 +203,44 @@ namespace JALVIVIK.DirtyRace {
         }
 
         private float CalcMessageTime(string text, bool quickMode) {
-            float num = quickMode ? timeInSecMin : timeInSecMax;
-            int num2 = 30;
-            if (text.Length > num2) {
-                num += (float)(text.Length / num2);
+            float messageTime = quickMode ? timeInSecMin : timeInSecMax;
+            int charsPerExtraSecond = 30;
+            if (text.Length > charsPerExtraSecond) {
+                messageTime += (float)(text.Length / charsPerExtraSecond);
             }
-            return num;
+            return messageTime;
         }
 
         private string[] Split(string text, int maxLength) {
-            List<string> list = new List<string>();
-            int num = 0;
-            while (text.Length > num) {
-                int num2 = ((num + maxLength < text.Length) ? text.Substring(num, maxLength).LastIndexOfAny(" \t".ToCharArray()) : (text.Length - num));
-                int num3 = ((num2 <= 0) ? maxLength : num2);
-                list.Add(text.Substring(num, num3).Trim());
-                num += num3;
+            List<string> parts = new List<string>();
+            int startIndex = 0;
+            while (text.Length > startIndex) {
+                int breakIndex = ((startIndex + maxLength < text.Length) ? text.Substring(startIndex, maxLength).LastIndexOfAny(" \t".ToCharArray()) : (text.Length - startIndex));
+                int partLength = ((breakIndex <= 0) ? maxLength : breakIndex);
+                parts.Add(text.Substring(startIndex, partLength).Trim());
+                startIndex += partLength;
             }
-            return list.ToArray();
+            return parts.ToArray();
         }
 
         public void OnClick() {
-            float num = Time.time - lastChange;
-            if (activeSplit < splits.Count && num + fadeTime < timeInSec) {
+            float elapsed = Time.time - lastChange;
+            if (activeSplit < splits.Count && elapsed + fadeTime < timeInSec) {
                 Message value = splits[activeSplit];
-                value.timeInSec = num;
+                value.timeInSec = elapsed;
                 if (activeSplit == splits.Count - 1) {
                     value.timeInSec += fadeTime;
                 }
                 splits[activeSplit] = value;
-                float num2 = value.timeInSec;
+                float endTime = value.timeInSec;
                 timeInSec = timeInSecMin;
                 for (int i = activeSplit + 1; i < splits.Count; i++) {
                     value = splits[i];
-                    value.timeInSec = num2 + CalcMessageTime(value.text, value.quickMode);
-                    num2 = value.timeInSec;
+                    value.timeInSec = endTime + CalcMessageTime(value.text, value.quickMode);
+                    endTime = value.timeInSec;
                     splits[i] = value;
                 }
-                timeInSec = num2;
+                timeInSec = endTime;
             }
         }
         private struct Message {
