@@ -32,10 +32,10 @@ namespace JALVIVIK.Avatar
 		public void ResetAnimator()
 		{
 			Component[] components = base.gameObject.GetComponents<LocoAnimator>();
-			Component[] array = components;
-			for (int i = 0; i < array.Length; i++)
+			Component[] locoAnimators = components;
+			for (int i = 0; i < locoAnimators.Length; i++)
 			{
-				LocoAnimator locoAnimator = (LocoAnimator)array[i];
+				LocoAnimator locoAnimator = (LocoAnimator)locoAnimators[i];
 				if (locoAnimator.enabled)
 				{
 					this.locoAnimator = locoAnimator;
@@ -74,13 +74,13 @@ namespace JALVIVIK.Avatar
 			{
 				return;
 			}
-			Vector3 vector = new Vector3(waypoints[target].transform.position.x, 0f, waypoints[target].transform.position.z);
-			Vector3 vector2 = new Vector3(npc.character.transform.position.x, 0f, npc.character.transform.position.z);
-			float num = Vector3.Distance(vector, vector2);
-			Waypoint component = waypoints[target].GetComponent<Waypoint>();
-			float num2 = ((component != null) ? component.distance : distance);
-			float num3 = ((component != null) ? component.speed : speed);
-			if (num < num2)
+			Vector3 waypointFlatPosition = new Vector3(waypoints[target].transform.position.x, 0f, waypoints[target].transform.position.z);
+			Vector3 npcFlatPosition = new Vector3(npc.character.transform.position.x, 0f, npc.character.transform.position.z);
+			float distanceToWaypoint = Vector3.Distance(waypointFlatPosition, npcFlatPosition);
+			Waypoint waypoint = waypoints[target].GetComponent<Waypoint>();
+			float arrivalDistance = ((waypoint != null) ? waypoint.distance : distance);
+			float walkSpeed = ((waypoint != null) ? waypoint.speed : speed);
+			if (distanceToWaypoint < arrivalDistance)
 			{
 				if (mode == PatrolMode.ONE_WAY && target == waypoints.Length - 1)
 				{
@@ -92,26 +92,26 @@ namespace JALVIVIK.Avatar
 			}
 			Quaternion to = Quaternion.LookRotation(waypoints[target].transform.position - npc.character.transform.position);
 			float signedAngle = GetSignedAngle(npc.character.transform.rotation, to);
-			float num4 = 0f;
+			float targetDirection = 0f;
 			if (signedAngle > 7f && signedAngle < 30f)
 			{
-				num4 = 0.1f;
+				targetDirection = 0.1f;
 			}
 			else if (signedAngle >= 30f && signedAngle <= 180f)
 			{
-				num4 = 0.7f;
+				targetDirection = 0.7f;
 			}
 			else if (signedAngle < -7f && signedAngle >= -30f)
 			{
-				num4 = -0.1f;
+				targetDirection = -0.1f;
 			}
 			else if (signedAngle < -30f && signedAngle >= -180f)
 			{
-				num4 = -0.7f;
+				targetDirection = -0.7f;
 			}
 			else
 			{
-				num4 = 0f;
+				targetDirection = 0f;
 			}
 			if (signedAngle > 120f || signedAngle < -120f)
 			{
@@ -119,24 +119,24 @@ namespace JALVIVIK.Avatar
 				locoAnimator.Stop = true;
 				if (signedAngle < -120f)
 				{
-					num4 = -1f;
+					targetDirection = -1f;
 				}
 				else
 				{
-					num4 = 1f;
+					targetDirection = 1f;
 				}
 			}
 			else if (signedAngle > 80f || signedAngle < -80f)
 			{
-				locoAnimator.Speed = num3 / 2f;
+				locoAnimator.Speed = walkSpeed / 2f;
 				locoAnimator.Stop = false;
 			}
 			else
 			{
 				locoAnimator.Stop = false;
-				locoAnimator.Speed = num3;
+				locoAnimator.Speed = walkSpeed;
 			}
-			locoAnimator.Direction = Mathf.Lerp(locoAnimator.Direction, num4, 0.2f);
+			locoAnimator.Direction = Mathf.Lerp(locoAnimator.Direction, targetDirection, 0.2f);
 		}
 
 		private void NextTarget()
@@ -171,11 +171,11 @@ namespace JALVIVIK.Avatar
 
 		private float GetSignedAngle(Quaternion q1, Quaternion q2)
 		{
-			Vector3 vector = q1 * Vector3.forward;
-			Vector3 vector2 = q2 * Vector3.forward;
-			float num = Mathf.Atan2(vector.x, vector.z) * 57.29578f;
-			float num2 = Mathf.Atan2(vector2.x, vector2.z) * 57.29578f;
-			return Mathf.DeltaAngle(num, num2);
+			Vector3 forward1 = q1 * Vector3.forward;
+			Vector3 forward2 = q2 * Vector3.forward;
+			float heading1 = Mathf.Atan2(forward1.x, forward1.z) * 57.29578f;
+			float heading2 = Mathf.Atan2(forward2.x, forward2.z) * 57.29578f;
+			return Mathf.DeltaAngle(heading1, heading2);
 		}
 	}
 }
