@@ -85,7 +85,7 @@ namespace JALVIVIK.Vehicle
 				{
 					lowPassFilter.enabled = base.car.cockpitCam;
 				}
-				float num = (base.car.cockpitCam ? sfxDampeningFactor : 1f);
+				float cockpitDampening = (base.car.cockpitCam ? sfxDampeningFactor : 1f);
 				if (!steam.isPlaying)
 				{
 					steam.Play();
@@ -94,18 +94,18 @@ namespace JALVIVIK.Vehicle
 				{
 					steamSFX.Play();
 				}
-				float num2 = (water.temperature - boilingTemperature) / (150f - boilingTemperature);
+				float boilIntensity = (water.temperature - boilingTemperature) / (150f - boilingTemperature);
 				ParticleSystem.MainModule main = steam.main;
-				main.startLifetime = 3f + 3f * num2;
-				steamSFX.volume = VComp.sfxVolume * opponentSFXDampeningVolume * num2 * 0.7f * steamSfxOwnVolume * num;
-				steamSFX.pitch = 1f + num2;
+				main.startLifetime = 3f + 3f * boilIntensity;
+				steamSFX.volume = VComp.sfxVolume * opponentSFXDampeningVolume * boilIntensity * 0.7f * steamSfxOwnVolume * cockpitDampening;
+				steamSFX.pitch = 1f + boilIntensity;
 				ParticleSystem.EmissionModule emission = steam.emission;
 				ParticleSystem.MinMaxCurve rateOverTime = emission.rateOverTime;
 				rateOverTime.constantMax = ((base.car.speed > 4f) ? (base.car.speed / 3.6f * 20f) : 150f);
 				rateOverTime.constantMin = rateOverTime.constantMax;
 				emission.rateOverTime = rateOverTime;
 				main.startSize = 1.5f + base.car.speed / 100f;
-				main.startColor = new Color(1f, 1f, 1f, 0.3f + num2 * 0.7f);
+				main.startColor = new Color(1f, 1f, 1f, 0.3f + boilIntensity * 0.7f);
 			}
 			else
 			{
@@ -127,10 +127,10 @@ namespace JALVIVIK.Vehicle
 				return;
 			}
 			float fixedDeltaTime = Time.fixedDeltaTime;
-			float num = (temperature - VFactory.envAirTemperature) / optimalTemperatureOffset;
+			float coolingPotential = (temperature - VFactory.envAirTemperature) / optimalTemperatureOffset;
 			if (pump != null)
 			{
-				num *= pump.PumpingEffect;
+				coolingPotential *= pump.PumpingEffect;
 			}
 			else
 			{
@@ -139,21 +139,21 @@ namespace JALVIVIK.Vehicle
 			}
 			if (fan != null)
 			{
-				num *= fan.coolingFactor;
+				coolingPotential *= fan.coolingFactor;
 			}
 			if (thermostat == null || (thermostat != null && thermostat.SwitchedOn))
 			{
-				float num2 = water.Amount / water.maxAmount;
-				temperature = (temperature + num2 * water.temperature) / (num2 + 1f);
+				float waterFillRatio = water.Amount / water.maxAmount;
+				temperature = (temperature + waterFillRatio * water.temperature) / (waterFillRatio + 1f);
 			}
-			float num3 = Mathf.Clamp(base.car.speed / 100f, 0.2f, 1f);
-			float num4 = coolingFactor * ((raceLight != null) ? raceLight.remainingRadiatorCoolingEffect : 1f);
-			temperature = Mathf.Lerp(temperature, (temperature * 3f + VFactory.envAirTemperature * num4) / (3f + num4), num3 * modifier * fixedDeltaTime);
+			float airflowFactor = Mathf.Clamp(base.car.speed / 100f, 0.2f, 1f);
+			float effectiveCoolingFactor = coolingFactor * ((raceLight != null) ? raceLight.remainingRadiatorCoolingEffect : 1f);
+			temperature = Mathf.Lerp(temperature, (temperature * 3f + VFactory.envAirTemperature * effectiveCoolingFactor) / (3f + effectiveCoolingFactor), airflowFactor * modifier * fixedDeltaTime);
 			if (modifier > maxDamage)
 			{
-				float num5 = modifier * num * num4;
-				num5 += num5 * num3;
-				temperature -= num5 * fixedDeltaTime;
+				float temperatureDropRate = modifier * coolingPotential * effectiveCoolingFactor;
+				temperatureDropRate += temperatureDropRate * airflowFactor;
+				temperature -= temperatureDropRate * fixedDeltaTime;
 			}
 			temperature = Mathf.Clamp(temperature, VFactory.envAirTemperature, 150f);
 			if (timer.Tick() && modifier <= maxDamage + 0.1f && water.Amount > water.maxAmount * 0.5f)
