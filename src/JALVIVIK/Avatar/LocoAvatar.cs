@@ -78,9 +78,9 @@ namespace JALVIVIK.Avatar
 		public void Show()
 		{
 			collectionTransform.gameObject.SetActive(value: true);
-			foreach (Transform item in collectionTransform)
+			foreach (Transform child in collectionTransform)
 			{
-				item.gameObject.SetActive(value: true);
+				child.gameObject.SetActive(value: true);
 			}
 		}
 
@@ -158,35 +158,35 @@ namespace JALVIVIK.Avatar
 		{
 			if (currentAnimator != null)
 			{
-				float num = currentAnimator.GetFloat("Speed");
-				float num2 = GetAxis("Vertical");
+				float currentSpeed = currentAnimator.GetFloat("Speed");
+				float targetSpeed = GetAxis("Vertical");
 				if (GetAxis("Fire1") > 0f)
 				{
 					currentAnimator.SetBool("Run", paramValue: true);
-					if (num2 > 0f)
+					if (targetSpeed > 0f)
 					{
-						num2 = currentAnimator.runSpeed;
+						targetSpeed = currentAnimator.runSpeed;
 					}
-					if (num2 < 0f)
+					if (targetSpeed < 0f)
 					{
-						num2 = 0f - currentAnimator.runSpeed;
+						targetSpeed = 0f - currentAnimator.runSpeed;
 					}
 				}
-				else if (num > currentAnimator.walkSpeed + walkSpeedLimit)
+				else if (currentSpeed > currentAnimator.walkSpeed + walkSpeedLimit)
 				{
-					num2 = Mathf.Lerp(num, currentAnimator.walkSpeed, Time.deltaTime);
+					targetSpeed = Mathf.Lerp(currentSpeed, currentAnimator.walkSpeed, Time.deltaTime);
 					currentAnimator.SetBool("Run", paramValue: false);
 				}
 				else
 				{
-					if (num2 > currentAnimator.walkSpeed)
+					if (targetSpeed > currentAnimator.walkSpeed)
 					{
-						num2 = currentAnimator.walkSpeed;
+						targetSpeed = currentAnimator.walkSpeed;
 					}
 					currentAnimator.SetBool("Run", paramValue: false);
 				}
 				currentAnimator.SetFloat("Direction", GetAxis("Horizontal"));
-				currentAnimator.SetFloat("Speed", num2);
+				currentAnimator.SetFloat("Speed", targetSpeed);
 				currentAnimator.SetFloat("Strafe", GetAxis("Strafe"));
 			}
 		}
