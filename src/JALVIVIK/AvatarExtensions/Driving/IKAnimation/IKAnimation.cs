@@ -158,19 +158,19 @@ namespace JALVIVIK.AvatarExtensions.Driving.IKAnimation.GoalManagement
 
 		public void Enqueue(IKGoal ikGoal, Action action)
 		{
-			GoalManagerAction item = new GoalManagerAction
+			GoalManagerAction goalAction = new GoalManagerAction
 			{
 				IKGoal = ikGoal,
 				ActionOnGoalReached = action
 			};
 			if (AutoProgressQueue && PreviousActionFinished)
 			{
-				Queue.Enqueue(item);
+				Queue.Enqueue(goalAction);
 				ProgressQueue();
 			}
 			else
 			{
-				Queue.Enqueue(item);
+				Queue.Enqueue(goalAction);
 			}
 		}
 
@@ -391,14 +391,14 @@ namespace JALVIVIK.AvatarExtensions.Driving.IKAnimation.Arm
 
 		private void UpdateShoulderRotation()
 		{
-			Vector3 vector = (rightShoulder.position - leftShoulder.position).normalized;
-			Vector3 vector2 = (neckTransform.position - chestTransform.position).normalized;
-			Vector3 vector3 = Vector3.Cross(vector, vector2);
-			Vector3 vector4 = (lowerArmTransform.position - upperArmTransform.position).normalized;
-			float num = Vector3.Dot(vector4, vector2);
-			float num2 = Vector3.Dot(vector4, vector3);
-			animator.SetFloat(shoulderYHash, num);
-			animator.SetFloat(shoulderZHash, num2);
+			Vector3 shoulderAxis = (rightShoulder.position - leftShoulder.position).normalized;
+			Vector3 spineUp = (neckTransform.position - chestTransform.position).normalized;
+			Vector3 chestForward = Vector3.Cross(shoulderAxis, spineUp);
+			Vector3 armDirection = (lowerArmTransform.position - upperArmTransform.position).normalized;
+			float shoulderY = Vector3.Dot(armDirection, spineUp);
+			float shoulderZ = Vector3.Dot(armDirection, chestForward);
+			animator.SetFloat(shoulderYHash, shoulderY);
+			animator.SetFloat(shoulderZHash, shoulderZ);
 		}
 	}
 }
