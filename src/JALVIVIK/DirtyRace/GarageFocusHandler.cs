@@ -266,15 +266,15 @@ namespace JALVIVIK.DirtyRace
         private UnityEngine.UI.Selectable FindSelectableForX(ref UnityEngine.UI.Button[] selectables, float x)
         {
             UnityEngine.UI.Selectable result = null;
-            float num = float.MaxValue;
+            float closestDistance = float.MaxValue;
             for (int i = 0; i < selectables.Length; i++)
             {
                 if (selectables[i].interactable)
                 {
-                    float num2 = Mathf.Abs(this.GetWorldCenterX(selectables[i].GetComponent<RectTransform>()) - x);
-                    if (num2 < num)
+                    float distance = Mathf.Abs(this.GetWorldCenterX(selectables[i].GetComponent<RectTransform>()) - x);
+                    if (distance < closestDistance)
                     {
-                        num = num2;
+                        closestDistance = distance;
                         result = selectables[i];
                     }
                 }
@@ -306,9 +306,9 @@ namespace JALVIVIK.DirtyRace
 
         private float GetWorldCenterX(RectTransform rt)
         {
-            Vector3[] array = new Vector3[4];
-            rt.GetWorldCorners(array);
-            return (array[0].x + array[2].x) / 2f;
+            Vector3[] corners = new Vector3[4];
+            rt.GetWorldCorners(corners);
+            return (corners[0].x + corners[2].x) / 2f;
         }
 
         public GarageProfile profile;
