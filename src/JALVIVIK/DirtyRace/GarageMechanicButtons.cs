@@ -141,9 +141,9 @@ namespace JALVIVIK.DirtyRace
             RectTransform button = FocusManager.Instance.GetButton(hints[0].actions[0], this.shortcutColor);
             if (button != null)
             {
-                foreach (object obj in this.anchorPrev.transform)
+                foreach (object prevChild in this.anchorPrev.transform)
                 {
-                    UnityEngine.Object.Destroy(((Transform)obj).gameObject);
+                    UnityEngine.Object.Destroy(((Transform)prevChild).gameObject);
                 }
                 button.transform.SetParent(this.anchorPrev);
                 button.pivot = Vector2.one / 2f;
@@ -155,9 +155,9 @@ namespace JALVIVIK.DirtyRace
             RectTransform button2 = FocusManager.Instance.GetButton(hints[0].actions[1], this.shortcutColor);
             if (button2 != null)
             {
-                foreach (object obj2 in this.anchorNext.transform)
+                foreach (object nextChild in this.anchorNext.transform)
                 {
-                    UnityEngine.Object.Destroy(((Transform)obj2).gameObject);
+                    UnityEngine.Object.Destroy(((Transform)nextChild).gameObject);
                 }
                 button2.transform.SetParent(this.anchorNext);
                 button2.pivot = Vector2.one / 2f;
