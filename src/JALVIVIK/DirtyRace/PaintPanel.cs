@@ -49,16 +49,16 @@ namespace JALVIVIK.DirtyRace
 				if (Mathf.Abs(playerInput.GetAxis(UIKeyCodes.UIPagePrev.GetString())) > 0.2f)
 				{
 					Vector3 position = this.crossHair.transform.position;
-					float axis = playerInput.GetAxis(UIKeyCodes.UIHorizontalSecondary.GetString());
-					float axis2 = playerInput.GetAxis(UIKeyCodes.UIVerticalSecondary.GetString());
-					float num = 60f;
-					if (Mathf.Abs(axis) > 0.2f)
+					float horizontalAxis = playerInput.GetAxis(UIKeyCodes.UIHorizontalSecondary.GetString());
+					float verticalAxis = playerInput.GetAxis(UIKeyCodes.UIVerticalSecondary.GetString());
+					float crosshairSpeed = 60f;
+					if (Mathf.Abs(horizontalAxis) > 0.2f)
 					{
-						position.x += num * axis * Time.deltaTime;
+						position.x += crosshairSpeed * horizontalAxis * Time.deltaTime;
 					}
-					if (Mathf.Abs(axis2) > 0.2f)
+					if (Mathf.Abs(verticalAxis) > 0.2f)
 					{
-						position.y += num * axis2 * Time.deltaTime;
+						position.y += crosshairSpeed * verticalAxis * Time.deltaTime;
 					}
 					Rect rect = this.ColorPaletteWorldRect();
 					if (!rect.Contains(position))
@@ -71,15 +71,15 @@ namespace JALVIVIK.DirtyRace
 					this.crossHair.transform.position = position;
 					this.UpdateCrosshairPos();
 				}
-				float axis3 = playerInput.GetAxis(UIKeyCodes.UIPrev.GetString());
-				float axis4 = playerInput.GetAxis(UIKeyCodes.UINext.GetString());
-				if (Mathf.Abs(axis3) > 0.2f)
+				float prevAxis = playerInput.GetAxis(UIKeyCodes.UIPrev.GetString());
+				float nextAxis = playerInput.GetAxis(UIKeyCodes.UINext.GetString());
+				if (Mathf.Abs(prevAxis) > 0.2f)
 				{
-					this.colorSlider.value -= axis3 * 0.5f * Time.deltaTime;
+					this.colorSlider.value -= prevAxis * 0.5f * Time.deltaTime;
 				}
-				if (Mathf.Abs(axis4) > 0.2f)
+				if (Mathf.Abs(nextAxis) > 0.2f)
 				{
-					this.colorSlider.value += axis4 * 0.5f * Time.deltaTime;
+					this.colorSlider.value += nextAxis * 0.5f * Time.deltaTime;
 				}
 			}
 			float value = this.colorSlider.value;
@@ -114,23 +114,23 @@ namespace JALVIVIK.DirtyRace
 			{
 				color = this.serviceicon.stripeColor;
 			}
-			float num = 0f;
-			float num2 = 0f;
-			float num3 = 0f;
-			Color.RGBToHSV(color, out num, out num2, out num3);
-			this.colorSlider.value = num;
+			float hue = 0f;
+			float saturation = 0f;
+			float brightness = 0f;
+			Color.RGBToHSV(color, out hue, out saturation, out brightness);
+			this.colorSlider.value = hue;
 			Rect rect = this.ColorPaletteWorldRect();
-			this.crossHair.transform.position = new Vector2(rect.xMin + (rect.xMax - rect.xMin) * num2, rect.yMin + (rect.yMax - rect.yMin) * num3);
+			this.crossHair.transform.position = new Vector2(rect.xMin + (rect.xMax - rect.xMin) * saturation, rect.yMin + (rect.yMax - rect.yMin) * brightness);
 			this.UpdateCrosshairPos();
 		}
 
 		private void UpdateCrosshairPos()
 		{
 			Rect rect = this.ColorPaletteWorldRect();
-			float num = this.crossHair.transform.position.x - rect.xMin;
-			float num2 = this.crossHair.transform.position.y - rect.yMin;
-			this.crossHairHorizontalPos = num / rect.width;
-			this.crossHairVerticalPos = num2 / rect.height;
+			float offsetX = this.crossHair.transform.position.x - rect.xMin;
+			float offsetY = this.crossHair.transform.position.y - rect.yMin;
+			this.crossHairHorizontalPos = offsetX / rect.width;
+			this.crossHairVerticalPos = offsetY / rect.height;
 		}
 
 		public void OnMouseClick()
@@ -157,9 +157,9 @@ namespace JALVIVIK.DirtyRace
 		private Rect ColorPaletteWorldRect()
 		{
 			RectTransform rectTransform = this.colorPalette.rectTransform;
-			Vector3[] array = new Vector3[4];
-			rectTransform.GetWorldCorners(array);
-			return new Rect(array[0], array[2] - array[0]);
+			Vector3[] corners = new Vector3[4];
+			rectTransform.GetWorldCorners(corners);
+			return new Rect(corners[0], corners[2] - corners[0]);
 		}
 
 		public FindFocusResult FindFocus(bool force)
