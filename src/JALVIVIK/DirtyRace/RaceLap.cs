@@ -20,23 +20,23 @@ namespace JALVIVIK.DirtyRace
 			base.OnEnable();
 			base.mode = Race.Mode.RACE;
 			base.player.result.mode = base.mode;
-			Driver[] array = new Driver[5];
+			Driver[] opponents = new Driver[5];
 			if (IsRaceMission())
 			{
 				RaceMission raceMission = (RaceMission)MissionControl.Instance.Mission;
-				array = raceMission.opponents;
+				opponents = raceMission.opponents;
 				carTypes = new Driver.CarType[1] { raceMission.carTypeForEvent };
 			}
 			else
 			{
-				array = RaceManager.Instance.GetOpponent(this);
+				opponents = RaceManager.Instance.GetOpponent(this);
 			}
-			string[] array2 = new string[array.Length];
-			for (int i = 0; i < array.Length; i++)
+			string[] opponentIds = new string[opponents.Length];
+			for (int i = 0; i < opponents.Length; i++)
 			{
-				array2[i] = array[i].Id;
+				opponentIds[i] = opponents[i].Id;
 			}
-			InitParkingMode(array2);
+			InitParkingMode(opponentIds);
 		}
 
 		private Race.Skill GetDriverSkill()
@@ -53,16 +53,16 @@ namespace JALVIVIK.DirtyRace
 			raceHUD.SetActive(true);
 			drivers.Sort(new NpcComparer());
 			int count = drivers.Count;
-			int num = 1;
+			int startPosition = 1;
 			foreach (Driver driver in drivers)
 			{
-				if (num == count)
+				if (startPosition == count)
 				{
-					num++;
+					startPosition++;
 				}
 				if (!driver.isPlayer)
 				{
-					InitDriver(num++, driver);
+					InitDriver(startPosition++, driver);
 				}
 			}
 			InitDriver(count, base.player);
@@ -79,22 +79,22 @@ namespace JALVIVIK.DirtyRace
 				driver.laptimeStart = GM.Instance.Time;
 				return;
 			}
-			float num = ((driver.result.laps.Count == 0) ? (GM.Instance.Time - startTime) : driver.Laptime);
-			driver.result.time += num;
-			driver.result.AddLap(num);
+			float lapTime = ((driver.result.laps.Count == 0) ? (GM.Instance.Time - startTime) : driver.Laptime);
+			driver.result.time += lapTime;
+			driver.result.AddLap(lapTime);
 			driver.result.mode = Race.Mode.RACE;
 			if (driver.result.laps.Count == numberOfLaps)
 			{
 				driver.AI = Vehicle.AIMode.Finish;
-				int num2 = 1;
-				foreach (Driver driver2 in drivers)
+				int finishPosition = 1;
+				foreach (Driver otherDriver in drivers)
 				{
-					if (driver2 != driver && driver2.AI == Vehicle.AIMode.Finish)
+					if (otherDriver != driver && otherDriver.AI == Vehicle.AIMode.Finish)
 					{
-						num2++;
+						finishPosition++;
 					}
 				}
-				driver.result.position = num2;
+				driver.result.position = finishPosition;
 				driver.result.finished = true;
 				if (driver == base.player)
 				{
@@ -107,31 +107,31 @@ namespace JALVIVIK.DirtyRace
 						Profile.Instance.fanaticRaces++;
 					}
 					base.player.result.bet = bet;
-					float num3 = bet * (float)numberOfRacers;
-					float money = 0f;
-					float money2 = 0f;
-					float money3 = 0f;
+					float pot = bet * (float)numberOfRacers;
+					float firstPrize = 0f;
+					float secondPrize = 0f;
+					float thirdPrize = 0f;
 					if (numberOfRacers >= 5)
 					{
-						money = (num3 - bet) * 0.625f;
-						money2 = (num3 - bet) * 0.375f;
-						money3 = bet;
+						firstPrize = (pot - bet) * 0.625f;
+						secondPrize = (pot - bet) * 0.375f;
+						thirdPrize = bet;
 					}
 					else if (numberOfRacers == 2)
 					{
-						money = num3;
+						firstPrize = pot;
 					}
 					if (base.player.result.position == 1)
 					{
-						base.player.result.money = money;
+						base.player.result.money = firstPrize;
 					}
 					else if (base.player.result.position == 2)
 					{
-						base.player.result.money = money2;
+						base.player.result.money = secondPrize;
 					}
 					else if (base.player.result.position == 3)
 					{
-						base.player.result.money = money3;
+						base.player.result.money = thirdPrize;
 					}
 				}
 				else if (driver.result.position == 1)
@@ -156,13 +156,13 @@ namespace JALVIVIK.DirtyRace
 			money2nd = float.Parse(value, CultureInfo.InvariantCulture);
 			value = I18nExtension.i18n(i18nKey + ".bet_low");
 			money3rd = float.Parse(value, CultureInfo.InvariantCulture);
-			string text = "dialog." + RaceManager.Instance.TrackID + ".race_bet";
-			I18n.Instance.Set(text + ".action_event1", "accept_bet_high");
-			I18n.Instance.Set(text + ".action_event2", "accept_bet_med");
-			I18n.Instance.Set(text + ".action_event3", "accept_bet_low");
-			I18n.Instance.Set(text + ".action_text1", I18n.Currency(money1st, false));
-			I18n.Instance.Set(text + ".action_text2", I18n.Currency(money2nd, false));
-			I18n.Instance.Set(text + ".action_text3", I18n.Currency(money3rd, false));
+			string dialogKey = "dialog." + RaceManager.Instance.TrackID + ".race_bet";
+			I18n.Instance.Set(dialogKey + ".action_event1", "accept_bet_high");
+			I18n.Instance.Set(dialogKey + ".action_event2", "accept_bet_med");
+			I18n.Instance.Set(dialogKey + ".action_event3", "accept_bet_low");
+			I18n.Instance.Set(dialogKey + ".action_text1", I18n.Currency(money1st, false));
+			I18n.Instance.Set(dialogKey + ".action_text2", I18n.Currency(money2nd, false));
+			I18n.Instance.Set(dialogKey + ".action_text3", I18n.Currency(money3rd, false));
 			GM.Instance.Dialog("Charlie", RaceManager.Instance.TrackID + ".race_bet", true);
 		}
 
