@@ -161,16 +161,16 @@ namespace JALVIVIK.DirtyRace
                 }
             }
 
-            int num = 0;
+            int bestLapIndex = 0;
             for (int i = 0; i < player.result.laps.Count; i++)
             {
-                if (player.result.laps[num] > player.result.laps[i])
+                if (player.result.laps[bestLapIndex] > player.result.laps[i])
                 {
-                    num = i;
+                    bestLapIndex = i;
                 }
             }
 
-            if (num == player.result.laps.Count - 1)
+            if (bestLapIndex == player.result.laps.Count - 1)
             {
                 driver.result.checkpoints.Clear();
                 driver.result.checkpoints.AddRange(checkpointTimes);
@@ -188,28 +188,28 @@ namespace JALVIVIK.DirtyRace
 
             if (checkpointTimes.Count == 1)
             {
-				float num = driver.result.laps.Count;
-                if (num == 0f)
+				float lapCount = driver.result.laps.Count;
+                if (lapCount == 0f)
                 {
                     lastBestLaptime = 0;
                     return;
                 }
-                if (num == 1f)
+                if (lapCount == 1f)
                 {
                     checkTime = driver.result.LastLaptime;
                     lastBestLaptime = checkTime;
                 }
-                else if (num > 1f)
+                else if (lapCount > 1f)
                 {
                     checkTime = driver.result.LastLaptime;
-                    float num2;
-                    if (driver.result.BestLap == num - 1f)
+                    float lapTimeDiff;
+                    if (driver.result.BestLap == lapCount - 1f)
                     {
-                        num2 = checkTime - lastBestLaptime;
+                        lapTimeDiff = checkTime - lastBestLaptime;
                     }
                     else
                     {
-                        num2 = checkTime - driver.result.BestLaptime;
+                        lapTimeDiff = checkTime - driver.result.BestLaptime;
                     }
 
                     if(lastBestLaptime > checkTime)
@@ -217,17 +217,17 @@ namespace JALVIVIK.DirtyRace
                         lastBestLaptime = checkTime;                       
                     }
 
-                    timeDiffString = TimeDiff2String(num2);
+                    timeDiffString = TimeDiff2String(lapTimeDiff);
                 }
             }
             else
             {
-                int num0 = checkpointTimes.Count - 1;
+                int checkpointIndex = checkpointTimes.Count - 1;
                 checkTime = checkpointTimes[checkpointTimes.Count - 1];
-                if (driver.result.checkpoints.Count > num0)
+                if (driver.result.checkpoints.Count > checkpointIndex)
                 {
-                    float num3 = checkTime - driver.result.checkpoints[num0];
-                    timeDiffString = TimeDiff2String(num3);
+                    float checkpointDiff = checkTime - driver.result.checkpoints[checkpointIndex];
+                    timeDiffString = TimeDiff2String(checkpointDiff);
                 }
             }
 
