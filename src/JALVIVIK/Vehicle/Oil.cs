@@ -133,8 +133,8 @@ namespace JALVIVIK.Vehicle
 				motor = (Motor)base.car.Get("Motor", "Root");
 				mass = amount * massFactor;
 				temperature = Mathf.Clamp(temperature, 40f, 300f);
-				float num = 0.0005f;
-				viscosityFactor = Mathf.Clamp01(1f - (viscosity - num) * 100f);
+				float minViscosity = 0.0005f;
+				viscosityFactor = Mathf.Clamp01(1f - (viscosity - minViscosity) * 100f);
 				if (motor == null)
 				{
 					inited = false;
@@ -169,10 +169,10 @@ namespace JALVIVIK.Vehicle
 				}
 				return;
 			}
-			float num = amount * massFactor;
-			if (mass > num + 1f || mass < num - 1f)
+			float oilMass = amount * massFactor;
+			if (mass > oilMass + 1f || mass < oilMass - 1f)
 			{
-				mass = num;
+				mass = oilMass;
 				base.car.SetWeight(true);
 			}
 			temperature = (motor.temperature + temperature * amount) / (amount + 1f);
@@ -201,8 +201,8 @@ namespace JALVIVIK.Vehicle
 			{
 				return;
 			}
-			float num2 = temperature * temperature * temperature / 7225f;
-			modifier -= motor.RPM * (1f - filter.Modifier) * num2 * 1E-07f;
+			float heatWear = temperature * temperature * temperature / 7225f;
+			modifier -= motor.RPM * (1f - filter.Modifier) * heatWear * 1E-07f;
 		}
 
 		public override void SetProp(VProp newProp)
