@@ -74,27 +74,27 @@ namespace JALVIVIK.Vehicle
 				{
 					lowPassFilter = damageSFX.gameObject.AddComponent<AudioLowPassFilter>();
 				}
-				string text = "";
+				string targetName = "";
 				switch (base.mountPosition)
 				{
 				case MountPosition.Front:
-					text = "RaceLightFront_Target";
+					targetName = "RaceLightFront_Target";
 					break;
 				case MountPosition.Hood:
-					text = "RaceLightHood_Target";
+					targetName = "RaceLightHood_Target";
 					break;
 				case MountPosition.Roof:
-					text = "RaceLightRoof_Target";
+					targetName = "RaceLightRoof_Target";
 					break;
 				}
-				if (!string.IsNullOrEmpty(text) && base.car.body != null)
+				if (!string.IsNullOrEmpty(targetName) && base.car.body != null)
 				{
-					Transform transform2 = base.car.body.transform.Find(text);
-					if (transform2 != null)
+					Transform mountTarget = base.car.body.transform.Find(targetName);
+					if (mountTarget != null)
 					{
-						base.transform.position = transform2.position;
-						base.transform.rotation = transform2.rotation;
-						base.transform.localScale = transform2.localScale;
+						base.transform.position = mountTarget.position;
+						base.transform.rotation = mountTarget.rotation;
+						base.transform.localScale = mountTarget.localScale;
 					}
 				}
 				generator = (Generator)base.car.Get("Generator", "Root");
@@ -102,8 +102,8 @@ namespace JALVIVIK.Vehicle
 				battery = (Battery)base.car.Get("Battery", "Root");
 				if (clearGlasses.Length != 0 && Application.isPlaying)
 				{
-					MeshRenderer[] array = clearGlasses;
-					foreach (MeshRenderer meshRenderer in array)
+					MeshRenderer[] glasses = clearGlasses;
+					foreach (MeshRenderer meshRenderer in glasses)
 					{
 						meshRenderer.material.SetColor("_EmissionColor", emissionColor);
 					}
@@ -183,23 +183,23 @@ namespace JALVIVIK.Vehicle
 						{
 							lowPassFilter.enabled = base.car.cockpitCam;
 						}
-						float num = (base.car.cockpitCam ? sfxDampeningFactor : 1f);
+						float cockpitDamper = (base.car.cockpitCam ? sfxDampeningFactor : 1f);
 						damageSFX.pitch = 1.2f + Random.Range(0f, 0.5f);
-						damageSFX.volume = VComp.sfxVolume * opponentSFXDampeningVolume * damageSfxOwnVolume * num;
+						damageSFX.volume = VComp.sfxVolume * opponentSFXDampeningVolume * damageSfxOwnVolume * cockpitDamper;
 						damageSFX.PlayOneShot(damageSFX.clip);
 					}
 				}
 			}
-			float num2 = lightIntensity * 1.8f * brightness;
+			float targetIntensity = lightIntensity * 1.8f * brightness;
 			if (EnviroSky.instance != null && EnviroSky.instance.GameTime != null)
 			{
-				num2 *= 1f - (EnviroSky.instance.GameTime.solarTime - 0.2f) * 1.25f;
+				targetIntensity *= 1f - (EnviroSky.instance.GameTime.solarTime - 0.2f) * 1.25f;
 			}
-			if (num2 == currentIntensity)
+			if (targetIntensity == currentIntensity)
 			{
 				return;
 			}
-			float num3 = brightness * maxEmissionValue;
+			float emissionStrength = brightness * maxEmissionValue;
 			Color color = Color.clear;
 			switch (lightColor)
 			{
@@ -210,40 +210,40 @@ namespace JALVIVIK.Vehicle
 				color = HeadLight.yellowEmission;
 				break;
 			}
-			MeshRenderer[] array = clearGlasses;
-			foreach (MeshRenderer meshRenderer in array)
+			MeshRenderer[] glasses = clearGlasses;
+			foreach (MeshRenderer meshRenderer in glasses)
 			{
-				meshRenderer.material.SetColor("_EmissionColor", (num3 == 0f) ? color : (num3 * emissionColor));
+				meshRenderer.material.SetColor("_EmissionColor", (emissionStrength == 0f) ? color : (emissionStrength * emissionColor));
 			}
 			if (lightsource.gameObject.activeSelf)
 			{
-				currentIntensity = num2;
-				lightsource.intensity = ((!base.car.Driver.isPlayer) ? (num2 * 0.8f) : num2);
+				currentIntensity = targetIntensity;
+				lightsource.intensity = ((!base.car.Driver.isPlayer) ? (targetIntensity * 0.8f) : targetIntensity);
 			}
 		}
 
 		public override string GetDetailedInfo(string str)
 		{
-			string text = str;
+			string detailedInfo = str;
 			if (base.name.Contains("_HD"))
 			{
-				text = GetLabelForDetailedInfo("info.RaceLight_protector");
+				detailedInfo = GetLabelForDetailedInfo("info.RaceLight_protector");
 			}
 			if (remainingRadiatorCoolingEffect < 1f)
 			{
-				text += ", ";
-				string text2 = GetLabelForDetailedInfo("air.passtrough");
-				text2 = text2.Replace("[cooling]", string.Format("{0:F1}", remainingRadiatorCoolingEffect * 100f));
-				text += text2;
+				detailedInfo += ", ";
+				string coolingInfo = GetLabelForDetailedInfo("air.passtrough");
+				coolingInfo = coolingInfo.Replace("[cooling]", string.Format("{0:F1}", remainingRadiatorCoolingEffect * 100f));
+				detailedInfo += coolingInfo;
 			}
 			if (lightColor != LightColor.WHITE)
 			{
-				text += ", ";
-				string text3 = GetLabelForDetailedInfo("light.color");
-				text3 = text3.Replace("[color]", GetLabelForDetailedInfo("color.yellow"));
-				text += text3;
+				detailedInfo += ", ";
+				string colorInfo = GetLabelForDetailedInfo("light.color");
+				colorInfo = colorInfo.Replace("[color]", GetLabelForDetailedInfo("color.yellow"));
+				detailedInfo += colorInfo;
 			}
-			return text;
+			return detailedInfo;
 		}
 	}
 }
