@@ -164,32 +164,32 @@ namespace JALVIVIK.Vehicle
 				requiredAmper = 0f;
 				brightness = 0f;
 				brakeBrightness = 0f;
-				float num = 0f;
+				float bulbConsumption = 0f;
 				TailLight otherTailLight = (isLeft ? rightTailLight : leftTailLight);
 				averagedModifier = ((otherTailLight != null) ? ((modifier + otherTailLight.modifier) / 2f) : modifier);
-				float num2 = ((!car.Driver.isPlayer) ? averagedModifier : modifier);
-				if (car.lightSwitch && fusebox != null && fusebox.TailLightFuse && num2 > maxRepairDamage + 0.1f)
+				float lightCondition = ((!car.Driver.isPlayer) ? averagedModifier : modifier);
+				if (car.lightSwitch && fusebox != null && fusebox.TailLightFuse && lightCondition > maxRepairDamage + 0.1f)
 				{
 					requiredAmper += tailLightAmper;
-					num = CalculateBulbConsumption(tailLightAmper);
-					consumption += num;
-					if (num2 < damageFlashFactor)
+					bulbConsumption = CalculateBulbConsumption(tailLightAmper);
+					consumption += bulbConsumption;
+					if (lightCondition < damageFlashFactor)
 					{
-						damageFlashing = Random.Range(0.25f, num2);
+						damageFlashing = Random.Range(0.25f, lightCondition);
 					}
-					brightness = num / tailLightAmper * num2 * damageFlashing * 0.5f;
+					brightness = bulbConsumption / tailLightAmper * lightCondition * damageFlashing * 0.5f;
 					brightnessColor = brightness * (maxEmissionValue / 2f);
 					tailColor.r = brightnessColor;
 					tailColor.g = brightnessColor * 0.2f;
 					tailColor.b = brightnessColor * 0.2f;
 					tailBrakeColor = tailColor;
 				}
-				if (car.brakeLightSwitch && fusebox != null && fusebox.BrakeLightFuse && num2 > maxRepairDamage + 0.1f)
+				if (car.brakeLightSwitch && fusebox != null && fusebox.BrakeLightFuse && lightCondition > maxRepairDamage + 0.1f)
 				{
 					requiredAmper += brakeLightAmper;
-					num = CalculateBulbConsumption(brakeLightAmper);
-					consumption += num;
-					brakeBrightness = num / brakeLightAmper * num2 * 0.5f;
+					bulbConsumption = CalculateBulbConsumption(brakeLightAmper);
+					consumption += bulbConsumption;
+					brakeBrightness = bulbConsumption / brakeLightAmper * lightCondition * 0.5f;
 					brightnessColor = brakeBrightness * (maxEmissionValue / 2f);
 					tailColor.r = brightnessColor;
 					tailColor.g = brightnessColor * 0.2f;
@@ -213,14 +213,14 @@ namespace JALVIVIK.Vehicle
 			if (currentEmission != roundedEmission)
 			{
 				((Renderer)redGlass).material.SetColor("_EmissionColor", tailBrakeColor);
-				float num = lightIntensity * 1.5f * (roundedEmission / maxEmissionValue);
+				float sourceIntensity = lightIntensity * 1.5f * (roundedEmission / maxEmissionValue);
 				if (EnviroSky.instance != null && EnviroSky.instance.GameTime != null)
 				{
-					num *= 1f - (EnviroSky.instance.GameTime.solarTime - 0.2f) * 1.25f;
+					sourceIntensity *= 1f - (EnviroSky.instance.GameTime.solarTime - 0.2f) * 1.25f;
 				}
 				if (car.Driver.isPlayer || (!car.Driver.isPlayer && isLeft))
 				{
-					lightsource.intensity = (car.Driver.isPlayer ? num : (num * 0.8f));
+					lightsource.intensity = (car.Driver.isPlayer ? sourceIntensity : (sourceIntensity * 0.8f));
 				}
 				currentEmission = roundedEmission;
 			}
