@@ -1549,7 +1549,7 @@ namespace JALVIVIK.Vehicle
 			}
 		}
 
-		private void PlaySound(AudioSource source, bool flag, float volume = 1f)
+		private void PlaySound(AudioSource source, bool play, float volume = 1f)
 		{
 			float cockpitDamper = car.cockpitCam ? sfxDampeningFactor : 1f;
 			
@@ -1571,7 +1571,7 @@ namespace JALVIVIK.Vehicle
 			{
 				if (source == sfx)
 				{
-					if (flag)
+					if (play)
 					{
 						if (!source.isPlaying)
 						{
@@ -1590,19 +1590,19 @@ namespace JALVIVIK.Vehicle
 				}
 				else if (source == sfxSlip)
 				{
-					if (flag)
+					if (play)
 					{
 						if (!source.isPlaying)
 						{
 							source.Play();
 						}
-						var val1 = actualForwardSlip;
-						var val2 = actualSideSlip;
+						var slipForward = actualForwardSlip;
+						var slipSide = actualSideSlip;
 
-						source.pitch = Mathf.Clamp(1 + (val2 * val1), 1, 1.5f);
-						val1 = (val1 <= 0.35f ? 0 : val1 - 0.35f);
-						val2 = (val2 <= 0.05f ? 0 : val2 - 0.05f);
-						source.volume = sfxVolume * wheelSFXOwnVolume * Mathf.Clamp(3f * (val2 + val1), 0f, 0.5f) * volume * cockpitDamper;
+						source.pitch = Mathf.Clamp(1 + (slipSide * slipForward), 1, 1.5f);
+						slipForward = (slipForward <= 0.35f ? 0 : slipForward - 0.35f);
+						slipSide = (slipSide <= 0.05f ? 0 : slipSide - 0.05f);
+						source.volume = sfxVolume * wheelSFXOwnVolume * Mathf.Clamp(3f * (slipSide + slipForward), 0f, 0.5f) * volume * cockpitDamper;
 					}
 					else
 					{
