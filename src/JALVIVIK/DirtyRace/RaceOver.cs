@@ -82,8 +82,8 @@ namespace JALVIVIK.DirtyRace
 				{
 					if (result.mode == Race.Mode.CHALLENGE || result.mode == Race.Mode.STREETRACE || result.mode == Race.Mode.SPEED)
 					{
-						Button[] componentsInChildren = GetComponentsInChildren<Button>(true);
-						foreach (Button button in componentsInChildren)
+						Button[] buttons = GetComponentsInChildren<Button>(true);
+						foreach (Button button in buttons)
 						{
 							if (button.name == "Continue")
 							{
@@ -91,24 +91,24 @@ namespace JALVIVIK.DirtyRace
 							}
 						}
 					}
-					string text = $"{result.trackID}_{result.race}";
-					if (result.finished && result.position == 1 && !Profile.Instance.gifts.Contains(text))
+					string giftKey = $"{result.trackID}_{result.race}";
+					if (result.finished && result.position == 1 && !Profile.Instance.gifts.Contains(giftKey))
 					{
-						string text2 = $"events.{text}.gifts";
-						if (I18n.Instance.ContainsKey(text2))
+						string giftsKey = $"events.{giftKey}.gifts";
+						if (I18n.Instance.ContainsKey(giftsKey))
 						{
-							Profile.Instance.gifts.Add(text);
-							string text3 = text2.i18n().Trim();
-							if (!string.IsNullOrEmpty(text3))
+							Profile.Instance.gifts.Add(giftKey);
+							string giftList = giftsKey.i18n().Trim();
+							if (!string.IsNullOrEmpty(giftList))
 							{
 								GameObject gameObject = GM.Instance.CreateUI("Gift", 400, visible: true);
 								if (gameObject != null)
 								{
-									Gift component = gameObject.GetComponent<Gift>();
-									if (component != null)
+									Gift gift = gameObject.GetComponent<Gift>();
+									if (gift != null)
 									{
-										component.SetTitle("common.gift.you_got");
-										component.SetItems(text3.Split(','), null);
+										gift.SetTitle("common.gift.you_got");
+										gift.SetItems(giftList.Split(','), null);
 									}
 								}
 							}
@@ -185,18 +185,18 @@ namespace JALVIVIK.DirtyRace
 		private void RefreshTimeTrial()
 		{
 			Driver player = GM.Instance.Player;
-			int num = ((player.result.laps.Count < 3) ? player.result.laps.Count : 3);
+			int rowCount = ((player.result.laps.Count < 3) ? player.result.laps.Count : 3);
 			if (player.result.laps.Count == 0)
 			{
-				num = 1;
+				rowCount = 1;
 			}
-			RefreshUILayout(num);
-			List<int> list = new List<int>();
+			RefreshUILayout(rowCount);
+			List<int> sortedLaps = new List<int>();
 			for (int i = 0; i < player.result.laps.Count; i++)
 			{
-				list.Add(i);
+				sortedLaps.Add(i);
 			}
-			list.Sort(new TimeLapComparer(ref player.result.laps));
+			sortedLaps.Sort(new TimeLapComparer(ref player.result.laps));
 			if (moneyLabel != null)
 			{
 				if (player.result.disqualified)
@@ -218,33 +218,33 @@ namespace JALVIVIK.DirtyRace
 			}
 			for (int j = 0; j < lines.Count; j++)
 			{
-				Text[] componentsInChildren = lines[j].gameObject.GetComponentsInChildren<Text>();
-				foreach (Text text in componentsInChildren)
+				Text[] labels = lines[j].gameObject.GetComponentsInChildren<Text>();
+				foreach (Text label in labels)
 				{
-					if (text.name == "Order")
+					if (label.name == "Order")
 					{
-						text.text = orders[j];
+						label.text = orders[j];
 					}
-					else if (text.name == "Text")
+					else if (label.name == "Text")
 					{
-						if (list.Count > j)
+						if (sortedLaps.Count > j)
 						{
-							text.text = "LAP " + (list[j] + 1);
+							label.text = "LAP " + (sortedLaps[j] + 1);
 						}
 						else
 						{
-							text.text = "";
+							label.text = "";
 						}
 					}
-					else if (text.name == "Time")
+					else if (label.name == "Time")
 					{
-						if (list.Count > j)
+						if (sortedLaps.Count > j)
 						{
-							text.text = stringBuilder.GetTimeString(player.result.laps[list[j]], true);
+							label.text = stringBuilder.GetTimeString(player.result.laps[sortedLaps[j]], true);
 						}
 						else
 						{
-							text.text = "race.results.dnf".i18n();
+							label.text = "race.results.dnf".i18n();
 						}
 					}
 				}
@@ -253,8 +253,8 @@ namespace JALVIVIK.DirtyRace
 				{
 					body = (Body)player.car.Get("Body", "Root");
 				}
-				Image[] componentsInChildren2 = lines[j].gameObject.GetComponentsInChildren<Image>();
-				foreach (Image image in componentsInChildren2)
+				Image[] images = lines[j].gameObject.GetComponentsInChildren<Image>();
+				foreach (Image image in images)
 				{
 					if (image.name == "Cup")
 					{
@@ -270,11 +270,11 @@ namespace JALVIVIK.DirtyRace
 								image.sprite = Resources.Load<Sprite>(raceoverPath + cupSprite);
 								image.color = ((image.sprite != null) ? Color.white : Color.clear);
 							}
-							Image component = lines[j].gameObject.GetComponent<Image>();
-							if (component != null && component.sprite.name != "raceresult_textbg_green")
+							Image lineBackground = lines[j].gameObject.GetComponent<Image>();
+							if (lineBackground != null && lineBackground.sprite.name != "raceresult_textbg_green")
 							{
-								component.sprite = Resources.Load<Sprite>(raceoverPath + "raceresult_textbg_green");
-								component.color = ((component.sprite != null) ? Color.white : Color.clear);
+								lineBackground.sprite = Resources.Load<Sprite>(raceoverPath + "raceresult_textbg_green");
+								lineBackground.color = ((lineBackground.sprite != null) ? Color.white : Color.clear);
 							}
 						}
 						else
@@ -316,30 +316,30 @@ namespace JALVIVIK.DirtyRace
 			}
 			for (int i = 0; i < lines.Count; i++)
 			{
-				Text[] componentsInChildren = lines[i].gameObject.GetComponentsInChildren<Text>();
-				foreach (Text text in componentsInChildren)
+				Text[] labels = lines[i].gameObject.GetComponentsInChildren<Text>();
+				foreach (Text label in labels)
 				{
-					if (text.name == "Order")
+					if (label.name == "Order")
 					{
-						text.text = orders[i];
-						text.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = orders[i];
+						label.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Text")
+					else if (label.name == "Text")
 					{
-						text.text = raceResult[i].Name;
-						text.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = raceResult[i].Name;
+						label.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Time")
+					else if (label.name == "Time")
 					{
 						if ((raceResult[i].AI != AIMode.Finish && raceResult[i].AI != AIMode.Finish) || !raceResult[i].result.finished)
 						{
-							text.text = "race.results.dnf".i18n();
+							label.text = "race.results.dnf".i18n();
 						}
 						else
 						{
-							text.text = stringBuilder.GetTimeString(raceResult[i].result.time, true);
+							label.text = stringBuilder.GetTimeString(raceResult[i].result.time, true);
 						}
-						text.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
 				}
 				Body body = null;
@@ -347,8 +347,8 @@ namespace JALVIVIK.DirtyRace
 				{
 					body = (Body)raceResult[i].car.Get("Body", "Root");
 				}
-				Image[] componentsInChildren2 = lines[i].gameObject.GetComponentsInChildren<Image>();
-				foreach (Image image in componentsInChildren2)
+				Image[] images = lines[i].gameObject.GetComponentsInChildren<Image>();
+				foreach (Image image in images)
 				{
 					if (image.name == "Cup")
 					{
@@ -393,21 +393,21 @@ namespace JALVIVIK.DirtyRace
 		{
 			SpeedLap speedLap = (SpeedLap)RaceManager.Instance.Race;
 			Driver driverWithName = GM.Instance.Player;
-			bool flag = true;
-			Driver[] array = new Driver[1] { driverWithName };
+			bool allFinished = true;
+			Driver[] racers = new Driver[1] { driverWithName };
 			if (speedLap.speedTrialMode == SpeedLap.SpeedMode.DUEL)
 			{
-				array = speedLap.GetRaceResult();
-				Driver[] array2 = array;
-				foreach (Driver driver in array2)
+				racers = speedLap.GetRaceResult();
+				Driver[] duelRacers = racers;
+				foreach (Driver driver in duelRacers)
 				{
 					if (driver.AI != AIMode.Finish)
 					{
-						flag = false;
+						allFinished = false;
 					}
 				}
 			}
-			if (flag)
+			if (allFinished)
 			{
 				if (speedLap.speedTrialMode == SpeedLap.SpeedMode.GOLD || speedLap.speedTrialMode == SpeedLap.SpeedMode.SILVER || speedLap.speedTrialMode == SpeedLap.SpeedMode.BRONZE)
 				{
@@ -433,34 +433,34 @@ namespace JALVIVIK.DirtyRace
 				}
 				else
 				{
-					int num = array.Length;
+					int racerCount = racers.Length;
 					float bet = driverWithName.result.bet;
-					float num2 = bet * (float)num;
-					float money = 0f;
-					float money2 = 0f;
-					float money3 = 0f;
-					switch (num)
+					float pot = bet * (float)racerCount;
+					float firstPrize = 0f;
+					float secondPrize = 0f;
+					float thirdPrize = 0f;
+					switch (racerCount)
 					{
 					case 5:
-						money = (num2 - bet) * 0.625f;
-						money2 = (num2 - bet) * 0.375f;
-						money3 = bet;
+						firstPrize = (pot - bet) * 0.625f;
+						secondPrize = (pot - bet) * 0.375f;
+						thirdPrize = bet;
 						break;
 					case 2:
-						money = num2;
+						firstPrize = pot;
 						break;
 					}
 					if (driverWithName.result.position == 1)
 					{
-						driverWithName.result.money = money;
+						driverWithName.result.money = firstPrize;
 					}
 					else if (driverWithName.result.position == 2)
 					{
-						driverWithName.result.money = money2;
+						driverWithName.result.money = secondPrize;
 					}
 					else if (driverWithName.result.position == 3)
 					{
-						driverWithName.result.money = money3;
+						driverWithName.result.money = thirdPrize;
 					}
 					if (moneyLabel != null)
 					{
@@ -496,51 +496,51 @@ namespace JALVIVIK.DirtyRace
 			}
 			if (continueButton != null)
 			{
-				continueButton.interactable = flag || driverWithName.result.disqualified;
+				continueButton.interactable = allFinished || driverWithName.result.disqualified;
 			}
-			RefreshUILayout(array.Length);
+			RefreshUILayout(racers.Length);
 			for (int i = 0; i < lines.Count; i++)
 			{
-				Text[] componentsInChildren = lines[i].gameObject.GetComponentsInChildren<Text>();
-				foreach (Text text in componentsInChildren)
+				Text[] labels = lines[i].gameObject.GetComponentsInChildren<Text>();
+				foreach (Text label in labels)
 				{
-					if (text.name == "Order")
+					if (label.name == "Order")
 					{
-						text.text = orders[i];
-						text.material = ((array[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = orders[i];
+						label.material = ((racers[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Text")
+					else if (label.name == "Text")
 					{
-						text.text = array[i].Name;
-						text.material = ((array[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = racers[i].Name;
+						label.material = ((racers[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Speed")
+					else if (label.name == "Speed")
 					{
-						if (array[i].result.checkpoints.Count == 0 || !array[i].result.finished)
+						if (racers[i].result.checkpoints.Count == 0 || !racers[i].result.finished)
 						{
-							text.text = "--";
+							label.text = "--";
 						}
 						else
 						{
-							text.text = string.Format("common.carinfo.kmh".i18n<string>(array[i].result.topSpeed.ToString("F2")));
+							label.text = string.Format("common.carinfo.kmh".i18n<string>(racers[i].result.topSpeed.ToString("F2")));
 						}
-						text.material = ((array[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.material = ((racers[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
 				}
 				Body body = null;
-				if (array[i].car != null)
+				if (racers[i].car != null)
 				{
-					body = (Body)array[i].car.Get("Body", "Root");
+					body = (Body)racers[i].car.Get("Body", "Root");
 				}
-				Image[] componentsInChildren2 = lines[i].gameObject.GetComponentsInChildren<Image>();
-				foreach (Image image in componentsInChildren2)
+				Image[] images = lines[i].gameObject.GetComponentsInChildren<Image>();
+				foreach (Image image in images)
 				{
 					if (image.name == "Cup")
 					{
 						if (i < 3)
 						{
-							string cupSprite = ((speedLap.speedTrialMode == SpeedLap.SpeedMode.DUEL) ? GetCupSprite(i + 1) : GetCupSprite(array[i].result.position));
-							if (cupSprite == null || array[i].result.position == 0)
+							string cupSprite = ((speedLap.speedTrialMode == SpeedLap.SpeedMode.DUEL) ? GetCupSprite(i + 1) : GetCupSprite(racers[i].result.position));
+							if (cupSprite == null || racers[i].result.position == 0)
 							{
 								image.color = Color.clear;
 							}
@@ -609,30 +609,30 @@ namespace JALVIVIK.DirtyRace
 			}
 			for (int i = 0; i < lines.Count; i++)
 			{
-				Text[] componentsInChildren = lines[i].gameObject.GetComponentsInChildren<Text>();
-				foreach (Text text in componentsInChildren)
+				Text[] labels = lines[i].gameObject.GetComponentsInChildren<Text>();
+				foreach (Text label in labels)
 				{
-					if (text.name == "Order")
+					if (label.name == "Order")
 					{
-						text.text = orders[i];
-						text.material = ((raceResult[i] == player) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = orders[i];
+						label.material = ((raceResult[i] == player) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Text")
+					else if (label.name == "Text")
 					{
-						text.text = raceResult[i].Name;
-						text.material = ((raceResult[i] == player) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = raceResult[i].Name;
+						label.material = ((raceResult[i] == player) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Time")
+					else if (label.name == "Time")
 					{
 						if ((raceResult[i].AI != AIMode.Finish && raceResult[i].AI != AIMode.Finish) || !raceResult[i].result.finished)
 						{
-							text.text = (text.text = "race.results.dnf".i18n());
+							label.text = (label.text = "race.results.dnf".i18n());
 						}
 						else
 						{
-							text.text = stringBuilder.GetTimeString(raceResult[i].result.time, true);
+							label.text = stringBuilder.GetTimeString(raceResult[i].result.time, true);
 						}
-						text.material = ((raceResult[i] == player) ? fontGoldMaterial : fontSilverMaterial);
+						label.material = ((raceResult[i] == player) ? fontGoldMaterial : fontSilverMaterial);
 					}
 				}
 				Body body = null;
@@ -640,8 +640,8 @@ namespace JALVIVIK.DirtyRace
 				{
 					body = (Body)raceResult[i].car.Get("Body", "Root");
 				}
-				Image[] componentsInChildren2 = lines[i].gameObject.GetComponentsInChildren<Image>();
-				foreach (Image image in componentsInChildren2)
+				Image[] images = lines[i].gameObject.GetComponentsInChildren<Image>();
+				foreach (Image image in images)
 				{
 					if (image.name == "Cup")
 					{
@@ -688,30 +688,30 @@ namespace JALVIVIK.DirtyRace
 			}
 			for (int i = 0; i < lines.Count; i++)
 			{
-				Text[] componentsInChildren = lines[i].gameObject.GetComponentsInChildren<Text>();
-				foreach (Text text in componentsInChildren)
+				Text[] labels = lines[i].gameObject.GetComponentsInChildren<Text>();
+				foreach (Text label in labels)
 				{
-					if (text.name == "Order")
+					if (label.name == "Order")
 					{
-						text.text = orders[i];
-						text.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = orders[i];
+						label.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Text")
+					else if (label.name == "Text")
 					{
-						text.text = raceResult[i].Name;
-						text.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.text = raceResult[i].Name;
+						label.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
-					else if (text.name == "Time")
+					else if (label.name == "Time")
 					{
 						if ((raceResult[i].AI != AIMode.Finish && raceResult[i].AI != AIMode.Stop) || raceResult[i].result.laps.Count == 0)
 						{
-							text.text = "race.results.dnf".i18n();
+							label.text = "race.results.dnf".i18n();
 						}
 						else
 						{
-							text.text = stringBuilder.GetTimeString(raceResult[i].result.time, true);
+							label.text = stringBuilder.GetTimeString(raceResult[i].result.time, true);
 						}
-						text.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
+						label.material = ((raceResult[i] == driverWithName) ? fontGoldMaterial : fontSilverMaterial);
 					}
 				}
 				Body body = null;
@@ -719,8 +719,8 @@ namespace JALVIVIK.DirtyRace
 				{
 					body = (Body)raceResult[i].car.Get("Body", "Root");
 				}
-				Image[] componentsInChildren2 = lines[i].gameObject.GetComponentsInChildren<Image>();
-				foreach (Image image in componentsInChildren2)
+				Image[] images = lines[i].gameObject.GetComponentsInChildren<Image>();
+				foreach (Image image in images)
 				{
 					if (image.name == "Cup")
 					{
@@ -781,9 +781,9 @@ namespace JALVIVIK.DirtyRace
 		{
 			if (lines.Count != rows)
 			{
-				for (int num = results.childCount - 1; num >= 0; num--)
+				for (int childIndex = results.childCount - 1; childIndex >= 0; childIndex--)
 				{
-					Transform child = results.GetChild(num);
+					Transform child = results.GetChild(childIndex);
 					if (child != lineTemplate)
 					{
 						child.gameObject.SetActive(value: false);
@@ -866,11 +866,11 @@ namespace JALVIVIK.DirtyRace
 
 		public FindFocusResult FindFocus(bool force)
 		{
-			Button[] componentsInChildren = base.transform.GetComponentsInChildren<Button>();
-			if (componentsInChildren.Length != 0)
+			Button[] buttons = base.transform.GetComponentsInChildren<Button>();
+			if (buttons.Length != 0)
 			{
-				Button[] array = componentsInChildren;
-				foreach (Button button in array)
+				Button[] candidates = buttons;
+				foreach (Button button in candidates)
 				{
 					if (button.name == "Continue")
 					{
