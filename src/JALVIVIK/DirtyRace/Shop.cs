@@ -257,19 +257,19 @@ namespace JALVIVIK.DirtyRace
 
 		public ShopItem[] Search(string productID, int maxCount, CatalogFilter filter, ref List<Brand> brands, ref List<Category> categories)
 		{
-			List<ShopItem> list = new List<ShopItem>();
-			foreach (ShopItem item in items)
+			List<ShopItem> results = new List<ShopItem>();
+			foreach (ShopItem shopItem in items)
 			{
-				if (item.productID.StartsWith(productID) && brands.Contains(item.brand) && categories.Contains(item.category) && (filter == null || filter.IsValid(item)))
+				if (shopItem.productID.StartsWith(productID) && brands.Contains(shopItem.brand) && categories.Contains(shopItem.category) && (filter == null || filter.IsValid(shopItem)))
 				{
-					list.Add(item);
-					if (list.Count >= maxCount)
+					results.Add(shopItem);
+					if (results.Count >= maxCount)
 					{
 						break;
 					}
 				}
 			}
-			return list.ToArray();
+			return results.ToArray();
 		}
 
 		public ShopItem GetItem(string productID)
@@ -279,123 +279,123 @@ namespace JALVIVIK.DirtyRace
 				Brand[] values = (Brand[])Enum.GetValues(typeof(Brand));
 				foreach (Brand brand in values)
 				{
-					string text = brand.ToString();
-					if (text == "None")
+					string brandName = brand.ToString();
+					if (brandName == "None")
 					{
-						text = "General";
+						brandName = "General";
 					}
-					if (string.Compare(productID, 0, text, 0, 1) == 0)
+					if (string.Compare(productID, 0, brandName, 0, 1) == 0)
 					{
 						ParseBrand(brand);
 					}
 				}
 			}
-			foreach (ShopItem item in items)
+			foreach (ShopItem shopItem in items)
 			{
-				if (item.productID == productID)
+				if (shopItem.productID == productID)
 				{
-					_ = item.blueprint;
-					return item;
+					_ = shopItem.blueprint;
+					return shopItem;
 				}
 			}
 			return null;
 		}
 
-		public ShopItem[] GetItemsByBrand(CatalogFilter catalogFilter, bool withGenericParts, params Brand[] list)
+		public ShopItem[] GetItemsByBrand(CatalogFilter catalogFilter, bool withGenericParts, params Brand[] brands)
 		{
-			List<ShopItem> list2 = new List<ShopItem>();
-			List<Brand> list3 = new List<Brand>(list);
-			foreach (ShopItem item in items)
+			List<ShopItem> results = new List<ShopItem>();
+			List<Brand> brandList = new List<Brand>(brands);
+			foreach (ShopItem shopItem in items)
 			{
-				if (list3.Contains(item.brand) && (catalogFilter == null || catalogFilter.IsValid(item)))
+				if (brandList.Contains(shopItem.brand) && (catalogFilter == null || catalogFilter.IsValid(shopItem)))
 				{
-					list2.Add(item);
+					results.Add(shopItem);
 				}
 			}
 			if (withGenericParts)
 			{
-				foreach (Brand item2 in list3)
+				foreach (Brand listedBrand in brandList)
 				{
-					TextAsset textAsset = Resources.Load<TextAsset>(VFactory.blueprintsPath + item2);
+					TextAsset textAsset = Resources.Load<TextAsset>(VFactory.blueprintsPath + listedBrand);
 					if (textAsset == null)
 					{
 						continue;
 					}
-					string text = textAsset.text;
-					if (text.Contains("template,"))
+					string blueprintText = textAsset.text;
+					if (blueprintText.Contains("template,"))
 					{
 						break;
 					}
-					StringReader stringReader = new StringReader(text);
-					string text2;
-					while ((text2 = stringReader.ReadLine()) != null)
+					StringReader stringReader = new StringReader(blueprintText);
+					string line;
+					while ((line = stringReader.ReadLine()) != null)
 					{
-						text2 = text2.Trim();
-						if (text2.Length == 0 || text2.StartsWith(";") || text2.StartsWith("//") || text2.StartsWith("#"))
+						line = line.Trim();
+						if (line.Length == 0 || line.StartsWith(";") || line.StartsWith("//") || line.StartsWith("#"))
 						{
 							continue;
 						}
-						string[] array = text2.Split(',');
-						if (array.Length < 5)
+						string[] fields = line.Split(',');
+						if (fields.Length < 5)
 						{
 							continue;
 						}
-						Brand brand = (Brand)Enum.Parse(typeof(Brand), array[4].Trim());
-						if (brand == item2 || brand == Brand.Burnu)
+						Brand brand = (Brand)Enum.Parse(typeof(Brand), fields[4].Trim());
+						if (brand == listedBrand || brand == Brand.Burnu)
 						{
 							continue;
 						}
-						string b = array[3].Trim();
-						foreach (ShopItem item3 in items)
+						string partName = fields[3].Trim();
+						foreach (ShopItem genericItem in items)
 						{
-							if (item3.brand == brand && item3.name == b)
+							if (genericItem.brand == brand && genericItem.name == partName)
 							{
-								list2.Add(item3);
+								results.Add(genericItem);
 								break;
 							}
 						}
 					}
 				}
 			}
-			list2.Sort(new ShopItemComparer(OrderBy.CATEGORY));
-			return list2.ToArray();
+			results.Sort(new ShopItemComparer(OrderBy.CATEGORY));
+			return results.ToArray();
 		}
 
 		public ShopItem[] GetItemsByCategory(CatalogFilter catalogFilter, Category category, OrderBy orderBy, ref List<Brand> brands)
 		{
-			List<ShopItem> list = new List<ShopItem>();
-			foreach (ShopItem item in items)
+			List<ShopItem> results = new List<ShopItem>();
+			foreach (ShopItem shopItem in items)
 			{
-				if (item.category == category && brands.Contains(item.brand) && (catalogFilter == null || catalogFilter.IsValid(item)))
+				if (shopItem.category == category && brands.Contains(shopItem.brand) && (catalogFilter == null || catalogFilter.IsValid(shopItem)))
 				{
-					list.Add(item);
+					results.Add(shopItem);
 				}
 			}
-			list.Sort(new ShopItemComparer(orderBy));
-			return list.ToArray();
+			results.Sort(new ShopItemComparer(orderBy));
+			return results.ToArray();
 		}
 
 		public VComponent[] GetTypesByBrand(Brand brand, OrderBy orderBy = OrderBy.CATEGORY)
 		{
-			List<VComponent> list = new List<VComponent>();
-			foreach (ShopItem item in items)
+			List<VComponent> types = new List<VComponent>();
+			foreach (ShopItem shopItem in items)
 			{
-				if (item.brand == brand && !list.Contains(item.type))
+				if (shopItem.brand == brand && !types.Contains(shopItem.type))
 				{
-					list.Add(item.type);
+					types.Add(shopItem.type);
 				}
 			}
 			items.Sort(new ShopItemComparer(orderBy));
-			return list.ToArray();
+			return types.ToArray();
 		}
 
 		public void ParseBrand(Brand brand)
 		{
 			if (!parsedBlueprints)
 			{
-				foreach (string item in I18n.Instance.Keys("products"))
+				foreach (string productKey in I18n.Instance.Keys("products"))
 				{
-					ShopItem shopItem = new ShopItem(item, true, ContentOrigin.BuiltIn);
+					ShopItem shopItem = new ShopItem(productKey, true, ContentOrigin.BuiltIn);
 					items.Add(shopItem);
 				}
 				parsedBlueprints = true;
@@ -405,31 +405,31 @@ namespace JALVIVIK.DirtyRace
 				return;
 			}
 			parsedBrands.Add(brand);
-			string text = brand.ToString() + "/";
-			string[] array = prefabs;
-			foreach (string text2 in array)
+			string prefix = brand.ToString() + "/";
+			string[] prefabPaths = prefabs;
+			foreach (string prefabPath in prefabPaths)
 			{
-				if (text2.StartsWith(text))
+				if (prefabPath.StartsWith(prefix))
 				{
-					ShopItem shopItem2 = new ShopItem(text2, false, ContentOrigin.BuiltIn);
+					ShopItem shopItem2 = new ShopItem(prefabPath, false, ContentOrigin.BuiltIn);
 					items.Add(shopItem2);
 				}
 			}
 			string[] shopItems = DLCManager.Instance.GetShopItems("turbo");
-			foreach (string text3 in shopItems)
+			foreach (string turboItem in shopItems)
 			{
-				if (text3.StartsWith(text))
+				if (turboItem.StartsWith(prefix))
 				{
-					ShopItem shopItem3 = new ShopItem(text3, false, ContentOrigin.Turbo);
+					ShopItem shopItem3 = new ShopItem(turboItem, false, ContentOrigin.Turbo);
 					items.Add(shopItem3);
 				}
 			}
 			shopItems = DLCManager.Instance.GetShopItems("vision");
-			foreach (string text4 in shopItems)
+			foreach (string visionItem in shopItems)
 			{
-				if (text4.StartsWith(text))
+				if (visionItem.StartsWith(prefix))
 				{
-					ShopItem shopItem4 = new ShopItem(text4, false, ContentOrigin.Vision);
+					ShopItem shopItem4 = new ShopItem(visionItem, false, ContentOrigin.Vision);
 					items.Add(shopItem4);
 				}
 			}
@@ -439,15 +439,15 @@ namespace JALVIVIK.DirtyRace
 
 		public static Category GetCategoryForType(VComponent type)
 		{
-			Category[] array = (Category[])Enum.GetValues(typeof(Category));
-			foreach (Category category in array)
+			Category[] categories = (Category[])Enum.GetValues(typeof(Category));
+			foreach (Category category in categories)
 			{
 				if (category == Category.Wheel || category == Category.None)
 				{
 					continue;
 				}
-				VComponent[] array2 = categoryTypes[category];
-				foreach (VComponent vComponent in array2)
+				VComponent[] types = categoryTypes[category];
+				foreach (VComponent vComponent in types)
 				{
 					if (vComponent == type)
 					{
