@@ -167,9 +167,9 @@ public sealed class GM {
 
     void CreateMain()
     {
-        GameObject obj = GameObject.Find("Main");
+        GameObject mainObject = GameObject.Find("Main");
         
-        if (obj == null)
+        if (mainObject == null)
         {
             if (new GameObject("Main").AddComponent<Main>() != null)
             {
@@ -343,12 +343,12 @@ public sealed class GM {
     {
         try
         {
-            GameObject component = (GameObject)MonoBehaviour.Instantiate(Resources.Load(componentsPrefabs + prefabName));
-            if (component == null)
+            GameObject componentObject = (GameObject)MonoBehaviour.Instantiate(Resources.Load(componentsPrefabs + prefabName));
+            if (componentObject == null)
                 return null;
             
-            component.name = prefabName;
-            return component;
+            componentObject.name = prefabName;
+            return componentObject;
         }
         catch
         {
@@ -571,13 +571,13 @@ public sealed class GM {
 
      JALVIVIK.Vehicle.CarLogic AddCar(string carName, string carType, Vector3? position = default, Quaternion? rotation = default)
      {
-		 GameObject obj = GameObject.Find("/Vehicles");
+		 GameObject vehiclesRoot = GameObject.Find("/Vehicles");
          JALVIVIK.Vehicle.CarLogic car = VFactory.Instance.CreateCar(carName, carType);
          if (car != null)
          {
-             if (obj != null)
+             if (vehiclesRoot != null)
              {
-                 car.transform.parent = obj.transform;
+                 car.transform.parent = vehiclesRoot.transform;
              }
              if (position != null && rotation != null)
              {
@@ -627,14 +627,14 @@ public sealed class GM {
       * Drivers
       */
 
-    public string[] GetDriverNames(int num, Race.Skill skill)
+    public string[] GetDriverNames(int count, Race.Skill skill)
     {
-        List<string> list = new List<string>(driverNames);
-        Randomize(list);
+        List<string> shuffledNames = new List<string>(driverNames);
+        Randomize(shuffledNames);
 
         List<string> names = new List<string>();
 
-        foreach (string driverName in list)
+        foreach (string driverName in shuffledNames)
         {
             Driver.Skills driverSkill = Driver.GetSkill(("drivers." + driverName + ".skill").i18n());
             if (skill == Race.Skill.ALL ||
@@ -648,10 +648,10 @@ public sealed class GM {
             }
         }
 
-        if (num == -1)
+        if (count == -1)
             return names.ToArray();
 
-        return names.Take(num).ToArray();
+        return names.Take(count).ToArray();
     }
 
     public Driver GetDriver(Driver.CarType carType = Driver.CarType.RACE, string driverName = null, bool allowAllCars = false, int counter = 0)
@@ -660,9 +660,9 @@ public sealed class GM {
 
         if (driverName == null || driverName.Length == 0)
         {
-            List<string> list = new List<string>(driverNames);
-            Randomize(list);
-            driverName = list[0];
+            List<string> shuffledNames = new List<string>(driverNames);
+            Randomize(shuffledNames);
+            driverName = shuffledNames[0];
         }
 
 		if ( driverList.ContainsKey( driverName ) )
@@ -883,32 +883,32 @@ public sealed class GM {
 
     public GameObject CreateUIObject(string name, GameObject parent)
     {
-        GameObject obj = new GameObject(name);
-        obj.AddComponent<RectTransform>();
+        GameObject uiObject = new GameObject(name);
+        uiObject.AddComponent<RectTransform>();
 
-        obj.transform.SetParent(parent.transform, false);
+        uiObject.transform.SetParent(parent.transform, false);
 
-        return obj;
+        return uiObject;
     }
 
     public GameObject CreateUI(string name, int order = 200, bool visible = true)
     {
-        GameObject obj = GetUI(name);
-        if (obj == null)
+        GameObject uiObject = GetUI(name);
+        if (uiObject == null)
         {
 
             try
             {
-                obj = (GameObject)MonoBehaviour.Instantiate(Resources.Load(uiPrefabs + name));
+                uiObject = (GameObject)MonoBehaviour.Instantiate(Resources.Load(uiPrefabs + name));
 
-                if (obj != null)
+                if (uiObject != null)
                 {
-                    obj.name = name;
+                    uiObject.name = name;
 
-                    Canvas can = obj.GetComponent<Canvas>();
+                    Canvas can = uiObject.GetComponent<Canvas>();
                     if (can == null)
                     {
-                        foreach (Transform t in obj.transform)
+                        foreach (Transform t in uiObject.transform)
                         {
                             can = t.gameObject.GetComponent<Canvas>();
                             if (can != null)
@@ -927,11 +927,11 @@ public sealed class GM {
             }
         }
 
-        if (obj != null)
+        if (uiObject != null)
         {
-            obj.SetActive(visible);
+            uiObject.SetActive(visible);
         }
-        return obj;
+        return uiObject;
     }
 
     public void DestroyUI(string name)
@@ -956,38 +956,38 @@ public sealed class GM {
                 return null;
             }
         }
-        GameObject obj = CreateUI(name, 300);
-        if (obj != null)
+        GameObject window = CreateUI(name, 300);
+        if (window != null)
         {
-            if (currentOpenWindow != null && currentOpenWindow != obj)
+            if (currentOpenWindow != null && currentOpenWindow != window)
             {
                 HideWindow();
             }
 
-            currentOpenWindow = obj;
+            currentOpenWindow = window;
         }
-        return obj;
+        return window;
     }
 
     public void HideWindow(string name = "", bool hasPlatformVariant = false)
     {
-        GameObject obj = null;
+        GameObject window = null;
         if (name.Length == 0)
         {
-            obj = currentOpenWindow;
+            window = currentOpenWindow;
         }
         else
         {
-            obj = GameObject.Find("/" + name);
+            window = GameObject.Find("/" + name);
         }
 
-        if (obj != null)
+        if (window != null)
         {
-            if (obj == currentOpenWindow)
+            if (window == currentOpenWindow)
             {
                 currentOpenWindow = null;
             }
-            DestroyObject(obj);
+            DestroyObject(window);
         }
     }
 
@@ -1055,7 +1055,7 @@ public sealed class GM {
 
     public GameObject ShowItem(int serial)
     {
-        GameObject obj = null;
+        GameObject pageUI = null;
         int order = 210;
         if (serial == 0)
         {
@@ -1067,10 +1067,10 @@ public sealed class GM {
 				DestroyObject( notepadItemUI );
 			}
 
-            obj = CreateUI("NotepadStore", order);
+            pageUI = CreateUI("NotepadStore", order);
 
-            notepadStoreUI = obj;
-            NotepadStore ctrl = obj.gameObject.GetComponent<NotepadStore>();
+            notepadStoreUI = pageUI;
+            NotepadStore ctrl = pageUI.gameObject.GetComponent<NotepadStore>();
 
             if (ctrl != null)
             {
@@ -1087,18 +1087,18 @@ public sealed class GM {
                     order = canvas.sortingOrder + 1;
                 }
             }
-            obj = CreateUI("NotepadIteminfo", order);
-            NotepadIteminfo ctrl = obj.GetComponent<NotepadIteminfo>();
+            pageUI = CreateUI("NotepadIteminfo", order);
+            NotepadIteminfo ctrl = pageUI.GetComponent<NotepadIteminfo>();
 
             if (ctrl != null)
             {
                 ctrl.Serial = serial;
             }
 
-            if (obj != null)
-                notepadItemUI = obj;
+            if (pageUI != null)
+                notepadItemUI = pageUI;
         }
-        return obj;
+        return pageUI;
     }
 
     public void HideItemsPage(GameObject obj)
