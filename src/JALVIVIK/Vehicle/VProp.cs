@@ -153,19 +153,19 @@ namespace JALVIVIK.Vehicle{
 		}
 
 		public override string ToString(){
-			string str = "";
+			string result = "";
 			foreach (KeyValuePair<string, object> p in props){
-				str += p.Key + "=" + p.Value + "\n";
+				result += p.Key + "=" + p.Value + "\n";
 			}
-			return str;
+			return result;
 		}
 
 		public string ToReadable(){
-			string str = "";
+			string result = "";
 			foreach (KeyValuePair<string, object> p in props){
-				str += p.Key + "=" + p.Value + ", ";
+				result += p.Key + "=" + p.Value + ", ";
 			}
-			return str;
+			return result;
 		}
 
 		public byte[] Serialize(){
@@ -272,14 +272,14 @@ namespace JALVIVIK.Vehicle{
 			return BinaryTypes.Invalid;
 		}
 
-		public bool Deserialize(byte[] array){
-			if (array == null)
+		public bool Deserialize(byte[] data){
+			if (data == null)
 				return false;
 
 			bool success = true;
 
 			try{
-				MemoryStream ms = new MemoryStream(array);
+				MemoryStream ms = new MemoryStream(data);
 				BinaryReader reader = new BinaryReader(ms);
 
 				while (ms.Position < ms.Length){
@@ -292,41 +292,41 @@ namespace JALVIVIK.Vehicle{
 					if (propType == BinaryTypes.String){
 						len = reader.ReadByte();
 						propBytes = reader.ReadBytes(len);
-						string val = Encoding.UTF8.GetString(propBytes);
-						props.Add(propString, val);
+						string value = Encoding.UTF8.GetString(propBytes);
+						props.Add(propString, value);
 					}
 
 					if (propType == BinaryTypes.LongString){
 						len = reader.ReadInt32();
 						propBytes = reader.ReadBytes(len);
-						string val = Encoding.UTF8.GetString(propBytes);
-						props.Add(propString, val);
+						string value = Encoding.UTF8.GetString(propBytes);
+						props.Add(propString, value);
 					} else if (propType == BinaryTypes.Int){
-						int val = reader.ReadInt32();
-						props.Add(propString, val);
+						int value = reader.ReadInt32();
+						props.Add(propString, value);
 					} else if (propType == BinaryTypes.Float){
-						float val = reader.ReadSingle();
-						props.Add(propString, val);
+						float value = reader.ReadSingle();
+						props.Add(propString, value);
 					} else if (propType == BinaryTypes.Double){
-						double val = reader.ReadDouble();
-						props.Add(propString, val);
+						double value = reader.ReadDouble();
+						props.Add(propString, value);
 					} else if (propType == BinaryTypes.Bool){
-						bool val = reader.ReadBoolean();
-						props.Add(propString, val);
+						bool value = reader.ReadBoolean();
+						props.Add(propString, value);
 					} else if (propType == BinaryTypes.ByteArray){
 						len = reader.ReadInt32();
-						byte[] val = reader.ReadBytes(len);
-						props.Add(propString, val);
+						byte[] value = reader.ReadBytes(len);
+						props.Add(propString, value);
 					} else if (propType == BinaryTypes.Color){
 						uint colval = reader.ReadUInt32();
-						Color val = (Color)new Color32((byte)((colval >> 16) & 0xff), (byte)((colval >> 8) & 0xff), (byte)((colval >> 0) & 0xff), (byte)((colval >> 24) & 0xff));
-						props.Add(propString, val);
+						Color value = (Color)new Color32((byte)((colval >> 16) & 0xff), (byte)((colval >> 8) & 0xff), (byte)((colval >> 0) & 0xff), (byte)((colval >> 24) & 0xff));
+						props.Add(propString, value);
 					} else if (propType == BinaryTypes.Vector3){
 						float x = reader.ReadSingle();
 						float y = reader.ReadSingle();
 						float z = reader.ReadSingle();
-						Vector3 val = new Vector3(x, y, z);
-						props.Add(propString, val);
+						Vector3 value = new Vector3(x, y, z);
+						props.Add(propString, value);
 					}
 				}
 			} catch (Exception){
@@ -348,33 +348,33 @@ namespace JALVIVIK.Vehicle{
 
 				if (props.Length > 1){
 					string propName = props[0].Trim();
-					string val = props[1].Trim();
+					string value = props[1].Trim();
 					if (this.props.ContainsKey(propName)){
 						string type = this.props[propName].GetType().ToString();
 						switch (type){
 							case "System.String":
-								SetString(propName, val);
+								SetString(propName, value);
 								break;
 							case "System.Int32":
 								{
 									int i;
-									if (val.StartsWith("0x"))
-										i = Convert.ToInt32(val.Split('x')[1], 16);
-									else if (val.StartsWith("0b"))
-										i = Convert.ToInt32(val.Split('b')[1], 2);
+									if (value.StartsWith("0x"))
+										i = Convert.ToInt32(value.Split('x')[1], 16);
+									else if (value.StartsWith("0b"))
+										i = Convert.ToInt32(value.Split('b')[1], 2);
 									else
-										i = (int)float.Parse(val, CultureInfo.InvariantCulture);
+										i = (int)float.Parse(value, CultureInfo.InvariantCulture);
 									SetInt(propName, i);
 								}
 								break;
 							case "System.Single":
-								SetFloat(propName, (float)float.Parse(val, CultureInfo.InvariantCulture));
+								SetFloat(propName, (float)float.Parse(value, CultureInfo.InvariantCulture));
 								break;
 							case "System.Boolean":
-								SetBool(propName, Convert.ToBoolean(val));
+								SetBool(propName, Convert.ToBoolean(value));
 								break;
 							case "UnityEngine.Color":
-								Color col = GetColorFromString(val);
+								Color col = GetColorFromString(value);
 								SetColor(propName, col);
 								break;
 							case "UnityEngine.Vector3":
