@@ -621,9 +621,9 @@ public abstract class Mission : MonoBehaviour
 		SetGarageButtons(false);
 	}
 
-	public void SetGarageButtons(bool flag)
+	public void SetGarageButtons(bool enable)
 	{
-		string action = flag ? "button_enable" : "button_disable";
+		string action = enable ? "button_enable" : "button_disable";
 		SetButton(action, "MainIcon_Newspaper", 0f);
 		SetButton(action, "MainIcon_Storage", 0f);
 		SetButton(action, "MainIcon_Parking", 0f);
@@ -654,14 +654,14 @@ public abstract class Mission : MonoBehaviour
 		GM.Instance.Event(GameEventType.UI, action, buttonName, delay);
 	}
 
-	public void EnableButton(string name, float delay = 0f, bool flag = true)
+	public void EnableButton(string name, float delay = 0f, bool enable = true)
 	{
-		SetButton(flag ? "button_enable" : "button_disable", name, delay);
+		SetButton(enable ? "button_enable" : "button_disable", name, delay);
 	}
 
-	public void FlashButton(string name, float delay = 0f, bool flag = true)
+	public void FlashButton(string name, float delay = 0f, bool flash = true)
 	{
-		SetButton(flag ? "button_flash" : "button_no_flash", name, delay);
+		SetButton(flash ? "button_flash" : "button_no_flash", name, delay);
 	}
 
 	public void SetSemaphoreValue(string key, TaskState state)
@@ -678,9 +678,9 @@ public abstract class Mission : MonoBehaviour
 		return TaskState.FAILED;
 	}
 
-	public void ShowButton(string name, float delay = 0f, bool flag = true)
+	public void ShowButton(string name, float delay = 0f, bool show = true)
 	{
-		SetButton(flag ? "button_show" : "button_hide", name, delay);
+		SetButton(show ? "button_show" : "button_hide", name, delay);
 	}
 
 	protected bool CheckPlayerCars()
