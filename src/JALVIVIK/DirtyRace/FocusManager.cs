@@ -69,10 +69,10 @@ namespace JALVIVIK.DirtyRace {
 			return obj != null && ActiveLayer != null && ActiveLayer.focusHandlers.Exists(h => h.HasObject(obj));
 		}
 
-		public bool SetFocus(GameObject obj) {
-			if (obj == null || !obj.activeInHierarchy || EventSystem.current == null)
+		public bool SetFocus(GameObject target) {
+			if (target == null || !target.activeInHierarchy || EventSystem.current == null)
 				return false;
-			EventSystem.current.SetSelectedGameObject(obj);
+			EventSystem.current.SetSelectedGameObject(target);
 			return true;
 		}
 
@@ -196,10 +196,10 @@ namespace JALVIVIK.DirtyRace {
 				return null;
 			GameObject keycap = Object.Instantiate(helper.keycapTemplate, helper.root);
 			keycap.SetActive(true);
-			Text text = keycap.GetComponentInChildren<Text>();
-			if (text != null) {
-				text.text = action;
-				text.color = color;
+			Text keycapText = keycap.GetComponentInChildren<Text>();
+			if (keycapText != null) {
+				keycapText.text = action;
+				keycapText.color = color;
 			}
 			return keycap.GetComponent<RectTransform>();
 		}
