@@ -67,45 +67,45 @@ namespace JALVIVIK.DirtyRace
             gameObject.SetActive(false);
         }
 
-        public void OnHullValueChanged(bool flag)
+        public void OnHullValueChanged(bool isOn)
         {
-            hull = flag;
+            hull = isOn;
             if (audiomanager != null)
             {
                 audiomanager.PlaySound("sfx.ui.whiteClick");
             }
         }
 
-        public void OnPowerValueChanged(bool flag)
+        public void OnPowerValueChanged(bool isOn)
         {
-            power = flag;
+            power = isOn;
             if (audiomanager != null)
             {
                 audiomanager.PlaySound("sfx.ui.whiteClick");
             }
         }
 
-        public void OnDriveValueChanged(bool flag)
+        public void OnDriveValueChanged(bool isOn)
         {
-            drive = flag;
+            drive = isOn;
             if (audiomanager != null)
             {
                 audiomanager.PlaySound("sfx.ui.whiteClick");
             }
         }
 
-        public void OnElectricValueChanged(bool flag)
+        public void OnElectricValueChanged(bool isOn)
         {
-            electric = flag;
+            electric = isOn;
             if (audiomanager != null)
             {
                 audiomanager.PlaySound("sfx.ui.whiteClick");
             }
         }
 
-        public void OnCollingValueChanged(bool flag)
+        public void OnCollingValueChanged(bool isOn)
         {
-            cooling = flag;
+            cooling = isOn;
             if (audiomanager != null)
             {
                 audiomanager.PlaySound("sfx.ui.whiteClick");
