@@ -85,12 +85,12 @@ namespace JALVIVIK.DirtyRace
 		{
 			get
 			{
-				Camera[] array = null;
+				Camera[] childCameras = null;
 				if (cameras != null && cameras.transform.childCount != 0)
 				{
-					array = cameras.GetComponentsInChildren<Camera>();
+					childCameras = cameras.GetComponentsInChildren<Camera>();
 				}
-				return array;
+				return childCameras;
 			}
 		}
 
@@ -177,19 +177,19 @@ namespace JALVIVIK.DirtyRace
 					car = value;
 					if (activeCamera != null)
 					{
-						ACameraControl component = activeCamera.gameObject.GetComponent<ACameraControl>();
-						if (component != null)
+						ACameraControl cameraControl = activeCamera.gameObject.GetComponent<ACameraControl>();
+						if (cameraControl != null)
 						{
-							component.Target = car.transform;
-							component.body = body;
+							cameraControl.Target = car.transform;
+							cameraControl.body = body;
 						}
 					}
 					if (cameras != null)
 					{
-						ACameraControl component2 = cameras.gameObject.GetComponent<ACameraControl>();
-						if (component2 != null)
+						ACameraControl cameraSetControl = cameras.gameObject.GetComponent<ACameraControl>();
+						if (cameraSetControl != null)
 						{
-							component2.Target = car.transform;
+							cameraSetControl.Target = car.transform;
 						}
 					}
 				}
@@ -239,8 +239,8 @@ namespace JALVIVIK.DirtyRace
 					{
 						while (enumerator.MoveNext())
 						{
-							Transform transform2 = (Transform)enumerator.Current;
-							transform2.gameObject.SetActive(false);
+							Transform child = (Transform)enumerator.Current;
+							child.gameObject.SetActive(false);
 						}
 					}
 					finally
@@ -251,10 +251,10 @@ namespace JALVIVIK.DirtyRace
 							disposable.Dispose();
 						}
 					}
-					ACameraControl component = cameras.gameObject.GetComponent<ACameraControl>();
-					if (component != null)
+					ACameraControl cameraSetControl = cameras.gameObject.GetComponent<ACameraControl>();
+					if (cameraSetControl != null)
 					{
-						component.enabled = false;
+						cameraSetControl.enabled = false;
 					}
 				}
 				GameObject cameraSet = sceneCameraSets.GetCameraSet(newSet);
@@ -267,8 +267,8 @@ namespace JALVIVIK.DirtyRace
 					{
 						while (enumerator.MoveNext())
 						{
-							Transform transform3 = (Transform)enumerator.Current;
-							Camera componentInChildren = transform3.GetComponentInChildren<Camera>();
+							Transform child = (Transform)enumerator.Current;
+							Camera componentInChildren = child.GetComponentInChildren<Camera>();
 							if (componentInChildren != null)
 							{
 								componentInChildren.useOcclusionCulling = true;
@@ -292,11 +292,11 @@ namespace JALVIVIK.DirtyRace
 						ChangeCar(newcar);
 					}
 					activeCameraSet = newSet;
-					ACameraControl component2 = cameras.gameObject.GetComponent<ACameraControl>();
-					if (component2 != null && newcar != null)
+					ACameraControl cameraSetControl = cameras.gameObject.GetComponent<ACameraControl>();
+					if (cameraSetControl != null && newcar != null)
 					{
-						component2.enabled = true;
-						component2.Target = newcar.transform;
+						cameraSetControl.enabled = true;
+						cameraSetControl.Target = newcar.transform;
 					}
 					return true;
 				}
@@ -318,14 +318,14 @@ namespace JALVIVIK.DirtyRace
 			if (eventName == "Camera" && data == "UpdateProperties")
 			{
 				UpdatePostProcessingStack();
-				PostProcessLayer component = activeCamera.gameObject.GetComponent<PostProcessLayer>();
-				if (component != null && component.volumeTrigger != null)
+				PostProcessLayer postProcessLayer = activeCamera.gameObject.GetComponent<PostProcessLayer>();
+				if (postProcessLayer != null && postProcessLayer.volumeTrigger != null)
 				{
-					PostProcessVolume component2 = component.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
-					if (component2 != null)
+					PostProcessVolume postProcessVolume = postProcessLayer.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
+					if (postProcessVolume != null)
 					{
 						MotionBlur setting;
-						component2.profile.TryGetSettings<MotionBlur>( out setting );
+						postProcessVolume.profile.TryGetSettings<MotionBlur>( out setting );
 						if (setting != null)
 						{
 							setting.active = true;
@@ -356,12 +356,12 @@ namespace JALVIVIK.DirtyRace
 			}
 		}
 
-		public bool SetAudio(Camera cam, bool flag)
+		public bool SetAudio(Camera cam, bool enable)
 		{
-			AudioListener component = cam.GetComponent<AudioListener>();
-			if (component != null)
+			AudioListener audioListener = cam.GetComponent<AudioListener>();
+			if (audioListener != null)
 			{
-				component.enabled = flag;
+				audioListener.enabled = enable;
 				return true;
 			}
 			return false;
@@ -390,7 +390,7 @@ namespace JALVIVIK.DirtyRace
 				activeCamera.gameObject.SetActive(false);
 			}
 			Camera camera = null;
-			int num = 0;
+			int cameraIndex = 0;
 			if (name.Length != 0)
 			{
 				Transform transform = cameras.transform;
@@ -399,13 +399,13 @@ namespace JALVIVIK.DirtyRace
 				{
 					while (enumerator.MoveNext())
 					{
-						Transform transform2 = (Transform)enumerator.Current;
-						if (transform2.gameObject.name == name)
+						Transform child = (Transform)enumerator.Current;
+						if (child.gameObject.name == name)
 						{
-							camera = transform2.gameObject.GetComponent<Camera>();
+							camera = child.gameObject.GetComponent<Camera>();
 							break;
 						}
-						num++;
+						cameraIndex++;
 					}
 				}
 				finally
@@ -431,13 +431,13 @@ namespace JALVIVIK.DirtyRace
 					{
 						EnviroSkyMgr.instance.ChangeFocus(camera.gameObject, camera);
 					}
-					EnviroSkyRendering component = camera.GetComponent<EnviroSkyRendering>();
-					if (component != null)
+					EnviroSkyRendering skyRendering = camera.GetComponent<EnviroSkyRendering>();
+					if (skyRendering != null)
 					{
-						component.useGlobalRenderingSettings = false;
-						component.customRenderingSettings.useFog = false;
-						component.customRenderingSettings.useDistanceBlur = false;
-						component.customRenderingSettings.useVolumeLighting = false;
+						skyRendering.useGlobalRenderingSettings = false;
+						skyRendering.customRenderingSettings.useFog = false;
+						skyRendering.customRenderingSettings.useDistanceBlur = false;
+						skyRendering.customRenderingSettings.useVolumeLighting = false;
 						SetVolumeClouds();
 					}
 				}
@@ -446,7 +446,7 @@ namespace JALVIVIK.DirtyRace
 					SetCarCameraTransform();
 				}
 				activeCamera.gameObject.SetActive(true);
-				index = num;
+				index = cameraIndex;
 				activeCamera.allowHDR = true;
 				activeCamera.allowMSAA = false;
 				activeCamera.renderingPath = RenderingPath.DeferredShading;
@@ -454,15 +454,15 @@ namespace JALVIVIK.DirtyRace
 				SetFarClipPlane();
 				DisableAmbientOcclusion();
 				UpdatePostProcessingStack();
-				PostProcessLayer component2 = camera.gameObject.GetComponent<PostProcessLayer>();
-				if (component2 != null && component2.volumeTrigger != null)
+				PostProcessLayer postProcessLayer = camera.gameObject.GetComponent<PostProcessLayer>();
+				if (postProcessLayer != null && postProcessLayer.volumeTrigger != null)
 				{
-					component2.enabled = true;
-					PostProcessVolume component3 = component2.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
-					if (component3 != null)
+					postProcessLayer.enabled = true;
+					PostProcessVolume postProcessVolume = postProcessLayer.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
+					if (postProcessVolume != null)
 					{
 						MotionBlur setting;
-						component3.profile.TryGetSettings( out setting );
+						postProcessVolume.profile.TryGetSettings( out setting );
 						if (setting != null)
 						{
 							setting.active = false;
@@ -488,10 +488,10 @@ namespace JALVIVIK.DirtyRace
 			bool cockpitCam = false;
 			if (car != null && cmmode == CMMode.Drive)
 			{
-				string text = activeCamera.name;
+				string cameraName = activeCamera.name;
 				if (car.body == null || (car.body != null && car.body.bodyVariant != BodyVariant.Convertible))
 				{
-					cockpitCam = text.Contains("Cockpit");
+					cockpitCam = cameraName.Contains("Cockpit");
 				}
 				car.cockpitCam = cockpitCam;
 				car.SetSFXDampening(false);
@@ -517,11 +517,11 @@ namespace JALVIVIK.DirtyRace
 		{
 			if (activeCamera != null)
 			{
-				EnviroSkyRendering component = activeCamera.GetComponent<EnviroSkyRendering>();
-				if (component != null)
+				EnviroSkyRendering skyRendering = activeCamera.GetComponent<EnviroSkyRendering>();
+				if (skyRendering != null)
 				{
 					int qualityLevel = QualitySettings.GetQualityLevel();
-					component.customRenderingSettings.useVolumeClouds = (qualityLevel > 1);
+					skyRendering.customRenderingSettings.useVolumeClouds = (qualityLevel > 1);
 				}
 			}
 		}
@@ -532,12 +532,12 @@ namespace JALVIVIK.DirtyRace
 			{
 				return;
 			}
-			CutSceneCam component = activeCamera.GetComponent<CutSceneCam>();
-			if (component == null)
+			CutSceneCam cutSceneCam = activeCamera.GetComponent<CutSceneCam>();
+			if (cutSceneCam == null)
 			{
 				return;
 			}
-			component.cutSceneCameraController = controller;
+			cutSceneCam.cutSceneCameraController = controller;
 		}
 
 		private void SetFarClipPlane()
@@ -554,21 +554,21 @@ namespace JALVIVIK.DirtyRace
 			{
 				return;
 			}
-			PostProcessLayer component = activeCamera.gameObject.GetComponent<PostProcessLayer>();
-			if (component != null && component.volumeTrigger != null)
+			PostProcessLayer postProcessLayer = activeCamera.gameObject.GetComponent<PostProcessLayer>();
+			if (postProcessLayer != null && postProcessLayer.volumeTrigger != null)
 			{
-				component.antialiasingMode = ((Profile.VisualQualitySettings.currentAntialiasLevel <= 0) ? 
+				postProcessLayer.antialiasingMode = ((Profile.VisualQualitySettings.currentAntialiasLevel <= 0) ? 
 					PostProcessLayer.Antialiasing.None : PostProcessLayer.Antialiasing.FastApproximateAntialiasing);
 				RenderSettings.fogMode = FogMode.Linear;
 				RenderSettings.fogStartDistance = 500f;
 				RenderSettings.fogEndDistance = 5000f;
-				component.fog.enabled = Profile.VisualQualitySettings.atmosphere;
+				postProcessLayer.fog.enabled = Profile.VisualQualitySettings.atmosphere;
 				RenderSettings.fog = Profile.VisualQualitySettings.atmosphere;
-				PostProcessVolume component2 = component.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
-				if (component2 != null)
+				PostProcessVolume postProcessVolume = postProcessLayer.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
+				if (postProcessVolume != null)
 				{
 					AmbientOcclusion setting;
-					component2.profile.TryGetSettings<AmbientOcclusion>( out setting );
+					postProcessVolume.profile.TryGetSettings<AmbientOcclusion>( out setting );
 					if (setting != null)
 					{
 						switch ((QualityType)QualitySettings.GetQualityLevel())
@@ -588,7 +588,7 @@ namespace JALVIVIK.DirtyRace
 					if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.OSXPlayer)
 					{
 						Bloom setting2;
-						component2.profile.TryGetSettings<Bloom>(out setting2);
+						postProcessVolume.profile.TryGetSettings<Bloom>(out setting2);
 						if (setting2 != null)
 						{
 							setting2.active = false;
@@ -605,14 +605,14 @@ namespace JALVIVIK.DirtyRace
 			{
 				return;
 			}
-			PostProcessLayer component = activeCamera.gameObject.GetComponent<PostProcessLayer>();
-			if (component != null && component.volumeTrigger != null)
+			PostProcessLayer postProcessLayer = activeCamera.gameObject.GetComponent<PostProcessLayer>();
+			if (postProcessLayer != null && postProcessLayer.volumeTrigger != null)
 			{
-				PostProcessVolume component2 = component.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
-				if (component2 != null)
+				PostProcessVolume postProcessVolume = postProcessLayer.volumeTrigger.gameObject.GetComponent<PostProcessVolume>();
+				if (postProcessVolume != null)
 				{
 					AmbientOcclusion setting;
-					component2.profile.TryGetSettings<AmbientOcclusion>( out setting );
+					postProcessVolume.profile.TryGetSettings<AmbientOcclusion>( out setting );
 					if (setting != null)
 					{
 						setting.active = false;
@@ -696,8 +696,8 @@ namespace JALVIVIK.DirtyRace
 		{
 			if (tr != null)
 			{
-				ACameraControl component = tr.gameObject.GetComponent<ACameraControl>();
-				if (component != null && component.iteratable)
+				ACameraControl cameraControl = tr.gameObject.GetComponent<ACameraControl>();
+				if (cameraControl != null && cameraControl.iteratable)
 				{
 					return true;
 				}
@@ -715,12 +715,12 @@ namespace JALVIVIK.DirtyRace
 			{
 				if (cameraMount.gameObject.name == activeCamera.gameObject.name)
 				{
-					CameraControlCar component = activeCamera.gameObject.GetComponent<CameraControlCar>();
-					if (component != null)
+					CameraControlCar carCameraControl = activeCamera.gameObject.GetComponent<CameraControlCar>();
+					if (carCameraControl != null)
 					{
-						component.car = car;
-						component.CameraMounts = cameraMount;
-						component.body = body;
+						carCameraControl.car = car;
+						carCameraControl.CameraMounts = cameraMount;
+						carCameraControl.body = body;
 					}
 				}
 			}
@@ -730,10 +730,10 @@ namespace JALVIVIK.DirtyRace
 		{
 			if (cmmode == CMMode.Drive && car != null)
 			{
-				CameraControlCar component = activeCamera.gameObject.GetComponent<CameraControlCar>();
-				if (component != null)
+				CameraControlCar carCameraControl = activeCamera.gameObject.GetComponent<CameraControlCar>();
+				if (carCameraControl != null)
 				{
-					component.SetDirection(direction);
+					carCameraControl.SetDirection(direction);
 				}
 			}
 		}
@@ -811,10 +811,10 @@ namespace JALVIVIK.DirtyRace
 				{
 					target = GM.Instance.Player.car.transform;
 				}
-				ACameraControl component = activeCamera.gameObject.GetComponent<ACameraControl>();
-				if (component != null && mode == CMMode.Free)
+				ACameraControl cameraControl = activeCamera.gameObject.GetComponent<ACameraControl>();
+				if (cameraControl != null && mode == CMMode.Free)
 				{
-					component.Target = target;
+					cameraControl.Target = target;
 				}
 				if (mode == CMMode.Free)
 				{
@@ -825,9 +825,9 @@ namespace JALVIVIK.DirtyRace
 			}
 		}
 
-		private void ToggleUI(bool flag)
+		private void ToggleUI(bool show)
 		{
-			if (flag)
+			if (show)
 			{
 				if (canvases != null)
 				{
@@ -842,15 +842,15 @@ namespace JALVIVIK.DirtyRace
 				return;
 			}
 			canvases = new List<Canvas>(UnityEngine.Object.FindObjectsOfType(typeof(Canvas)) as Canvas[]);
-			for (int num = canvases.Count - 1; num >= 0; num--)
+			for (int canvasIndex = canvases.Count - 1; canvasIndex >= 0; canvasIndex--)
 			{
-				if (canvases[num].enabled)
+				if (canvases[canvasIndex].enabled)
 				{
-					canvases[num].enabled = false;
+					canvases[canvasIndex].enabled = false;
 				}
 				else
 				{
-					canvases.RemoveAt(num);
+					canvases.RemoveAt(canvasIndex);
 				}
 			}
 		}
