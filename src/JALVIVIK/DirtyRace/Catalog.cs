@@ -266,25 +266,25 @@ namespace JALVIVIK.DirtyRace
 		{
 			if(IsTemplateExists(page))
 			{
-				var obj = GetObject(page, this.pagesContainter);
+				var pageObject = GetObject(page, this.pagesContainter);
 
-				if(obj != null)
+				if(pageObject != null)
 				{
-					AddPage(obj);
+					AddPage(pageObject);
 				}
 			}
 		}
 
 		public CatalogPageBrands CreateBrandSelector()
 		{
-			var obj = GetObject("BrandSelector", this.pagesContainter);
-			if(obj == null)
+			var pageObject = GetObject("BrandSelector", this.pagesContainter);
+			if(pageObject == null)
 			{
 				return null;
 			}
-			AddPage(obj);
+			AddPage(pageObject);
 
-			var selector = obj.GetComponent<CatalogPageBrands>();
+			var selector = pageObject.GetComponent<CatalogPageBrands>();
 			if(selector == null)
 			{
 				return null;
@@ -297,16 +297,16 @@ namespace JALVIVIK.DirtyRace
 
 		public CatalogPageCategories CreateCategorySelector()
 		{
-			var obj = GetObject("CategorySelector", this.pagesContainter);
+			var pageObject = GetObject("CategorySelector", this.pagesContainter);
 
-			if(obj == null)
+			if(pageObject == null)
 			{
 				return null;
 			}
 
-			AddPage(obj);
+			AddPage(pageObject);
 
-			var selector = obj.GetComponent<CatalogPageCategories>();
+			var selector = pageObject.GetComponent<CatalogPageCategories>();
 			if(selector == null)
 			{
 				return null;
@@ -408,9 +408,9 @@ namespace JALVIVIK.DirtyRace
 			{
 				var category = categories[categoryIndex];
 
-				VComponent component = VComponent.None;
+				VComponent lastItemType = VComponent.None;
 
-				var currentPage = AddItemPage(category.ToString(), component.ToString());
+				var currentPage = AddItemPage(category.ToString(), lastItemType.ToString());
 
 				var firstPage = pages.Count;
 
@@ -423,12 +423,12 @@ namespace JALVIVIK.DirtyRace
 				{
 					if (currentPage.HasSpaceForItem(item, false) == false)
 					{
-						currentPage = AddItemPage(category.ToString(), component.ToString());
+						currentPage = AddItemPage(category.ToString(), lastItemType.ToString());
 					}
 
 					currentPage.AddItem(item, false);
 
-					component = item.type;
+					lastItemType = item.type;
 				}
 
 				var lastPage = pages.Count;
