@@ -244,26 +244,26 @@ namespace JALVIVIK.DirtyRace {
                 }
             }
         }
-        private void SetButtons(Button[] buttonSet, bool flag) {
+        private void SetButtons(Button[] buttonSet, bool enable) {
             if (buttonSet==null) {return;}
             if (MissionControl.Instance.Mission != null && !MissionControl.Instance.Mission.AllowButtons()) {
                 return;
             }
-            Color color = flag ? activeColor : inactiveColor;
+            Color iconColor = enable ? activeColor : inactiveColor;
             foreach (Button button in buttonSet) {
-                button.interactable = flag;
-                button.transform.GetChild(0).GetComponent<Image>().color = color;
+                button.interactable = enable;
+                button.transform.GetChild(0).GetComponent<Image>().color = iconColor;
                 button.image.color = Color.white;
             }
         }
-        private void SetManagedUI(bool flag) {
+        private void SetManagedUI(bool visible) {
             Mission mission = MissionControl.Instance.Mission;
             if (mission == null || (mission != null && mission.AllowButtons())) {
                 if (managedUI != null) {
-                    GameObject[] array = managedUI;
-                    foreach (GameObject val in array) {
-                        if (val != null) {
-                            val.SetActive(flag);
+                    GameObject[] managedObjects = managedUI;
+                    foreach (GameObject managedObject in managedObjects) {
+                        if (managedObject != null) {
+                            managedObject.SetActive(visible);
                         }
                     }
                 }
@@ -273,11 +273,11 @@ namespace JALVIVIK.DirtyRace {
             if (!gameObject.activeInHierarchy) {
                 return FindFocusResult.DONOTCARE;
             }
-            Button[] array = gameObject.GetComponentsInChildren<Button>();
-            if (array.Length != 0) {
-                for (int i = 0; i < array.Length; i++) {
-                    if (array[i].interactable) {
-                        FocusManager.Instance.SetFocus(array[i].gameObject);
+            Button[] buttons = gameObject.GetComponentsInChildren<Button>();
+            if (buttons.Length != 0) {
+                for (int i = 0; i < buttons.Length; i++) {
+                    if (buttons[i].interactable) {
+                        FocusManager.Instance.SetFocus(buttons[i].gameObject);
                         return FindFocusResult.SUCCESS;
                     }
                 }
