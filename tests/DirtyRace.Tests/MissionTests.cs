@@ -593,6 +593,27 @@ public class MissionTests
     }
 
     [Fact]
+    public void AChallengeMissionIsCancelledWhenThePlayerWonTheCarsOfAllItsRivals()
+    {
+        try
+        {
+            Load(Tutorial);
+            RaceResult("Mission_RaceLap_FirstRaceMisson", 1);
+            Profile.Instance.skill = Driver.Skills.AMATEUR;
+            foreach (string driver in GM.Instance.driverNames)
+                Profile.Instance.prizeCars.Add(("drivers." + driver + ".car_offroad").i18n());
+            Offer("Racer_Challenge");
+            RedlandTests.Frames(2);
+            Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["Racer_Challenge"].lastResult);
+            Assert.Equal("Cancelled", Shown("/MissionInfo/Result"));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void DealerMissionAsksForACarItsDeliveryPlaceWaitsOnTheRoadTurnsAwayACarShortOfAPartAndTakesAndPaysForTheWholeCar()
     {
         try

@@ -516,6 +516,28 @@ public class RaceTests
     }
 
     [Fact]
+    public void AChallengeIsNotRacedWhenThePlayerOwnsTheCarsOfAllItsRivals()
+    {
+        try
+        {
+            Driver player = Arrive();
+            RaceManager.Instance.Unlock("Redland", "Race", 1);
+            RaceManager.Instance.Unlock("Redland", "TimeLap", 1);
+            Send(GameEventType.GAME, "Race", "Redland");
+            player.Skill = Driver.Skills.AMATEUR;
+            foreach (string driver in GM.Instance.driverNames)
+                player.CarList.Add(("drivers." + driver + ".car_race").i18n());
+            Card("Redland_Challenge").GetComponent<Button>().onClick.Invoke();
+            RedlandTests.Frames(3);
+            Assert.Contains("Your car is not suitable for this race", Object.FindObjectsOfType<Text>().Select(t => t.text));
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void AChallengeAsksForItsSkillAndTheWarmUpStartFromTheLobbyWithOneOpponentAndNone()
     {
         try

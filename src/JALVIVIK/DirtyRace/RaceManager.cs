@@ -727,7 +727,8 @@ namespace JALVIVIK.DirtyRace
 		private Driver[] GetMissionChallengeOpponent (RaceMission rm)
 		{
 			Driver driver = null;
-			while (driver == null) {
+			int attempts = 0;
+			while (driver == null && attempts++ < 50) {
 				Race.Skill skill = GetSkillForPlayer();
 				if (skill < Race.Skill.ALL)
 					skill++;
@@ -739,6 +740,8 @@ namespace JALVIVIK.DirtyRace
 					driver = null;
 				}
 			}
+			if (driver == null)
+				return new Driver[0];
 			if (rm.kind == RaceMission.Kind.Challenge || rm.kind == RaceMission.Kind.TeamChallenge) {
 				rm.client = driver.Id;
 
@@ -787,7 +790,8 @@ namespace JALVIVIK.DirtyRace
 			}
 			ch.ActiveChallengeMode = Challenge.ChallengeMode.CASH;
 			driver = null;
-			while (driver == null) {
+			int attempts = 0;
+			while (driver == null && attempts++ < 50) {
 				var keys = GM.Instance.GetDriverNames(1, ch.driverSkill);
 				driver = GM.Instance.GetDriver (
 					ch.carTypes [0],

@@ -38,6 +38,11 @@ namespace JALVIVIK.DirtyRace
             {               
                 opponents = RaceManager.Instance.GetOpponent(null, this);                           // no predefined drivers -> get random cars
             }
+            if (opponents.Length == 0 && (kind == Kind.Challenge || kind == Kind.TeamChallenge))   // no rival left whose car the player has not won
+            {
+                this.Finish(true);
+                return;
+            }
             string drivernames = "";
             foreach (Driver d in opponents)
                 drivernames += " "+d.Name;
