@@ -435,11 +435,11 @@ namespace JALVIVIK.DirtyRace
 							this.expiredItems++;
 							return;
 						}
-						if (attempts++ == 500)
-						{
-							return;
-						}
 					}
+				}
+				if (attempts++ == 500)
+				{
+					return;
 				}
 			}
 		}
