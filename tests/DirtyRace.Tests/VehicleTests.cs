@@ -113,7 +113,8 @@ public class VehicleTests
             Assert.Equal(4, car.tires.Count);
 
             car.motor.Modifier = 0.6f;
-            car.fuel.Amount = 33f;
+            car.fuel.maxAmount = 90f; // saved with more room than its prefab gives
+            car.fuel.Amount = 80f;
             car.Stats.Mileage = 12345f;
             string saved = Parts(car);
             profile.Save();
@@ -128,7 +129,7 @@ public class VehicleTests
             Assert.Equal("Wanja_84Restored", car.Name);
             Assert.True(car.Inited);
             Assert.Equal(saved, Parts(car));
-            Assert.Equal(33f, car.fuel.Amount);
+            Assert.Equal(80f, car.fuel.Amount);
             Assert.Equal(12345f, car.Mileage);
         }
         finally

@@ -72,8 +72,8 @@ namespace JALVIVIK.Vehicle
 		{
 			try {
 				base.SetProp(newProp);
-				Amount = newProp.GetFloat("amount", amount);
 				maxAmount = newProp.GetFloat("maxAmount", maxAmount);
+				Amount = newProp.GetFloat("amount", amount);
 			} catch { }
 		}
 		
