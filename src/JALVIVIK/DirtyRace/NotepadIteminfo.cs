@@ -70,8 +70,6 @@ namespace JALVIVIK.DirtyRace {
             if (render3d != null) {
                 render3d.enabled = false;
             }
-            GM.Instance.RegisterMenuButtonHandler(OnMenuButtonDown);
-
             moveDropdown.onValueChanged.AddListener(a =>
             {
                 OnMove();
@@ -81,6 +79,7 @@ namespace JALVIVIK.DirtyRace {
         void OnEnable() {
 
             GM.OnUIEvent += ProcessUIEvent;
+            GM.Instance.RegisterMenuButtonHandler(OnMenuButtonDown);
 
             Clear();
 
