@@ -28,12 +28,12 @@ namespace JALVIVIK.Vehicle
 
 				if (cb.model != null)
 					cb.model.SetActive(false);
+			}
 
-				if (initialCargoSpaceCapacity == 0)
-				{
-					initialCargoSpaceCapacity = cargoSpaceCapacity;
-					initialCargoMassCapacity = cargoMassCapacity;
-				}
+			if (initialCargoSpaceCapacity == 0)
+			{
+				initialCargoSpaceCapacity = cargoSpaceCapacity;
+				initialCargoMassCapacity = cargoMassCapacity;
 			}
 
 			Tow tow = (Tow)car.Get("Tow", "Root");
