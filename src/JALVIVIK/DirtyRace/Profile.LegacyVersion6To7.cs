@@ -206,6 +206,8 @@ namespace JALVIVIK.DirtyRace
 										muffler_to_add = c_prop.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear";
 									
 									Muffler tempmuffler = (Muffler)VFactory.Instance.CreatePart("Muffler", muffler_to_add, c_brand);
+									if (tempmuffler == null)
+										continue;
 									tempmuffler.parentSerial = 0;
 									VProp muffler_prop = tempmuffler.GetProp();
 									saveManager.SetByteArray(string.Format("{0}.{1}", id, tempmuffler.serial.ToString()), muffler_prop.Serialize());
@@ -301,9 +303,9 @@ namespace JALVIVIK.DirtyRace
 								VProp tempprop2 = mufflerPart.GetProp();
 								saveManager.SetByteArray(string.Format("{0}.{1}", id, mufflerPart.serial.ToString()), tempprop2.Serialize());
 								newPartIds.Add(mufflerPart.serial.ToString());
+								UnityEngine.Object.Destroy(mufflerPart.gameObject);
 							}
 							UnityEngine.Object.Destroy(midpipePart.gameObject);
-							UnityEngine.Object.Destroy(mufflerPart.gameObject);
 						}
 
 						foreach (var muffler_id in newPartIds)
@@ -352,6 +354,8 @@ namespace JALVIVIK.DirtyRace
 							muffler_to_add = c_prop.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear";
 
 						Muffler tempmuffler = (Muffler)VFactory.Instance.CreatePart("Muffler", muffler_to_add, c_brand);
+						if (tempmuffler == null)
+							continue;
 						tempmuffler.parentSerial = 0;
 						VProp muffler_prop = tempmuffler.GetProp();
 						saveManager.SetByteArray(string.Format("{0}.{1}", id, tempmuffler.serial.ToString()), muffler_prop.Serialize());
