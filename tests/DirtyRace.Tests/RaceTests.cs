@@ -516,6 +516,23 @@ public class RaceTests
     }
 
     [Fact]
+    public void NoStreetRacerWaitsInFreeDriveWhenThePlayerOwnsTheCarsOfAllRivals()
+    {
+        try
+        {
+            Driver player = Arrive();
+            foreach (string driver in GM.Instance.driverNames)
+                player.CarList.Add(("drivers." + driver + ".car_race").i18n());
+            RedlandTests.Frames(60);
+            Assert.DoesNotContain(Assert.IsType<StreetRace>(RaceManager.Instance.Race).drivers, d => !d.isPlayer);
+        }
+        finally
+        {
+            RedlandTests.Leave();
+        }
+    }
+
+    [Fact]
     public void AChallengeIsNotRacedWhenThePlayerOwnsTheCarsOfAllItsRivals()
     {
         try

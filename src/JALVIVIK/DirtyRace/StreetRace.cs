@@ -106,7 +106,8 @@ namespace JALVIVIK.DirtyRace
             }
 
             opponent = null;           
-            while (opponent == null)
+            int attempts = 0;
+            while (opponent == null && attempts++ < 50)
             {
                 string[] random = GM.Instance.GetDriverNames(1, driverSkill);                
                 if (TowPlaceManager.Instance.GetActiveTowPlace() && TowPlaceManager.Instance.Customer == random[0])
